@@ -1,0 +1,13 @@
+using UnityEngine;
+using AI;
+
+/// <summary>
+/// Command center in builder mode, reported as its own object type.
+/// </summary>
+public class CommandCenterBuilderMapObject : BuilderMapObject
+{
+    public override MapObjectType GetObjectType()
+    {
+        return MapObjectType.CommandCenter;
+    }
+}

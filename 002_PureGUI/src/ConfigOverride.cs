@@ -1,0 +1,9 @@
+/// <summary>
+/// Hook for changing configuration at startup; it currently applies no changes.
+/// </summary>
+public static class ConfigOverride
+{
+    public static void ApplyConfigPatch()
+    {
+    }
+}

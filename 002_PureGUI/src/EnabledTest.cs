@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class EnabledTest : MonoBehaviour
+{
+public PureGUI.PureSwitchWidget Widget;
+
+private void Start()
+{
+Widget.Enabled = false;
+}
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class FireballViewController : MonoBehaviour
+{
+    public bool isRenderer3D;
+}

@@ -1,0 +1,102 @@
+using System;
+using UnityEngine;
+
+/// <summary>
+/// Sends a request over the shared TCP link: gzip, then encrypt, then send; the reply goes through
+/// decrypt, then gunzip.
+/// </summary>
+public class HttpViaTcpTransport : IHttpTransport
+{
+	private Job SendRequestJob;	
+	/// <summary>
+	/// Only one callback is held, so a second sendRest before the reply overwrites the first
+	/// caller's callback.
+	/// </summary>
+	private Action<string, string> cb;
+	
+	private string decodedMessage;
+	
+	public void sendRest(HttpRequest request, Action<string, string> _cb)
+	{
+		cb = _cb;
+		
+		if(MonoSingleton<TcpTransport>.get.is_connected)
+		{
+			SubscribeToEvents();
+			SendRequest(request);
+		}
+		else
+		{
+			cb("tcp_is_not_connected", null);
+		}
+	}
+	
+	private void SubscribeToEvents()
+	{
+		zalleZo.Info(this, "Subscibed to events");
+			
+		// The next message from the TCP link is treated as the reply to this request.
+		TcpTransport.onDisconected += onDisconectedHandler;		
+		TcpTransport.onMessage += onMessageHandler;
+	}
+	
+	private void UnsubscribeFromEvents()
+	{
+		zalleZo.Info(this, "Unsubscibed to events");
+				
+		TcpTransport.onDisconected -= onDisconectedHandler;		
+		TcpTransport.onMessage -= onMessageHandler;
+	}
+	
+	private void onDisconectedHandler()
+	{
+		zalleZo.Error(this, "TcpTransport has disconnected in request send");
+			
+		UnsubscribeFromEvents();
+		cb("tcp_disconnected", null);
+	}
+	
+	private void onMessageHandler(byte[] message)
+	{
+		zalleZo.Info(this, "Received message of size: " + (message == null ? 0 : message.Length));
+
+		// Unsubscribes before handling, so each subscription receives exactly one message.
+		UnsubscribeFromEvents();
+		
+		if(message == null)
+		{
+			zalleZo.Error(this, "Message is null");
+			cb("message_is_null", null);
+			return;
+		}
+		
+		MonoSingleton<ProtocolCipher>.get.Decrypt(message, (data) =>
+		{
+			if(data == null)
+			{
+				cb("decrypt_failed", null);
+				return;
+			}
+			
+			MonoSingleton<GZipHelper>.get.Decompress(data, (res) =>
+			{
+				// A decompression failure reaches the caller as (null, null), not as an error
+				// string.
+				cb(null, res);	
+			});
+
+		});
+	}
+	
+	private void SendRequest(HttpRequest request)
+	{
+		MonoSingleton<GZipHelper>.get.Compress(request.post_data, (compressed) =>
+		{
+			MonoSingleton<ProtocolCipher>.get.Encrypt(compressed, (cipherText) =>
+			{
+				MonoSingleton<TcpTransport>.get.sendMessage(cipherText);
+			});
+			
+		});
+	}
+}

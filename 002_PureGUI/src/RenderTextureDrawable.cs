@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// This has no members, so its only effect is marking a GameObject by component type.
+/// </summary>
+public class RenderTextureDrawable : MonoBehaviour {
+}
