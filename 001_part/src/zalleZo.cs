@@ -13,6 +13,11 @@ public static class zalleZo
 	private static string _lastThat = "VERY FIRST";
 
 	/// <summary>
+	/// The platform's name, set by App when it wakes.
+	/// </summary>
+	public static string current_platform;
+
+	/// <summary>
 	/// zalleZoHolder takes every level, so the report keeps the full history. The Flurry and GA sinks
 	/// only receive ERROR and FATAL.
 	/// </summary>

@@ -1,11 +1,7 @@
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using Google2u;
-using LitJson;
-using SocialAPI;
-using SocialPanel;
+using static SocialAPI;
 using UnityEngine;
-using TFTools;
 
 public class AccountSelectTool : ToolBase
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Security.Policy;
-using OpenWire;
 
 public abstract class ActionBase
 {

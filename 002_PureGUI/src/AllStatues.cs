@@ -1,5 +1,4 @@
 using System;
-using TFTools;
 using System.Collections.Generic;
 
 public static class AllStatues
@@ -55,7 +54,7 @@ public static class AllStatues
         return _statuesList;
     }
 
-    public static StatueItemData GetStatueDataByCode(int code, MapObject techLab)
+    public static StatueItemData GetStatueDataByCode(int code, MapObject techLab = null)
     {
         Dictionary<string, object> configStatue = LibProcessor.GetConfigItemByCode(code);
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System;
-using TFTools;
 
 public static class AllUnits
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System;
 using UnityEngine;
-using Session;
 
 public class Asteroid : BuilderMapObject
 {
@@ -37,7 +36,7 @@ public class Asteroid : BuilderMapObject
         ResourceType resource;
         // The spaceport id is only added in the builder view with a map loaded and a parsable
         // resource; otherwise the action is sent without it.
-        if (MonoSingleton<App>.isInstantinated && MonoSingleton<App>.@get.AppState == AppState.Builder && MonoSingleton<App>.@get.CityMapView != null && EnumUtils.TryParse(IXRINOR.Utils.DictionaryUtils.GetValueOrDefault(Properties, "Resource", ResourceType.none).ToString(), out resource))
+        if (MonoSingleton<App>.isInstantinated && MonoSingleton<App>.@get.AppState == AppState.Builder && MonoSingleton<App>.@get.CityMapView != null && EnumUtils.TryParse(DictionaryUtils.GetValueOrDefault(Properties, "Resource", ResourceType.none).ToString(), out resource))
         {
             int spaceportId = MonoSingleton<App>.@get.CityMapView.GetSpaceportIdForResource(resource);
             action.AddParameter("spaceport_id", spaceportId);
@@ -61,7 +60,7 @@ public class Asteroid : BuilderMapObject
     public override string FindPrefabCode(bool buildingProcessPrefab = false)
     {
         // Falls back to the object's own code when the config gives no prefab_code.
-        return IXRINOR.Utils.DictionaryUtils.GetValueOrDefault (Properties, "prefab_code", Code.ToString ()).ToString (); 
+        return DictionaryUtils.GetValueOrDefault (Properties, "prefab_code", Code.ToString ()).ToString (); 
     }
 
     public override MapObjectType GetObjectType() { return MapObjectType.Asteroid; }
@@ -91,11 +90,11 @@ public class Asteroid : BuilderMapObject
 
         // See if this asteroid has a snow theme for the next mission, 
         // if so, apply the snow material to this asteroid
-        int firstMission = (int)IXRINOR.Utils.DictionaryUtils.GetValueOrDefault(Properties, "first_mission", 0);
+        int firstMission = (int)DictionaryUtils.GetValueOrDefault(Properties, "first_mission", 0);
         Dictionary<string, object> currentMission = LibProcessor.GetConfigCampaignMissionByCode(firstMission.ToString());
         if (currentMission != null)
         {
-            string theme = IXRINOR.Utils.DictionaryUtils.GetValueOrDefault(currentMission, "asteroid_theme", null) as string;
+            string theme = DictionaryUtils.GetValueOrDefault(currentMission, "asteroid_theme", null) as string;
             // Only the exact theme "snow" switches the material; any other theme leaves it
             // unchanged.
             if (!String.IsNullOrEmpty(theme) && theme == "snow")
@@ -138,7 +137,7 @@ public class Asteroid : BuilderMapObject
 
     private bool CampaignAsteroidAvailable()
     {
-        int startAfterCampaign = (int)IXRINOR.Utils.DictionaryUtils.GetValueOrDefault(Properties, "start_after_campaign", 0);
+        int startAfterCampaign = (int)DictionaryUtils.GetValueOrDefault(Properties, "start_after_campaign", 0);
         // A start_after_campaign of 0 means no prerequisite; otherwise the user's campaign record
         // must be above zero.
         bool campaignCompleted = startAfterCampaign == 0 || ClassSingleton<LibModel>.@get.GetFromOurWorldNoDry("user", "campaign", startAfterCampaign.ToString()) > 0;
@@ -153,7 +152,7 @@ public class Asteroid : BuilderMapObject
     public bool AvailableCCLevel()
     {
         // A missing CommandCenterLevel counts as 0, so the asteroid is always reachable by level.
-        return ClassSingleton<LibProcessor>.@get.cc_level() >= (int)IXRINOR.Utils.DictionaryUtils.GetValueOrDefault(Properties, "CommandCenterLevel", 0);
+        return ClassSingleton<LibProcessor>.@get.cc_level() >= (int)DictionaryUtils.GetValueOrDefault(Properties, "CommandCenterLevel", 0);
     }
 
     /// <summary>
@@ -164,13 +163,13 @@ public class Asteroid : BuilderMapObject
     {
         // Example: cc_level 4 and CommandCenterLevel 5 gives true; CommandCenterLevel 6 falls
         // through to the campaign check.
-        if (ClassSingleton<LibProcessor>.@get.cc_level() + 1 == (int)IXRINOR.Utils.DictionaryUtils.GetValueOrDefault(Properties, "CommandCenterLevel", 0))
+        if (ClassSingleton<LibProcessor>.@get.cc_level() + 1 == (int)DictionaryUtils.GetValueOrDefault(Properties, "CommandCenterLevel", 0))
         {
             return true;
         }
         else
         {
-            int startAfterCampaign = (int)IXRINOR.Utils.DictionaryUtils.GetValueOrDefault(Properties, "start_after_campaign", 0);
+            int startAfterCampaign = (int)DictionaryUtils.GetValueOrDefault(Properties, "start_after_campaign", 0);
             bool campaignCompleted = startAfterCampaign == 0 || ClassSingleton<LibModel>.@get.GetFromOurWorldNoDry("user", "campaign", startAfterCampaign.ToString()) > 0;
             if (campaignCompleted)
             {
@@ -181,7 +180,7 @@ public class Asteroid : BuilderMapObject
             // found the result is false.
             MapObject preAsteroid = MonoSingleton<App>.@get.CityMapView.Asteroids.Find(el =>
             {
-                int campaign_id = (int)IXRINOR.Utils.DictionaryUtils.GetValueOrDefault(el.Properties, "campaign_id", 0);
+                int campaign_id = (int)DictionaryUtils.GetValueOrDefault(el.Properties, "campaign_id", 0);
                 return campaign_id == startAfterCampaign;
             });
 
@@ -191,7 +190,7 @@ public class Asteroid : BuilderMapObject
             }
             else
             {
-                int startAfterCampaignAux = (int)IXRINOR.Utils.DictionaryUtils.GetValueOrDefault(preAsteroid.Properties, "start_after_campaign", 0);
+                int startAfterCampaignAux = (int)DictionaryUtils.GetValueOrDefault(preAsteroid.Properties, "start_after_campaign", 0);
                 return (startAfterCampaignAux == 0 || ClassSingleton<LibModel>.@get.GetFromOurWorldNoDry("user", "campaign", startAfterCampaignAux.ToString()) > 0);
             }
         }
@@ -219,12 +218,12 @@ public class Asteroid : BuilderMapObject
 
     private bool BossCampaignIsActiveNow()
     {
-        return BossCampaignIsActiveInternal((int)IXRINOR.Utils.DictionaryUtils.GetValueOrDefault(Properties, "campaign_end", 0));
+        return BossCampaignIsActiveInternal((int)DictionaryUtils.GetValueOrDefault(Properties, "campaign_end", 0));
     }
 
     private bool BossCampaignIsActiveInternal(int at)
     {
-        int campaignStart = (int)IXRINOR.Utils.DictionaryUtils.GetValueOrDefault(Properties, "campaign_start", 0);
+        int campaignStart = (int)DictionaryUtils.GetValueOrDefault(Properties, "campaign_start", 0);
         int campaignEnd = at;
         int now = MonoSingleton<SyncQueue>.@get.serverTimeSec;
 
@@ -264,12 +263,12 @@ public class Asteroid : BuilderMapObject
 
     private string GetAsteroidExtractorCode()
     {
-        return IXRINOR.Utils.DictionaryUtils.GetValueOrDefault(Properties, "extractor_code", string.Empty).ToString();
+        return DictionaryUtils.GetValueOrDefault(Properties, "extractor_code", string.Empty).ToString();
     }
 
     public override Vector3 GetInstantiatePosition()
     {
-        string str_coords = IXRINOR.Utils.DictionaryUtils.GetValueOrDefault(Properties, "coords", string.Empty).ToString();
+        string str_coords = DictionaryUtils.GetValueOrDefault(Properties, "coords", string.Empty).ToString();
         Vector3 coords = ConfigConstants.ConvertStringToVector(str_coords);
         return coords;
     }
@@ -409,7 +408,7 @@ public class Asteroid : BuilderMapObject
         if (IsResourceAsteroid() && IsAsteroidCaptured() && MonoSingleton<App>.isInstantinated && MonoSingleton<App>.@get.CityMapView != null)
         {
             // Make sure we have a spaceport for this asteroid resource.
-            int spaceportClass = (int)IXRINOR.Utils.DictionaryUtils.GetValueOrDefault(Properties, "SpaceportClass", 0);
+            int spaceportClass = (int)DictionaryUtils.GetValueOrDefault(Properties, "SpaceportClass", 0);
             SpaceportStorageBuilderMapObject spaceport = null;
             for (int i = 0; i < MonoSingleton<App>.@get.CityMapView.SpaceportStorages.Count; i++)
             {
@@ -419,7 +418,7 @@ public class Asteroid : BuilderMapObject
                     continue;
                 }
 
-                if (IXRINOR.Utils.DictionaryUtils.GetValueOrDefault(obj.Properties, "Resource", string.Empty).ToString() != IXRINOR.Utils.DictionaryUtils.GetValueOrDefault(Properties, "Resource", string.Empty).ToString())
+                if (DictionaryUtils.GetValueOrDefault(obj.Properties, "Resource", string.Empty).ToString() != DictionaryUtils.GetValueOrDefault(Properties, "Resource", string.Empty).ToString())
                 {
                     continue;
                 }
@@ -438,7 +437,7 @@ public class Asteroid : BuilderMapObject
             {
                 // A spaceport at level 1 or below that is not in normal state is still being
                 // built, so a wait hint is shown.
-                if (!spaceport.RealStateIsNormal() && (int)IXRINOR.Utils.DictionaryUtils.GetValueOrDefault(spaceport.Properties, "level", 0) <= 1)
+                if (!spaceport.RealStateIsNormal() && (int)DictionaryUtils.GetValueOrDefault(spaceport.Properties, "level", 0) <= 1)
                 {
                     GetAsteroidGUIParamsAction action = new GetAsteroidGUIParamsAction(Code, State, ObjectId);
                     int gridId = spaceport.ClassId;
@@ -545,7 +544,7 @@ public class Asteroid : BuilderMapObject
         if (String.IsNullOrEmpty(result))
         {
             // A missing mission_code also gives -1.
-            return (int)IXRINOR.Utils.DictionaryUtils.GetValueOrDefault(action.Parameters, "mission_code", -1);
+            return (int)DictionaryUtils.GetValueOrDefault(action.Parameters, "mission_code", -1);
         }
 
         return -1;
@@ -570,7 +569,7 @@ public class Asteroid : BuilderMapObject
     public ActionBase GetAsteroidOnClickAction()
     {
         GetAsteroidGUIParamsAction guiAction = GetGuiParamsAction();
-        string onClick = IXRINOR.Utils.DictionaryUtils.GetValueOrDefault(guiAction.Parameters, "on_click", string.Empty).ToString();
+        string onClick = DictionaryUtils.GetValueOrDefault(guiAction.Parameters, "on_click", string.Empty).ToString();
         // With no on_click in the GUI params the asteroid has no click action and null is
         // returned.
         if(string.IsNullOrEmpty(onClick))

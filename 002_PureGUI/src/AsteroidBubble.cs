@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
-using Com.FENTATO.PirateAsteroid;
-using Com.FENTATO.Tutorial;
 using UnityEngine;
 using UnityEngine.UI;
 using Object = System.Object;

@@ -1,4 +1,3 @@
-using SmartFoxClientAPI;
 
 
 public class AsteroidSelectTool : ToolBase

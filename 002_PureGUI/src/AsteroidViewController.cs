@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using P31.Utils;
 
 /// <summary>
 /// Shows what sits on an asteroid: idle objects, capture sequences that destroy the old object and

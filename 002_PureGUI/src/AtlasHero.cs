@@ -1,5 +1,3 @@
-using Logger = IXRINOR.Utils.Logger;
-using LogCategory = IXRINOR.Utils.LogCategory;
 
 /// <summary>
 /// Hero that routes its perk, effects and view reset to the Atlas-specific helpers.

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
-using UnityExtension;
 
 /// <summary>
 /// Looks up UI sprites by name or reference across the atlases listed in UIAtlases.

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using UnityEngine;
 using PureGUI;
-using PureGUI.Samples;
 
 [Serializable, AddComponentMenu("PureGUI/Widgets/AttackHistoryItemWidget")]
 public class AttackHistoryItemWidget: PureScrollItem

@@ -875,7 +875,7 @@ public class AttackerBattleMapObject : BattleMapObject
     /// <summary>
     /// Instantiates the damage effect with corresponding properties.
     /// </summary>
-    public virtual void InstantiateDamageEffectAnyway(bool useInPos, Vector3 inPos, Transform targetTransform = null, bool prolongEffect = false) {
+    public virtual void InstantiateDamageEffectAnyway(bool useInPos = false, Vector3 inPos = default(Vector3), Transform targetTransform = null, bool prolongEffect = false) {
 
 		Vector3 pos = inPos;
 		if (splashCoord.Inited) {
@@ -948,7 +948,7 @@ public class AttackerBattleMapObject : BattleMapObject
             Vector3 targetPos,
             float width,
             int id,
-            Transform ownerTransform,
+            Transform ownerTransform = null,
             float time_to_live_external = 0.0f,
             bool prolongEffect = false)
     {
@@ -969,7 +969,7 @@ public class AttackerBattleMapObject : BattleMapObject
 			strCodeVersion = DamageEffectCodeVersion.ToString();
 		}
 
-		ObjectsPool.instance.request_effect_instantiation(strCode, strCodeVersion, targetPos, quaternion, id, ownerTransform, strCode + ".explosion", time_to_live_external, stuckToGround: false, prolongEffect: prolongEffect);
+		ObjectsPool.instance.request_effect_instantiation(strCode, strCodeVersion, targetPos, quaternion, id, ownerTransform, strCode + ".explosion", time_to_live_external, false, prolongEffect);
     }
 	
 	protected virtual Quaternion GetDamageEffectRotation(Vector3 direction) {
@@ -1162,7 +1162,7 @@ public class AttackerBattleMapObject : BattleMapObject
         _burstActive = false;
     }
 
-	protected virtual void FillSplashCoords(int reductionCoeff, int splashRadius = -1, int damage = -1)
+	protected virtual void FillSplashCoords(int reductionCoeff = DAMAGE_REDUCTION_COEFF, int splashRadius = -1, int damage = -1)
 	{
 		if (splashRadius == -1)
 			splashRadius = SplashRadius;

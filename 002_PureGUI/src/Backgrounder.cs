@@ -1,4 +1,3 @@
-using fx;
 using UnityEngine;
 
 

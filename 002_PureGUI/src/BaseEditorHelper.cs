@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System;
 using Pathfinding.Serialization.JsonFx;
-using MapObjects;
 
 
 public class BaseEditorHelper

@@ -1,6 +1,5 @@
 using System.Collections;
 
-using P31RestKit;
 
 /// <summary>
 /// Base for the HTTP transports: drives one WWW request through the wait mode chosen in its options

@@ -3505,6 +3505,56 @@ public class BattleMapView : MapView
     }
 
     /// <summary>
+    /// This deploys an attacker of the class at the position: the next unit of that class not yet
+    /// deployed (a hero with objectId -1 is any hero of the class). A hero already on the field
+    /// casts its perk instead, once. The first deploy begins the battle.
+    /// </summary>
+    public bool DeployUnit(int unitClass, Int2 position, bool deployIgnore, int objectId)
+    {
+        long time = MonoSingleton<SyncQueue>.instance.serverTime;
+        Unit unit = AttackerHeroes.Find(h => h.ClassId == unitClass && (objectId == -1 || h.ObjectId == objectId)) as Unit;
+        if (unit != null && unit.IsDeployed)
+        {
+            Hero hero = unit as Hero;
+            if (hero == null || hero.IsDestroyed || hero.UsedPerk() || hero.HasQueuedExternalActions())
+            {
+                return false;
+            }
+            hero.HeroPerkUsed = true;
+            hero.EnqueueExternalAIAction(new AIAction(time, Vector3.zero, new CallbackL(hero.StartCasting)));
+            return true;
+        }
+        if (unit == null)
+        {
+            int unitCode = ClassSingleton<LibModel>.instance.GetUnitCodeByClass(unitClass);
+            List<MapObject> candidates = DictionaryUtils.GetValueOrDefault(Units, unitCode, null);
+            unit = candidates == null ? null : candidates.Find(u => u is Unit && !(u as Unit).DeployScheduled) as Unit;
+        }
+        if (unit == null)
+        {
+            return false;
+        }
+        unit.Position = position;
+        unit.DeployIgnore = deployIgnore;
+        if (!SquadDeploy(unit))
+        {
+            return false;
+        }
+        unit.DeployScheduled = true;
+        AI.GetInstance().SetTargetForOneUnit(unit);
+        if (unit is Perk)
+        {
+            (unit as Perk).PerkDeployed += PerkDeployedHandler;
+        }
+        unit.SetState(new DeployWaitingState(unit, time, unit.Position));
+        if (!BattleBegan)
+        {
+            BeginBattle();
+        }
+        return true;
+    }
+
+    /// <summary>
     /// This builds the deploy and loss report, with heroes first.
     /// </summary>
     public List<DeployedUnits> GetLostUnitsInfo()
@@ -4731,7 +4781,7 @@ public class BattleMapView : MapView
                 // The demo unit is semi-transparent and ignores AI, so it cannot affect the
                 // battle.
                 _unit.SetAlpha(DEPLOY_ALPHA);
-                _unit.Position = new Int2(point);
+                _unit.Position = point;
                 (_unit as Unit).UnitIndex = _currentJob;
                 (_unit as Unit).UpdatePositionOffset(true);
                 (_unit as Unit).IsDeployed = true;

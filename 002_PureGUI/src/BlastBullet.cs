@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using AI;
+using static AI;
 
 /// <summary>
 /// Projectile that lands on its destination cell and hits whatever occupies that exact cell,

@@ -1,7 +1,7 @@
 #define PRINT_CLASS_NAMES
 using UnityEngine;
 using System.Collections.Generic;
-using AI;
+using static AI;
 
 /// <summary>
 /// Mine building that triggers once on a target and damages it or everything within its splash

@@ -1,4 +1,4 @@
-using AI;
+using static AI;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;

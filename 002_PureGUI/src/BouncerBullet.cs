@@ -1,5 +1,5 @@
 using UnityEngine;
-using AI;
+using static AI;
 using System.Collections.Generic;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System;
-using fx;
 
 public static class Breadcrumb
 {

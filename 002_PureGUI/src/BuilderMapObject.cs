@@ -1,5 +1,5 @@
 using UnityEngine;
-using AI;
+using static AI;
 
 /// <summary>
 /// Map object shown outside battle, switching animations and effects between working and idle.

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Pathfinding.Serialization.JsonFx;
+using LibPVP;
 using UnityEngine;
 
 public class BuilderMapView : MapView

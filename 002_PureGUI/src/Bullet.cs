@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using UnityEngine;
 using System.Collections.Generic;
-using AI;
+using static AI;
 
 /// <summary>
 /// Perk-based projectile: it cannot be targeted, gets no health bubble and ignores buffs and

@@ -1,5 +1,4 @@
 using System.Collections;
-using P31RestKit.Serialization;
 using UnityEngine;
 
 public class BulletLife : MonoBehaviour {

@@ -1,5 +1,3 @@
-using ex2D.Extensions;
-using ex2D.RuntimeCore;
 using UnityEngine;
 
 /// <summary>

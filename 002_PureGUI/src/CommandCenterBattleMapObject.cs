@@ -1,5 +1,5 @@
 using UnityEngine;
-using AI;
+using static AI;
 
 /// <summary>
 /// Command center in battle; its stored and maximum amounts are set from outside and it counts as a

@@ -1,5 +1,5 @@
 using UnityEngine;
-using AI;
+using static AI;
 
 /// <summary>
 /// Command center in builder mode, reported as its own object type.

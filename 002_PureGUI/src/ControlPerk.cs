@@ -1,6 +1,6 @@
 using System;
 using UnityEngine;
-using AI;
+using static AI;
 using System.Collections.Generic;
 
 /// <summary>

@@ -1,6 +1,4 @@
 using System;
-using RTLanguage;
-using P31;
 
 /// <summary>
 /// Base cost, which is always enough and has no type; subclasses narrow both.

@@ -1,6 +1,4 @@
 using System;
-using RTLanguage;
-using P31;
 
 public class CostValueType : Cost
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Communication.dmg_calc_v1_0;
 
 /// <summary>
 /// Crystal drop and reclaim effect: spawns the pooled crystal and tints every layer by crystal

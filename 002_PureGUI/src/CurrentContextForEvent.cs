@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Sfs2X.Core;
 using Sfs2X.Entities;
 using Sfs2X.Entities.Data;
-using SyncData;
+using static SyncData;
 
 public class CurrentContextForEvent
 {

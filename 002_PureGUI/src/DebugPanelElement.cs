@@ -6,6 +6,7 @@ using UnityEngine;
 /// </summary>
 public class DebugPanelElement : PureGUI.IScrollItemData
 {
+    string PureGUI.IScrollItemData.Name { get { return Title; } }
     /// <summary>
     /// Only Subscription is set here; SubscriptionWithArgument and Argument stay null.
     /// </summary>

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using FX_CameraController;
 using Pathfinding.Serialization.JsonFx;
 using UnityEngine;
 using UnityEngine.EventSystems;

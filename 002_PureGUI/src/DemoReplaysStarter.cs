@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Pathfinding.Serialization.JsonFx;
 using UnityEngine;
-using P31RestKit;
 
 public class DemoReplaysStarter : MonoBehaviour
 {

@@ -1,5 +1,4 @@
 using System;
-using ExtensionsLib;
 
 public class DeployedUnits : IScrollItemData, IComparable
 {

@@ -1,4 +1,3 @@
-using ZyFlexLib.Extras;
 
 /// <summary>
 /// Plain data holder for factory counts; the class itself enforces no relation between the limit

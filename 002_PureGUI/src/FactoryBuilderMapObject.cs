@@ -53,7 +53,7 @@ public class FactoryBuilderMapObject : BuilderMapObject
             code = Code;
         // In builder mode the optional builder_suffix is appended, giving a builder-only prefab
         // code.
-        return MonoSingleton<App>.Get.AppState == AppState.Builder ? string.Format("{0}{1}", code.ToString(), DictionaryUtils.GetValueOrDefault(Properties, "builder_suffix", (object)string.Empty)) : code.ToString();
+        return MonoSingleton<App>.Get().AppState == AppState.Builder ? string.Format("{0}{1}", code.ToString(), DictionaryUtils.GetValueOrDefault(Properties, "builder_suffix", (object)string.Empty)) : code.ToString();
     }
 
     protected override ResourceType GetConsumingResourceInWorkingState()
@@ -67,7 +67,7 @@ public class FactoryBuilderMapObject : BuilderMapObject
         get
         {
             // Read from our world, so it ignores which world is currently swapped in.
-            return ClassSingleton<LibModel>.Get.GetFromOurWorldNoDry("map", ObjectId.ToString(), "units_lab_id");
+            return ClassSingleton<LibModel>.Get().GetFromOurWorldNoDry("map", ObjectId.ToString(), "units_lab_id");
         } 
     }
 
@@ -75,7 +75,7 @@ public class FactoryBuilderMapObject : BuilderMapObject
     { 
         get
         {
-            return ClassSingleton<LibModel>.Get.GetFromOurWorldNoDry("map", ObjectId.ToString(), "lab_code");
+            return ClassSingleton<LibModel>.Get().GetFromOurWorldNoDry("map", ObjectId.ToString(), "lab_code");
         } 
     }
 
@@ -152,7 +152,7 @@ public class FactoryBuilderMapObject : BuilderMapObject
 
     public override void UpdateHintBubble()
     {
-        if (ClassSingleton<LibModel>.Get.TutorialCompleted())
+        if (ClassSingleton<LibModel>.Get().TutorialCompleted())
         {
             // A unit factory hints only when it is under its limit and idle; a perk factory hints
             // whenever it is idle, full or not.
@@ -164,7 +164,7 @@ public class FactoryBuilderMapObject : BuilderMapObject
             {
                 // Hints are shown only in builder mode, on unselected and finished buildings with
                 // a loaded model.
-                if (!Selected && !(ObjState is BuildingProcessState) && MonoSingleton<App>.Get.AppState == AppState.Builder && ObjectTransform != null)
+                if (!Selected && !(ObjState is BuildingProcessState) && MonoSingleton<App>.Get().AppState == AppState.Builder && ObjectTransform != null)
                 {
                     // If the bubble cannot be set up, return without releasing it.
                     if (!RequestAndSetupHintBubble())
@@ -222,11 +222,11 @@ public class FactoryBuilderMapObject : BuilderMapObject
         int res = 0;
         if (NewFactory)
         {
-            res = ClassSingleton<LibModel>.Get.Get("map", ObjectId.ToString(), "limit");
+            res = ClassSingleton<LibModel>.Get().Get("map", ObjectId.ToString(), "limit");
         }
         else
         {
-            res = ClassSingleton<LibModel>.Get.Get("user", "limits", ProductionType);
+            res = ClassSingleton<LibModel>.Get().Get("user", "limits", ProductionType);
         }
 
         return res;
@@ -245,7 +245,7 @@ public class FactoryBuilderMapObject : BuilderMapObject
         }
         else
         {// count < limits => true
-            int count = ClassSingleton<LibModel>.Get.Get("user", ProductionType, "count");
+            int count = ClassSingleton<LibModel>.Get().Get("user", ProductionType, "count");
             int limits = GetLimit();
             return count < limits;
         }
@@ -253,9 +253,9 @@ public class FactoryBuilderMapObject : BuilderMapObject
 
     private bool CanProducePerks()
     {
-       int count = ClassSingleton<LibModel>.Get.Get("user", ProductionType, "count");
-       int limits = ClassSingleton<LibModel>.Get.Get("user", "limits", ProductionType);
-       int production = ClassSingleton<LibModel>.Get.Get("user", ProductionType, "production");
+       int count = ClassSingleton<LibModel>.Get().Get("user", ProductionType, "count");
+       int limits = ClassSingleton<LibModel>.Get().Get("user", "limits", ProductionType);
+       int production = ClassSingleton<LibModel>.Get().Get("user", ProductionType, "production");
        // Queued perks count as used: count 4 plus production 2 against limit 6 is full.
        bool perksFull = count + production >= limits;
        return perksFull == false;
@@ -263,7 +263,7 @@ public class FactoryBuilderMapObject : BuilderMapObject
     
     public int GetOutUnitClass()
     {
-       return ClassSingleton<LibModel>.Get.Get("map", ObjectId.ToString(), "out");
+       return ClassSingleton<LibModel>.Get().Get("map", ObjectId.ToString(), "out");
     }
 
 
@@ -296,7 +296,7 @@ public class FactoryBuilderMapObject : BuilderMapObject
         {
             int resIconClass = -1;
 
-            resIconClass = ClassSingleton<LibModel>.Get.Get("map", ObjectId.ToString(), "out");
+            resIconClass = ClassSingleton<LibModel>.Get().Get("map", ObjectId.ToString(), "out");
             // The icon is set up again only when the output class changes, so an unchanged class
             // does not rebuild it every frame.
             if (resIconClass != -1 && _lastIconClassForProgress != resIconClass)
@@ -316,13 +316,13 @@ public class FactoryBuilderMapObject : BuilderMapObject
 
     public int Line()
     {
-        return ClassSingleton<LibModel>.Get.Get("map", ObjectId.ToString(), "line");
+        return ClassSingleton<LibModel>.Get().Get("map", ObjectId.ToString(), "line");
     }
 
 
     public int Total()
     {
-        return ClassSingleton<LibModel>.Get.Get("factory_units", ObjectId.ToString(), "total");
+        return ClassSingleton<LibModel>.Get().Get("factory_units", ObjectId.ToString(), "total");
     }
 
 
@@ -334,15 +334,15 @@ public class FactoryBuilderMapObject : BuilderMapObject
         }
         else
         {
-           return  ClassSingleton<LibModel>.Get.Get("user", ProductionType,"count") +
-                ClassSingleton<LibModel>.Get.Get("user", ProductionType, "production");
+           return  ClassSingleton<LibModel>.Get().Get("user", ProductionType,"count") +
+                ClassSingleton<LibModel>.Get().Get("user", ProductionType, "production");
         }
     }
 
     public Dictionary<int, int> GetReinforce()
     {
         Dictionary<int, int> output = new Dictionary<int, int>();
-        Dictionary<string, object> reinforce = DictionaryUtils.GetValueOrDefault(ClassSingleton<LibModel>.Get.our_world, "reinforce", null) as Dictionary<string, object>;
+        Dictionary<string, object> reinforce = DictionaryUtils.GetValueOrDefault(ClassSingleton<LibModel>.Get().our_world, "reinforce", null) as Dictionary<string, object>;
         if (reinforce == null)
             return output;
 
@@ -368,7 +368,7 @@ public class FactoryBuilderMapObject : BuilderMapObject
     {
         Dictionary<int, int> output = new Dictionary<int, int>();
         // Reads the current world, which may be swapped by GetIndicatorColor.
-        Dictionary<string, object> reinforce = DictionaryUtils.GetValueOrDefault(ClassSingleton<LibModel>.Get.world, "factory_units", null) as Dictionary<string, object>;
+        Dictionary<string, object> reinforce = DictionaryUtils.GetValueOrDefault(ClassSingleton<LibModel>.Get().world, "factory_units", null) as Dictionary<string, object>;
         if (reinforce == null)
             return output;
 
@@ -404,7 +404,7 @@ public class FactoryBuilderMapObject : BuilderMapObject
         {
             // Each reinforce unit is priced by its current upgrade level read from the user
             // upgrades.
-            int unitCode = ClassSingleton<LibModel>.Get.Get("user", "upgrades", pair.Key.ToString());
+            int unitCode = ClassSingleton<LibModel>.Get().Get("user", "upgrades", pair.Key.ToString());
             Dictionary<string, object> config = LibProcessor.GetConfigUnitByCode(unitCode);
             if (config == null) continue;
             CostValueType unitCost = new CostValueType(0, (ResourceType)Enum.Parse(typeof(ResourceType), config["Resource"].ToString()));
@@ -509,7 +509,7 @@ public class FactoryBuilderMapObject : BuilderMapObject
     {
         ColorsValues color = ColorsValues.Gray;
         
-        if (MonoSingleton<App>.Get.BattleOrReplay())
+        if (MonoSingleton<App>.Get().BattleOrReplay())
         {
             color = ColorsValues.Gray;
         }
@@ -518,9 +518,9 @@ public class FactoryBuilderMapObject : BuilderMapObject
             // The world is swapped for the checks below so the counts come from the visited world
             // outside builder mode; it must be restored, and an exception here would leave it
             // swapped.
-            Dictionary<string, object> worldToTempInto = MonoSingleton<App>.Get.AppState != AppState.Builder ? ClassSingleton<LibModel>.Get.visit_world : ClassSingleton<LibModel>.Get.our_world;
-            Dictionary<string, object> origWorld = ClassSingleton<LibModel>.Get.world;
-            ClassSingleton<LibModel>.Get.world = worldToTempInto;
+            Dictionary<string, object> worldToTempInto = MonoSingleton<App>.Get().AppState != AppState.Builder ? ClassSingleton<LibModel>.Get().visit_world : ClassSingleton<LibModel>.Get().our_world;
+            Dictionary<string, object> origWorld = ClassSingleton<LibModel>.Get().world;
+            ClassSingleton<LibModel>.Get().world = worldToTempInto;
 
             // Green when finished units reach the limit, yellow when finished plus queued reach
             // it, red otherwise.
@@ -537,7 +537,7 @@ public class FactoryBuilderMapObject : BuilderMapObject
                 color = ColorsValues.Red;
             }	
 
-            ClassSingleton<LibModel>.Get.world = origWorld;
+            ClassSingleton<LibModel>.Get().world = origWorld;
 		}
 
         return color;

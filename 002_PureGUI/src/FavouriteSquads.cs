@@ -1,8 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-using p31.models.gamedata;
-using SyncData;
+using static SyncData;
 using DarkTonic.MasterAudio;
 
 /// <summary>

@@ -16,6 +16,10 @@ public static class FlurryCombo {
 	public static void logTimedEvent(string event_name) {
 		FlurryAnalytics.logEvent(event_name, true);
 	}
+
+	public static void logTimedEvent(string event_name, System.Collections.Generic.Dictionary<string, string> parameters) {
+		FlurryAnalytics.logEvent(event_name, parameters, true);
+	}
 	
 	public static void endTimedEvent(string event_name) {
 		FlurryAnalytics.endTimedEvent(event_name);

@@ -6,11 +6,8 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Pathfinding.Serialization.JsonFx;
-using P31RestKit.Json;
 
 using CinemaDirector;
-using p31.core;
-using p31.models.gamedata;
 
 public class FlyBy : MonoSingleton<FlyBy> {
     /// <summary>

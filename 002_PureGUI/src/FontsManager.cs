@@ -1,7 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Client;
-using ClientCommon;
 using UnityEngine;
 
 // Helper to create Fonts container and Download it and change Font

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using PureGUI;
-using SocialAPI;
+using static SocialAPI;
 using UnityEngine;
 
 /// <summary>

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using PureGUI;
-using P31RestKit.MiniJSON;
 
 /// <summary>
 /// Bottom bar of the battle screen: a scroll list of units and heroes, plus a row of perk widgets

@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using PureGUI;
-using SyncData;
-using P31RestKit.MiniJSON;
+using static SyncData;
 
 /// <summary>
 /// Grid of units that can be donated in reply to a clan chat request; widgets are kept per ClassId

@@ -3,7 +3,6 @@ using System.Linq;
 using UnityEngine;
 
 using PureGUI;
-using Ds;
 
 /// <summary>
 /// List of reward quests that earn premium currency, with a loading label shown until the scroll

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using PureGUI;
-using SocialAPI;
+using static SocialAPI;
 using UnityEngine;
 
 /// <summary>

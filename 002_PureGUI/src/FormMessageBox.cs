@@ -1,6 +1,5 @@
 using UnityEngine;
 using PureGUI;
-using PureMessage;
 
 
 /// <summary>

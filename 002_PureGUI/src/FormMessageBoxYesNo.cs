@@ -1,6 +1,5 @@
 using UnityEngine;
 using PureGUI;
-using PureMessage;
 
 /// <summary>
 /// Yes/no dialog with three layouts chosen by DataType: plain message, message with resource

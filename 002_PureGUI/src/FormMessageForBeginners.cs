@@ -1,6 +1,5 @@
 using UnityEngine;
 using PureGUI;
-using PureMessage;
 
 /// <summary>
 /// One-button tip dialog. Its callbacks take no parameter.

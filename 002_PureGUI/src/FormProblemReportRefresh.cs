@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using PureGUI;
-using SyncData;
+using static SyncData;
 using UnityEngine;
 
 /// <summary>

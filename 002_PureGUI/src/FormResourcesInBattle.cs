@@ -1,6 +1,5 @@
 using PureGUI;
 using UnityEngine;
-using builder.gui;
 
 /// <summary>
 /// Battle panel: loot left and won, damage, stars and rating. The public fields are filled by the

@@ -4,6 +4,7 @@ using PureGUI;
 
 public class TestScrollItemData : PureGUI.IScrollItemData
 {
+	string PureGUI.IScrollItemData.Name { get { return null; } }
 	public PureGUI.PureSprite Icon;
 	public string TextA;
 	public string TextB;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using PureGUI;
-using PureMessages;
 using UnityEngine;
 
 /// <summary>

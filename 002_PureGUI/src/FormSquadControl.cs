@@ -2,10 +2,9 @@ using System;
 using System.Collections;
 using System.Linq;
 using System.Collections.Generic;
-using Ig.PureTween;
 using UnityEngine;   
 using PureGUI;
-using SyncData;
+using static SyncData;
 
 public class FormSquadControl : PureForm
 {

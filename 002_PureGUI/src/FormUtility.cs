@@ -7,7 +7,7 @@ using UnityEngine.UI;
 /// Static helpers for interface text, icons, 3D preview models, layers and screen scaling; it
 /// derives from MonoBehaviour only to reach Instantiate.
 /// </summary>
-public class FormUtility : MonoBehaviour
+public partial class FormUtility : MonoBehaviour
 {
     private const int billion = 1000000000;
     private const int million = 1000000;

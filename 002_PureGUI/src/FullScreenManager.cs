@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using p31.models;
 
 public class FullScreenManager : MonoSingleton<FullScreenManager> {
     /// <summary>

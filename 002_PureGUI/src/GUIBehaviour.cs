@@ -3,7 +3,6 @@ using System.Collections;
 using PureGUI;
 using System.Collections.Generic;
 using System;
-using mainMenu;
 
 [Serializable]
 public class GUIBehaviour : MonoSingleton<GUIBehaviour>
@@ -98,7 +97,7 @@ public class GUIBehaviour : MonoSingleton<GUIBehaviour>
     {
         if (_formLoading == null)
         {
-            _formLoading = InstantiateForm(typeof(mainMenu.FormLoading).Name) as FormLoading;
+            _formLoading = InstantiateForm(typeof(FormLoading).Name) as FormLoading;
         }
     }
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using PureGUI;
-using Tools;
 
 /// <summary>
 /// The step kinds that a GUI test action may take.

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using LibPVP;
 using UnityEngine;
 
 /// <summary>
@@ -101,7 +102,7 @@ public class Gatling : AttackerBattleMapObject
 		return true;
 	}
 
-	public override void InstantiateDamageEffectAnyway(bool useInPos, Vector3 inPos, Transform targetTransform = null, bool prolongEffect = false)
+	public override void InstantiateDamageEffectAnyway(bool useInPos = false, Vector3 inPos = default(Vector3), Transform targetTransform = null, bool prolongEffect = false)
 	{
 		Vector3 vector_XZ = this.splashCoord.ToVector3_XZ();
 		// Takes only the first splash cell, and falls back to splashCoord when there is none.

@@ -547,8 +547,6 @@ public static partial class GlobalConstants
 
 	public static Color YellowScaleIncreaseColor = new Color(0.99f, 0.96f, 0.01f);
 
-	public static string Redmin = "Redmin";
-
 	/// <summary>
 	/// Accepts both the Unity SystemLanguage name and the short code as keys, so a code that was
 	/// already mapped maps to itself. Hindi and Farsi are written as literal strings. Portuguese
@@ -703,12 +701,6 @@ public static partial class GlobalConstants
 		new Vector3(0.0f, 1.5f, 0),
 		new Vector3(0.0f, 0.75f, 0)
 	};
-
-	public static bool UseTestBuildingsPrefabs = false;
-
-	public static bool UseTestUnitsPrefabs = false;
-
-	public static bool UseTestOtherPrefabs = false;
 
 	public static bool ShowShopIcons = true;
 

@@ -54,10 +54,6 @@ public static partial class GlobalConstants {
     public const string Error503FromWWWHeaders = "503_error_from_www_headers";
     public const string Error500FromWrapperTimeout = "500_error_from_client_timeout";
     public const float TopPreladerWaitTime = 5f;
-    /// <summary>
-    /// Static, not const, so it can be changed at runtime; every reader sees the current value.
-    /// </summary>
-    public static float TCP_TRANSPORT_INITIALIZATION_TIMEOUT_SEC = 1f;
     public const string WSA_LAST_RECEIPTS_DIC_KEY = "WSALastReceipts";
 
     /// <summary>
@@ -107,30 +103,6 @@ public static partial class GlobalConstants {
     /// </summary>
     public const int BIG_PRIME = 16769023;
 
-    /// <summary>
-    /// Null until filled elsewhere, so readers must not assume the list exists before that setup
-    /// has run.
-    /// </summary>
-    public static List<string> BattleLootBuffsCodes;
-    public static List<string> CrystalDropBuffsCodes;
-    public static List<string> ProtectionBuffsCodes;
-    public static List<string> UnitsHPBuffsCodes;
-    public static List<string> UnitsDMGBuffsCodes;
-    public static List<string> BuildingsHPBuffsCodes;
-    public static List<string> BuildingsDMGBuffsCodes;
-    public static List<string> ResourcesProductionBuffsCodes;
-
-    /// <summary>
-    /// Null until assigned at startup, like the other service ids and URLs below.
-    /// </summary>
-    public static string UPSIGHT_ANDROID_TOKEN_STAGE;
-    public static string UPSIGHT_ANDROID_TOKEN;
-    public static string UPSIGHT_IOS_TOKEN_STAGE;
-    public static string UPSIGHT_IOS_TOKEN;
-    public static string UPSIGHT_WEB_TOKEN_STAGE;
-    public static string UPSIGHT_WEB_TOKEN;
-    public static string staticsUrl;
-    public static string fb_inject_url;
     #endregion
     /// <summary>
     /// Numeric drone code, separate from the "redmin" string code in the Drone region.
@@ -233,13 +205,6 @@ public static partial class GlobalConstants {
     public const string SaleTypeFB        = "fb";
     public const string ShopItemIconSaleTypeFB = "fb_sale_sml";
     public const string ShopItemIconSaleTypeHallowen = "icon_shop_sale_helloween";
-
-    /// <summary>
-    /// Private backing fields for derived timing values. They are unset until assigned elsewhere in
-    /// this partial class.
-    /// </summary>
-    private static float _targetFrameTime;
-    private static float _instantiateMaxTime;
 
     /// <summary>
     /// Cursor prefab
@@ -392,62 +357,12 @@ public static partial class GlobalConstants {
     public const string MillisecondsFormatOneParam           = "{0:0.#}";
     public const string MillisecondsFormatTwoParams          = "{0:0.#}{1}";
     #endregion
-    #region FX format
-
-    public static Dictionary<CrystalType, string> CrystallsIcons;
-    public static Dictionary<ResourceType, string> ResourceTypeIconsMapping;
-    public static Dictionary<ResourceType, int> BonusTypeToItemCodeMapping;
-
-    #endregion
-    #region scales colors for button effect
-    /// <summary>
-    /// Channels are given in 0..255 and divided by 255 to get the 0..1 range Unity's Color expects.
-    /// For example, 51 / 255 is 0.2.
-    /// </summary>
-    public static Color RedScaleColor              = new Color(255f / 255f, 51f / 255f, 0f, 255f / 255f);
-    public static Color RedScaleIncreaseColor      = new Color(255f / 255f, 106f / 255f, 77f / 255f, 255f / 255f);
-    public static Color GreenScaleColor            = new Color(0, 51f / 255f, 0f, 255f / 255f);
-    public static Color GreenScaleIncreaseColor    = new Color(77f / 255f, 106f / 255f, 77f / 255f, 255f / 255f);
-    /// <summary>
-    /// These divide by the int literal 255, but the float numerator keeps the division in floating
-    /// point.
-    /// </summary>
-    public static Color BlueScaleColor             = new Color(102f / 255, 153f / 255, 204f / 255, 255f / 255f);
-    public static Color BlueScaleIncreaseColor     = new Color(154f / 255, 187f / 255, 231f / 255, 255f / 255f);
-    public static Color PurpleScaleColor           = new Color(0.2784314f, 0.1647059f, 0.4f, 1);
-    public static Color PurpleScaleIncreaseColor   = new Color(0.68627453f, 0.62352943f, 0.101960786f, 1);
-    public static Color MineralsScaleColor         = new Color(0, 102f / 255f, 153f / 255f, 255f / 255f);
-    public static Color MineralsScaleIncreaseColor = new Color(77 / 255f, 153f / 255f, 179f / 255f, 255f / 255f);
-    public static Color YellowScaleColor           = new Color(153 / 255f, 102 / 255f, 0f, 255f / 255f);
-    public static Color YellowScaleIncreaseColor   = new Color(240 / 255f, 182f / 255f, 14 / 255f, 255f / 255f);
-    #endregion
-    #region Bomb
-    public static int BombDamageFormIconCode             = 218;
-    public static int BombDamageRadiusFormIconCode       = 219;
-    public static int BombRearmCostFormIconCode          = 228;
-    public static int BombHitpointsScaleIconCode         = 220;
-    public static int BombDurationScaleIconCode          = 223;
-    public static int ShipEnergyScaleIconCode            = 221;
-    public static int BombTriggerRadiusIconCode          = 225;
-    public static int BombDamageRadiusIconCode           = 224;
-    public static int BombDamageTypeIconCode             = 226;
-    public static int BombTargetsIconCode                = 229;
-    public static int BombFavouriteTargetIconCode        = 227;
-    public static int BombEnergyCostIconCode             = 230;
-    #endregion
     #region Drone
     public static string Redmin  = "redmin";
     
     #endregion
 
 
-    #region Perk
-    /// <summary>
-    /// Added to a perk's code to get its effect code, which keeps perk effects in their own number
-    /// range.
-    /// </summary>
-    public static int PerkEffectCodeOffset = 900;
-    #endregion
     #region behaviors constants
     public const int MAXIMUM_ACTIONS_PER_ITEM        = 5;
     /// <summary>
@@ -460,7 +375,6 @@ public static partial class GlobalConstants {
     /// 4000 becomes 4000 * 141 / 100 = 5640 on a diagonal.
     /// </summary>
     public const int OneHundredPercent               = 100;
-    public static Dictionary<string, string> languageMap;
 
     /// <summary>
     /// All default prefab codes share one value, so an object, unit, icon, effect, bullet or other
@@ -473,15 +387,6 @@ public static partial class GlobalConstants {
     public const string DefaultBulletPrefabCode     = "7777777";
     public const string DefaultOtherObjPrefabCode   = "7777777";
     #endregion
-    /// <summary>
-    /// The attribute holds the localization key, and the field starts out equal to that same key
-    /// string.
-    /// </summary>
-    [Localizable("chartboost_failure_message")]
-    public static string ChartBoostFailureMessage   = "chartboost_failure_message";
-    [Localizable("chartboost_failure_title")]
-    public static string ChartBoostFailureTitle     = "chartboost_failure_title";
-
     #region definition classes
     public const float REFERENCE_WIDTH = 960f;
     public const float REFERENCE_HEIGHT = 640f;
@@ -492,91 +397,11 @@ public static partial class GlobalConstants {
     public const float REFERENCE_RATIO = REFERENCE_WIDTH / REFERENCE_HEIGHT; // 1.5
     #endregion
 
-    public static List<int> ClassesShouldBeTeleportedInFactory;
-    
-    public static Vector3[] CellsHorizontal;
-    
-    public static Vector3[] CellsVertical;
-    
-    public static Vector3[] CellsDiagonalNE;
-    
-    public static Vector3[] CellsDiagonalSW;
-    
-    public static Vector3[] CellsDiagonalNW;
-    
-    public static Vector3[] CellsDiagonalSE;
-
-    /// <summary>
-    /// Where turrets should shoot during bump for ancient planet
-    /// </summary>
-    public static Vector3[] BulletsSpreadingOut;
-
-    public static Vector3[] PositionsWithinCell;
-    public static Vector3[] PositionsWithinCellDrones;
-
-    public static Vector3[] PositionsWithinCellHeight;
-
-
-
     // if we switch it to true - than we need to rename every test model id_prefab, that has not this mark in its Scritable object's name
     public static bool UseTestBuildingsPrefabs = false;
     public static bool UseTestUnitsPrefabs     = false;
     public static bool UseTestOtherPrefabs     = false;
-    public static bool ShowShopIcons           = false;
-    
 
-    public static string FB_ID_PROD;
-    public static string FB_ID_STAGE;
-
-    public static string GOOGLE_PLAY_GAME_SERVICES_ID;
-
-    public static Color COLOR_FOR_SELECTION_GRID;
-
-    /// <summary>
-    /// Их пули бьют по воздуху
-    /// </summary>
-    public static List<int> ClassesWithBulletsVsAir;
-    public static List<int> ClassesWithBullets;
-
-    /// <summary>
-    /// Color32 is converted to Color, so 128 becomes about 0.5 on every channel, alpha included.
-    /// The grey is therefore half transparent.
-    /// </summary>
-    public static Color FxTextGrayScaleColor = new Color32(128, 128, 128, 128);
-
-    #region MODELS constants part II for easy relocalize
-    public static Dictionary<ResourceType, UIIconValueCostCounter.IconSetup> UIResourcesIconsBig;
-    public static Dictionary<ResourceType, UIIconValueCostCounter.IconSetup> UIResourcesIconsDefault;
-    public static Dictionary<ResourceType, UIIconValueCostCounter.IconSetup> UIResourcesIconsSmall;
-    public static Dictionary<CrystalType, UIIconValueCostCounter.IconSetup> UICrystallsIconsDefault;
-    public static Dictionary<CrystalType, UIIconValueCostCounter.IconSetup> UICrystallsIconsHistory;
-    #endregion
-
-    #region fx text
-    /// <summary>
-    /// Keys are matched as exact strings, so "FF0000" and "ff0000" would be different keys. Any new
-    /// tag has to be looked up using the same case it was added with.
-    /// </summary>
-    public static Dictionary<string, Color> FxTextTagsColorMapping = new Dictionary<string, Color>() {
-            { "779fd3", new Color(0.466666669f, 0.6352941f, 0.8275862f, 1.000000f) } ,
-            { "800000", new Color(0.5019608f, 0          , 0          , 1.000000f) } ,
-            { "db2e00", new Color(0.8588235f, 0.1803922f , 0          , 1.000000f) } ,
-            { "cv"    , new Color(1          , 0.2360809f , 0          , 1.000000f) } ,
-            { "872b00", new Color(0.5294118f, 0.1686275f , 0          , 1.000000f) } ,
-            { "808080", new Color(0.5019608f, 0.5019608f , 0.5019608f , 1.000000f) } ,
-            { "000000", new Color(0          , 0          , 0          , 1.000000f) } ,
-            { "0000ff", new Color(0          , 0          , 1          , 1.000000f) } ,
-            { "00ff00", new Color(0          , 1          , 0          , 1.000000f) } ,
-            { "FF0000", new Color(1          , 0          , 0          , 1.000000f) } ,
-            { "3A58B0", new Color(0.22745098f, 0.34509805f, 0.6901961f , 1.0f)      } ,
-            { "A0A0A0", new Color(0.627451f , 0.627451f  , 0.627451f  , 1.0f)      },
-            { "8ea830", new Color(0.557522f , 0.6598402f , 0.1893822f , 1.0f)      },
-            { "d3ed4d", new Color(0.827451f , 0.9294118f , 0.3019608f , 1.0f)      },
-            { "F9C80E", new Color(0.976f    , 0.784f     , 0.055f     , 1.0f)      },
-            { "00A48F", new Color(0          , 0.6431373f , 0.5607843f , 1.0f)      },
-            { "027e20", new Color(0.007843138f, 0.4925209f, 0.04870758f, 1.0f)     },
-    };
-    #endregion
     public const long CameraWaypointInterval = 500;
     public const string LoremIpsumString = "Lorem ipsum dolor sit amet, consectetur adipisicing elit, sed do " +
                                             "eiusmod tempor incididunt ut labore et dolore magna " +
@@ -606,14 +431,7 @@ public static partial class GlobalConstants {
     public const string ResponseDecriptionError = "Response decription error!";
     #endregion
 
-    #region accept/refuse redmin action lists
-    public static List<string> AcceptRefuseActions;
-    public static List<string> AcceptRefuseRotateActions;
-    public static List<string> AcceptAction;
-    #endregion
     #region popup atlas
-    public static Dictionary<string, string[]> PopupButtonInAtlasColoredSpriteNames;
-    public static Dictionary<ColorsValues, string[]> LeaveButtonInAtlasColoredSpriteNames;
     /// <summary>
     /// Compared as a string, so "1" and "01" are different versions.
     /// </summary>

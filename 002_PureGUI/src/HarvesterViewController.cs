@@ -34,7 +34,7 @@ public class HarvesterViewController : MonoBehaviour
 			GlobalMap = false;
 		}
 
-		internal static StateData GetDefaultState(bool globalMap)
+		internal static StateData GetDefaultState(bool globalMap = false)
 		{
 			return new StateData(HARVESTER_ANIMATION_PHASE_ENUM.BASE, Vector3.zero, HARVEST_STATE_ENUM.BASE, 0L, useRotationForward: true)
 			{

@@ -1,6 +1,5 @@
 using System.Diagnostics;
 
-using P31RestKit;
 using Debug = UnityEngine.Debug;
 
 

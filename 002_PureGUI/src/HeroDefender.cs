@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System;
-using engine;
 using UnityEngine;
 
 /// <summary>

@@ -1,4 +1,3 @@
-using engine;
 
 /// <summary>
 /// Perk applied on owner hero when perk occurs.

@@ -1,4 +1,3 @@
-using engine;
 using UnityEngine;
 
 public class HeroplaceBattleMapObject : AttackerBattleMapObject, IHeroplaceMapObject

@@ -1,4 +1,3 @@
-using engine;
 using System.Collections.Generic;
 using UnityEngine;
 

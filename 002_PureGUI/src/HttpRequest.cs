@@ -1,6 +1,5 @@
 using System.Collections;
 
-using P31RestKit;
 
 
 /// <summary>

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using SyncData;
+using static SyncData;
 
 /// <summary>
 /// Tool behind the inbox form: shows inbox rewards, mirrors global chat into a newest-first queue,

@@ -1,3 +1,4 @@
+global using InputType = InputString.InputType;
 using UnityEngine;
 
 /// <summary>
@@ -30,5 +31,8 @@ public class InputString : MonoSingleton<InputString>
     {
         Mobile = 0,
         StandaloneOrEditorOrWeb = 1,
+        PC,
+        STANDALONE,
+        WEB,
     }
 }

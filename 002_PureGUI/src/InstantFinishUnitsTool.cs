@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 using UnityEngine;
-using SyncData;
+using static SyncData;
 
 /// <summary>
 /// Confirmation tool that spends spice to finish all factory production at once, or to recharge the

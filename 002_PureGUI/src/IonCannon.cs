@@ -1,5 +1,4 @@
 using UnityEngine;
-using engine;
 
 public class IonCannon : TowerWithLimitedShots
 {

@@ -1,3 +1,4 @@
+global using State = Keyboard.State;
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
@@ -10,6 +11,14 @@ using UnityEngine;
 /// </summary>
 public class Keyboard : MonoBehaviour
 {
+    public enum State
+    {
+        dontwork,
+        work,
+        nowork,
+        free
+    }
+
     public delegate void Callback();
     public delegate void CallbackLORLEBEXLabelWidget(PureLORLEBEXLabelWidget l);
     public delegate void CallbackS(string s);

@@ -1,5 +1,4 @@
 using UnityEngine;
-using engine;
 using System;
 using System.Linq;
 using System.Collections.Generic;

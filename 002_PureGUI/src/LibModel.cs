@@ -465,13 +465,13 @@ public class LibModel : ClassSingleton<LibModel>
     #endregion
 
     #region SmartScan
-    public FixedSizeQueue<string> LastOppenentsIDs;
+    public FixedSizedQueue<string> LastOppenentsIDs;
 
     public void ReadNumberOfSavedOppenentsID()
     {
         // The default keeps the last 3 opponents when the config has no value.
         Int32 value = Convert.ToInt32(MonoSingleton<Config>.get.Value<Dictionary<string, object>>("other", "scan").GetValueOrDefault("numberOfOppenentsID", 3)); // 3 - is default value
-        LastOppenentsIDs = new FixedSizeQueue<string>(value);
+        LastOppenentsIDs = new FixedSizedQueue<string>(value);
     }
     #endregion
 

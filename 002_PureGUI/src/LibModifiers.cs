@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Text.RegularExpressions;
 
+using LibPVP;
 using UnityEngine;
 
 public class LibModifiers : ClassSingleton<LibModifiers>

@@ -2,12 +2,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Base;
-using ClientCommon;
 using Hijack;
-using SyncData;
+using static SyncData;
 using UnityEngine;
-using ClientCommon.Command;
 
 /// <summary>
 /// Логика обработки действий по нажатию на кнопки в городе. То есть это специфичная логика когда игрок в городе.
@@ -15,6 +12,12 @@ using ClientCommon.Command;
 /// </summary>
 public class MainBuilderTool : ToolBase
 {
+    public enum BTN_VISUAL_GREY_STATE_ENUM
+    {
+        DEFAULT_STATE,
+        GREY_STATE
+    }
+
     private const int RESET_KICKED_FLAG_FREQUENCY = 10;
     private const int UPDATE_COLLECT_BUBBLE_FREQUENCY = 5;
     private const int REQUEST_CHECK_FREQ = 5;
@@ -1787,7 +1790,7 @@ public class MainBuilderTool : ToolBase
         var a = args as UIEventArgsWithObj;
         if (a != null)
         {
-            var callback = a.param as Base.Callback;
+            var callback = a.param as Callback;
             if (callback != null) callback();
         }
     }

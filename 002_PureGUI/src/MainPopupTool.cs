@@ -1,7 +1,5 @@
 using System;
-using MapObjectKitForIPhone;
 using UnityEngine;
-using ZyFlexLib.Extras;
 
 public class MainPopupTool : ToolBase
 {

@@ -984,7 +984,7 @@ public class MapObject
         return ObjectPrefabType.MapObject;
     }
 
-    public virtual void InstantiateUnit(Int2 position, bool instantiateInPosition)
+    public virtual void InstantiateUnit(Int2 position, bool instantiateInPosition = true)
     {
         Unit unit = (this as Unit);
         unit.UpdatePositionOffset(true);
@@ -4774,7 +4774,7 @@ public class MapObject
         return CoordIsInsideObject(Position, coord, Width, Height, strict);
     }
 
-    public static bool CoordIsInsideObject(Int2 objectPosition, Int2 coord, int width, int height, bool strict)
+    public static bool CoordIsInsideObject(Int2 objectPosition, Int2 coord, int width, int height, bool strict = false)
     {
         Int2 left, right;
         GetRect(objectPosition, out left, out right, width, height, strict);
@@ -4845,12 +4845,12 @@ public class MapObject
         return coords;
     }
 
-    public void GetRect(Int2 pos, out Int2 leftCorner, out Int2 rightCorner, bool strict)
+    public void GetRect(Int2 pos, out Int2 leftCorner, out Int2 rightCorner, bool strict = true)
     {
         GetRect(pos, out leftCorner, out rightCorner, Width, Height, strict);
     }
 
-    public static void GetRect(Int2 pos, out Int2 leftCorner, out Int2 rightCorner, int width, int height, bool strict)
+    public static void GetRect(Int2 pos, out Int2 leftCorner, out Int2 rightCorner, int width, int height, bool strict = true)
     {
         int hw = width / 2;
         int hh = height / 2;
@@ -5179,7 +5179,7 @@ public class MapObject
     private Material _initialMaterial = null;
     private Material _alphaMaterial = null;
 
-    public void SetAlpha(float alpha, bool setToDefault)
+    public void SetAlpha(float alpha, bool setToDefault = false)
     {
         if (LODScript != null)
         {
@@ -5467,7 +5467,7 @@ public class MapObject
         _isMoving = isMoving;
     }
 
-    public void CheckBoost(bool fade)
+    public void CheckBoost(bool fade = false)
     {
         if (_isMoving)
         {
@@ -5492,7 +5492,7 @@ public class MapObject
 
     }
 
-    public void UnregisterBoost(bool fade)
+    public void UnregisterBoost(bool fade = false)
     {
         BoostGameObjectRenderMgr.instance.UnregisterMapObject(this, fade);
     }

@@ -478,7 +478,7 @@ public partial class MapView : MonoBehaviour {
         workDroneTargetObjectsOnSceneStart.Clear();
     }
 
-    void CreateAndInstantiateDrone(MapObject droneTarget, bool bot) {
+    void CreateAndInstantiateDrone(MapObject droneTarget = null, bool bot = false) {
         Drone drone = CreateDrone(bot);
         if (bot) {
             drone.UraniumStorages = UraniumStorages;
@@ -602,7 +602,7 @@ public partial class MapView : MonoBehaviour {
         }
     }
 
-    public void RefreshDroneBaysBuffs(bool resetAllObjects, MapObject in_exceptDroneBay) {
+    public void RefreshDroneBaysBuffs(bool resetAllObjects = false, MapObject in_exceptDroneBay = null) {
         SubsystemMgrBase<SelectRepairPlateRenderMgr>.instance.ClearAll();
 
         int lowBorder = GetLowBorder();

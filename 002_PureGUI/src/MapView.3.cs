@@ -15,7 +15,7 @@ public partial class MapView : MonoBehaviour {
     /// </summary>
     public MapObject AddUnit
         (
-        int unitCode, bool hero, bool heroPerk, [Optional] Int2 factoryPos, bool setState = true,
+        int unitCode, bool hero = false, bool heroPerk = false, Int2 factoryPos = default(Int2), bool setState = true,
         bool squadArmy = false, bool defendersArmy = false, MapObject militaryBase = null, bool defendersSquad = true
         ) {
         Unit ret = null;

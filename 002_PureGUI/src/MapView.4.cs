@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Phantom;
 using UnityEngine;
 
 public partial class MapView : MonoBehaviour
@@ -38,7 +37,7 @@ public partial class MapView : MonoBehaviour
 
     public string[] GetAsteroidPreviousState(string id)
     {
-        var stringValue = PlayerPrefsManager.GetString(this.GetAsteroidsDataKey());
+        var stringValue = PlayerPrefsManager.GetString(GetAsteroidsDataKey());
         if (string.IsNullOrEmpty(stringValue))
         {
             return null;
@@ -78,7 +77,7 @@ public partial class MapView : MonoBehaviour
     public List<int> GetNewAsteroidsEventsIds()
     {
         var res = new List<int>();
-        var stringValue = PlayerPrefsManager.GetString(this.GetAsteroidsDataKey());
+        var stringValue = PlayerPrefsManager.GetString(GetAsteroidsDataKey());
         if (string.IsNullOrEmpty(stringValue))
         {
             return res;
@@ -433,7 +432,7 @@ public partial class MapView : MonoBehaviour
     {
         if (newState is WorkingProcessState)
         {
-            this.PlaySound2D("obstacles", "clean_started");
+            PlaySound2D("obstacles", "clean_started");
             this.BusyDrone(this.MapObjectsGeneral[objKey]);
         }
         else if (previousState is WorkingProcessState)
@@ -553,7 +552,7 @@ public partial class MapView : MonoBehaviour
         if ((previousState is WorkingProcessState)
             && (mapObjType == MapObjectType.Obstacle))
         {
-            this.PlaySound2D("obstacles", "clean_over");
+            PlaySound2D("obstacles", "clean_over");
         }
 
         this.UpdateRemoveObject(obj);
@@ -576,7 +575,7 @@ public partial class MapView : MonoBehaviour
             AllStatues.Reset();
 
             this.UpdateTechLabBubbles();
-            this.PlaySound2D("gui", "dissection_statue");
+            PlaySound2D("gui", "dissection_statue");
         }
         else if (mapObjType == MapObjectType.Obstacle)
         {
@@ -753,7 +752,7 @@ public partial class MapView : MonoBehaviour
         int diff = change.Value - change.OldValue;
         if (diff > 0)
         {
-            this.PlaySound2D("units", "ready");
+            PlaySound2D("units", "ready");
             for (int i = 0; i < diff; i++)
             {
                 this.OnUnitCreated(change.Object);
@@ -841,7 +840,7 @@ public partial class MapView : MonoBehaviour
         {
             if (change.Value > 0)
             {
-                this.PlaySound2D("gui", "acceleration_crystals");
+                PlaySound2D("gui", "acceleration_crystals");
             }
 
             // mapObject may be null when the id is unknown, and a boost change then fails here.
@@ -930,7 +929,7 @@ public partial class MapView : MonoBehaviour
         
         Dictionary<string, object> heroes = LibModel.get.our_world["heroes"] as Dictionary<string, object>;
         MapObject hero = this.AddHero(heroes[newHeroId] as Dictionary<string, object>, true, newHeroId);
-        this.PlaySound2D("units", "placed");
+        PlaySound2D("units", "placed");
         ObjectsPool.instance.request_effect_instantiation("4000000", "1",
             hero.Position.ToVector3_XZ(), Quaternion.identity, this._totalUnits);
     }

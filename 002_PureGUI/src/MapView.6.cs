@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using androidplugin;
 
 public partial class MapView : MonoBehaviour
 {
@@ -162,7 +161,7 @@ public partial class MapView : MonoBehaviour
 		}
 	}
 
-	protected void RenderModels(bool battle)
+	protected void RenderModels(bool battle = true)
 	{
 		// When more objects exist than the performance budget allows animating, a random subset of
 		// Freezables stays animated and the rest are frozen. The subset is re-rolled at most every
@@ -273,7 +272,7 @@ public partial class MapView : MonoBehaviour
 		}
 	}
 
-	public void SendActions(bool notifyNow)
+	public void SendActions(bool notifyNow = false)
 	{
 		LibProcessor.instance.ProcessRequests(notifyNow);
 	}

@@ -4,10 +4,8 @@ using System.Collections;
 using System.Linq;
 using UnityEngine;
 
-using I2.Loc;
 
 using Random = System.Random;
-using Core;
 
 public partial class MapView : MonoBehaviour
 {
@@ -372,7 +370,7 @@ public partial class MapView : MonoBehaviour
 		int size = m.size*10;
 		// Vertical and HorizontalDown borders run their length along u. All other types run it
 		// along v.
-		if (m.type == MapBorder.BorderType.Vertical ||
+		if (m.type == MapBorder.BorderType.VerticalLeft || m.type == MapBorder.BorderType.VerticalRight ||
 			m.type == MapBorder.BorderType.HorizontalDown)
 		{
 			uvs[vertFirstIndex] = new Vector2(0, 0);
@@ -459,7 +457,7 @@ public partial class MapView : MonoBehaviour
 		}
 	}
 
-	public MapObject FindResearchCenterWithMinX(bool freeOnly)
+	public MapObject FindResearchCenterWithMinX(bool freeOnly = true)
 	{
 		// On equal x, the earliest entry in the list is kept. The same holds for the other min-x
 		// searches.
@@ -626,7 +624,7 @@ public partial class MapView : MonoBehaviour
 		return Vector3.zero;
 	}
 
-	protected IEnumerator ShipMovingRoutine(MapObject ship, bool instantiate, bool slowing)
+	protected IEnumerator ShipMovingRoutine(MapObject ship, bool instantiate = false, bool slowing = false)
 	{
 		if (ship == null)
 			yield break;
@@ -832,7 +830,7 @@ public partial class MapView : MonoBehaviour
 			}
 	}
 
-	public void RebuildMapObjectRemoved(MapObject removedObj, bool destroyed)
+	public void RebuildMapObjectRemoved(MapObject removedObj, bool destroyed = false)
 	{
 		int sx = removedObj.Width % 2;
 		int sy = removedObj.Height % 2;
@@ -859,7 +857,7 @@ public partial class MapView : MonoBehaviour
 			}
 	}
 
-	internal static float GetPositionHeight(Int2 point, float defaultValue)
+	internal static float GetPositionHeight(Int2 point, float defaultValue = 0f)
 	{
 		return defaultValue;
 	}

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Com.FENTATO.BuilderMap;
 using UnityEngine;
 
 #endregion
@@ -45,7 +44,7 @@ public partial class MapView : MonoBehaviour
     /// null when the object is filtered out for the current app state. When it returns null,
     /// nothing has been registered.
     /// </summary>
-    public MapObject AddMapObject(Dictionary<string, object> objData, int objId, bool shouldInstantiate)
+    public MapObject AddMapObject(Dictionary<string, object> objData, int objId, bool shouldInstantiate = true)
     {
         #region Определяем тип юнита и добавляем его в соответствующий список
 

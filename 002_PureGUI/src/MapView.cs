@@ -3,11 +3,9 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using DarkTonic.MasterAudio;
-using FileLogger;
 using UnityEngine;
-using ArrowDataType = ConfigArrows.ArrowDataType;
 
-public delegate void CallbackSWBattleData(string attackerClanId, IEnumerable<Dictionary<string, object>> battlesData);
+public delegate void CallbackSWBattleData(SmartFoxManager.OnSquadSquadWarBattleData data);
 
 public partial class MapView : MonoBehaviour
 {

@@ -1,5 +1,4 @@
 using System;
-using MapObjectKitForIPhone;
 
 public class MessageBoxTool : ToolBase
 {

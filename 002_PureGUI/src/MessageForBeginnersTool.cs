@@ -1,5 +1,4 @@
 using System;
-using MapObjectKitForIPhone;
 using Random = UnityEngine.Random;
 
 public class MessageForBeginnersTool : ToolBase

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using MapObjectKitForIPhone;
 using UnityEngine;
-using ZyFlexLib.Extras;
 
 public class MessagesTool : ToolBase
 {

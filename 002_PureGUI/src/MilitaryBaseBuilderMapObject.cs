@@ -1,7 +1,3 @@
-using AssetPipeline;
-using Battle;
-using P31RestKit;
-using RTLNamespace;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

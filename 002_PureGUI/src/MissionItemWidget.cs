@@ -1,9 +1,6 @@
-using P31RestKit;
 using PureGUI;
 using System.Collections.Generic;
 using UnityEngine;
-using ServerResponses;
-using Rpc;
 
 [AddComponentMenu("PureGUI/Widgets/MissionItemWidget")]
 public class MissionItemWidget : PureScrollItem

@@ -20,7 +20,7 @@ public class NuclearStrikePerk : StimpackPerk
 			{
 				return this._attackSpeedDecrease;
 			}
-			this._attackSpeedDecrease = this.Config.GetBuffedValueForItem(this.ClassId, "AttackSpeedDecrease", this.Properties, !this.IsDefender(), 0, false);
+			this._attackSpeedDecrease = Config.GetBuffedValueForItem(this.ClassId, "AttackSpeedDecrease", this.Properties, !this.IsDefender(), 0, false);
 			return this._attackSpeedDecrease;
 		}
 	}
@@ -33,7 +33,7 @@ public class NuclearStrikePerk : StimpackPerk
 			{
 				return this._moveSpeedDecrease;
 			}
-			this._moveSpeedDecrease = this.Config.GetBuffedValueForItem(this.ClassId, "MoveSpeedDecrease", this.Properties, !this.IsDefender(), 0, false);
+			this._moveSpeedDecrease = Config.GetBuffedValueForItem(this.ClassId, "MoveSpeedDecrease", this.Properties, !this.IsDefender(), 0, false);
 			return this._moveSpeedDecrease;
 		}
 	}

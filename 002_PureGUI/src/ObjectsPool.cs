@@ -216,7 +216,7 @@ public class ObjectsPool
         }
     }
 
-    public GameObject request_effect_instantiation(string code, string asset_version, Vector3 position, Quaternion rotation, int target_id, Transform ownerTransform, string soundName, float time_to_live_external = 0f, bool force_delete = false, bool prolong_existing_effect = false)
+    public GameObject request_effect_instantiation(string code, string asset_version, Vector3 position, Quaternion rotation, int target_id, Transform ownerTransform = null, string soundName = null, float time_to_live_external = 0f, bool force_delete = false, bool prolong_existing_effect = false)
     {
         bool already_has_target = copies_by_id.ContainsKey(target_id);
         bool already_has_type = already_has_target && copies_by_id[target_id].ContainsKey(code);

@@ -1,4 +1,3 @@
-using AssetPipeline;
 
 public class Obstacle : BuilderMapObject
 {

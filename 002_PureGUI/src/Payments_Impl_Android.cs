@@ -6,7 +6,12 @@ using Prime31;
 #endif
 using UnityEngine;
 
+// Without UNITY_ANDROID the store part below stays out, and the editor implementation answers.
+#if UNITY_ANDROID
 public class Payments_Impl_Android : Payments_Impl_Base, Payments_Impl_Interface
+#else
+public class Payments_Impl_Android : Payments_Impl_Editor, Payments_Impl_Interface
+#endif
 {
 	private const string ANDROID_PUB_KEY = "";
 

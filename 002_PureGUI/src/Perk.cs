@@ -137,10 +137,10 @@ public class Perk : Unit
     /// The centre cell is always added first; the loop adds it again at offset (0,0), so it appears
     /// twice.
     /// </summary>
-    protected virtual void FillAffectedPositions(bool square) {
+    protected virtual void FillAffectedPositions(bool square = false) {
         _affectedPositions.Clear();
 
-        _affectedPositions.Add(new Int2(Position));
+        _affectedPositions.Add(Position);
         var squareSplashRadius = SplashRadius * SplashRadius;
 
         for (var x = -SplashRadius; x <= SplashRadius; x++) {

@@ -207,7 +207,7 @@ public class ReinforcementTool : ToolBase
 			}
 		}
 		if (this._reinforceData.Energy && this.View.Ship != null) {
-			BaseObjState objStateBasedOnState = this.View.Ship.GetObjStateBasedOnState(true);
+			GameObjectState objStateBasedOnState = this.View.Ship.GetObjStateBasedOnState(true);
 			if (!(objStateBasedOnState is BuildingProcessState)) {
 				RechargeAllAction action = new RechargeAllAction(this.View.Ship.Code, this.View.Ship.State, this.View.Ship.ObjectId);
 				this.ExecuteAction(action, true);

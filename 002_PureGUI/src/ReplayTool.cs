@@ -856,7 +856,7 @@ public class ReplayTool : ToolBase
 		}
 	}
 
-	public void ReturnHome(UIEventArgs args)
+	public void ReturnHome(UIEventArgs args = null)
 	{
 		ClassSingleton<LibModel>.get.ClearStreamingData();
 		// Squad info is requested on the next world load only after a squad-war replay.

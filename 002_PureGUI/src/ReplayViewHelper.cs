@@ -1,10 +1,8 @@
 using System;
 using System.Collections;
-using Unity.Linq;
 using Object = UnityEngine.Object;
 using System.Collections.Generic;
 using System.Diagnostics;
-using SimpleJson;
 using UnityEngine;
 /// <summary>
 /// Replays a recorded battle: turns the recorded deploy log into scheduled deployments, restores

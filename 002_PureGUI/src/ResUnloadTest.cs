@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using PureGUI;
-using exUI;
 
 public class ResUnloadTest : MonoBehaviour {
 

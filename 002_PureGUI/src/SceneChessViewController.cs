@@ -78,7 +78,7 @@ public class SceneChessViewController : MonoBehaviour
 		}
 	}
 
-	public void ShowChess( bool in_smooth )
+	public void ShowChess( bool in_smooth = true )
 	{
 		TryInit( );
 		

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using exUI;
 
 public class ScreenShotTest_iOS : MonoBehaviour {
     bool testEnabled;

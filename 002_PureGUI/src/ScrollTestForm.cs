@@ -32,5 +32,6 @@ public class ScrollTestForm : PureForm {
 
 public class TestScrollData : IScrollItemData
 {
+    string IScrollItemData.Name { get { return null; } }
     public int Data;
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 
-using Security.Cryptography;
 
 /// <summary>
 /// Android-only helpers. On other platforms every method returns null, and classesIntegrity passes

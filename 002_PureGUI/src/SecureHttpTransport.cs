@@ -1,6 +1,5 @@
 using System;
 
-using P31RestKit;
 using Pathfinding.Serialization.JsonFx;
 
 // this transport is wrapper on top of www

@@ -1,13 +1,9 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using AssetsLoader;
-using RTLNet;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using UnityEngine.Profiling;
 
 /// <summary>
 /// Tool active while one map object is selected. It builds the action button list, fills in costs,

@@ -1,5 +1,4 @@
 using System;
-using ArabSea;
 using UnityEngine;
 
 [Serializable]

@@ -7,8 +7,7 @@ using Facebook.Unity;
 using Pathfinding.Serialization.JsonFx;
 using Prime31;
 using UnityEngine;
-using GlobalConstants;
-using UnityEngine.Advertisements;
+using static GlobalConstants;
 
 public class SocialAPI : MonoSingleton<SocialAPI> {
 	public class ShareReplayParams {

@@ -126,8 +126,8 @@ public class SocialAPI_Android : SocialAPI_Impl_Base, SocialAPI_Impl_Interface
             // Facebook profile
             if (FacebookAndroid.isSessionValid())
             {
-                Facebook.instance.accessToken = FacebookAndroid.getAccessToken();
-                executeSocialTokensAction(Facebook.instance.accessToken);
+                Prime31.Facebook.instance.accessToken = FacebookAndroid.getAccessToken();
+                executeSocialTokensAction(Prime31.Facebook.instance.accessToken);
 
                 yield return StartCoroutine(fetchMe(delegate (string error, object result)
                 {
@@ -136,13 +136,13 @@ public class SocialAPI_Android : SocialAPI_Impl_Base, SocialAPI_Impl_Interface
                         zalleZo.Error(this, "Error fetching data from facebook: " + error);
                         // On any fetch error the stored token is dropped and the session logged
                         // out, so the next start does not reuse a broken session.
-                        Facebook.instance.accessToken = null;
+                        Prime31.Facebook.instance.accessToken = null;
                         FacebookAndroid.logout();
                     }
                     else if (result == null)
                     {
                         zalleZo.Error(this, "Error fetching data from facebook: result is null ...");
-                        Facebook.instance.accessToken = null;
+                        Prime31.Facebook.instance.accessToken = null;
                         FacebookAndroid.logout();
                     }
                     else 
@@ -329,7 +329,7 @@ public class SocialAPI_Android : SocialAPI_Impl_Base, SocialAPI_Impl_Interface
                 FacebookManager.loginFailedEvent -= facebookLoginFailed;
                 // The token is passed on before the profile fetch, so it is used even when that
                 // fetch fails.
-                executeSocialTokensAction(Facebook.instance.accessToken);
+                executeSocialTokensAction(Prime31.Facebook.instance.accessToken);
                 StartCoroutine(fetchMe(delegate (string error, object result)
                 {
                     if (error != null)
@@ -337,7 +337,7 @@ public class SocialAPI_Android : SocialAPI_Impl_Base, SocialAPI_Impl_Interface
 						FxError fx_error = new FxError();
 						fx_error.message = error;
                         zalleZo.Error(this, fx_error.ToString());
-                        Facebook.instance.accessToken = null;
+                        Prime31.Facebook.instance.accessToken = null;
                         FacebookAndroid.logout();
 
 						onFail(fx_error);
@@ -369,7 +369,7 @@ public class SocialAPI_Android : SocialAPI_Impl_Base, SocialAPI_Impl_Interface
             FacebookManager.loginFailedEvent += facebookLoginFailed;
             if (FacebookAndroid.isSessionValid())
             {
-                Facebook.instance.accessToken = FacebookAndroid.getAccessToken();
+                Prime31.Facebook.instance.accessToken = FacebookAndroid.getAccessToken();
                 done();
             }
             else
@@ -432,10 +432,10 @@ public class SocialAPI_Android : SocialAPI_Impl_Base, SocialAPI_Impl_Interface
         {
             if (FacebookAndroid.isSessionValid())
             {
-                Facebook.instance.accessToken = FacebookAndroid.getAccessToken();
+                Prime31.Facebook.instance.accessToken = FacebookAndroid.getAccessToken();
                 zalleZo.Debug(this, "getFriendsFB  FacebookAndroid.getAccessToken() received");
                 // Does nothing without a valid session, so cb is then never called.
-                Facebook.instance.graphRequest("/me/friends", HTTPVerb.GET, SocialAPI.FACEBOOK_PROFILE_PARAMS, delegate (string name, object result) { StartCoroutine(_onGetFriendsFB(name, result, cb)); });
+                Prime31.Facebook.instance.graphRequest("/me/friends", HTTPVerb.GET, SocialAPI.FACEBOOK_PROFILE_PARAMS, delegate (string name, object result) { StartCoroutine(_onGetFriendsFB(name, result, cb)); });
             }
 
             yield break;

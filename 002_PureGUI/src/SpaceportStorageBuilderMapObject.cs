@@ -670,7 +670,7 @@ public class SpaceportStorageBuilderMapObject : BuilderMapObject, IResourceBubbl
         if (m_harvesterController != null)
         {
             // A ship that is mid-harvest keeps its layer.
-            if (m_harvesterController.CurrentState.Harvest != HarvesterViewController.HARVESTER_ANIMATION_HARVEST_ENUM.NONE)
+            if (m_harvesterController.CurrentState.Harvest != HarvesterViewController.HARVEST_STATE_ENUM.BASE)
             {
                 return;
             }

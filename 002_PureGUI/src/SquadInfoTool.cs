@@ -1,10 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using GalnoZa.Attributes;
-using GalnoZa.IAP;
-using GalnoZa.Dependency;
-using GalnoZa.Utils;
 using Object = UnityEngine.Object;
 
 /// <summary>

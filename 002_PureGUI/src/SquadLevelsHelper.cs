@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using GalnoZa.Dependency;
-using GalnoZa.Utils;
 
 /// <summary>
 /// Builds rows for the level perks list.

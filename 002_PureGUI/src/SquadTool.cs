@@ -1,5 +1,5 @@
 using UnityEngine;
-using SyncData;
+using static SyncData;
 using System;
 using System.Collections;
 using System.Collections.Generic;

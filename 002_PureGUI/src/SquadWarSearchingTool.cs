@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using DataSync;
 using UnityEngine;
 
 public class SquadWarSearchingTool : ToolBase

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
+using static GameCamera;
 
 public class SquadWarTool : ToolBase
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using SyncData;
+using static SyncData;
 
 /// <summary>
 /// Tool that lets the commander pick squad members for a war and then starts the war and the

@@ -1,6 +1,5 @@
 using System.Collections;
 using UnityEngine;
-using OpenWire;
 
 /// <summary>
 /// Holding exactly four fingers for WaitingTime seconds captures the screen and opens a support

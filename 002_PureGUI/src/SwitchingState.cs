@@ -79,6 +79,6 @@ public class SwitchingState : GameObjectState
 			destination = attacker.Position.ToVector3_XZ();
 		}
 		// Fires actionlength after LastActionAt.
-		_obj.NextAction = new AIAction(_obj.LastActionAt + actionlength, destination, action, actionPeriod, teleport: false, instantUpdateOrientation: false, clearRotation: true, _lastRotateTo);
+		_obj.NextAction = new AIAction(_obj.LastActionAt + actionlength, destination, action, actionPeriod, false, false, true, _lastRotateTo);
 	}
 }

@@ -4,7 +4,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using Pathfinding.Serialization.JsonFx;
 
-public class SyncData
+public partial class SyncData
 {
 	public Dictionary<string, object> online;
 	public bool check_replay_test;

@@ -2,7 +2,7 @@ using System;
 
 using System.Collections.Generic;
 using Pathfinding.Serialization.JsonFx;
-using SyncData;
+using static SyncData;
 
 using UnityEngine;
 
@@ -137,7 +137,7 @@ public class TVTool : ToolBase
 	{
 		// Existing idents are loaded oldest-first and the new one is added last, so the queue
 		// drops the oldest entries past 50.
-		FixedSizeQueue<string> queue = new FixedSizeQueue<string>(SAVED_IDENTS_MAX_COUNT);
+		FixedSizedQueue<string> queue = new FixedSizedQueue<string>(SAVED_IDENTS_MAX_COUNT);
 		if (PlayerPrefsManager.HasKey(ViewedReplayIdentsPrefsName))
 		{
 			var previousIdents = JsonReader.Deserialize<List<string>>(PlayerPrefsManager.GetString(ViewedReplayIdentsPrefsName));

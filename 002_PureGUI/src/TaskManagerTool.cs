@@ -1,12 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Scripts.UI.Common;
-using Assets.Scripts.UI.Common_Controls;
 using UnityEngine;
-using ExitGames.Client.Photon;
-using PhotonExtensions.Requests;
-using SimpleJSON;
 
 public class TaskManagerTool : ToolBase
 {

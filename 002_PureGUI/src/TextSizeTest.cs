@@ -1,5 +1,4 @@
 using UnityEngine;
-using exUI;
 using PureGUI;
 
 public class TextSizeTest : MonoBehaviour {

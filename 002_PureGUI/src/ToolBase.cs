@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
-using Ext;
-using Ext.Net;
 using Pathfinding.Serialization.JsonFx;
 
 public abstract class ToolBase
@@ -900,6 +898,10 @@ public abstract class ToolBase
     }
 
     protected virtual void OnChildRemoved()
+    {
+    }
+
+    public virtual void CheckMarker()
     {
     }
 

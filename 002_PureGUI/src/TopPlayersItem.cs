@@ -1,5 +1,5 @@
 using System;
-using SyncData;
+using static SyncData;
 
 /// <summary>
 /// Row data for a leaderboard scroll list. Fields start at -1 so an entry that was never filled in

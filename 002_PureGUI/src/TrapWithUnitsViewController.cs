@@ -11,7 +11,9 @@ public class TrapWithUnitsViewController : EffectsControllerBase
     {
         TURN_OFF = 0,
         GROUND_DEFENCE,
-        AIR_DEFENCE
+        AIR_DEFENCE,
+        GROUND = GROUND_DEFENCE,
+        AIR = AIR_DEFENCE
     }
 
     public GameObject AirPlafonObj;

@@ -25,7 +25,7 @@ public class TriggeredState : GameObjectState
 	{
 		base.Leave();
 		// The animation is rewound after base Leave runs.
-		_obj.RewindAnimationOnKey(addAllExceptOnKeyCallbacks: true);
+		_obj.RewindAnimationOnKey(true);
 	}
 
 	public override void UpdateAction()

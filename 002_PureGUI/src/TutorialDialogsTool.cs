@@ -2,9 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System;
-using Web;
-using Data;
-using Common.Fsm;
 using Object = System.Object;
 
 public class TutorialDialogsTool : ToolBase

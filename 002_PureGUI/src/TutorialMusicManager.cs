@@ -1,6 +1,6 @@
 using System.Collections;
-using ex2D.Extensions;
 using PureGUI;
+using DarkTonic.MasterAudio;
 
 public class TutorialMusicManager : MonoSingleton<TutorialMusicManager>
 {

@@ -1,4 +1,3 @@
-using RTLNamespace;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,4 +1,3 @@
-using FixedPoint;
 using UnityEngine;
 using UnityEngine.UI;
 

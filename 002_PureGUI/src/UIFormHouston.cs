@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using FX_Btn = UnityEngine.UI.FX_Btn;
-using SyncData;
+using static SyncData;
 
 /// <summary>
 /// Error dialog that steps through server errors one at a time; the confirm button advances and

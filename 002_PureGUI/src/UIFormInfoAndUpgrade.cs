@@ -2,10 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using FX.UIExtention;
 
-using RTLService.Localizator;
-using RTLService.UI;
 
 using UnityEngine;
 using UnityEngine.UI;

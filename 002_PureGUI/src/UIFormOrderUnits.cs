@@ -1,13 +1,7 @@
-using Jobs;
-using Logic;
-using P31RestKit.UI;
-using RTLService;
-using Service;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using HUD;
 using System;
 
 /// <summary>

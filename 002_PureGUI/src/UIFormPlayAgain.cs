@@ -1,4 +1,3 @@
-using HUD;
 using UnityEngine;
 using UnityEngine.UI;
 

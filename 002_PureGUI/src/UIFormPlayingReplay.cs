@@ -3,6 +3,7 @@ using System;
 
 using UnityEngine;
 using UnityEngine.UI;
+using UI = UnityEngine.UI;
 
 /// <summary>
 /// Replay overlay; fields marked HideInInspector are filled by code and shown by UpdateWidgets.

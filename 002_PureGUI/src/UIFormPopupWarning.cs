@@ -1,5 +1,6 @@
 using System.Collections;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// Timed warning popup with a countdown text and a progress bar; reaching the total time raises

@@ -1,5 +1,3 @@
-using Assets.Scripts.UI.Common;
-using Assets.Scripts.UI.Controls;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;

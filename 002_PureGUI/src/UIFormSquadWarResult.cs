@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Linq;
 using System;
-using SyncData;
+using static SyncData;
 
 public class UIFormSquadWarResult : UIForm
 {

@@ -1,4 +1,3 @@
-using Relentless;
 using UnityEngine;
 
 /// <summary>

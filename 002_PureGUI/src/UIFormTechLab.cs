@@ -1,4 +1,3 @@
-using Relentless;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;

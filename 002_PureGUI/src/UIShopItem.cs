@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using P31RestKit;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,9 +1,7 @@
 using System;
 using System.Collections;
-using Extensions;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.SocialPlatforms;
 using UnityEngine.UI;
 
 public class UISmoothScale : UIBehaviour

@@ -1,4 +1,3 @@
-using Better_RTL;
 using System;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -56,7 +55,7 @@ public class UISquadWarEventsItemWidget : UIScrollItem
         if (squadWarAttack == null)
             return;
         // True when the attacker belongs to our squad; false as well when our squad info is null.
-        bool flag = ClassSingleton<LibModel>.Get.OurSquadBasicInfo != null && ClassSingleton<LibModel>.Get.OurSquadBasicInfo.id == squadWarAttack.attacker_squad_id;
+        bool flag = ClassSingleton<LibModel>.Get().OurSquadBasicInfo != null && ClassSingleton<LibModel>.Get().OurSquadBasicInfo.id == squadWarAttack.attacker_squad_id;
         // Green means good for us: our attack earned stars, or an enemy attack earned none. Any
         // other case is orange.
         bool hasToBeOurStyle = !flag ? squadWarAttack.stars == 0 : squadWarAttack.stars > 0;

@@ -1,4 +1,3 @@
-using Better_RTL;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -59,7 +58,7 @@ public class UISquadWarMemberInfoWidget : UIScrollItem
         if (squadWarMember == null)
             return;
         // The local player's own row is highlighted and has no menu button.
-        this.Selected = squadWarMember.uid == MonoSingleton<UserInfo>.Get.uniqueIdentifier;
+        this.Selected = squadWarMember.uid == MonoSingleton<UserInfo>.Get().uniqueIdentifier;
         this.MenuButton.gameObject.SetActive(!this.Selected);
         // Members who have left the squad are greyed out.
         this.SetWidgetGrayScale(!squadWarMember.in_squad);
@@ -83,7 +82,7 @@ public class UISquadWarMemberInfoWidget : UIScrollItem
         this.SquadRoleCounter.gameObject.SetActive(role == SquadMemberRole.commander || role == SquadMemberRole.sergeant || !squadWarMember.in_squad);
         // With no squad info the state is cast from 0, and the attack columns hide unless that
         // state counts as active or results.
-        SyncData.SquadWarState warState = (SyncData.SquadWarState) (ClassSingleton<LibModel>.Get.OurSquadBasicInfo != null ? (int) ClassSingleton<LibModel>.Get.OurSquadBasicInfo.squad_war_state : 0);
+        SyncData.SquadWarState warState = (SyncData.SquadWarState) (ClassSingleton<LibModel>.Get().OurSquadBasicInfo != null ? (int) ClassSingleton<LibModel>.Get().OurSquadBasicInfo.squad_war_state : 0);
         bool flag2 = SyncData.WarStateIsActiveOrResults(warState);
         this.AttacksGroup.SetActive(flag2);
         this.NewStarsGroup.SetActive(flag2);
@@ -101,8 +100,8 @@ public class UISquadWarMemberInfoWidget : UIScrollItem
             this.NotUsed2Attack.gameObject.SetActive(!state2);
             if (!string.IsNullOrEmpty(squadWarMember.opponent_1_uid))
             {
-                SyncData.SquadWarMember squadWarMember1 = ClassSingleton<LibModel>.Get.OurSquadInfo == null ? 
-                    null : ClassSingleton<LibModel>.Get.OurSquadInfo.GetOpponentByUid(squadWarMember.opponent_1_uid);
+                SyncData.SquadWarMember squadWarMember1 = ClassSingleton<LibModel>.Get().OurSquadInfo == null ? 
+                    null : ClassSingleton<LibModel>.Get().OurSquadInfo.GetOpponentByUid(squadWarMember.opponent_1_uid);
                 // The opponent name is blank when the opponent cannot be found in our squad info.
                 this.EnemyName1Attack.text = squadWarMember1 == null ? string.Empty : squadWarMember1.name;
                 this.Damage1Attack.text = string.Format("{0}%", (object)squadWarMember.opponent_1_dmg_percent);
@@ -110,8 +109,8 @@ public class UISquadWarMemberInfoWidget : UIScrollItem
             }
             if (!string.IsNullOrEmpty(squadWarMember.opponent_2_uid))
             {
-                SyncData.SquadWarMember squadWarMember1 = ClassSingleton<LibModel>.Get.OurSquadInfo == null ? 
-                    null : ClassSingleton<LibModel>.Get.OurSquadInfo.GetOpponentByUid(squadWarMember.opponent_2_uid);
+                SyncData.SquadWarMember squadWarMember1 = ClassSingleton<LibModel>.Get().OurSquadInfo == null ? 
+                    null : ClassSingleton<LibModel>.Get().OurSquadInfo.GetOpponentByUid(squadWarMember.opponent_2_uid);
                 this.EnemyName2Attack.text = squadWarMember1 == null ? string.Empty : squadWarMember1.name;
                 this.Damage2Attack.text = string.Format("{0}%", (object) squadWarMember.opponent_2_dmg_percent);
                 this.Stars2Attack.ShowObjectsWithoutAnimations(squadWarMember.opponent_2_stars, stars2, false);

@@ -63,7 +63,7 @@ public class UIStatueWidget : UIScrollItem
     {
         // Loads a fresh icon object on each refresh and stores it on the data item. If nothing
         // loads, the renderer keeps its previous state.
-        item.ItemObject = MonoSingleton<ShopItemIconCollection>.Get.Load(item.ItemCode.ToString(), ShopCategory.Army, "1");
+        item.ItemObject = MonoSingleton<ShopItemIconCollection>.Get().Load(item.ItemCode.ToString(), ShopCategory.Army, "1");
         if ((Object) item.ItemObject == (Object) null)
             return;
         this.IconRenderer.gameObject.SetActive(true);

@@ -54,7 +54,7 @@ public class UISubscriptionItemWidget : UIScrollItem
         if (this._data.SubscriptionIsActive) 
 		{
 			this.daysLeftText.text = L10N.Format(GlobalConstants.ShopStrings.SubscriptionIsActiveDaysLeft, _data.SubscriptionDaysLeft);
-			this.totalRedmin.text = string.Format(GlobalConstants.DialogStrings.RedminsGotCurrentTotal, ClassSingleton<LibModel>.Get.ActiveSubscriptionRedminClaimed(), ClassSingleton<LibModel>.Get.ActiveSubscriptionRedminTotal());
+			this.totalRedmin.text = string.Format(GlobalConstants.DialogStrings.RedminsGotCurrentTotal, ClassSingleton<LibModel>.Get().ActiveSubscriptionRedminClaimed(), ClassSingleton<LibModel>.Get().ActiveSubscriptionRedminTotal());
 		} else {
 
 			// Total reward over the subscription, e.g. 50 per day times 30 days gives 1500.

@@ -63,7 +63,7 @@ public class UISupplyItemWidget : UIScrollItem
         {
             // With no building of this code, the reason asks for ore storage; otherwise it says
             // the storages are full.
-            this.reason.text = ClassSingleton<LibModel>.Get.GetBuildingsCount(30600.ToString()) <= 0
+            this.reason.text = ClassSingleton<LibModel>.Get().GetBuildingsCount(30600.ToString()) <= 0
                 ? GlobalConstants.ShopStrings.OreStorageNeededText
                 : GlobalConstants.ShopStrings.StoragesAreFilled;
             if (GoldOreFontStyle != null)

@@ -6,7 +6,6 @@ using UnityEngine;
 
 using Pathfinding.Serialization.JsonFx;
 
-using RTLService.Log;
 
 public class URLSchemeManager : MonoSingleton<URLSchemeManager>
 {

@@ -556,7 +556,7 @@ public class UnitPath
 	}
 	
 	public static void CreateCubeVisualDebug(int posX, int posY, string val, int offset,
-                                             List< GameObject > bubbles, List< GameObject > cubes) 
+                                             List< GameObject > bubbles = null, List< GameObject > cubes = null) 
 	{
 		var pos = new Vector3(posX + offset + 0.5f, 0, posY + offset + 0.5f);
 		

@@ -1,7 +1,6 @@
   using System;
 using System.Collections;
 using System.Collections.Generic;
-using JsonFx.Json;
 using Prime31;
 using UnityEngine;
 using object_t = System.Collections.Generic.Dictionary<string, object>;

@@ -1,4 +1,3 @@
-using SimpleJson;
 using UnityEngine;
 /// <summary>
 /// Debug panel for capturing camera waypoints and curves; it is drawn only while showWaypointHUD is

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.iOS;
 using System.Collections.Generic;
 
 /// <summary>

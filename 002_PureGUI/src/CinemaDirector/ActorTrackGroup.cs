@@ -19,5 +19,10 @@ namespace CinemaDirector
 			get { return actor; }
 			set { actor = value; }
 		}
+
+		public override Transform[] GetActors()
+		{
+			return new Transform[] { actor };
+		}
 	}
 }

@@ -23,5 +23,10 @@ namespace CinemaDirector
 			get { return actors; }
 			set { actors = value; }
 		}
+
+		public override Transform[] GetActors()
+		{
+			return actors.ToArray();
+		}
 	}
 }

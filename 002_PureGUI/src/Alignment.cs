@@ -1,0 +1,12 @@
+public enum Alignment
+{
+	lefttop,
+	top,
+	righttop,
+	right,
+	rightbottom,
+	bottom,
+	leftbottom,
+	left,
+	center
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// Where an asset comes from.
+/// </summary>
+public enum AssetDownloadType
+{
+	None,
+	StreamingAssets
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// Battle log entry kinds: S start, E end.
+/// </summary>
+public enum BattleLogAction
+{
+	S,
+	E
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// Slot i of the manage-base form is key i, and the name is the saved layout's key.
+/// </summary>
+public enum BuilderLayoutKey
+{
+	Builder1,
+	Builder2,
+	Builder3
+}

@@ -1,0 +1,7 @@
+public enum BuilderMode
+{
+	builder,
+	base_edit,
+	asteroids,
+	squad_war
+}

@@ -1,0 +1,5 @@
+public enum BuildingLogAction
+{
+	A,
+	De
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// How a battle ended.
+/// </summary>
+public enum ButtleResult
+{
+	Victory,
+	Defeated,
+	Draw
+}

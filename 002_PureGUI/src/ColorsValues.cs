@@ -1,0 +1,9 @@
+public enum ColorsValues
+{
+	None,
+	Green,
+	Yellow,
+	Red,
+	Blue,
+	Gray
+}

@@ -1,0 +1,7 @@
+public enum CursorMarkerDirection
+{
+	North,
+	East,
+	South,
+	West
+}

@@ -1,0 +1,7 @@
+public enum DeployFocusPerkResult
+{
+	Success,
+	Fail,
+	NoObjectsAtPosition,
+	CooldownIsActive
+}

@@ -1,0 +1,9 @@
+public enum DeployHeroControlResult
+{
+	Success,
+	Fail,
+	NoObjectsAtPosition,
+	HeroIsBusy,
+	NoMoreControls,
+	HeroAlreadyAttackingThisTarget
+}

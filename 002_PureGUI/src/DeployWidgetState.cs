@@ -1,0 +1,6 @@
+public enum DeployWidgetState
+{
+	Normal,
+	Selected,
+	Locked
+}

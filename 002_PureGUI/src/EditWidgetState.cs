@@ -1,0 +1,5 @@
+public enum EditWidgetState
+{
+	Normal,
+	Selected
+}

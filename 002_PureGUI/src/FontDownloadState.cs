@@ -1,0 +1,7 @@
+public enum FontDownloadState
+{
+	None,
+	InProgress,
+	Success,
+	Failure
+}

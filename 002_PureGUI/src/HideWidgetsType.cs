@@ -1,0 +1,5 @@
+public enum HideWidgetsType
+{
+	HideWidgets,
+	ReturnWidgets
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Marks a map object whose resource bubble can be hit to collect.
+/// </summary>
+public interface IResourceBubble
+{
+}

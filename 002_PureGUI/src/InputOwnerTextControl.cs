@@ -1,0 +1,1 @@
+public delegate string InputOwnerTextControl(FxTextInput sender, string val);

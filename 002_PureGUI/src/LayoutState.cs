@@ -1,0 +1,7 @@
+public enum LayoutState
+{
+	Empty,
+	NotFinishedOrOld,
+	ValidNotActive,
+	Active
+}

@@ -1,0 +1,12 @@
+/// <summary>
+/// Where an asset is in its loading.
+/// </summary>
+public enum LoadingStateEnum
+{
+	EMPTY,
+	NOT_LOADED,
+	NOTLOADED = NOT_LOADED,
+	LOADING,
+	LOADED,
+	UNLOADED
+}

@@ -1,0 +1,10 @@
+/// <summary>
+/// Numeric states of a map object in the world model, as MapObject.GetObjStateBasedOnState reads
+/// them: 1 building, 3 working, 4 broken.
+/// </summary>
+public enum MapObjectState
+{
+	Construction = 1,
+	Upgrading = 3,
+	Repairing = 4
+}

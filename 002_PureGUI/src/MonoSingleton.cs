@@ -1,0 +1,62 @@
+using UnityEngine;
+
+/// <summary>
+/// A behaviour that stands once in the scene. The first access finds it there, or creates a
+/// GameObject named after the type to hold it. Every accessor name the callers use leads to get.
+/// </summary>
+public class MonoSingleton<T> : MonoBehaviour where T : MonoBehaviour
+{
+	private static T _instance;
+
+	public static T get
+	{
+		get
+		{
+			if (_instance == null)
+			{
+				_instance = (T)FindObjectOfType(typeof(T));
+				if (_instance == null)
+				{
+					_instance = new GameObject(typeof(T).Name).AddComponent<T>();
+				}
+			}
+			return _instance;
+		}
+	}
+
+	public static T instance { get { return get; } }
+
+	public static T Instance { get { return get; } }
+
+	public static T I { get { return get; } }
+
+	public static T Get()
+	{
+		return get;
+	}
+
+	public static T GetSingleton()
+	{
+		return get;
+	}
+
+	public static T Create()
+	{
+		return get;
+	}
+
+	/// <summary>
+	/// True while an instance lives in the scene; asking does not create one.
+	/// </summary>
+	public static bool isInstantinated
+	{
+		get
+		{
+			if (_instance == null)
+			{
+				_instance = (T)FindObjectOfType(typeof(T));
+			}
+			return _instance != null;
+		}
+	}
+}

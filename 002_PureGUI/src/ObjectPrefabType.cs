@@ -1,0 +1,18 @@
+public enum ObjectPrefabType
+{
+	Unknown,
+	MapObject,
+	Unit,
+	Bullet,
+	Bubble,
+	Effect,
+	BasicEffect,
+	DamageEffect,
+	DestroyEffect,
+	SelfDestroyEffect,
+	Destroyed,
+	Asteroid,
+	Obstacle,
+	Decor,
+	Backlayer
+}

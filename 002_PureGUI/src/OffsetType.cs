@@ -1,0 +1,5 @@
+public enum OffsetType
+{
+	Interpolated,
+	AtFirstPoint
+}

@@ -1,0 +1,1 @@
+public delegate void OnBtnClickedSoundSender(string in_soundName);

@@ -1,0 +1,1 @@
+public delegate string OnInputCompletedByEnterKey(string result, bool enterKeyPressedEmulation);

@@ -1,0 +1,1 @@
+public delegate string OnInputStringChanged(string text);

@@ -1,0 +1,1 @@
+public delegate void OnPopupActionQuery(string action, string url, bool disableBlurscreen);

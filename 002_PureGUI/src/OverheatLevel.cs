@@ -1,0 +1,6 @@
+public enum OverheatLevel
+{
+	no_over_heat,
+	overheat1,
+	overheat2
+}

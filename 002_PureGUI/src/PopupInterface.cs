@@ -1,0 +1,6 @@
+public interface PopupInterface
+{
+	event OnPopupClosed OnClosed;
+
+	bool IsActive();
+}

@@ -1,0 +1,10 @@
+public enum PreloaderState
+{
+	Initializing,
+	InitializingGUI,
+	WaitingForServerData,
+	UpdatingConfig,
+	DownloadingAssets,
+	LoadingScene,
+	Final
+}

@@ -1,0 +1,4 @@
+namespace PureGUI
+{
+	public delegate void GestureSwipeCallback(SwipeType in_swipe);
+}

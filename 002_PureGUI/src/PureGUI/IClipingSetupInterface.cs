@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace PureGUI
+{
+	public interface IClipingSetupInterface
+	{
+		Rect GetAreaRect();
+
+		Transform GetTransform();
+	}
+}

@@ -1,0 +1,8 @@
+namespace PureGUI
+{
+	public enum MOTION_DIRECTION_ENUM
+	{
+		FORWARD,
+		BACK
+	}
+}

@@ -1,0 +1,10 @@
+namespace PureGUI
+{
+	public enum MOTION_TYPE_ENUM
+	{
+		ENABLE,
+		DISABLE,
+		LogicShow,
+		LogicHide
+	}
+}

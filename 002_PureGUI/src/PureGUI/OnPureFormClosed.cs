@@ -1,0 +1,4 @@
+namespace PureGUI
+{
+	public delegate void OnPureFormClosed(PureForm in_form);
+}

@@ -1,0 +1,4 @@
+namespace PureGUI
+{
+	public delegate void OnPureFormOpened(PureForm in_form);
+}

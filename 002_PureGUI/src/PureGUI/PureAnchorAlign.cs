@@ -1,0 +1,15 @@
+namespace PureGUI
+{
+	public enum PureAnchorAlign
+	{
+		Off,
+		Left,
+		Right,
+		Top,
+		Bottom,
+		TopLeft,
+		TopRight,
+		BottomLeft,
+		BottomRight
+	}
+}

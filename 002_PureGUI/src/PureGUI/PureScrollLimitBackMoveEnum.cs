@@ -1,0 +1,8 @@
+namespace PureGUI
+{
+	public enum PureScrollLimitBackMoveEnum
+	{
+		TO_BEGIN,
+		TO_CENTER
+	}
+}

@@ -1,0 +1,11 @@
+namespace PureGUI
+{
+	public enum PureStateType
+	{
+		Sprite,
+		SpriteBorder,
+		SpriteFont,
+		SpriteSysFont,
+		SpriteTile
+	}
+}

@@ -1,0 +1,6 @@
+namespace PureGUI
+{
+	public enum TransformExpandType
+	{
+	}
+}

@@ -1,0 +1,7 @@
+namespace PureGUI
+{
+	public enum TransformSizeMode
+	{
+		Manual
+	}
+}

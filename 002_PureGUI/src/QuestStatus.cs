@@ -1,0 +1,11 @@
+/// <summary>
+/// The state of a quest.
+/// </summary>
+public enum QuestStatus
+{
+	NotAvailable,
+	NotStarted,
+	Idle,
+	Started,
+	Finished
+}

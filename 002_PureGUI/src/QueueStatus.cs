@@ -1,0 +1,9 @@
+/// <summary>
+/// The state of a request in the sync queue.
+/// </summary>
+public enum QueueStatus
+{
+	Executing,
+	Completed,
+	Failed
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// The HTTP method of a request.
+/// </summary>
+public enum RequestType
+{
+	GET,
+	POST
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Keys of a resource building's config.
+/// </summary>
+public static class ResParams
+{
+	public const string Resource = "Resource";
+}

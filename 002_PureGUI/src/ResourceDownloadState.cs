@@ -1,0 +1,9 @@
+/// <summary>
+/// How a resource download ended.
+/// </summary>
+public enum ResourceDownloadState
+{
+	None,
+	Success,
+	Failure
+}

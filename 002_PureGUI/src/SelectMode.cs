@@ -1,0 +1,6 @@
+public enum SelectMode
+{
+	Normal,
+	InfoOnly,
+	EditBase
+}

@@ -1,0 +1,11 @@
+/// <summary>
+/// The sound a widget plays when touched.
+/// </summary>
+public enum SoundTags
+{
+	None,
+	Button,
+	AutoButton,
+	CheckBox,
+	Icon
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// The server's numbers for squad roles.
+/// </summary>
+public static class SquadRoles
+{
+	public const int SquadCommander = (int)SquadMemberRole.commander;
+}

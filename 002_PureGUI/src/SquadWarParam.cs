@@ -1,0 +1,6 @@
+public enum SquadWarParam
+{
+	none,
+	start_squad_war,
+	stop_squad_war
+}

@@ -1,0 +1,12 @@
+public enum StateCopyingResult
+{
+	success,
+	failed,
+	nothingToChange,
+	FromStateIsEmpty,
+	toStateIsActiveFromStateIsNotValid,
+	toStateIsActiveForWarFromStateIsNotValid,
+	toStateIsActiveForWarAndCantEdit,
+	toIsNotValidToIsSquadWar,
+	toIsNotValidToIsBuilder
+}

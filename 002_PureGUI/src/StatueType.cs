@@ -1,0 +1,9 @@
+public enum StatueType
+{
+	None,
+	Entity,
+	Spirit,
+	Shadow,
+	Impulse,
+	Vulkan
+}

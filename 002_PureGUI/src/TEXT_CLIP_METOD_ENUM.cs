@@ -1,0 +1,5 @@
+public enum TEXT_CLIP_METOD_ENUM
+{
+	TEXT_CLIP,
+	CLIP_BY_SIGN
+}

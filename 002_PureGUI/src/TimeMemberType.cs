@@ -1,0 +1,10 @@
+/// <summary>
+/// A part of a time span.
+/// </summary>
+public enum TimeMemberType
+{
+	day,
+	hour,
+	minute,
+	second
+}

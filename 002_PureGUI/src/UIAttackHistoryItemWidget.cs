@@ -1,0 +1,6 @@
+/// <summary>
+/// A row of the attack history list; its data is a SyncData.Attack.
+/// </summary>
+public class UIAttackHistoryItemWidget : UIScrollItem
+{
+}

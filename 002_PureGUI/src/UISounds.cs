@@ -1,0 +1,6 @@
+public enum UISounds
+{
+	none,
+	button,
+	form
+}

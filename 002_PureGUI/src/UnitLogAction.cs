@@ -1,0 +1,8 @@
+public enum UnitLogAction
+{
+	D,
+	M,
+	A,
+	De,
+	Sq
+}

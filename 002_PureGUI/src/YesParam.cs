@@ -1,0 +1,7 @@
+public enum YesParam
+{
+	SkipTutorial,
+	OpenShopArmy,
+	Reconnect,
+	ExitCampaignDefence
+}

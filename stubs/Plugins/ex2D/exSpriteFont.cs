@@ -1,0 +1,22 @@
+// Stands in for ex2D's exSpriteFont (a renderer that can't be had here): holds the text and font properties that the game sets and reads.
+using UnityEngine;
+
+public class exSpriteFont : exSpriteBase
+{
+    public string text = "";
+    public exBitmapFont fontInfo;
+    public exSpriteFontStyle fontStyle;
+    public exFontFormatTable fontFormatTable;
+    public bool useMultiline;
+    public bool useKerning;
+    public float lineSpacing;
+    public Vector2 ppfScale = Vector2.one;
+    public Color topColor = Color.white;
+    public Color botColor = Color.white;
+    public bool useOutline;
+    public float outlineWidth;
+    public Color outlineColor = Color.black;
+    public bool useShadow;
+    public Vector2 shadowBias;
+    public Color shadowColor = Color.black;
+}

@@ -1,0 +1,35 @@
+// Stands in for the Unity engine's Java bridge (a device plug-in): there is no Java side on this host, so calls do nothing
+// and answer the default; an object asked for is another such stand-in.
+using System;
+
+namespace UnityEngine
+{
+    public class AndroidJavaObject : IDisposable
+    {
+        public AndroidJavaObject(string className, params object[] args) { }
+
+        public void Call(string methodName, params object[] args) { }
+
+        public T Call<T>(string methodName, params object[] args) { return Answer<T>(); }
+
+        public void CallStatic(string methodName, params object[] args) { }
+
+        public T CallStatic<T>(string methodName, params object[] args) { return Answer<T>(); }
+
+        public T GetStatic<T>(string fieldName) { return Answer<T>(); }
+
+        public void SetStatic<T>(string fieldName, T val) { }
+
+        public void Dispose() { }
+
+        static T Answer<T>()
+        {
+            return typeof(AndroidJavaObject).IsAssignableFrom(typeof(T)) ? (T)(object)new AndroidJavaObject("") : default(T);
+        }
+    }
+
+    public class AndroidJavaClass : AndroidJavaObject
+    {
+        public AndroidJavaClass(string className) : base(className) { }
+    }
+}

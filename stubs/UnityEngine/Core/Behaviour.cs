@@ -1,0 +1,25 @@
+// Stands in for the Unity engine: Behaviour, a component that can be enabled and disabled.
+namespace UnityEngine
+{
+    public class Behaviour : Component
+    {
+        internal bool m_Enabled = true;
+
+        public bool enabled
+        {
+            get { return m_Enabled; }
+            set
+            {
+                if (m_Enabled == value) return;
+                m_Enabled = value;
+                if (this is MonoBehaviour mb && m_GameObject != null && !m_GameObject.m_IsAsset && m_GameObject.activeInHierarchy)
+                {
+                    if (value) mb.Activate();
+                    else mb.Deactivate(false);
+                }
+            }
+        }
+
+        public bool isActiveAndEnabled { get { return m_Enabled && m_GameObject != null && m_GameObject.activeInHierarchy; } }
+    }
+}

@@ -1,0 +1,112 @@
+// Stands in for the Unity engine's missing art: blank placeholders for prefabs and assets that Resources/ does not hold.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    internal static class Blanks
+    {
+        const BindingFlags Flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+        const int MaxDepth = 3, MaxParts = 300;   // nested views stop there, so a blank stays small
+        [ThreadStatic] static int s_Depth, s_Parts;
+
+        // A blank prefab: an asset GameObject, not in the scene, named after the last part of its path.
+        internal static GameObject CreatePrefab(string path)
+        {
+            GameObject go = new GameObject(NameOf(path), true);
+            go.m_IsBlank = true;
+            RectTransform.ReplaceTransform(go);
+            return go;
+        }
+
+        // A blank for an asset of the type: a prefab for GameObject (or no type), the component of a blank prefab, or any other asset.
+        internal static Object For(Type type, string path)
+        {
+            if (type == typeof(Object) || type == typeof(GameObject)) return CreatePrefab(path);
+            if (typeof(Component).IsAssignableFrom(type)) return CreatePrefab(path).GetComponent(type);
+            return CreateAsset(type, path);
+        }
+
+        // A blank asset of any other type, made without knowing the type: its constructor, or none.
+        static Object CreateAsset(Type type, string path)
+        {
+            Object o = (Object)Cloner.NewInstance(type);
+            o.name = NameOf(path);
+            return o;
+        }
+
+        static string NameOf(string path)
+        {
+            int slash = path.LastIndexOf('/');
+            return slash < 0 ? path : path.Substring(slash + 1);
+        }
+
+        // Asking a blank object for a component it lacks adds one, if the type can be added.
+        internal static Component AddMissing(GameObject go, Type type)
+        {
+            if (!typeof(Component).IsAssignableFrom(type) || type.IsAbstract || type.IsInterface || type.ContainsGenericParameters) return null;
+            return go.AddComponent(type);
+        }
+
+        // A blank child in the path's place (Transform.Find on a blank object).
+        internal static Transform AddChild(Transform parent, string name)
+        {
+            GameObject child = new GameObject(name, parent.gameObject.m_IsAsset);
+            child.m_IsBlank = true;
+            if (parent is RectTransform) RectTransform.ReplaceTransform(child);
+            child.transform.m_Parent = parent;
+            parent.m_Children.Add(child.transform);
+            return child.transform;
+        }
+
+        // Fills the serialized Component/GameObject fields of a component added to a blank object with blank children;
+        // arrays and lists of them are left empty.
+        internal static void FillFields(Component c)
+        {
+            if (s_Depth == 0) s_Parts = 0;
+            if (s_Depth >= MaxDepth) return;
+            s_Depth++;
+            try
+            {
+                for (Type t = c.GetType(); t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
+                {
+                    foreach (FieldInfo f in t.GetFields(Flags))
+                    {
+                        if (f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
+                        Type ft = f.FieldType;
+                        object current = f.GetValue(c);
+                        if (ft.IsArray && IsPart(ft.GetElementType()))
+                        {
+                            if (current == null) f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
+                        }
+                        else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) && IsPart(ft.GetGenericArguments()[0]))
+                        {
+                            if (current == null) f.SetValue(c, Activator.CreateInstance(ft));
+                        }
+                        else if (IsPart(ft) && (current == null || (current is Object o && o == null)) && s_Parts++ < MaxParts)
+                        {
+                            object part = MakePart(c.transform, f.Name, ft);
+                            if (part != null) f.SetValue(c, part);
+                        }
+                    }
+                }
+            }
+            finally { s_Depth--; }
+            Cloner.AfterDeserialize(c);
+        }
+
+        static bool IsPart(Type t)
+        {
+            return t == typeof(GameObject) || (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract);
+        }
+
+        static object MakePart(Transform parent, string name, Type type)
+        {
+            Transform child = AddChild(parent, name);
+            if (type == typeof(GameObject)) return child.gameObject;
+            return child.gameObject.GetComponent(type);
+        }
+    }
+}

@@ -1,0 +1,88 @@
+// Stands in for the Unity engine: MonoBehaviour, the script component with its messages, Invoke and coroutines.
+using System;
+using System.Collections;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    public class MonoBehaviour : Behaviour
+    {
+        internal bool m_Awoken;
+        internal bool m_Started;
+        internal bool m_OnEnableCalled;
+
+        public bool useGUILayout { get; set; } = true;
+
+        // Awake the first time, then OnEnable; called when the behaviour becomes active and enabled.
+        internal void Activate()
+        {
+            if (m_Destroyed) return;
+            if (!m_Awoken)
+            {
+                m_Awoken = true;
+                EngineHost.RegisterBehaviour(this);
+                Messages.Call(this, "Awake");
+            }
+            if (m_Enabled && !m_OnEnableCalled && !m_Destroyed && m_GameObject.activeInHierarchy)
+            {
+                m_OnEnableCalled = true;
+                Messages.Call(this, "OnEnable");
+            }
+        }
+
+        internal void Deactivate(bool objectDeactivated)
+        {
+            if (objectDeactivated) EngineHost.StopCoroutines(this, null);
+            if (!m_OnEnableCalled) return;
+            m_OnEnableCalled = false;
+            Messages.Call(this, "OnDisable");
+        }
+
+        public static void print(object message) { Debug.Log(message); }
+
+        public void Invoke(string methodName, float time) { EngineHost.AddInvoke(this, methodName, time, -1f); }
+
+        public void InvokeRepeating(string methodName, float time, float repeatRate) { EngineHost.AddInvoke(this, methodName, time, repeatRate); }
+
+        public void CancelInvoke() { EngineHost.CancelInvoke(this, null); }
+
+        public void CancelInvoke(string methodName) { EngineHost.CancelInvoke(this, methodName); }
+
+        public bool IsInvoking() { return EngineHost.IsInvoking(this, null); }
+
+        public bool IsInvoking(string methodName) { return EngineHost.IsInvoking(this, methodName); }
+
+        public Coroutine StartCoroutine(IEnumerator routine) { return StartCoroutine(routine, null); }
+
+        public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
+
+        public Coroutine StartCoroutine(string methodName, object value)
+        {
+            MethodInfo m = Messages.Find(GetType(), methodName, value == null ? 0 : 1);
+            if (m == null) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
+            IEnumerator routine = (IEnumerator)m.Invoke(this, value == null ? null : new[] { value });
+            return StartCoroutine(routine, methodName);
+        }
+
+        public Coroutine StartCoroutine_Auto(IEnumerator routine) { return StartCoroutine(routine); }
+
+        Coroutine StartCoroutine(IEnumerator routine, string methodName)
+        {
+            if (routine == null) throw new NullReferenceException("routine is null");
+            if (m_GameObject == null || !m_GameObject.activeInHierarchy)
+            {
+                Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
+                return null;
+            }
+            return EngineHost.StartCoroutine(this, routine, methodName);
+        }
+
+        public void StopCoroutine(IEnumerator routine) { EngineHost.StopCoroutines(this, c => c.m_Root == routine); }
+
+        public void StopCoroutine(Coroutine routine) { EngineHost.StopCoroutines(this, c => c == routine); }
+
+        public void StopCoroutine(string methodName) { EngineHost.StopCoroutines(this, c => c.m_MethodName == methodName); }
+
+        public void StopAllCoroutines() { EngineHost.StopCoroutines(this, null); }
+    }
+}

@@ -1,0 +1,42 @@
+using System;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+// The engine stand-in's frame loop, time and singletons are process-wide: tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public class LoggingTests
+{
+	private static int Count(string text, string part)
+	{
+		return text.Split(part).Length - 1;
+	}
+
+	[Fact]
+	public void ErrorStandsInTheReportAndIsPrintedOnlyWhileConsoleSinksAreOn()
+	{
+		var console = new StringWriter();
+		var old = Console.Out;
+		Console.SetOut(console);
+		try
+		{
+			zalleZo.Error("LoggingTests", "before-consoles");
+			Assert.Contains(zalleZoHolder.Logs(), line => line.StartsWith("[ERROR]") && line.EndsWith("[LoggingTests] before-consoles"));
+			Assert.Equal(0, Count(console.ToString(), "before-consoles"));
+
+			zalleZo.addConsoleLoggers();
+			zalleZo.Error("LoggingTests", "with-consoles");
+			Assert.Equal(1, Count(console.ToString(), "with-consoles"));
+
+			zalleZo.removeConsoleLoggers();
+			zalleZo.Error("LoggingTests", "after-consoles");
+			Assert.Equal(0, Count(console.ToString(), "after-consoles"));
+		}
+		finally
+		{
+			zalleZo.removeConsoleLoggers();
+			Console.SetOut(old);
+		}
+	}
+}
