@@ -8,6 +8,11 @@ using Profiler = UnityEngine.Profiler;
 public class MemoryManagmentUtils : MonoSingleton<MemoryManagmentUtils> {
 
     /// <summary>
+    /// The debug panel's switch for the Android memory figures.
+    /// </summary>
+    public static bool ENABLE_ANDROID_MEMORY_STAT = false;
+
+    /// <summary>
     /// One snapshot per MemInfo call, with all sizes in bytes.
     /// </summary>
     public class Stat {

@@ -86,7 +86,7 @@ public class AnimationIconController : MonoBehaviour
 			yield return null;
 		}
 
-		UI.Canvas.ForceUpdateCanvases();
+		Canvas.ForceUpdateCanvases();
 
 		yield return null; //for runtime, sometime GetComponent<RectTransform>() return null....
 

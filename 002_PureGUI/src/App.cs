@@ -603,7 +603,7 @@ public class App : MonoSingleton<App> {
 
     private BlurScreenTool _blurScreenTool;
 
-    public void SetBlurScreen(string text, bool disableCurrentView, bool showButton = true, bool isScan = false)
+    public void SetBlurScreen(string text, bool disableCurrentView = true, bool showButton = true, bool isScan = false)
     {
         zalleZo.Info(this, "Setting blur screen");
 
@@ -1768,7 +1768,7 @@ public class App : MonoSingleton<App> {
 
     public Callback ResponseReceived;
 
-    public void SendNeedWorldRequest(bool loadActionsFromDisc, bool tellAboutSavedCommands=false)
+    public void SendNeedWorldRequest(bool loadActionsFromDisc = false, bool tellAboutSavedCommands=false)
     {
         ControlBenchmarkCompletedEvent();
         zalleZo.Debug(this, "Requesting need world. Load actions from disc?:" + loadActionsFromDisc);

@@ -96,7 +96,7 @@ public class AsteroidViewController : EffectsControllerBase
         return m_asteroidPathSlots;
     }
 
-    public void SwitchWireframeObject(bool in_active, Material in_material)
+    public void SwitchWireframeObject(bool in_active, Material in_material = null)
     {
         if (null != WireframeObject)
         {

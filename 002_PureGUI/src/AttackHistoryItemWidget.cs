@@ -342,7 +342,7 @@ public class AttackHistoryItemWidget: PureScrollItem
 		CrystalType crystalType = !string.IsNullOrEmpty(attack.crystal) ? (CrystalType)Enum.Parse(typeof(CrystalType),attack.crystal) : CrystalType.none;
 		if(crystalType != CrystalType.none)
 		{
-			CrystalCost additionalCrystalCost = new CrystalCost(quantity: 1, type: crystalType);
+			CrystalCost additionalCrystalCost = new CrystalCost(cost: 1, type: crystalType);
 			CrystalCounter.Setup(TextAnchor.MiddleLeft, additionalCrystalCost, 1, null, false);
 			CrystalCounter.Active = true;
 		}

@@ -4781,7 +4781,7 @@ public class BattleMapView : MapView
                 // The demo unit is semi-transparent and ignores AI, so it cannot affect the
                 // battle.
                 _unit.SetAlpha(DEPLOY_ALPHA);
-                _unit.Position = point;
+                _unit.Position = new Int2(point);
                 (_unit as Unit).UnitIndex = _currentJob;
                 (_unit as Unit).UpdatePositionOffset(true);
                 (_unit as Unit).IsDeployed = true;

@@ -151,7 +151,7 @@ public class BattleResultTool : ToolBase
         // a squad war opponent.
         ClassSingleton<LibModel>.Get().RequestSquadInfo = ClassSingleton<LibModel>.Get().IsSquadWarOpponent;
 
-        MonoSingleton<App>.Get().SetBlurScreen(GlobalConstants.LoadingTextStrings.Loading, updateBarActive: true, threeDimensionalModelActive: false);
+        MonoSingleton<App>.Get().SetBlurScreen(GlobalConstants.LoadingTextStrings.Loading, disableCurrentView: true, showButton: false);
 
         // Under this feature flag the own world is rebuilt from the last response instead of being
         // requested again from the server.
@@ -162,7 +162,7 @@ public class BattleResultTool : ToolBase
         }
         else
         {
-           MonoSingleton<App>.Get().SendNeedWorldRequest(showLoadingLogo: false);
+           MonoSingleton<App>.Get().SendNeedWorldRequest(loadActionsFromDisc: false);
         }
 
         // The tool is destroyed only after the world reload has been started.

@@ -192,7 +192,8 @@ public class BattleViewHelperBase
 		
 		return new BattleAction(ClassSingleton<LibModel>.get.OpponentUid, ClassSingleton<LibModel>.get.OpponentWorldId, ClassSingleton<LibModel>.get.OpponentWorldCreatedAt,
 			battleMapView.DamageDone, battleMapView.DefendersLost, battleMapView.LostUnits, battleMapView.AttackerHeroesDamage, battleMapView.DefenderHeroesDamage,
-			forDryMode: forDryMode, timeForCollect: TimeForCollect, revenge: revenge_t, forEveryProcess: true, towersWithLimitedShots: towersWithLimitedShots,
-			atkShipCode: battleMapView.GetAttackerShipCode(), isSquadWarOpponent: isSquadWarOpponent, isOneStar: isOneStart, asteroidId: battleMapView.AsteroidId, missionCode: battleMapView.MissionCode, retreatAt: battleMapView.RetreatAt);
+			attackerResources: null, attackerBuffs: null, attackerHeroes: null,
+			forDryMode: forDryMode, collectAt: TimeForCollect, revenge: revenge_t, intermediate_run: true, towersWithLimitedShots: towersWithLimitedShots,
+			attackerShipCode: battleMapView.GetAttackerShipCode(), squadwar: isSquadWarOpponent, oneStar: isOneStart, asteroidId: battleMapView.AsteroidId, missionCode: battleMapView.MissionCode, retreatAt: battleMapView.RetreatAt);
 	}
 }

@@ -6,7 +6,7 @@ using UnityEngine;
 /// </summary>
 public class BlurScreenTool : ToolBase
 {
-    public BlurScreenTool(MapView view)
+    public BlurScreenTool(MapView view = null)
         : base(view)
     {
         App.IsBlurScreenOrPreloaderNotActive = false;
@@ -172,7 +172,7 @@ public class BlurScreenTool : ToolBase
         
         if (MonoSingleton<App>.isInstantinated)
         {
-            MonoSingleton<App>.Get().SendNeedWorldRequest(showLoadingLogo: true, useRemoteCfg: true);
+            MonoSingleton<App>.Get().SendNeedWorldRequest(loadActionsFromDisc: true, tellAboutSavedCommands: true);
         }
     }
 

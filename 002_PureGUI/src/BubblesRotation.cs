@@ -33,6 +33,8 @@ public class BubblesRotation : MonoBehaviour, IComparable
 
     public Vector3 no_obj_transform_position;
     public Vector3 bubble_offset;
+    // The PureGUI widget placed by PureCamera_BubbleRotator.
+    public PureGUI.PureWidget Obj;
 
     public float MinScale = 0.015f;
     public float MaxScale = 0.033f;

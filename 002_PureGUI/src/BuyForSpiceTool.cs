@@ -370,7 +370,7 @@ public class BuyForSpiceTool:ToolBase
 
         // The stored texts and action must be set before this call, because
         // SetupFormMessageBoxWithParams reads them.
-        AddMessageBoxTool(true, SetupFormMessageBoxWithParams, yesCallbackFunc: BuyForSpiceHandler, noCallbackFunc: CloseBuyForSpiceHandler);
+        AddMessageBoxTool(true, SetupFormMessageBoxWithParams, yesCallback: BuyForSpiceHandler, noCallback: CloseBuyForSpiceHandler);
     }
 
     /// <summary>

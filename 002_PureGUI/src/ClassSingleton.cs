@@ -22,6 +22,8 @@ public class ClassSingleton<T> where T : class, new()
 
 	public static T I { get { return get; } }
 
+	public static T shared { get { return get; } }
+
 	public static T Get()
 	{
 		return get;

@@ -65,7 +65,7 @@ public static class CryptoUtils
 	/// <summary>
 	/// '+' and '/' become '-' and '_', and the '=' padding is dropped.
 	/// </summary>
-	public static string ConvertBase64ToUrlFriendly(string base64)
+	public static string ConvertBase64ToUrlFriendly(this string base64)
 	{
 		return base64.TrimEnd('=').Replace('+', '-').Replace('/', '_');
 	}

@@ -1229,7 +1229,7 @@ public class DebugTool : ToolBase
 		// An empty result means the action was accepted. The queued requests are then processed
 		// immediately, with the blur screen left showing.
 		if (string.IsNullOrEmpty (result)) {
-			App.instance.SetBlurScreen (GlobalConstants.LoadingTextStrings.Loading, needHide: false);
+			App.instance.SetBlurScreen (GlobalConstants.LoadingTextStrings.Loading, disableCurrentView: false);
 			LibProcessor.instance.ProcessRequests (true);
 			CloseForm ();
 			zalleZo.Info (this, "Done attacking user");
@@ -1244,7 +1244,7 @@ public class DebugTool : ToolBase
 		string uid = squadwar_player.uid.ToString ();
 
 		zalleZo.Debug (this, "Trying to visit user " + uid);
-		VisitAction visit_action = new VisitAction (uid, is_squad: true, squad_id: squadwar_player.squad_id);
+		VisitAction visit_action = new VisitAction (uid, null, false, visit_squadbase: true, visit_squad_id: squadwar_player.squad_id);
 		var result = visit_action.Execute (false);
 
 		if (string.IsNullOrEmpty (result)) {

@@ -21,6 +21,11 @@ public static class DictionaryUtils
 		return (dictionary.TryGetValue(key, out value)) ? value : defaultValue;
 	}
 
+	public static TValue GetValueOrDefault<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TKey key)
+	{
+		return GetValueOrDefault(dictionary, key, default(TValue));
+	}
+
 	public static string ToFxJson(this object obj)
 	{
 		return JsonWriter.Serialize(obj);

@@ -2,7 +2,7 @@ using Pathfinding.Serialization.JsonFx;
 using UnityEngine;
 
 /// <summary>
-/// Plain field holder; unset strings stay null and type holds the enum's zero value.
+/// Plain field holder for a Facebook app request.
 /// </summary>
 public class FBRequestInternalStructure
 {
@@ -11,4 +11,13 @@ public class FBRequestInternalStructure
 	public string         data_uid;
 	public string         data_replayId;
 	public string         from;
+
+	public FBRequestInternalStructure(EFBRequestsTypes type, string request_id, string from, string data_uid, string data_replayId)
+	{
+		this.type = type;
+		this.request_id = request_id;
+		this.from = from;
+		this.data_uid = data_uid;
+		this.data_replayId = data_replayId;
+	}
 }

@@ -87,7 +87,7 @@ public class FormBlurScreen : PureForm
 
         if (SubsystemMgrBase<SceneRenderMgr>.Initialized)
         {
-            SubsystemMgrBase<SceneRenderMgr>.instance.SetupSkyboxBlurScreenMode(false, 0);
+            SubsystemMgrBase<SceneRenderMgr>.instance.SetupSkyboxBlurScreenMode(false, true, 0);
         }
     }
 
@@ -128,7 +128,7 @@ public class FormBlurScreen : PureForm
 
             if (SubsystemMgrBase<SceneRenderMgr>.Initialized)
             {
-                SubsystemMgrBase<SceneRenderMgr>.instance.SetupSkyboxBlurScreenMode(true, LayerMask.NameToLayer("PureGUI_BlurRenderer3D"));
+                SubsystemMgrBase<SceneRenderMgr>.instance.SetupSkyboxBlurScreenMode(true, true, LayerMask.NameToLayer("PureGUI_BlurRenderer3D"));
             }
 
             // True when no warning popup is active. The model is set up only in that case.
@@ -275,7 +275,7 @@ public class FormBlurScreen : PureForm
 
         if (SyncQueue.isInstantinated)
         {
-            SyncQueue.get.StopAll(andCleanFollowing: true);
+            SyncQueue.get.StopAll(clearQueue: true);
         }
 
         if (App.isInstantinated)

@@ -90,14 +90,14 @@ public class FormFriends : PureForm
 
     private void UpdateGoogleStatus()
     {
-        GPlusButtonText.Text = MonoSingleton<SocialAPI.SocialAPI>.get.SocialUser.has_gc() ? 
+        GPlusButtonText.Text = MonoSingleton<SocialAPI>.get.SocialUser.has_gc() ? 
             GlobalConstants.FormFriendsStrings.InviteFriendsButtonText :
             GlobalConstants.FormSettingsConstants.SignInWithGoogleButtonText;
     }
 
     private void UpdateFBStatus()
     {
-        FBButtonText.Text = MonoSingleton<SocialAPI.SocialAPI>.get.SocialUser.has_fb() ?
+        FBButtonText.Text = MonoSingleton<SocialAPI>.get.SocialUser.has_fb() ?
             GlobalConstants.FormFriendsStrings.InviteFriendsButtonText :
             GlobalConstants.FormSettingsConstants.ConnectToFacebookButtonText;
     }

@@ -279,7 +279,7 @@ public partial class FormUtility : MonoBehaviour
     /// Shows the largest nonzero unit and the one after it, leaving out zeros. Example: 3725
     /// seconds becomes "1h 2m", and 86400 seconds becomes "1d".
     /// </summary>
-    public static string FormatSecondsTwoMaxNoZeros(int seconds, bool fullName, bool includeSeconds = true)
+    public static string FormatSecondsTwoMaxNoZeros(int seconds, bool fullName = false, bool includeSeconds = true)
     {
         int days = seconds / (24 * 60 * 60);
         string strDays = string.Empty;

@@ -35,8 +35,8 @@ public class GUITester : MonoBehaviour
 	{
     // Errors and exceptions from any source are captured so CheckLogErrors can halt the run after
     // each test.
-    zalleZo.RegisterLog(zalleZoLevels.Error, _logger);
-    zalleZo.RegisterLog(zalleZoLevels.Exception, _logger);
+    zalleZo.RegisterLog(zalleZoLevels.ERROR, _logger);
+    zalleZo.RegisterLog(zalleZoLevels.FATAL, _logger);
 	}
 
 	public string screenshotsPath;
@@ -148,18 +148,18 @@ public class GUITester : MonoBehaviour
 
   void CheckLogErrors()
   {
-    if (_logger.Log.ContainsKey(zalleZoLevels.Error))
+    if (_logger.Log.ContainsKey(zalleZoLevels.ERROR))
     {
-      foreach (string line in _logger.Log[zalleZoLevels.Error])
+      foreach (string line in _logger.Log[zalleZoLevels.ERROR])
       {
         Debug.Log(line);
       }
       _stopTesting = true;
     }
 
-    if (_logger.Log.ContainsKey(zalleZoLevels.Exception))
+    if (_logger.Log.ContainsKey(zalleZoLevels.FATAL))
     {
-      foreach (string line in _logger.Log[zalleZoLevels.Exception])
+      foreach (string line in _logger.Log[zalleZoLevels.FATAL])
       {
         Debug.Log(line);
       }

@@ -21,6 +21,9 @@ public class GameCamera : MonoSingleton<GameCamera> {
 		SquadWar,
         Hijack,
         HijackBuilder,
+		PVE = Normal,
+		Idle = Normal,
+		Battle2d25 = Normal,
 	}
 	
 	CameraDragControl    _dragControl;

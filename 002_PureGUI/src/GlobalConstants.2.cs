@@ -70,7 +70,6 @@ public static partial class GlobalConstants
 			6200,
 		};
 
-		FxTextGrayScaleColor = Color.white;
 		UIResourcesIconsBig = new Dictionary<ResourceType, UIIconValueCostCounter.IconSetup>
 		{
 			{ResourceType.spice, new UIIconValueCostCounter.IconSetup("ui_icon_ruby_big", 37f)},
@@ -370,8 +369,6 @@ public static partial class GlobalConstants
 	public static List<int> ClassesWithBulletsVsAir;
 
 	public static List<int> ClassesWithBullets;
-
-	public static Color FxTextGrayScaleColor;
 
 	public static Dictionary<ResourceType, UIIconValueCostCounter.IconSetup> UIResourcesIconsBig;
 

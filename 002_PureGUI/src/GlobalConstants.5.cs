@@ -251,6 +251,11 @@ public static partial class GlobalConstants
         public static string SquadWarMembersLimit = "This squad does not have enough members for the war to begin.";
         [Localizable("squad_replay_is_not_available")]
         public static string ReplayIsNotAvailable = "Replay is not available";
+        /// <summary>
+        /// Action error codes that the squad creation hints show.
+        /// </summary>
+        public const string WrongCommandCenterUpgradeLevel = "command center upgrade level mismatch";
+        public const string StorageOrCollectorsLimit = "storage or collector limit reached";
     }
 
     public static class FormSquadControlConstants
@@ -439,6 +444,23 @@ public static partial class GlobalConstants
         public static string ReportAction = "Report";
         [Localizable("fi_time_left_for_quest")]
         public static string TimeLeftForQuest = "About {0} left";
+        [Localizable("fi_quest_show")]
+        public static string FiQuestShow = "Show";
+        [Localizable("fi_quest_accept")]
+        public static string FiQuestAccept = "Accept";
+        /// <summary>
+        /// An FxText countdown token: {0} is the server timestamp that the countdown runs to.
+        /// </summary>
+        public const string SecondsLeftAsPlaceholder = "#@{0}##";
+        public const string IconId = "google_quest";
+        /// <summary>
+        /// The inbox parameter that marks a Play Games quest (read by LibModel).
+        /// </summary>
+        public const string GoogleQuestKey = "google_quest";
+        /// <summary>
+        /// The tool method that the quest message's button invokes by name.
+        /// </summary>
+        public const string ServerMethodName = "showAndroidQuests";
     }
 
    
@@ -670,6 +692,10 @@ public static partial class GlobalConstants
         public static string AvailableLootText = "Available loot";
         [Localizable("fplr_loot_gained_text")]
         public static string LootGainedText = "Loot gained";
+        [Localizable("fplr_pause_text")]
+        public static string PauseText = "Pause";
+        [Localizable("fplr_unpause_text")]
+        public static string UnpauseText = "Resume";
     }
 
    

@@ -39,6 +39,8 @@ public static partial class GlobalConstants
         /// </summary>
         [Localizable("frib_chance_to_get_50_percents")]
         public static string ChanceToGetText;
+        [Localizable("frib_chance_to_get_text_old")]
+        public static string ChanceToGetTextOld;
         [Localizable("frib_damage_text")]
         public static string DamageText;
         [Localizable("frib_damage_format_text")]
@@ -560,7 +562,7 @@ public static partial class GlobalConstants
         public static string ReturnToMap;
     }
 
-    public static class GuiButtons
+    public static partial class GuiButtons
     {
         [Localizable("gbc_activate")]
         public static string Activate;

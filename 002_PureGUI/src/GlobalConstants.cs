@@ -402,6 +402,12 @@ public static partial class GlobalConstants {
     public static bool UseTestUnitsPrefabs     = false;
     public static bool UseTestOtherPrefabs     = false;
 
+    /// <summary>
+    /// Color32 is converted to Color, so 128 becomes about 0.5 on every channel, alpha included.
+    /// The grey is therefore half transparent.
+    /// </summary>
+    public static Color FxTextGrayScaleColor = new Color32(128, 128, 128, 128);
+
     public const long CameraWaypointInterval = 500;
     public const string LoremIpsumString = "Lorem ipsum dolor sit amet, consectetur adipisicing elit, sed do " +
                                             "eiusmod tempor incididunt ut labore et dolore magna " +

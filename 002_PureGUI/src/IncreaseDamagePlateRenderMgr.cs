@@ -248,7 +248,7 @@ public class IncreaseDamagePlateRenderMgr : SubsystemMgrBase<IncreaseDamagePlate
     private Vector4 m_sysCircleTransform;
 
     private bool m_targetStateIsShow = false;
-    public void Show(bool in_smooth) {
+    public void Show(bool in_smooth = true) {
         // Show does nothing until the tutorial is completed. Hide has no such check.
         if (!ClassSingleton<LibModel>.get.TutorialCompleted())
             return;
@@ -258,7 +258,7 @@ public class IncreaseDamagePlateRenderMgr : SubsystemMgrBase<IncreaseDamagePlate
         m_targetStateIsShow = true;
     }
 
-    public void Hide(bool in_smooth) {
+    public void Hide(bool in_smooth = true) {
 
         m_targetStateReached = false;
         m_targetStateIsShow = false;
@@ -276,12 +276,12 @@ public class IncreaseDamagePlateRenderMgr : SubsystemMgrBase<IncreaseDamagePlate
         m_repairpPateMaterial.SetColor(m_InearColorShaderPropID, newIColor);
     }
 
-    public void UpdateWaveCenterPos(MapObject in_object, bool in_resetPhase) {
+    public void UpdateWaveCenterPos(MapObject in_object, bool in_resetPhase = false) {
         Vector3 newPosition = in_object.GetFixedPosition();
         this.UpdateWaveCenterPos(newPosition, in_resetPhase);
     }
 
-    public void UpdateWaveCenterPos(Vector3 in_newPosition, bool in_resetPhase) {
+    public void UpdateWaveCenterPos(Vector3 in_newPosition, bool in_resetPhase = false) {
 
         // The centre is stored negated and uses world z as the second axis, matching what the
         // shader reads from _CircleTransform.

@@ -78,3 +78,14 @@ public struct Int2
 		return "(" + x + ", " + y + ")";
 	}
 }
+
+public static class Int2Extensions
+{
+	/// <summary>
+	/// The cell under a world position: its x and z.
+	/// </summary>
+	public static Int2 ToInt2_XZ(this Vector3 position)
+	{
+		return Int2.CreateFromFloat(position.x, position.z);
+	}
+}

@@ -14,13 +14,14 @@ public class Job
 	private bool _running;
 	private bool _paused;
 	private bool _jobWasKilled;
-	private bool _reportComplete = true;
 	private IEnumerator _coroutine;
 	private Queue<Job> _childJobs;
 
 	public bool running { get { return _running; } }
 
 	public bool paused { get { return _paused; } }
+
+	public bool isNetwork { get; private set; }
 
 	public Job(IEnumerator coroutine) : this(coroutine, true)
 	{
@@ -33,23 +34,13 @@ public class Job
 			start();
 	}
 
-	public static Job make(IEnumerator coroutine)
-	{
-		return new Job(coroutine);
-	}
-
-	public static Job make(IEnumerator coroutine, bool shouldStart)
-	{
-		return new Job(coroutine, shouldStart);
-	}
-
 	/// <summary>
-	/// A job made with reportComplete false never raises jobComplete.
+	/// isNetwork marks a job that waits on the network.
 	/// </summary>
-	public static Job make(IEnumerator coroutine, bool shouldStart, bool reportComplete)
+	public static Job make(IEnumerator coroutine, bool shouldStart = true, bool isNetwork = false)
 	{
 		Job job = new Job(coroutine, false);
-		job._reportComplete = reportComplete;
+		job.isNetwork = isNetwork;
 		if (shouldStart)
 			job.start();
 		return job;
@@ -96,21 +87,15 @@ public class Job
 
 	public void kill()
 	{
-		kill(_reportComplete);
+		_jobWasKilled = true;
+		_running = false;
+		_paused = false;
 	}
 
 	public void killWithDebug()
 	{
 		zalleZo.Debug("Job", "job killed while running: " + _running);
 		kill();
-	}
-
-	public void kill(bool reportComplete)
-	{
-		_reportComplete = reportComplete;
-		_jobWasKilled = true;
-		_running = false;
-		_paused = false;
 	}
 
 	private IEnumerator doWork()
@@ -136,7 +121,7 @@ public class Job
 				_running = false;
 			}
 		}
-		if (_reportComplete && jobComplete != null)
+		if (jobComplete != null)
 			jobComplete(_jobWasKilled);
 	}
 }

@@ -14,10 +14,14 @@ public static class JobHelper
 			job.kill();
 	}
 
-	public static void kill_job(this Job job, bool reportComplete)
+	public static void kill_job(this Job job, bool withDebug)
 	{
-		if (job != null)
-			job.kill(reportComplete);
+		if (job == null)
+			return;
+		if (withDebug)
+			job.killWithDebug();
+		else
+			job.kill();
 	}
 
 	public static void pause_job(this Job job)

@@ -1,4 +1,6 @@
 global using State = Keyboard.State;
+global using InputState = Keyboard.State;
+global using FxTextInputState = Keyboard.State;
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
@@ -11,12 +13,20 @@ using UnityEngine;
 /// </summary>
 public class Keyboard : MonoBehaviour
 {
+    // Other parts of the game name the same states InputState and FxTextInputState, with their own
+    // words for idle and for reading input.
     public enum State
     {
         dontwork,
         work,
-        nowork,
-        free
+        nowork = dontwork,
+        free = dontwork,
+        None = dontwork,
+        Idle = dontwork,
+        Deactivated = dontwork,
+        NotActive = dontwork,
+        READ_NOW = work,
+        Active = work
     }
 
     public delegate void Callback();
@@ -372,7 +382,7 @@ public class Keyboard : MonoBehaviour
 
     public void StopCursor(bool force = true)
     {
-        if (Cursor.state == BlinkCursor.State.started)
+        if (Cursor.state == State.work)
             Cursor.StopCursor(force);
     }
 

@@ -1,3 +1,4 @@
+global using LineScaleWidgetWidth = LineScaleInfoData.WidthType;
 /// <summary>
 /// One stat bar on the upgrade screen: current value, next-level value and max, together with the
 /// text formats used to render them.

@@ -335,7 +335,7 @@ public class MainBuilderTool : ToolBase
         var startedAt = Time.realtimeSinceStartup;
         // Waits at least jim_call_delay seconds of real time. It keeps waiting while a tutorial
         // dialog or an open chat is in front, so the button never appears over them.
-        while (Time.realtimeSinceStartup - startedAt < ConfigConstants.jim_call_delay || ChildTool is TutorialDialogsTool || View != null && View.ChatTool != null && View.ChatTool.FormMode != UIFormChatButton.ButtonMode.Closed)
+        while (Time.realtimeSinceStartup - startedAt < ConfigConstants.jim_call_delay || ChildTool is TutorialDialogsTool || View != null && View.ChatTool != null && View.ChatTool.FormMode != UIFormChat.FormMode.Hidden)
         {
             yield return null;
         }
@@ -881,8 +881,8 @@ public class MainBuilderTool : ToolBase
     private void ShowMsgBoxForSquadWar(string title, string msg, string button, SquadWarParam yesParam)
     {
         AddMessageBoxTool(true,
-                setupMethod: SetupMessageBoxForSquadWar,
-                setupArgs:
+                setupCallback: SetupMessageBoxForSquadWar,
+                setupCallbackArgs:
                     new UIEventArgsWithObjects(null, new object[]
                     {
                         title,
@@ -890,9 +890,9 @@ public class MainBuilderTool : ToolBase
                         button,
                         yesParam
                     }),
-                yesClickCallback: OnOkMessageBoxHandler,
-                closeClickCallback: CloseMessageBoxHandler,
-                escapeCallback: CloseMessageBoxHandler);
+                yesCallback: OnOkMessageBoxHandler,
+                noCallback: CloseMessageBoxHandler,
+                closeCallback: CloseMessageBoxHandler);
     }
 
     private void SetupMessageBoxForSquadWar(UIFormProxy proxy, UIEventArgs args)
@@ -934,7 +934,7 @@ public class MainBuilderTool : ToolBase
     }
 
     private void OnTStoreButtonHandler(UIEventArgs args) {
-        AddMessageBoxTool(true, SetupTStoreButtonMessage, yesClickCallback: TStoreOkHandler);
+        AddMessageBoxTool(true, SetupTStoreButtonMessage, yesCallback: TStoreOkHandler);
     }
 
     private void SetupTStoreButtonMessage(UIFormProxy proxy, UIEventArgs args) {
@@ -959,7 +959,7 @@ public class MainBuilderTool : ToolBase
     }
 
     private void SkipTutorialClickedHandler(UIEventArgs args) {
-        AddMessageBoxTool(true, SkipTutorialMsgBoxSetup, yesClickCallback: YesHandler);
+        AddMessageBoxTool(true, SkipTutorialMsgBoxSetup, yesCallback: YesHandler);
     }
 
     private void SkipTutorialMsgBoxSetup(UIFormProxy proxy, UIEventArgs args)
@@ -1749,8 +1749,8 @@ public class MainBuilderTool : ToolBase
 
     private void WaitForSquadMessage()
     {
-        AddMessageBoxTool(isDestroyParent: true,
-            setupMethod: SetupMessageBoxForWaitForSquad);
+        AddMessageBoxTool(modal: true,
+            setupCallback: SetupMessageBoxForWaitForSquad);
     }
 
     private void SetupMessageBoxForWaitForSquad(UIFormProxy proxy, UIEventArgs args)

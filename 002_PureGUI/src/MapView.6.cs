@@ -791,7 +791,7 @@ public partial class MapView : MonoBehaviour
 		if (_lastActionChecked != newAction)
 		{
 			_lastActionChecked = newAction;
-			if (GameCamera.instance.GameCameraMode == GameCamera.Mode.GeneralMap)
+			if (GameCamera.instance.GameCameraMode == GameCamera.CameraMode.Normal)
 			{
 				foreach (KeyValuePair<int, MapObject> item in MapObjectsGeneral)
 				{

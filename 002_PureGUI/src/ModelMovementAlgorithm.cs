@@ -10,7 +10,7 @@ public abstract class ModelMovementAlgorithm
 	
 	protected VectorQuaternionPair CalculationResult;
 	
-    public abstract VectorQuaternionPair Calculate(long at, Vector3 destination, Vector3 position, Quaternion rotation, bool useRotateTo, Vector3 rotateTo);
+    public abstract VectorQuaternionPair Calculate(long at, Vector3 destination, Vector3 position, Quaternion rotation, bool useRotateTo, Vector3 rotateTo = default(Vector3));
     
 	public virtual void Reset ()
 	{

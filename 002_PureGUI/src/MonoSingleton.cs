@@ -45,6 +45,18 @@ public class MonoSingleton<T> : MonoBehaviour where T : MonoBehaviour
 		return get;
 	}
 
+	protected virtual void OnEnable()
+	{
+	}
+
+	protected virtual void OnDestroy()
+	{
+		if (_instance == this)
+		{
+			_instance = null;
+		}
+	}
+
 	/// <summary>
 	/// True while an instance lives in the scene; asking does not create one.
 	/// </summary>

@@ -64,7 +64,7 @@ public class MouseOutOfScreenListener : MonoSingleton<MouseOutOfScreenListener>
 			return;
 			}
 
-		MonoSingleton<SyncQueue>.get.SendAllRequestsImmediately(sendBlocking: true, changeAppState: false);
+		MonoSingleton<SyncQueue>.get.SendAllRequestsImmediately(waitForResponse: true, sendEmpty: false);
 
 		// save battle immediately to prevent cheating
 		if (MonoSingleton<App>.isInstantinated &&

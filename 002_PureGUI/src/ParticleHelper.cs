@@ -44,7 +44,7 @@ public static class ParticleHelper
 		return buffer;
 	}
 
-	public static void EnableEmission(ParticleSystem target, bool value)
+	public static void EnableEmission(this ParticleSystem target, bool value)
 	{
 		if (target == null) return;
 		var emission = target.emission;

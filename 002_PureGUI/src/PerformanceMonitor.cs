@@ -5,6 +5,15 @@ using UnityEngine;
 /// </summary>
 public class PerformanceMonitor : MonoSingleton<PerformanceMonitor>
 {
+    // The CurrentStatus levels; GOOD is the highest.
+    public static class Status
+    {
+        public const int HIGH = 0;
+        public const int MEDIUM = 1;
+        public const int LOW = 2;
+        public const int GOOD = HIGH;
+    }
+
     // it's quite unreal than any device can operate such heavy load with only 60 fps,
     // so this will mark high performance
     private const int HIGH_PERFORMANCE_ANIMATIONS = 0x7FFFFFFF;
@@ -140,7 +149,7 @@ public class PerformanceMonitor : MonoSingleton<PerformanceMonitor>
         }
 
         // City view wins when both exist; the battle view is used only when there is no city view.
-        MapView activeScene = App.get.CityMapView ?? App.get.BattleMapView;
+        MapView activeScene = (MapView)App.get.CityMapView ?? App.get.BattleMapView;
 
         // Waits 10000 ms of server time after the scene loads, so load hitches do not push the
         // level towards Low.

@@ -140,7 +140,7 @@ public class Perk : Unit
     protected virtual void FillAffectedPositions(bool square = false) {
         _affectedPositions.Clear();
 
-        _affectedPositions.Add(Position);
+        _affectedPositions.Add(new Int2(Position));
         var squareSplashRadius = SplashRadius * SplashRadius;
 
         for (var x = -SplashRadius; x <= SplashRadius; x++) {

@@ -4,7 +4,7 @@
 public class PreloaderTool : ToolBase
 {
 
-	public PreloaderTool (MapView view) : base(view)
+	public PreloaderTool (MapView view = null) : base(view)
 	{
 		App.IsBlurScreenOrPreloaderNotActive = false;
 	}

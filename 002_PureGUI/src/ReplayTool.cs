@@ -143,7 +143,7 @@ public class ReplayTool : ToolBase
 			UIFormRecordScreen formInstance = p.GetFormInstance<UIFormRecordScreen>();
 			if (!(formInstance == null))
 			{
-				formInstance.SetupButtons(hideRecordingButton: false);
+				formInstance.SetupButtons(record: false);
 				_recording = true;
 			}
 		});
@@ -622,7 +622,7 @@ public class ReplayTool : ToolBase
 	{
 		MonoSingleton<App>.get.SetBlurScreen(GlobalConstants.LoadingTextStrings.Loading);
 		// A replay is restarted by replaying the last stored server response.
-		MonoSingleton<App>.get.ReReceiveLastResponse(show_popup: false, stored: true);
+		MonoSingleton<App>.get.ReReceiveLastResponse(lastNeedWorld: false, lastOpponent: true);
 	}
 
 	private void ResourcesUpdateHandler()
@@ -771,7 +771,7 @@ public class ReplayTool : ToolBase
 			UIFormProxy formProxy = GetFormProxy<UIFormBattleResult>();
 			if (formProxy != null)
 			{
-				this.SetupUIFormAndSetModal<UIFormBattleResult>(SetupFormBattleResult, null, needUnblock: true);
+				this.SetupUIFormAndSetModal<UIFormBattleResult>(SetupFormBattleResult, null, modal: true);
 				formProxy.ShowOrHide(true);
 			}
 		}
@@ -780,7 +780,7 @@ public class ReplayTool : ToolBase
 			UIFormProxy formProxy2 = GetFormProxy<UIFormPlayAgain>();
 			if (formProxy2 != null)
 			{
-				this.SetupUIFormAndSetModal<UIFormPlayAgain>(SetupFormPlayAgain, null, needUnblock: true);
+				this.SetupUIFormAndSetModal<UIFormPlayAgain>(SetupFormPlayAgain, null, modal: true);
 				formProxy2.ShowOrHide(true);
 			}
 		}
@@ -865,8 +865,8 @@ public class ReplayTool : ToolBase
 		// the speed reset are done first.
 		Destroy();
 		ClassSingleton<LibModel>.get.ResetSessionIdToNewSession();
-		MonoSingleton<App>.get.SendNeedWorldRequest(blockGUI: false, destroyCombatTool: false);
-		MonoSingleton<App>.get.SetBlurScreen(GlobalConstants.LoadingTextStrings.ReturningHome, block: true, alpha: false);
+		MonoSingleton<App>.get.SendNeedWorldRequest(loadActionsFromDisc: false, tellAboutSavedCommands: false);
+		MonoSingleton<App>.get.SetBlurScreen(GlobalConstants.LoadingTextStrings.ReturningHome, disableCurrentView: true, showButton: false);
 	}
 
 	private void SpeedClickedHandler(UIEventArgs args)
@@ -988,7 +988,7 @@ public class ReplayTool : ToolBase
 		// Shows the defender's fame after the battle: the fame before plus the fame earned.
 		form.DefenderFame = ClassSingleton<LibModel>.get.ReplayDefenderFameBeforeBattle + ClassSingleton<LibModel>.get.ReplayDefenderEarnedFame;
 		form.DefenderLevel = ((!ClassSingleton<LibModel>.get.CampaignDefence) ? ClassSingleton<LibModel>.get.ReplayDefenderLevel.ToString() : MonoSingleton<UserInfo>.get.level.ToString());
-		form.ShowShareReplayButton(show: false, showShareBtnPositionChange: false);
+		form.ShowShareReplayButton(visible: false, shareButtonEnabled: false);
 		form.StarsAnimator.ReInit();
 		form.LostUnits = battleMapView.GetLostUnitsInfo();
 		form.UpdateWidgets();
@@ -1069,7 +1069,7 @@ public class ReplayTool : ToolBase
 
 	private void ShowFormMessageBox(string title, string message, YesParam yesCallbackParam)
 	{
-		AddMessageBoxTool(isTopMessageBox: false, SetupFormMessageBoxWithParams, new UIEventArgsWithObjects(null, title, message, yesCallbackParam), YesHandler, NoHandler);
+		AddMessageBoxTool(modal: false, SetupFormMessageBoxWithParams, new UIEventArgsWithObjects(null, title, message, yesCallbackParam), YesHandler, NoHandler);
 	}
 
 	private void SetupFormMessageBoxWithParams(UIFormProxy proxy, UIEventArgs args)

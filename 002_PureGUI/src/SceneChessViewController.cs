@@ -101,7 +101,7 @@ public class SceneChessViewController : MonoBehaviour
 		}
 	}
 	
-	public void HideChess( bool in_smooth )
+	public void HideChess( bool in_smooth = true )
 	{
 		TryInit( );
 		

@@ -123,7 +123,7 @@ public class SceneRenderMgr : SubsystemMgrBase<SceneRenderMgr> {
         SetShadowQuality(SHADOW_QUALITY_ENUM.NONE, false, false);
     }
 
-    public void SetShadowQuality(SHADOW_QUALITY_ENUM in_type, bool in_isShadowsSelfReceive, bool in_isShadowsForUnitsEnable) {
+    public void SetShadowQuality(SHADOW_QUALITY_ENUM in_type, bool in_isShadowsSelfReceive = false, bool in_isShadowsForUnitsEnable = false) {
 
         // A repeated call with the same settings returns early, which avoids switching the quality
         // level again.

@@ -77,6 +77,6 @@ public class ScreenTimeout : MonoSingleton<ScreenTimeout>
 	{
 		cancelOnGameLoadingTimeout();
 		CanSleep = false;
-		onGameLoadingTimeoutJob = Job.make(_onGameLoading(), autoStart: true);
+		onGameLoadingTimeoutJob = Job.make(_onGameLoading(), shouldStart: true);
 	}
 }

@@ -234,7 +234,7 @@ public class SelectRepairPlateRenderMgr : SubsystemMgrBase<SelectRepairPlateRend
 		}
 	}
 
-	public void	Show(bool in_smooth)
+	public void	Show(bool in_smooth = true)
 	{
 		// No plates are shown before the tutorial is completed; Hide has no such guard.
 		if (!ClassSingleton<LibModel>.get.TutorialCompleted())
@@ -245,7 +245,7 @@ public class SelectRepairPlateRenderMgr : SubsystemMgrBase<SelectRepairPlateRend
 		m_targetStateIsShow = true;
 	}
 
-	public void	Hide(bool in_smooth)
+	public void	Hide(bool in_smooth = true)
 	{
 		m_targetStateReached = false;
 		m_targetStateIsShow = false;
@@ -255,12 +255,12 @@ public class SelectRepairPlateRenderMgr : SubsystemMgrBase<SelectRepairPlateRend
 	/// The wave center is stored negated, in x/z ground-plane terms, in the circle transform's x
 	/// and y.
 	/// </summary>
-	public void	UpdateWaveCenterPos(MapObject in_object, bool in_resetPhase)
+	public void	UpdateWaveCenterPos(MapObject in_object, bool in_resetPhase = false)
 	{
 		Vector3 pos = in_object.GetFixedPosition();
 		UpdateWaveCenterPos(pos, in_resetPhase);
 	}
-	public void	UpdateWaveCenterPos(Vector3 in_newPosition, bool in_resetPhase)
+	public void	UpdateWaveCenterPos(Vector3 in_newPosition, bool in_resetPhase = false)
 	{
 		m_sysCircleTransform.x = -in_newPosition.x;
 		m_sysCircleTransform.y = -in_newPosition.z;

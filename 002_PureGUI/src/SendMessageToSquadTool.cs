@@ -41,9 +41,9 @@ public class SendMessageToSquadTool : ToolBase
 			string.IsNullOrEmpty(PlayerPrefsManager.GetString("commander_to_squad_last_message"));
 
 		form.SetupForm(GlobalConstants.FormSquadControlConstants.SendMessage, GlobalConstants.FormSquadControlConstants.Send, 
-			GlobalConstants.DialogStrings.Cancel, string.Empty, null, true, isMultiLine: true, 
-			maxLength: ConfigConstants.squad_message_from_commander_max_length, autoFillLastTransmittedText: isDefaultText, 
-            playerPrefsFlag: "commander_to_squad_last_message");
+			GlobalConstants.DialogStrings.Cancel, string.Empty, null, true, rememberOutMessageAndShowOnStartNextTime: true, 
+			maxMessageSymbolsCount: ConfigConstants.squad_message_from_commander_max_length, startInputOnEnabled: isDefaultText, 
+            playersPrefKeyToSaveLastInputedMessage: "commander_to_squad_last_message");
 	}
 
 	public override void AddAllForms()

@@ -224,7 +224,7 @@ public class ShopTreasureTool : ToolBase
     //Events -----------------------------------------------------------
 
     void SpecialOffersClickHandler(UIEventArgs args) {
-        AddMessageBoxTool(true, SetupSpecialOffersDescriptionMessage, args, hideMapView: true);
+        AddMessageBoxTool(true, SetupSpecialOffersDescriptionMessage, args);
     }
 
     private void SetupSpecialOffersDescriptionMessage(UIFormProxy proxy, UIEventArgs param)
@@ -307,7 +307,7 @@ public class ShopTreasureTool : ToolBase
             
             // A blocking progress box with no buttons. It is removed by
             // ControlPurchasingProcessMessageVisibility when the store result comes in.
-            AddMessageBoxTool(true, SetupMessageBoxUI, new UIEventArgsWithTwoObj(null, MessageBoxType.PurchaseProcess, null), hideMapView: true);
+            AddMessageBoxTool(true, SetupMessageBoxUI, new UIEventArgsWithTwoObj(null, MessageBoxType.PurchaseProcess, null));
             string real_money_product_id = config_item["IapItemCode"] as string;
             MonoSingleton<StatUtils>.@get.inAppPaymentStartedImmediately(real_money_product_id);
             MonoSingleton<StatUtils>.@get.sendIAPPredict(real_money_product_id);
@@ -375,7 +375,7 @@ public class ShopTreasureTool : ToolBase
             return;
         }
         AddMessageBoxTool(true, SetupMessageBoxUI, 
-            new UIEventArgsWithTwoObj(null, MessageBoxType.PurchaseError, user_error_code), hideMapView: true);
+            new UIEventArgsWithTwoObj(null, MessageBoxType.PurchaseError, user_error_code));
     }
     
     /// <summary>

@@ -4,4 +4,4 @@ using System.Collections.Generic;
 public delegate void socApiOnStartCheck(SocialAPI.User me);
 public delegate void socApiUserInfoCallback(SocialAPI.User user);
 public delegate void socApiGetFriends(List<SocialAPI.Friend> friends);
-public delegate void socApiFbUserInfoCallback(string error, Dictionary<string, object> result);
+public delegate void socApiFbUserInfoCallback(string error, object result);

@@ -1161,7 +1161,7 @@ public class SocialAPI : MonoSingleton<SocialAPI> {
 
 					QuestProgress pr = new QuestProgress(quest_id);
 					// Execute fills pr.target and pr.progress, which are read below.
-					pr.Execute(record_lock:false, is_last:true, is_silent:true, do_checks:true);
+					pr.Execute();
 					
 					int progress_target = pr.target;
 					int progress_value = Math.Min(pr.progress, progress_target);

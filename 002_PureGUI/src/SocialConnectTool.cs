@@ -39,7 +39,7 @@ public class SocialConnectTool : ToolBase
             AddFormProxy(proxy);
             // The form is set up and made modal before it is shown, so its buttons are wired when
             // it appears.
-            SetupUIFormAndSetModal<UIFormSocialConnect> (SetupFormSocialConnect, modalDark: true);
+            SetupUIFormAndSetModal<UIFormSocialConnect> (SetupFormSocialConnect, modal: true);
             proxy.ShowOrHide (true, string.Empty);
         }
     }

@@ -10,6 +10,7 @@ public class SpriteTimerManager
     private static SpriteTimerManager _instance;
     private Job _timerJob;
     private List<FxText> _fxTextsToRefresh = new List<FxText>();
+    private List<PureGUI.PureLORLEBEXLabelWidget> _labelsToRefresh = new List<PureGUI.PureLORLEBEXLabelWidget>();
 
     public SpriteTimerManager() {}
 
@@ -48,6 +49,23 @@ public class SpriteTimerManager
         _fxTextsToRefresh.Remove(sprite);
     }
 
+    public void RegisterSprite(PureGUI.PureLORLEBEXLabelWidget label)
+    {
+        if (_labelsToRefresh.Contains(label))
+        {
+            return;
+        }
+
+        _labelsToRefresh.Add(label);
+
+        BeginTimer();
+    }
+
+    public void UnregisterSprite(PureGUI.PureLORLEBEXLabelWidget label)
+    {
+        _labelsToRefresh.Remove(label);
+    }
+
     public void BeginTimer()
     {
         if (_timerJob != null && _timerJob.running)
@@ -62,7 +80,7 @@ public class SpriteTimerManager
         // Starting from 0 means the first refresh happens as soon as more than one second has
         // passed since startup, usually on the first frame.
         var startedAt = 0f;
-        while (_fxTextsToRefresh.Count > 0)
+        while (_fxTextsToRefresh.Count > 0 || _labelsToRefresh.Count > 0)
         {
             if (Time.realtimeSinceStartup - startedAt > REFRESH_TIME)
             {
@@ -78,6 +96,11 @@ public class SpriteTimerManager
         for (var i = 0; i < _fxTextsToRefresh.Count; i++)
         {
             _fxTextsToRefresh[i].UpdateText();
+        }
+        // A PureGUI label formats its time tags again from its original text.
+        for (var i = 0; i < _labelsToRefresh.Count; i++)
+        {
+            _labelsToRefresh[i].RefreshTextWithColor();
         }
     }
 

@@ -24,7 +24,7 @@ public class SquadInfoTool : ToolBase
     private bool _joined = true;
     private Job _ourSquadInfoLoadingJob;
 
-    public SquadInfoTool(MapView view, SyncData.SquadInfo squadInfo, int squadId, UIFormSquadInfo.Mode mode, UIFormSquadInfo.ContentType contentType)
+    public SquadInfoTool(MapView view, SyncData.SquadInfo squadInfo, int squadId, UIFormSquadInfo.Mode mode = UIFormSquadInfo.Mode.View, UIFormSquadInfo.ContentType contentType = UIFormSquadInfo.ContentType.Members)
         : base(view)
     {
         _squadInfo = squadInfo;

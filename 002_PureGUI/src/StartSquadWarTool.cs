@@ -28,7 +28,7 @@ public class StartSquadWarTool : ToolBase
 		base.SetupTool();
 		// Forces a fresh squad request; SquadInfoLoaded then rebuilds the selection from the new
 		// member list.
-		SquadDataLoaderHelper.Instance.GetSquadInfo(forceRequest: true);
+		SquadDataLoaderHelper.Instance.GetSquadInfo(force: true);
 	}
 
 	public override void AddAllForms ()
@@ -145,7 +145,7 @@ public class StartSquadWarTool : ToolBase
 	private void AddSquadOpponentSearchingTool()
 	{
 		// The current child tool is removed first so the search tool takes its place.
-		RemoveChildTool(withOutAnimation:false);
+		RemoveChildTool(stopAllJobs: false);
 		SquadWarSearchingTool tool = new SquadWarSearchingTool(View);
 		tool.SetupTool();
 		View.ActiveTool.AddChildTool(tool);

@@ -77,7 +77,7 @@ public class Statue : BuilderMapObject
 			}
 			else
 			{
-				nameLevelBubbleScript.UpdateNameLevel(currentStatue.ShortBuffText, 0, showMaintenanceCost: false);
+				nameLevelBubbleScript.UpdateNameLevel(currentStatue.ShortBuffText, 0, showLevel: false);
 			}
 		}
 	}

@@ -1709,5 +1709,7 @@ public partial class SyncData
 		preparing = 2,
 		active = 3,
 		results = 4,
+		None = none,
+		idle = none,
 	}
 }

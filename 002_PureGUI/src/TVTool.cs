@@ -90,7 +90,7 @@ public class TVTool : ToolBase
 	private void ReplayHandler(UIEventArgs args)
 	{
 		TVAttack attack = (args as UIEventArgsWithObj).param as TVAttack;
-		PlayReplay(attack.ident, archive: false);
+		PlayReplay(attack.ident, squadWar: false);
 		// Saved after playback starts so the form can mark the replay as viewed.
 		SaveIdent(attack.ident);
 	}
@@ -99,7 +99,7 @@ public class TVTool : ToolBase
 	{
 		string uid = (args as UIEventArgsWithObj).param.ToString();
 		zalleZo.Warn("Visit uid", uid.ToString());
-		Visit (null, uid, archive: false, fromWormhole: false, id:-1);
+		Visit (null, uid, isBot: false, squadwarBase: false, squad_id: -1);
 	}
 
 	private void ViewSquadHandler(UIEventArgs args)
@@ -111,17 +111,17 @@ public class TVTool : ToolBase
 			if (builderSquad != null && SquadBuilderMapObject.AtLeastSquadLevelOneBuilt())
 			{
 				var tool = View.ActiveTool;
-				tool.RemoveChildTool (withOutAnimation: false);
+				tool.RemoveChildTool (stopAllJobs: false);
 				var squadTool = new SquadTool (tool.GetToolView (), builderSquad);
 				squadTool.SetupTool ();
 				tool.AddChildTool (squadTool);
 				return;
 			}
 		}
-		RemoveChildTool (withOutAnimation: false);
+		RemoveChildTool (stopAllJobs: false);
 		if(View.ActiveTool != null && View.ActiveTool is MainBuilderTool && (View.ActiveTool as MainBuilderTool).OpenLoginCheck())
 		{
-			var tool = new SquadInfoTool (View, squadId: squadID, mode: UIFormSquadInfo.Mode.View, contentType: UIFormSquadInfo.ContentType.Members);
+			var tool = new SquadInfoTool (View, null, squadId: squadID, mode: UIFormSquadInfo.Mode.View, contentType: UIFormSquadInfo.ContentType.Members);
 			tool.SetupTool();
 			AddChildTool(tool);
 		}

@@ -125,7 +125,7 @@ public class TestResult
 
     public object actualResult;
 
-    public TestResult(bool completed, object result)
+    public TestResult(bool completed, object result = null)
     {
         this.completed = completed;
         this.actualResult = result;

@@ -37,7 +37,7 @@ public class TestBase
         _result = true;
     }
 
-    public TestBase(string name, TestAction[] actions, TestBase.ShowGUI showGUI, params object[] showGUIParams) : this(name, actions, false, showGUI, showGUIParams)
+    public TestBase(string name, TestAction[] actions, TestBase.ShowGUI showGUI = null, params object[] showGUIParams) : this(name, actions, false, showGUI, showGUIParams)
     {
     }
 

@@ -206,7 +206,7 @@ public abstract class ToolBase
             proxy.ShowOrHide(false);
     }
 
-    protected void SetupUIFormAndSetModal<T>(Action<UIFormProxy, UIEventArgs> setupCallback, UIEventArgs args, bool modal, bool setupSkipFrame) where T: UIForm
+    protected void SetupUIFormAndSetModal<T>(Action<UIFormProxy, UIEventArgs> setupCallback, UIEventArgs args = null, bool modal = true, bool setupSkipFrame = false) where T: UIForm
     {
         UIFormProxy proxy = GetFormProxy<T>();
 
@@ -219,7 +219,7 @@ public abstract class ToolBase
             zalleZo.Warn(this, "Proxy form is null");
     }
 
-    protected void SetupUIForm<T>(Action<UIFormProxy, UIEventArgs> setupCallback, UIEventArgs args, bool setupSkipFrame) where T: UIForm
+    protected void SetupUIForm<T>(Action<UIFormProxy, UIEventArgs> setupCallback, UIEventArgs args = null, bool setupSkipFrame = false) where T: UIForm
     {
         UIFormProxy proxy = GetFormProxy<T>();
 
@@ -1168,7 +1168,7 @@ public abstract class ToolBase
         }
     }
 
-    protected void UpgradeObject(MapObject obj, bool upgrade2, CallbackObject AfterUpgradeCallback, object afterUpgradeCbParam)
+    protected void UpgradeObject(MapObject obj, bool upgrade2, CallbackObject AfterUpgradeCallback, object afterUpgradeCbParam = null)
     {
         // Collectors are emptied before the upgrade and the actions sent, so that stored output is
         // not lost.
@@ -1317,8 +1317,8 @@ public abstract class ToolBase
         if (ExecuteAction(action))
         {
             App.get.SetBlurScreen(GlobalConstants.LoadingTextStrings.Loading,
-            isCloseOtherForms: false,
-            isModal: true);
+            disableCurrentView: false,
+            showButton: true);
 
             Destroy();
 
@@ -1810,11 +1810,11 @@ public abstract class ToolBase
                             1,
                             0,
                             sortId: sortId,
-                            sortOldResource: ignore,
+                            resourceAmountOld: ignore,
                             isSubscription: is_subscription_item,
                             subscriptionDays: subscriptionDays,
-                            subsciptionCashbackDaily: subscriptionСashbackDaily,
-                            subscriptionObj: is_subscription_item ? new object[] { subscriptionDays } : null
+                            subscriptionEverydayReward: subscriptionСashbackDaily,
+                            nameParams: is_subscription_item ? new object[] { subscriptionDays } : null
                         );
 
                         details.ShowHot = showHot;
@@ -2507,7 +2507,7 @@ public abstract class ToolBase
     /// <summary>
     /// destroyOnYes controls whether the box closes itself when yes is pressed.
     /// </summary>
-    protected MessageBoxTool AddMessageBoxTool(bool modal, Action<UIFormProxy, UIEventArgs> setupCallback, UIEventArgs setupCallbackArgs,
+    protected MessageBoxTool AddMessageBoxTool(bool modal, Action<UIFormProxy, UIEventArgs> setupCallback, UIEventArgs setupCallbackArgs = null,
         Action<UIEventArgs> yesCallback = null, Action<UIEventArgs> noCallback = null, Action<UIEventArgs> closeCallback = null,
         bool destroyOnYes = true)
     {
@@ -2793,7 +2793,7 @@ public abstract class ToolBase
         return levelsTool;
     }
 
-    protected SquadRequestTool AddSquadDonateRequestTool(bool squadWar, Action<UIFormProxy, UIEventArgs> setupCallback, UIEventArgs setupCallbackArgs,
+    protected SquadRequestTool AddSquadDonateRequestTool(bool squadWar, Action<UIFormProxy, UIEventArgs> setupCallback, UIEventArgs setupCallbackArgs = null,
         Action<UIEventArgs> applyCallback = null, Action<UIEventArgs> cancelCallback = null)
     {
         SquadRequestTool reqTool = new SquadRequestTool(View, squadWar, setupCallback, setupCallbackArgs, applyCallback, cancelCallback);
@@ -2868,7 +2868,7 @@ public abstract class ToolBase
     /// Each prompt gets its own BuyForSpiceTool as the child, which replaces whatever child was
     /// open.
     /// </summary>
-    public void ExecuteActionWithChecksAndPrompts(ActionBase action, CallbackObject cb, object param)
+    public void ExecuteActionWithChecksAndPrompts(ActionBase action, CallbackObject cb = null, object param = null)
     {
         BuyForSpiceTool tool = AddBuyForSpiceTool();
         tool.ExecuteActionWithChecksAndPromptsInternal(action, cb, param);
@@ -2910,7 +2910,7 @@ public abstract class ToolBase
         tool.ExecuteBuyShieldWithPromptInternal(action, cb, param);
     }
 
-    public void ExecuteBuyResourceWithPrompt(BuyResourceAction action, CallbackObject cb, object param)
+    public void ExecuteBuyResourceWithPrompt(BuyResourceAction action, CallbackObject cb, object param = null)
     {
         BuyForSpiceTool tool = AddBuyForSpiceTool();
         tool.ExecuteBuyResourceWithPromptInternal(action, cb, param);
@@ -3202,7 +3202,7 @@ public abstract class ToolBase
         return result;
     }
 
-    protected void ShowReinforcementTool(ReinforceData reinforceData, List<DeployedUnits> unitsInQueue, int spiceNeeded, bool ship)
+    protected void ShowReinforcementTool(ReinforceData reinforceData, List<DeployedUnits> unitsInQueue, int spiceNeeded, bool ship = false)
     {
         // When nothing needs reinforcing, queued production is offered for instant finish instead.
         // With no queue either, only a message is shown.

@@ -762,7 +762,7 @@ public class TopTool : ToolBase
 		}
 		// The previous child tool is removed before a new squad view is opened, so at most one is
 		// present.
-		RemoveChildTool(removeUi: false);
+		RemoveChildTool(stopAllJobs: false);
 		if (base.View.ActiveTool != null && base.View.ActiveTool is MainBuilderTool && (base.View.ActiveTool as MainBuilderTool).OpenLoginCheck())
 		{
 			SquadInfoTool squadInfoTool = new SquadInfoTool(base.View, null, squadId, UIFormSquadInfo.Mode.View, UIFormSquadInfo.ContentType.Members);
@@ -773,6 +773,6 @@ public class TopTool : ToolBase
 
 	private void CloseHandler(UIEventArgs args)
 	{
-		Destroy(destroyCachedForms: false);
+		Destroy(stopAllJobs: false);
 	}
 }

@@ -15,7 +15,7 @@ public static class TransformHelper
 	/// <summary>
 	/// Makes child a child of parent, lying at its origin with no rotation and unit scale.
 	/// </summary>
-	public static void LinkAndResetTransform(Transform parent, Transform child)
+	public static void LinkAndResetTransform(this Transform parent, Transform child)
 	{
 		child.SetParent(parent, false);
 		ResetTransform(child);

@@ -566,7 +566,7 @@ public class UIFormChat : UIForm
             return;
         }
         // This method and SendButtonClicked share the same check against NotActive.
-        if (this.MessageTextInput.GetInputState() == FxTextInput.InputFieldState.NotActive)
+        if (this.MessageTextInput.GetInputState() == FxTextInputState.NotActive)
         {
             this.MessageTextInput.BreakInput(true);
         }
@@ -630,7 +630,7 @@ public class UIFormChat : UIForm
         }
         // When input is not active, a simulated Enter sends through the input's own completion
         // event.
-        if (this.MessageTextInput.GetInputState() == FxTextInput.InputFieldState.NotActive)
+        if (this.MessageTextInput.GetInputState() == FxTextInputState.NotActive)
         {
             this.MessageTextInput.SimulateEnterKeyPressed();
         }

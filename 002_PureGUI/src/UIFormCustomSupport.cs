@@ -257,7 +257,7 @@ public class UIFormCustomSupport : UIForm
 		if (FirstLayoutTextInput.GetInputType() != InputType.StandaloneOrEditorOrWeb)
 			return;
 
-		if (FirstLayoutTextInput.GetInputState() == FxTextInput.InputFieldInputStates.Deactivated)
+		if (FirstLayoutTextInput.GetInputState() == FxTextInputState.Deactivated)
 			return;
 
 		FirstLayoutTextInput.Message = value;
@@ -291,7 +291,7 @@ public class UIFormCustomSupport : UIForm
 		if (SecondLayoutTextInput.GetInputType() != InputType.StandaloneOrEditorOrWeb)
 			return;
 
-		if (SecondLayoutTextInput.GetInputState() == FxTextInput.InputFieldInputStates.Deactivated)
+		if (SecondLayoutTextInput.GetInputState() == FxTextInputState.Deactivated)
 			return;
 
 		SecondLayoutTextInput.Message = value;

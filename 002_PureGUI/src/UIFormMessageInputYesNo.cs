@@ -136,7 +136,7 @@ public class UIFormMessageInputYesNo : UIForm
         // An empty message raises no apply callback unless the caller opted in. Saving and
         // clearing still run afterwards.
         if ((!string.IsNullOrEmpty(MessageTextInput.Message) || _generateApplyCallbackEvenIfMessageIsEmpty))
-            InvokeUIAction(OnApplyCallback, new UIFormMessageInputYesNo.UIEventArgsWithObj(this, MessageTextInput.Message));
+            InvokeUIAction(OnApplyCallback, new UIEventArgsWithObj(this, MessageTextInput.Message));
 
         RememberOrRemoveEnteredMessageFromPrefs();
 
@@ -300,7 +300,7 @@ public class UIFormMessageInputYesNo : UIForm
     private void HideSelectionAndControlPromptTextVisibility(bool stopKeyboard = false, bool ignoreKeyboardState = false)
     {
         if (stopKeyboard)
-            MessageTextInput.BreakInput(isSilent: true);
+            MessageTextInput.BreakInput(hideKeyboard: true);
 
         MessageTextInput.ControlPromptText(ignoreKeyboardState);
         MessageTextInput.Target.gameObject.SetActive(!MessageTextInput.PromptText.gameObject.activeSelf);

@@ -130,7 +130,7 @@ public class UIFormProxy
 	/// <summary>
 	/// Setups existing instance and controll modal state. Important! Instance must be set before.
 	/// </summary>
-	public void SetupForm(bool modal)
+	public void SetupForm(bool modal = false)
 	{
 		StatusState = ProxyStatus.proxyCreated;
 		if (this._formInstance != null)
@@ -151,7 +151,7 @@ public class UIFormProxy
         _formInstance.transform.SetParent(null);
     }
 
-    public void ShowOrHide(bool show, string canvasName = "", Action beforeFormCreatedCallback = null, Action<UIForm> afterFormCreatedCallback = null)
+    public void ShowOrHide(bool show = true, string canvasName = "", Action beforeFormCreatedCallback = null, Action<UIForm> afterFormCreatedCallback = null)
     {
         // A modal form cannot be hidden this way; it must be closed.
         if (!show && _modal)
@@ -332,7 +332,7 @@ public class UIFormProxy
     /// Events are queued even before the form exists and run after creation; with an existing form
     /// they run now.
     /// </summary>
-    public void Setup(Action<UIFormProxy, UIEventArgs> setupCallback, UIEventArgs callbackParams, bool skipFrameOnExecution)
+    public void Setup(Action<UIFormProxy, UIEventArgs> setupCallback, UIEventArgs callbackParams = null, bool skipFrameOnExecution = false)
     {
 	    var setupEvent = new UISetupEvent(setupCallback, callbackParams, skipFrameOnExecution);
 	    if (skipFrameOnExecution)
@@ -350,7 +350,7 @@ public class UIFormProxy
         }
     }
 
-    public void SetupWithNullParam(Action<UIFormProxy, UIEventArgs> setupCallback, bool skipFrameOnExecution)
+    public void SetupWithNullParam(Action<UIFormProxy, UIEventArgs> setupCallback, bool skipFrameOnExecution = false)
     {
         Setup(setupCallback, null, skipFrameOnExecution);
     }

@@ -25,7 +25,7 @@ public class UIFormRecordScreen : UIForm
 	/// <summary>
 	/// Shows record when true and stop when false, so exactly one of the two is visible.
 	/// </summary>
-	public void SetupButtons(bool record)
+	public void SetupButtons(bool record = true)
 	{
 		recordButton.gameObject.SetActive(record);
 		stopRecordButton.gameObject.SetActive(!record);
@@ -48,7 +48,7 @@ public class UIFormRecordScreen : UIForm
 		playButton.gameObject.SetActive(false);
 	}
 
-	public void EnableRecordButton(bool enable)
+	public void EnableRecordButton(bool enable = true)
 	{
 		recordButton.interactable = enable;
 		// The button is grayed as well as made non-interactive, so the disabled state is visible.

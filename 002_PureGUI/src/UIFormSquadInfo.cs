@@ -679,7 +679,7 @@ public class UIFormSquadInfo : UIForm
 	private void OnSquadDescriptionTriggerClicked()
 	{
 		MapView.PlaySound2D("gui", "text_output");
-		if (this.EditSquadDescriptionInputText.GetInputState() == FxTextInput.InputState.Active)
+		if (this.EditSquadDescriptionInputText.GetInputState() == InputState.Active)
 		{
 			this.EditSquadDescriptionInputText.BreakInput(true);
 		}

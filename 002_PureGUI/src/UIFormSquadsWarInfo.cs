@@ -195,7 +195,7 @@ public class UIFormSquadsWarInfo : UIForm
     
     private void OnSheetChanged()
     {
-        InvokeUIAction(CurrentSheetChangedEvent, null, isUnityObjectAction:true);
+        InvokeUIAction(CurrentSheetChangedEvent, null, anyState: true);
     }
 
 // Updates
@@ -237,7 +237,7 @@ public class UIFormSquadsWarInfo : UIForm
             return;
         }
         
-        InvokeUIAction(ReplayEvent, new UIEventArgsWithObj(this, warAttackData.ident), isUnityObjectAction:false);
+        InvokeUIAction(ReplayEvent, new UIEventArgsWithObj(this, warAttackData.ident), anyState: false);
     }
 
     public void UpdateSquadInfoData(SyncData.SquadInfo ourSquadData)

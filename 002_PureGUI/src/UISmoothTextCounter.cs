@@ -54,7 +54,7 @@ public class UISmoothTextCounter : MonoBehaviour
         }
     }
 
-    public CostValueType CostValue
+    public Cost CostValue
     {
         set { CounterValue = value.Value; }
     }

@@ -1,6 +1,10 @@
+global using FormSoundTags = UISounds;
+
 public enum UISounds
 {
 	none,
 	button,
-	form
+	form,
+	// The name GuiSoundController gives a silent form.
+	None = none
 }

@@ -74,7 +74,7 @@ public class UITVItemWidget : UIScrollItem
         int howOld = MonoSingleton<SyncQueue>.get.serverTimeSec - _attack.battle_started_at;
 
 
-        timeText.text = FormUtility.FormatSeconds(howOld, true, forTVSeries: true);
+        timeText.text = FormUtility.FormatSeconds(howOld, true, shortTimeNames: true);
 
         attackerName.text = _attack.attacker_name;
         attackerWithBadgeName.text = _attack.attacker_name;

@@ -28,7 +28,7 @@
 //   {"t":"disconnect", "reason": "kick" | "ban" | ...}              the reason of the CONNECTION_LOST when the
 //                                                                    server then closes (else "unknown")
 // Opening the connection raises CONNECTION; its end raises CONNECTION_LOST ("manual" after Disconnect).
-// Messages of a joined room that the client does not know, and unknown "t"s, are dropped.
+// Messages naming a room that the client has not joined, and unknown "t"s, are dropped.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -47,7 +47,6 @@ namespace UnityEngine
         readonly List<AnimationState> m_States = new List<AnimationState>();
 
         public AnimationClip clip { get; set; }
-        public bool playAutomatically { get; set; } = true;
         public WrapMode wrapMode { get; set; }
 
         public AnimationState this[string name]
@@ -110,17 +109,9 @@ namespace UnityEngine
 
         public void Sample() { }
 
-        public void AddClip(AnimationClip clip, string newName)
-        {
-            m_States.RemoveAll(s => s.name == newName);
-            m_States.Add(new AnimationState(clip, newName));
-        }
-
-        public void RemoveClip(string clipName) { m_States.RemoveAll(s => s.name == clipName); }
 
         public AnimationClip GetClip(string name) { AnimationState s = this[name]; return s == null ? null : s.clip; }
 
-        public int GetClipCount() { return m_States.Count; }
 
         public IEnumerator GetEnumerator() { return new List<AnimationState>(m_States).GetEnumerator(); }
     }

@@ -7,10 +7,7 @@ namespace UnityEngine
 
     public enum AnimatorCullingMode { AlwaysAnimate = 0, CullUpdateTransforms = 1, CullCompletely = 2 }
 
-    public class RuntimeAnimatorController : Object
-    {
-        public AnimationClip[] animationClips { get; set; } = new AnimationClip[0];
-    }
+    public class RuntimeAnimatorController : Object { }
 
     public sealed class AnimatorOverrideController : RuntimeAnimatorController
     {
@@ -22,10 +19,8 @@ namespace UnityEngine
         internal int m_Hash;
         internal float m_NormalizedTime;
 
-        public int shortNameHash { get { return m_Hash; } }
         public int fullPathHash { get { return m_Hash; } }
         public float normalizedTime { get { return m_NormalizedTime; } }
-        public float length { get { return 1f; } }
 
         public bool IsName(string name) { return Animator.StringToHash(name) == m_Hash; }
     }
@@ -33,7 +28,7 @@ namespace UnityEngine
     public class Animator : Behaviour
     {
         readonly Dictionary<int, object> m_Parameters = new Dictionary<int, object>();
-        readonly Dictionary<int, int> m_States = new Dictionary<int, int>();
+        readonly Dictionary<int, AnimatorStateInfo> m_States = new Dictionary<int, AnimatorStateInfo>();
 
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public bool applyRootMotion { get; set; }
@@ -58,12 +53,8 @@ namespace UnityEngine
         public void ResetTrigger(int id) { m_Parameters[id] = false; }
         public void SetBool(string name, bool value) { SetBool(StringToHash(name), value); }
         public void SetBool(int id, bool value) { m_Parameters[id] = value; }
-        public bool GetBool(string name) { return GetBool(StringToHash(name)); }
-        public bool GetBool(int id) { return m_Parameters.TryGetValue(id, out object v) && v is bool b && b; }
         public void SetInteger(string name, int value) { SetInteger(StringToHash(name), value); }
         public void SetInteger(int id, int value) { m_Parameters[id] = value; }
-        public int GetInteger(string name) { return GetInteger(StringToHash(name)); }
-        public int GetInteger(int id) { return m_Parameters.TryGetValue(id, out object v) && v is int i ? i : 0; }
         public void SetFloat(string name, float value) { SetFloat(StringToHash(name), value); }
         public void SetFloat(int id, float value) { m_Parameters[id] = value; }
         public float GetFloat(string name) { return GetFloat(StringToHash(name)); }
@@ -71,17 +62,18 @@ namespace UnityEngine
 
         // The state asked for becomes the current state of its layer at once.
         public void Play(string stateName, int layer = -1, float normalizedTime = 0f) { Play(StringToHash(stateName), layer, normalizedTime); }
-        public void Play(int stateNameHash, int layer = -1, float normalizedTime = 0f) { m_States[layer < 0 ? 0 : layer] = stateNameHash; }
+        public void Play(int stateNameHash, int layer = -1, float normalizedTime = 0f)
+        {
+            m_States[layer < 0 ? 0 : layer] = new AnimatorStateInfo { m_Hash = stateNameHash, m_NormalizedTime = normalizedTime };
+        }
         public void CrossFade(string stateName, float transitionDuration, int layer = -1, float normalizedTime = 0f) { Play(stateName, layer, normalizedTime); }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
-            return new AnimatorStateInfo { m_Hash = m_States.TryGetValue(layerIndex, out int hash) ? hash : 0 };
+            return m_States.TryGetValue(layerIndex, out AnimatorStateInfo info) ? info : new AnimatorStateInfo();
         }
 
-        public void Rebind() { }
 
-        public void Update(float deltaTime) { }
     }
 
     // An animator state's script; the animator here runs no states, so these are called by no one but their subclasses.

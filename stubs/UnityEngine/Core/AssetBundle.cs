@@ -12,7 +12,7 @@ namespace UnityEngine
         readonly Dictionary<string, byte[]> m_Entries = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
 
         // Null for data that is not a bundle, as Unity.
-        public static AssetBundle LoadFromMemory(byte[] binary)
+        internal static AssetBundle LoadFromMemory(byte[] binary)
         {
             try
             {

@@ -151,7 +151,7 @@ namespace UnityEngine
                 foreach (object item in (IList)value) copy.Add(CloneValue(item, map, depth + 1, out _));
                 return copy;
             }
-            if (type.IsDefined(typeof(SerializableAttribute), false) && !type.IsGenericType)
+            if (type.IsDefined(typeof(SerializableAttribute), false) && !type.IsGenericType && !(type.Namespace ?? "").StartsWith("System"))
             {
                 object copy = NewInstance(type);
                 CopyFields(value, copy, map, depth + 1);

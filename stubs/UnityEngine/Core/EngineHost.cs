@@ -12,6 +12,7 @@ namespace UnityEngine
         static readonly List<Coroutine> s_Coroutines = new List<Coroutine>();
         static readonly List<InvokeEntry> s_Invokes = new List<InvokeEntry>();
         static readonly List<(Object obj, float time)> s_Destroys = new List<(Object, float)>();
+        internal static int? s_PendingLevel;   // a scene load asked for this frame
 
         sealed class InvokeEntry
         {
@@ -30,7 +31,8 @@ namespace UnityEngine
             System.IO.Directory.CreateDirectory(persistentDataPath);
         }
 
-        // One frame: Start, Update, Invoke timers, coroutines, LateUpdate, end of frame, then what was destroyed goes.
+        // One frame: Start, Update, Invoke timers, coroutines, LateUpdate, end of frame, then what was destroyed goes
+        // and a scene load asked for takes place.
         public static void RunFrame(float deltaTime)
         {
             Time.Advance(deltaTime);
@@ -50,6 +52,13 @@ namespace UnityEngine
                 if (mb.m_Started && !mb.m_Destroyed && mb.isActiveAndEnabled) Messages.Call(mb, "LateUpdate");
             RunCoroutines(true);
             RunDestroys();
+            if (s_PendingLevel.HasValue)
+            {
+                int level = s_PendingLevel.Value;
+                s_PendingLevel = null;
+                ClearScene();
+                LevelLoaded(level);
+            }
         }
 
         internal static void RegisterGameObject(GameObject go) { s_Objects.Add(go); }

@@ -39,8 +39,6 @@ namespace UnityEngine
 
         public int layer { get; set; }
 
-        public bool isStatic { get; set; }
-
         public bool activeSelf { get { return m_ActiveSelf; } }
 
         public bool activeInHierarchy
@@ -64,7 +62,7 @@ namespace UnityEngine
         // Runs OnEnable/Awake or OnDisable on the subtree whose active-in-hierarchy state just flipped.
         internal void ActivationChanged(bool nowActive)
         {
-            if (m_IsAsset || m_Destroyed || !m_ActiveSelf) return;
+            if (m_IsAsset || m_Destroyed) return;
             foreach (Component c in m_Components.ToArray())
             {
                 if (c is MonoBehaviour mb)
@@ -73,7 +71,8 @@ namespace UnityEngine
                     else mb.Deactivate(true);
                 }
             }
-            foreach (Transform child in transform.m_Children.ToArray()) child.gameObject.ActivationChanged(nowActive);
+            foreach (Transform child in transform.m_Children.ToArray())
+                if (child.gameObject.m_ActiveSelf) child.gameObject.ActivationChanged(nowActive);
         }
 
         public bool CompareTag(string tag) { return this.tag == tag; }
@@ -194,16 +193,6 @@ namespace UnityEngine
 
         public T GetComponentInParent<T>() { return (T)(object)GetComponentInParent(typeof(T)); }
 
-        public Component[] GetComponentsInParent(Type type, bool includeInactive = false)
-        {
-            List<Component> list = new List<Component>();
-            for (Transform t = transform; t != null; t = t.parent)
-                if (includeInactive || t.gameObject.activeInHierarchy) list.AddRange(t.gameObject.GetComponents(type));
-            return list.ToArray();
-        }
-
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) { return Array.ConvertAll(GetComponentsInParent(typeof(T), includeInactive), c => (T)(object)c); }
-
         public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
         public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
         public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
@@ -223,17 +212,6 @@ namespace UnityEngine
             bool received = false;
             for (Transform t = transform; t != null; t = t.parent) received |= Messages.Send(t.gameObject, methodName, value);
             if (!received && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessage " + methodName + " has no receiver!");
-        }
-
-        public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-        public void BroadcastMessage(string methodName, object parameter) { BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver); }
-        public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
-
-        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
-        {
-            bool received = false;
-            foreach (Transform t in GetComponentsInChildren<Transform>()) received |= Messages.Send(t.gameObject, methodName, parameter);
-            if (!received && options == SendMessageOptions.RequireReceiver) Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
         }
 
         public static GameObject Find(string name)
@@ -266,8 +244,6 @@ namespace UnityEngine
             }
             return go;
         }
-
-        public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
 
         public static GameObject FindGameObjectWithTag(string tag)
         {

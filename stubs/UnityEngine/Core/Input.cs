@@ -17,8 +17,6 @@ namespace UnityEngine
 
         public static bool GetKeyDown(KeyCode key) { return false; }
 
-        public static bool GetKeyDown(string name) { return false; }
-
         public static bool GetMouseButton(int button) { return false; }
 
         public static bool GetMouseButtonDown(int button) { return false; }
@@ -34,9 +32,6 @@ namespace UnityEngine
     {
         public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 deltaPosition { get; set; }
-        public float deltaTime { get; set; }
-        public int tapCount { get; set; }
         public TouchPhase phase { get; set; }
     }
 

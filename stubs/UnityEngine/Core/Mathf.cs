@@ -67,12 +67,9 @@ namespace UnityEngine
             return delta;
         }
 
-
         public static bool Approximately(float a, float b)
         {
             return Math.Abs(b - a) < Math.Max(1E-06f * Math.Max(Math.Abs(a), Math.Abs(b)), Epsilon * 8f);
         }
-
-
     }
 }

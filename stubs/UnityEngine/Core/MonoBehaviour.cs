@@ -11,12 +11,10 @@ namespace UnityEngine
         internal bool m_Started;
         internal bool m_OnEnableCalled;
 
-        public bool useGUILayout { get; set; } = true;
-
         // Awake the first time, then OnEnable; called when the behaviour becomes active and enabled.
         internal void Activate()
         {
-            if (m_Destroyed) return;
+            if (m_Destroyed || !m_GameObject.activeInHierarchy) return;
             if (!m_Awoken)
             {
                 m_Awoken = true;
@@ -37,8 +35,6 @@ namespace UnityEngine
             m_OnEnableCalled = false;
             Messages.Call(this, "OnDisable");
         }
-
-        public static void print(object message) { Debug.Log(message); }
 
         public void Invoke(string methodName, float time) { EngineHost.AddInvoke(this, methodName, time, -1f); }
 
@@ -63,8 +59,6 @@ namespace UnityEngine
             IEnumerator routine = (IEnumerator)m.Invoke(this, value == null ? null : new[] { value });
             return StartCoroutine(routine, methodName);
         }
-
-        public Coroutine StartCoroutine_Auto(IEnumerator routine) { return StartCoroutine(routine); }
 
         Coroutine StartCoroutine(IEnumerator routine, string methodName)
         {

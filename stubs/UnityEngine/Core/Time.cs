@@ -13,11 +13,9 @@ namespace UnityEngine
         public static float deltaTime { get; private set; }
         public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
-        public static float timeSinceLevelLoad { get { return time; } }
         public static float smoothDeltaTime { get { return s_SmoothDeltaTime; } }
         public static float fixedTime { get { return time; } }
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
 
@@ -30,7 +28,7 @@ namespace UnityEngine
             s_SinceFrameStart.Restart();
             unscaledDeltaTime = unscaledDelta;
             unscaledTime += unscaledDelta;
-            deltaTime = System.Math.Min(unscaledDelta, maximumDeltaTime) * timeScale;
+            deltaTime = System.Math.Min(unscaledDelta, 0.3333333f) * timeScale;   // Unity's maximum delta time
             time += deltaTime;
             s_SmoothDeltaTime = frameCount == 0 ? deltaTime : s_SmoothDeltaTime + (deltaTime - s_SmoothDeltaTime) * 0.2f;
             frameCount++;

@@ -37,8 +37,6 @@ namespace UnityEngine
 
         public void Normalize() { this = Normalize(this); }
 
-        public void Set(float newX, float newY, float newZ) { x = newX; y = newY; z = newZ; }
-
         public static Vector3 Normalize(Vector3 value)
         {
             float mag = value.magnitude;

@@ -119,8 +119,6 @@ namespace UnityEngine
         public byte[] data { get { return System.Text.Encoding.UTF8.GetBytes(string.Join("&", m_Fields)); } }
 
         public void AddField(string fieldName, string value) { m_Fields.Add(WWW.EscapeURL(fieldName) + "=" + WWW.EscapeURL(value)); }
-
-        public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }
     }
 
     // Unity's download cache: this host keeps none, it only remembers what LoadFromCacheOrDownload fetched.

@@ -40,7 +40,9 @@ namespace UnityEngine.EventSystems
             var hits = new List<Graphic>();
             foreach (Graphic g in Graphic.s_Active)
             {
-                if (g == null || !g.raycastTarget || !g.isActiveAndEnabled || g.canvasRenderer.cull) continue;
+                if (g == null || !g.raycastTarget || !g.isActiveAndEnabled) continue;
+                CanvasRenderer cr = g.GetComponent<CanvasRenderer>();
+                if (cr != null && cr.cull) continue;
                 if (!RectTransformUtility.RectangleContainsScreenPoint(g.rectTransform, eventData.position, null)) continue;
                 if (g.Raycast(eventData.position, null)) hits.Add(g);
             }

@@ -8,7 +8,6 @@ namespace UnityEngine.EventSystems
         public int depth;
         public Vector2 screenPosition;
 
-        public bool isValid { get { return gameObject != null; } }
 
         public void Clear() { this = default(RaycastResult); }
     }

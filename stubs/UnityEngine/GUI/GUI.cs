@@ -1,7 +1,10 @@
 // Stands in for the Unity engine: the immediate-mode GUI; nothing is drawn, so no button is ever pressed.
 namespace UnityEngine
 {
-    public sealed class GUISkin : ScriptableObject { }
+    public sealed class GUISkin : ScriptableObject
+    {
+        public GUIStyle label { get; set; } = new GUIStyle();
+    }
 
     public sealed class GUILayoutOption
     {
@@ -12,7 +15,7 @@ namespace UnityEngine
     {
         public static Color color { get; set; } = Color.white;
         public static bool enabled { get; set; } = true;
-        public static GUISkin skin { get; set; }
+        public static GUISkin skin { get; set; } = new GUISkin();
 
         public static bool Button(Rect position, string text) { return false; }
         public static bool Button(Rect position, Texture image) { return false; }

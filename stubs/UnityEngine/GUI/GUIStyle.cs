@@ -8,8 +8,15 @@ namespace UnityEngine
         public string text { get; set; }
     }
 
+    public class GUIStyleState
+    {
+        public Color textColor { get; set; } = Color.black;
+    }
+
     public sealed class GUIStyle
     {
+        public GUIStyleState normal { get; set; } = new GUIStyleState();
+        public TextAnchor alignment { get; set; }
         public Font font { get; set; }
         public int fontSize { get; set; }
         public FontStyle fontStyle { get; set; }

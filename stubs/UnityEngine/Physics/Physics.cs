@@ -96,7 +96,6 @@ namespace UnityEngine
 
     public sealed class Rigidbody : Component
     {
-        public bool isKinematic { get; set; }
         public Vector3 velocity { get; set; }
 
         public void AddForce(Vector3 force, ForceMode mode) { }

@@ -13,6 +13,5 @@ namespace UnityEngine
 
         public void SetAlpha(float alpha) { m_Color.a = alpha; }
 
-        public float GetAlpha() { return m_Color.a; }
     }
 }

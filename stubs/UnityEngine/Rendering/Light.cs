@@ -14,6 +14,5 @@ namespace UnityEngine
         public float shadowNormalBias { get; set; } = 0.4f;
         public int cullingMask { get; set; } = -1;
         public Color color { get; set; } = Color.white;
-        public float intensity { get; set; } = 1f;
     }
 }

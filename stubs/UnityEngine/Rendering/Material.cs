@@ -90,9 +90,11 @@ namespace UnityEngine
         public void SetVector(string name, Vector4 value) { m_Block.SetVector(name, value); }
         public void SetVector(int nameID, Vector4 value) { m_Block.SetVector(nameID, value); }
         public Vector4 GetVector(string name) { return m_Block.Get<Vector4>(name); }
+        public Vector4 GetVector(int nameID) { return GetVector(Shader.NameOf(nameID) ?? nameID.ToString()); }
         public void SetTexture(string name, Texture value) { m_Block.SetTexture(name, value); }
         public void SetTexture(int nameID, Texture value) { m_Block.SetTexture(nameID, value); }
         public Texture GetTexture(string name) { return m_Block.Get<Texture>(name); }
+        public Texture GetTexture(int nameID) { return GetTexture(Shader.NameOf(nameID) ?? nameID.ToString()); }
 
         public void EnableKeyword(string keyword) { }
         public void DisableKeyword(string keyword) { }

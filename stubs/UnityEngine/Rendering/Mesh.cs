@@ -25,6 +25,8 @@ namespace UnityEngine
 
         public int vertexCount { get { return m_Vertices.Length; } }
 
+        public void Clear(bool keepVertexLayout) { Clear(); }
+
         public void Clear() { m_Vertices = new Vector3[0]; m_Triangles = new int[0]; normals = null; uv = null; colors = null; colors32 = null; }
 
         public void SetTriangles(int[] triangles, int submesh) { this.triangles = triangles; }
@@ -61,7 +63,6 @@ namespace UnityEngine
             bounds = new Bounds((min + max) * 0.5f, max - min);
         }
 
-        public void RecalculateNormals() { }
 
         public void Optimize() { }
     }

@@ -69,17 +69,14 @@ namespace UnityEngine
         public Color startColor { get; set; } = Color.white;
         public float time { get; set; }
         public bool isPlaying { get; private set; }
-        public bool isPaused { get; private set; }
 
         public EmissionModule emission { get { return new EmissionModule(this); } }
-        public bool enableEmission { get { return m_EmissionEnabled; } set { m_EmissionEnabled = value; } }
-        public int particleCount { get { return m_Particles.Count; } }
 
-        public void Play() { isPlaying = true; isPaused = false; }
+        public void Play() { isPlaying = true; }
         public void Play(bool withChildren) { foreach (ParticleSystem ps in Family(withChildren)) ps.Play(); }
-        public void Stop() { isPlaying = false; isPaused = false; }
+        public void Stop() { isPlaying = false; }
         public void Stop(bool withChildren) { foreach (ParticleSystem ps in Family(withChildren)) ps.Stop(); }
-        public void Pause() { isPaused = true; isPlaying = false; }
+        public void Pause() { isPlaying = false; }
         public void Pause(bool withChildren) { foreach (ParticleSystem ps in Family(withChildren)) ps.Pause(); }
         public void Clear() { m_Particles.Clear(); }
         public void Clear(bool withChildren) { foreach (ParticleSystem ps in Family(withChildren)) ps.Clear(); }

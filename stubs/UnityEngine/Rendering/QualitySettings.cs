@@ -5,7 +5,6 @@ namespace UnityEngine
     {
         static int s_Level;
 
-        public static int GetQualityLevel() { return s_Level; }
 
         public static void SetQualityLevel(int index, bool applyExpensiveChanges) { s_Level = index; }
     }

@@ -13,8 +13,6 @@ namespace UnityEngine
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
         public bool receiveShadows { get; set; } = true;
         public bool useLightProbes { get; set; }
-        public int sortingOrder { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
 
         public Bounds bounds
         {
@@ -59,49 +57,30 @@ namespace UnityEngine
             m_Block = new MaterialPropertyBlock();
             foreach (var p in properties.m_Values) m_Block.m_Values[p.Key] = p.Value;
         }
-
-        public void GetPropertyBlock(MaterialPropertyBlock dest)
-        {
-            dest.Clear();
-            if (m_Block != null) foreach (var p in m_Block.m_Values) dest.m_Values[p.Key] = p.Value;
-        }
     }
 
     public class MeshRenderer : Renderer { }
 
-    public class SkinnedMeshRenderer : Renderer
-    {
-        public Mesh sharedMesh { get; set; }
-    }
+    public class SkinnedMeshRenderer : Renderer { }
 
     public sealed class LineRenderer : Renderer
     {
-        Vector3[] m_Positions = new Vector3[0];
+        Vector3[] m_Positions = new Vector3[2];
 
-        public bool useWorldSpace { get; set; } = true;
-        public int positionCount { get { return m_Positions.Length; } set { System.Array.Resize(ref m_Positions, value); } }
         public float startWidth { get; set; } = 1f;
         public float endWidth { get; set; } = 1f;
-        public Color startColor { get; set; } = Color.white;
-        public Color endColor { get; set; } = Color.white;
 
-        public void SetVertexCount(int count) { positionCount = count; }
-
-        public void SetPosition(int index, Vector3 position) { m_Positions[index] = position; }
-
-        public Vector3 GetPosition(int index) { return m_Positions[index]; }
+        public void SetPosition(int index, Vector3 position)
+        {
+            if (index >= m_Positions.Length) System.Array.Resize(ref m_Positions, index + 1);
+            m_Positions[index] = position;
+        }
 
         public void SetWidth(float start, float end) { startWidth = start; endWidth = end; }
-
-        public void SetColors(Color start, Color end) { startColor = start; endColor = end; }
     }
 
     public sealed class TrailRenderer : Renderer
     {
         public float time { get; set; } = 5f;
-        public float startWidth { get; set; } = 1f;
-        public float endWidth { get; set; } = 1f;
-
-        public void Clear() { }
     }
 }

@@ -35,18 +35,13 @@ namespace UnityEngine
 
         public TextureFormat format { get; private set; }
 
-        public Color GetPixel(int x, int y) { return m_Pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)]; }
-
-        public void SetPixel(int x, int y, Color color)
-        {
-            if (x >= 0 && y >= 0 && x < width && y < height) m_Pixels[y * width + x] = color;
-        }
-
         public Color[] GetPixels() { return (Color[])m_Pixels.Clone(); }
 
         public void SetPixels(Color[] colors) { m_Pixels = (Color[])colors.Clone(); }
 
         public void Apply() { }
+
+        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
 
         public bool Resize(int width, int height)
         {

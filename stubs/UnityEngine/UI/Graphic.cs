@@ -53,7 +53,6 @@ namespace UnityEngine.UI
 
         public virtual void SetMaterialDirty() { }
 
-        public virtual void SetLayoutDirty() { }
 
         protected virtual void OnPopulateMesh(VertexHelper vh) { vh.Clear(); }
 
@@ -77,8 +76,6 @@ namespace UnityEngine.UI
             return true;
         }
 
-        public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) { canvasRenderer.SetColor(targetColor); }
 
-        public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { canvasRenderer.SetAlpha(alpha); }
     }
 }

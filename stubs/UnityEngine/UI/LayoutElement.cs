@@ -11,7 +11,6 @@ namespace UnityEngine.UI
         [SerializeField] float m_PreferredWidth = -1;
         [SerializeField] float m_PreferredHeight = -1;
         [SerializeField] float m_FlexibleWidth = -1;
-        [SerializeField] float m_FlexibleHeight = -1;
 
         public virtual bool ignoreLayout { get { return m_IgnoreLayout; } set { m_IgnoreLayout = value; } }
         public virtual float minWidth { get { return m_MinWidth; } set { m_MinWidth = value; } }
@@ -19,6 +18,5 @@ namespace UnityEngine.UI
         public virtual float preferredWidth { get { return m_PreferredWidth; } set { m_PreferredWidth = value; } }
         public virtual float preferredHeight { get { return m_PreferredHeight; } set { m_PreferredHeight = value; } }
         public virtual float flexibleWidth { get { return m_FlexibleWidth; } set { m_FlexibleWidth = value; } }
-        public virtual float flexibleHeight { get { return m_FlexibleHeight; } set { m_FlexibleHeight = value; } }
     }
 }

@@ -33,7 +33,6 @@ namespace UnityEngine.UI
 
         public Image image { get { return m_TargetGraphic as Image; } set { m_TargetGraphic = value; } }
 
-        public Graphic targetGraphic { get { return m_TargetGraphic; } set { m_TargetGraphic = value; } }
 
         public bool interactable
         {

@@ -10,7 +10,6 @@ namespace UnityEngine.UI
 
         public int currentVertCount { get { return m_Verts.Count; } }
 
-        public int currentIndexCount { get { return m_Indices.Count; } }
 
         public void Clear() { m_Verts.Clear(); m_Indices.Clear(); }
 
@@ -44,8 +43,6 @@ namespace UnityEngine.UI
             foreach (int i in m_Indices) stream.Add(m_Verts[i]);
         }
 
-        public void PopulateUIVertex(ref UIVertex vertex, int i) { vertex = m_Verts[i]; }
 
-        public void SetUIVertex(UIVertex vertex, int i) { m_Verts[i] = vertex; }
     }
 }

@@ -1,17 +1,11 @@
-// Stands in for the Unity engine: UnityEngine.SceneManagement; this host has one scene and no scene files, so loading a scene clears the old one.
+// Stands in for the Unity engine: UnityEngine.SceneManagement; this host has one scene and no scene files, so loading a scene
+// clears the old one (at the end of the frame, as Unity loads it for the next frame).
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode
-    {
-        Single = 0,
-        Additive = 1
-    }
-
     public struct Scene
     {
         public string name { get; internal set; }
-        public int buildIndex { get; internal set; }
-        public bool isLoaded { get { return true; } }
+        internal int buildIndex { get; set; }
     }
 
     public static class SceneManager
@@ -20,17 +14,9 @@ namespace UnityEngine.SceneManagement
 
         public static Scene GetActiveScene() { return s_Active; }
 
-        public static void LoadScene(int sceneBuildIndex) { LoadScene(sceneBuildIndex, LoadSceneMode.Single); }
+        public static void LoadScene(int sceneBuildIndex) { Load(new Scene { name = sceneBuildIndex.ToString(), buildIndex = sceneBuildIndex }); }
 
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) { Load(new Scene { name = sceneBuildIndex.ToString(), buildIndex = sceneBuildIndex }, mode); }
-
-        public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
-
-        public static void LoadScene(string sceneName, LoadSceneMode mode) { Load(new Scene { name = sceneName, buildIndex = -1 }, mode); }
-
-        public static AsyncOperation LoadSceneAsync(string sceneName) { LoadScene(sceneName); return new AsyncOperation(); }
-
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { LoadScene(sceneBuildIndex); return new AsyncOperation(); }
+        public static void LoadScene(string sceneName) { Load(new Scene { name = sceneName, buildIndex = -1 }); }
 
         // Only the active scene is loaded; unloading it clears it.
         public static bool UnloadScene(string sceneName)
@@ -40,14 +26,10 @@ namespace UnityEngine.SceneManagement
             return true;
         }
 
-        static void Load(Scene scene, LoadSceneMode mode)
+        static void Load(Scene scene)
         {
-            if (mode == LoadSceneMode.Single)
-            {
-                s_Active = scene;
-                EngineHost.ClearScene();
-                EngineHost.LevelLoaded(scene.buildIndex);
-            }
+            s_Active = scene;
+            EngineHost.s_PendingLevel = scene.buildIndex;
         }
     }
 }

@@ -1,0 +1,6 @@
+public enum FormMessageBoxParams
+{
+	ExitWithoutSaving,
+	SaveAndExit,
+	RemoveAllObjects
+}
