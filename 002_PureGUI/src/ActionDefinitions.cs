@@ -435,6 +435,11 @@ public class SaveBattleAction : BattleAction
         Parameters = parameters;
     }
 
+    public SaveBattleAction(string opponentUid, int opponentWorldId, double opponentWorldCreatedAt, Dictionary<string, int> damageDone, Dictionary<int, int> lostDefenders, Dictionary<int, int> lostUnits, Dictionary<int, int> attackerHeroesDamage, Dictionary<int, int> defenderHeroesDamage, List<SyncData.DeployAction> attackerResources, List<SyncData.DeployAction> attackerBuffs, int attackerShipCode, List<SyncData.DeployAction> attackerHeroes, int collectAt, RevengeT revenge, Dictionary<long, Waypoint> cameraWaypoints, long battleLength, bool opponent_is_bot, List<TowerWithLimitedShots> towersWithLimitedShots, int action_id, bool squadwar, long retreatAt)
+        : base(opponentUid, opponentWorldId, opponentWorldCreatedAt, damageDone, lostDefenders, lostUnits, attackerHeroesDamage, defenderHeroesDamage, attackerResources, attackerBuffs, attackerShipCode, attackerHeroes, false, collectAt, revenge, cameraWaypoints, battleLength: battleLength, opponent_is_bot: opponent_is_bot, towersWithLimitedShots: towersWithLimitedShots, action_id: action_id, squadwar: squadwar, retreatAt: retreatAt)
+    {
+    }
+
     public override string ActionName
     {
 		get { return SAVE_BATTLE_ACTION_NAME; }

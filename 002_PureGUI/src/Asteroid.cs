@@ -52,7 +52,7 @@ public class Asteroid : BuilderMapObject
             {
                 // Callers batching several finishes pass process false and flush the request queue
                 // themselves.
-                ClassSingleton<LibProcessor>.@get.ProcessRequests();
+                ClassSingleton<LibProcessor>.@get.ProcessRequests(false);
             }
         }
     }

@@ -47,7 +47,7 @@ public class BadgeWidget : PureWidget
 	{
 		if (ImageSprite != null)
 		{
-			Color	l_imageColorFromInt = BadgeGenerator.Instance().GetColorFromInt(Badge.image_color);
+			Color	l_imageColorFromInt = BadgeGenerator.GetColorFromInt(Badge.image_color);
 			if (in_grayscaleEnable == true) 
 			{
 				l_imageColorFromInt = BadgeWidgetHelper.GetGreyscaleColorFromAnother(l_imageColorFromInt);
@@ -57,7 +57,7 @@ public class BadgeWidget : PureWidget
 
 		if(BackSprite != null)
 		{
-			Color	l_backColorFromInt = BadgeGenerator.Instance().GetColorFromInt(Badge.back_color);
+			Color	l_backColorFromInt = BadgeGenerator.GetColorFromInt(Badge.back_color);
 				   
 			if (in_grayscaleEnable == true) 
 			{
@@ -92,10 +92,10 @@ public class BadgeWidget : PureWidget
 		
 		if (!string.IsNullOrEmpty(badge.back))
 		{
-			Color backColor = BadgeGenerator.Instance().GetColorFromInt(badge.back_color);
+			Color backColor = BadgeGenerator.GetColorFromInt(badge.back_color);
 			BackSprite.Sprite.NormalState.Color = backColor;
 			
-			Texture2D backImageTexture = BadgeWidgetHelper.SafeGetTexture(badge.back, isCustom: true);
+			Texture2D backImageTexture = BadgeWidgetHelper.SafeGetTexture(badge.back, back: true);
 			BackSprite.Active =  (backImageTexture != null);
 			BadgeWidgetHelper.SetCustomTextureToSpriteResize(BackSprite.Sprite.NormalState, backImageTexture, 1.0f);
 			BadgeWidgetHelper.SetCustomOverlayMaterial(BackSprite.Sprite.NormalState);
@@ -103,9 +103,9 @@ public class BadgeWidget : PureWidget
 		
 		if (!string.IsNullOrEmpty(badge.image))
 		{
-			ImageSprite.Sprite.NormalState.Color = BadgeGenerator.Instance().GetColorFromInt(badge.image_color);
+			ImageSprite.Sprite.NormalState.Color = BadgeGenerator.GetColorFromInt(badge.image_color);
 		
-			Texture2D imageTexture = BadgeWidgetHelper.SafeGetTexture(badge.image, isCustom: false);
+			Texture2D imageTexture = BadgeWidgetHelper.SafeGetTexture(badge.image, back: false);
 			ImageSprite.Active = (imageTexture != null);
 			BadgeWidgetHelper.SetCustomTextureToSpriteResize(ImageSprite.Sprite.NormalState, imageTexture, 1.0f);
 		}

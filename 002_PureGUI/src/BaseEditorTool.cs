@@ -427,7 +427,7 @@ public partial class BaseEditorTool : ToolBase
 		});
 	}
 
-	public void MarkDeleted(MapObject item, bool updateUnavailableCells, bool refreshDronBay, bool playSound)
+	public void MarkDeleted(MapObject item, bool updateUnavailableCells, bool refreshDronBay, bool playSound = true)
 	{
 		_atLeastOneActionWasMade = true;
 
@@ -667,7 +667,7 @@ public partial class BaseEditorTool : ToolBase
 	/// Prefers more objects with the same tag; otherwise the entry now at startIndex, which after a
 	/// removal is the next one, falling back to index 0 when out of range.
 	/// </summary>
-	public void PickNextObj(int startIndex, EditObjectData currentObj)
+	public void PickNextObj(int startIndex = -1, EditObjectData currentObj = null)
 	{
 		if (_objects.Count > 0)
 		{
@@ -1108,7 +1108,7 @@ public partial class BaseEditorTool : ToolBase
 		}
 	}
 
-	public void RefreshSelectObjectHint(bool enable)
+	public void RefreshSelectObjectHint(bool enable = true)
 	{
 		// The hint shows only when no object is being edited and something is still waiting in the
 		// scroll.
@@ -1313,7 +1313,7 @@ public partial class BaseEditorTool : ToolBase
 		return ChildTool != null && ChildTool is SelectObjectTool && (ChildTool as SelectObjectTool).SelectedObject == selectedObject;
 	}
 
-	public void RefreshDeletedAndScroll(MapObject obj)
+	public void RefreshDeletedAndScroll(MapObject obj = null)
 	{
 		if (obj != null)
 		{

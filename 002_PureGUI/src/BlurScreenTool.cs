@@ -28,7 +28,7 @@ public class BlurScreenTool : ToolBase
             AddFormProxy(proxy);
             // The proxy is set up without activating it, so the overlay is hidden until
             // ShowBlurScreen is called.
-            proxy.SetupForm(activate: false);
+            proxy.SetupForm(modal: false);
             SetupForm();
         }
     }

@@ -1,4 +1,3 @@
-using System.Collections;
 using System.Collections.Generic;
 
 // The game's callback delegates, each with the arguments its callers pass.
@@ -10,29 +9,6 @@ public delegate void CallbackL(long l);
 public delegate void CallbackSS(string s1, string s2);
 public delegate void CallbackSB(string s, bool b);
 public delegate void CallbackObject(object obj);
+public delegate void CallbackObjectIntLong(object obj, int val, long time);
 public delegate void CallbackDict(Dictionary<string, object> dict);
 public delegate void CallbackStrDict(string s, Dictionary<string, object> dict);
-public delegate IEnumerator CallbackSync(SyncData data, QueueStatus status);
-public delegate void CallbackChanges(Changes changes);
-public delegate void CallbackForm(PureGUI.PureForm form);
-public delegate void CallbackResourceDownload(ResourceDownloadHandle handle);
-public delegate void CallbackMapObject(MapObject obj);
-public delegate void CallbackMapObjectLong(MapObject obj, long time);
-public delegate void CallbackMapObjectBool(MapObject obj, bool b);
-public delegate void CallbackMapObjectInt2(MapObject obj, Int2 pos);
-public delegate void CallbackObjectIntLong(object obj, int val, long time);
-public delegate void CallbackSquad(SyncData.SquadInfo squad);
-public delegate void CallbackSquadWarAsteroid(SquadWarAsteroid asteroid);
-public delegate void CallbackSquadWarAsteroidUnit(SquadWarAsteroid asteroid, int unitCode);
-public delegate void CallbackCM(SyncData.ChatMessage msg);
-public delegate void CallbackChatMsg(SyncData.ChatMessage msg);
-public delegate void CallbackStatueData(StatueItemData item);
-public delegate void CallbackUnitDetail(UnitDetails item);
-public delegate void CallbackUnitDetailChatMessage(DonateUnitsItemWidget widget, UnitDetails item, SyncData.ChatMessage msg);
-public delegate void CallbackMapObjectSetup(MapObject obj, Info setup);
-public delegate string CallbackInfoCustomTitle(MapObject obj, Dictionary<string, object> objectData, string localizedName);
-public delegate string CallbackInfoCustomDescription(MapObject obj, Dictionary<string, object> objectData);
-public delegate void CallbackEditObjectData(EditObjectData item);
-public delegate void CallbackDUW(DeployUnitWidget widget);
-public delegate void CostUpdateDelegate(ShopItemDetails item);
-public delegate bool BoolCallbackShop(ShopItemDetails item);

@@ -78,7 +78,7 @@ public class Config : MonoSingleton<Config> {
     /// <summary>
     /// Caches are cleared first, so a call with both worlds null leaves every value unbuffed.
     /// </summary>
-    public static void InitBuffs(Dictionary<string, object> ourWorld, Dictionary<string, object> opponentWorld)
+    public static void InitBuffs(Dictionary<string, object> ourWorld, Dictionary<string, object> opponentWorld = null)
     {
         ResetBuffCache();
 

@@ -42,4 +42,21 @@ public partial class FormUtility
         icon.Transform.UpdateTransform();
         text.Transform.UpdateTransform();
     }
+
+    public static void ControlFormatedDigitsText(PureLORLEBEXLabelWidget ps, string val, bool toDigitNumber)
+    {
+        if (ps == null || string.IsNullOrEmpty(val))
+            return;
+
+        ps.Text = !toDigitNumber ? val : val.ToDigitNumber();
+    }
+
+    public static void ControlButtonGrayscale(PureWidget target, PureLORLEBEXLabelWidget targetText, exSpriteFontStyle textStyle, bool gray)
+    {
+        if (target != null)
+            target.SetGrayscalesValueForStates(gray);
+
+        if (targetText != null)
+            targetText.FontStyle = textStyle;
+    }
 }

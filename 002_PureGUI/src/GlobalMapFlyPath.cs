@@ -18,7 +18,14 @@ public class GlobalMapFlyPath
         ENEMY_SUCCESS_ATTACK,
         FAILED_ATTACK,
         ALLY_LIVE_ATTACK,
-        ENEMY_LIVE_ATTACK
+        ENEMY_LIVE_ATTACK,
+
+        // Squad war paths are named after the asteroid attacked: ours attacked by the enemy, or
+        // the enemy's attacked by us.
+        SQUAD_WAR_ENEMY = ALLY_LIVE_ATTACK,
+        SQUAD_WAR_OUR = ENEMY_LIVE_ATTACK,
+        SQUAD_WAR_ENEMY_END = ALLY_SUCCESS_ATTACK,
+        SQUAD_WAR_OUR_END = ENEMY_SUCCESS_ATTACK
     };
 
     /// <summary>

@@ -39,7 +39,7 @@ public class HideWidget
 			{
 				if(GlobalConstants.Tutorial.ShowHidden)
 				{
-					Debug.LogFormat("---[TutorialHideWidgets] {0} Hide widget {2}, hashcode[{1}], scene {3}", type, RefWidget.GetHashCode(), RefWidget, RefWidget.form.Name);
+					Debug.LogFormat("---[TutorialHideWidgets] {0} Hide widget {2}, hashcode[{1}], scene {3}", type, RefWidget.GetHashCode(), RefWidget, RefWidget.Form.Name);
 				}
 				isHiden = true;
 				RefWidget.Visible = false;
@@ -54,7 +54,7 @@ public class HideWidget
 		{
 			if(GlobalConstants.Tutorial.ShowHidden)
 			{
-				Debug.LogFormat("---[TutorialHideWidgets] {0} Display widget {2}, hashcode[{1}], scene {3}", type, RefWidget.GetHashCode(), RefWidget, RefWidget.form.Name);
+				Debug.LogFormat("---[TutorialHideWidgets] {0} Display widget {2}, hashcode[{1}], scene {3}", type, RefWidget.GetHashCode(), RefWidget, RefWidget.Form.Name);
 			}
 			
 			// Showing does not clear isHiden, so a later Hide skips this widget unless

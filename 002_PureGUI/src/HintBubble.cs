@@ -19,7 +19,7 @@ public class HintBubble : MonoBehaviour
     Vector2 commonIconSize = new Vector2(32, 32);
     Vector2 mineIconSize = new Vector2(22, 22);
     
-    public void UpdateHint(string text, string icon_name)
+    public void UpdateHint(string text, string icon_name = "")
     {
         // Skips only repeated non-empty icon names; text-only calls always refresh because the
         // text may change.

@@ -356,7 +356,7 @@ public class LORLEBEX_Text : MonoBehaviour {
 	}
 
 	// get internal dimensions
-	public Vector2 GetTextDimension(bool in_internalScale) {
+	public Vector2 GetTextDimension(bool in_internalScale = false) {
 		if(in_internalScale) {
 			return m_currentTextDimension;
 		} else {
@@ -365,7 +365,7 @@ public class LORLEBEX_Text : MonoBehaviour {
 			return scaledTempCopy;
 		}
 	}
-	public Vector2 GetCursorPosition(bool in_internalScale) {
+	public Vector2 GetCursorPosition(bool in_internalScale = false) {
 		if(in_internalScale) {
 			return m_currentCursorLTPosition;
 		} else {
@@ -374,7 +374,7 @@ public class LORLEBEX_Text : MonoBehaviour {
 			return scaledTempCopy;
 		}
 	}
-	public Vector2 GetCursorDimension(bool in_internalScale) {
+	public Vector2 GetCursorDimension(bool in_internalScale = false) {
 		if(in_internalScale) {
 			return m_currentCursorDimension;
 		} else {

@@ -239,7 +239,9 @@ public class LineScaleInfoData
     public enum WidthType
     {
         Long,
-        Short
+        Short,
+        // The upgrade form's name for the full (not short) width.
+        Normal = Long
     }
 
     public enum IconType

@@ -33,7 +33,7 @@ public class MapObjectSelectionHelper
 	/// is not freed right after being reselected.
 	/// </summary>
 	public SelectionData CreateSelection(Vector3 position, SelectionWidthHeight selectionWH, 
-	                                     int width, int height, int objectCode, int classID) {
+	                                     int width, int height, int objectCode = 0, int classID = 0) {
 		if (selectionWH != null) {
 			// The given offset is added before the plate is created or moved.
 			position = position + selectionWH.Offset;

@@ -159,7 +159,7 @@ public class OrderUnitsTool : ToolBase
 		orderUnitsForm.maxUnits = _factoryObject.GetLimit();
 		orderUnitsForm.CreateOrderItems();
 		UpdateForm();
-		orderUnitsForm.UpdateQueueIcons();
+		orderUnitsForm.UpdateQueueIcons(false);
 	}
 
 	public override void AddAllForms ()

@@ -27,7 +27,7 @@ public class ParabolicMovementAlgorithmNew : LinearMovementAlgorithm
         m_startTime = Now();
         m_currentTime = m_startTime;
     }
-	public override VectorQuaternionPair Calculate(long at, Vector3 destination, Vector3 position, Quaternion rotation, bool useRotateTo, Vector3 rotateTo)
+	public override VectorQuaternionPair Calculate(long at, Vector3 destination, Vector3 position, Quaternion rotation, bool useRotateTo, Vector3 rotateTo = default(Vector3))
 	{
 		long curAt = Now();
         // The deadline is taken anew from each call's 'at'.

@@ -771,7 +771,7 @@ public class ReplayTool : ToolBase
 			UIFormProxy formProxy = GetFormProxy<UIFormBattleResult>();
 			if (formProxy != null)
 			{
-				this.SetupUIFormAndSetModal<UIFormBattleResult>(SetupFormBattleResult, null, modal: true);
+				this.SetupUIFormAndSetModal<UIFormBattleResult>(SetupFormBattleResult, null);
 				formProxy.ShowOrHide(true);
 			}
 		}
@@ -780,7 +780,7 @@ public class ReplayTool : ToolBase
 			UIFormProxy formProxy2 = GetFormProxy<UIFormPlayAgain>();
 			if (formProxy2 != null)
 			{
-				this.SetupUIFormAndSetModal<UIFormPlayAgain>(SetupFormPlayAgain, null, modal: true);
+				this.SetupUIFormAndSetModal<UIFormPlayAgain>(SetupFormPlayAgain, null);
 				formProxy2.ShowOrHide(true);
 			}
 		}

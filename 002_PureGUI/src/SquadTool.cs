@@ -771,7 +771,7 @@ public class SquadTool : ToolBase
     {
         // Only messages not marked ignore are searched, so a donation update affects only the
         // request the chat actually shows.
-        SyncData.ChatMessage msgToDelete = _messagesQueue.Find(m => !m.ignore && m.IsItSameRequest(uid));
+        SyncData.ChatMessage msgToDelete = _messagesQueue.Find(m => !m.ignore && m.IsItSameRequest(uid, false));
         if (msgToDelete != null)
         {
             bool reqDonated = msgToDelete.RequestFullyDonated();

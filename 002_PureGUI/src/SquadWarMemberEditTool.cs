@@ -163,7 +163,7 @@ public class SquadWarMemberEditTool : ToolBase
         var onlineState = OnlineStateManager.Instance.GetOnline(_memberData.uid);
         // Donating needs a known online state with donation capacity left; zero or less disables
         // the button.
-        return onlineState != null && onlineState.GetLimitLeft() > 0;
+        return onlineState != null && onlineState.GetLimitLeft(true) > 0;
     }
 
     public override void AddForm(string type)

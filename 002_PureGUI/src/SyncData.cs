@@ -1417,6 +1417,11 @@ public partial class SyncData
 
 	public class DeployAction : Dictionary<string, object>
 	{
+		public new DeployAction Add(string key, object value)
+		{
+			base.Add(key, value);
+			return this;
+		}
 	}
 
 	public class SquadBasicInfo

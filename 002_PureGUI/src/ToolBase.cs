@@ -206,7 +206,7 @@ public abstract class ToolBase
             proxy.ShowOrHide(false);
     }
 
-    protected void SetupUIFormAndSetModal<T>(Action<UIFormProxy, UIEventArgs> setupCallback, UIEventArgs args = null, bool modal = true, bool setupSkipFrame = false) where T: UIForm
+    protected void SetupUIFormAndSetModal<T>(Action<UIFormProxy, UIEventArgs> setupCallback, UIEventArgs args = null, bool modal = false, bool setupSkipFrame = false) where T: UIForm
     {
         UIFormProxy proxy = GetFormProxy<T>();
 

@@ -221,7 +221,7 @@ public class UIFormCampaignAsteroidsButtons : UIForm
 
     public void SetBonusProgressCounterValue(int currentStarsCount, int maxStarsCount)
     {
-        this.BonusStarsProgressSlider.SetProgressCounterValue((float)currentStarsCount, (float)maxStarsCount);
+        this.BonusStarsProgressSlider.SetProgressCounterValue(currentStarsCount, maxStarsCount);
     }
 
     /// <summary>

@@ -398,7 +398,7 @@ public class UIFormCampaignDefence : UIForm
     public void UpdateWidgets()
     {
         this.UpdateStars();
-        this.DamageText.CounterValue = (float)this.DamageDone;
+        this.DamageText.CounterValue = this.DamageDone;
     }
 
     private void UpdateStars()

@@ -19,7 +19,9 @@ public class UIFormMessageBox : UIForm
     public enum WindowMode
     {
         Normal,
-		Error
+		Error,
+		// Shown with the normal title; the caller leaves the screen behind unblurred.
+		NormalWithoutBlur
     }
 
     public Text TitleText;

@@ -74,7 +74,8 @@ public class UIFormOrderUnits: UIForm
     public UIForm.UIAction SwipeInTheMiddleEvent = new UIForm.UIAction();
     public UIForm.UIAction CurrentSheetChangedEvent = new UIForm.UIAction();
 
-    public enum TrainingPanelMode : int { Production, Reinforce }
+    // training and reinforce are the order units tool's names for the same modes.
+    public enum TrainingPanelMode : int { Production, Reinforce, training = Production, reinforce = Reinforce }
     [HideInInspector] public TrainingPanelMode trainingGroupMode = TrainingPanelMode.Production;
 	
 	[HideInInspector]

@@ -46,6 +46,9 @@ public class UIFormPlayer : UIForm
       Normal = 0,
 	  CampaignBattle = 1,
 	  BattlePVP = 2,
+	  // The deploy tool's names for a battle against the campaign or against a player.
+	  PVE = CampaignBattle,
+	  PVP = BattlePVP,
    }
 
 
@@ -212,7 +215,7 @@ public class UIFormPlayer : UIForm
    /// Stores values only; nothing is shown until UpdateWidgets runs. Setting the mode here switches
    /// the visible group at once.
    /// </summary>
-   public void SetupFormValues( Mode in_mode, int in_nextLevelExp,int in_prevLevelExp ,int in_currentExp, int in_currentLvl, int in_fame, string in_userName,SyncData.Badge in_badge,string in_squad_name,int in_squad_level, bool noClipForPlayerName, bool isSquadWarVisit)
+   public void SetupFormValues( Mode in_mode, int in_nextLevelExp,int in_prevLevelExp ,int in_currentExp, int in_currentLvl, int in_fame, string in_userName,SyncData.Badge in_badge = null,string in_squad_name = "",int in_squad_level = 0, bool noClipForPlayerName = false, bool isSquadWarVisit = false)
    {
 	    CurrentMode = in_mode;
 	    m_nextLevelExp = in_nextLevelExp;

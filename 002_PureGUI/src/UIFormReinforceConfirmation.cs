@@ -18,7 +18,12 @@ public class UIFormReinforceConfirmation : UIForm
 	{
 		ScrollCostCounterOneTextButton = 0,
 		ScrollCostCounterTwoTextButtons = 1,
-		ScrollOneCostButton = 2
+		ScrollOneCostButton = 2,
+		// The tools' names: one cost type is shown on the button, several in the counters.
+		Single = ScrollOneCostButton,
+		SINGLE_COST = ScrollOneCostButton,
+		Group = ScrollCostCounterOneTextButton,
+		FULL_COST = ScrollCostCounterOneTextButton
 	}
 
 	public FX_Btn ReinforceButton;

@@ -329,13 +329,13 @@ public class UIInboxItemWidget : UIScrollItem
 		var style = GreenButtonStyle;
 		switch ( msg.button_color )
 		{
-			case SyncData.InboxMessage.ColorsValues.Red:
+			case ColorsValues.Red:
 				style = RedButtonStyle;
 				break;
-			case SyncData.InboxMessage.ColorsValues.Blue:
+			case ColorsValues.Blue:
 				style = BlueButtonStyle;
 				break;
-			case SyncData.InboxMessage.ColorsValues.Green:
+			case ColorsValues.Green:
 			default:
 				style = GreenButtonStyle;
 				break;

@@ -22,6 +22,12 @@ public class UIRenderer3D : MonoBehaviour
 		}
 	}
 
+	// The object holding the rendered model, as the tech lab form names it.
+	public GameObject ModelContainer
+	{
+		get { return ObjectToRender; }
+	}
+
 	private RenderTexture _renderTexture = null;
 	protected UIRenderer3DConfig config = null;
 

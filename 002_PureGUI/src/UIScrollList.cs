@@ -402,7 +402,7 @@ public class UIScrollList : UIBehaviour, IPointerClickHandler
 
 		bool hitTop = false;
 		bool raiseEvent = false;
-		float data = (ui_layout.type != UILayout.Type.Horizontal) ? pos.y : pos.x;
+		float data = (ui_layout.type != UILayout.LayoutType.horizontal) ? pos.y : pos.x;
 		hitTop = data > ScrollLimitTopThreshold;
 		raiseEvent = hitTop || data < ScrollLimitBottomThreshold;
 		if (raiseEvent && ScrollLimit != null) {

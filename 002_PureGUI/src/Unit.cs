@@ -64,6 +64,7 @@ public class Unit : AttackerBattleMapObject
 	private bool _unitVersusUnitRangeIncreased;
 	private bool _maverickNeedAirExplosion;
 	private bool _sitting;
+	private bool _seeresSummoned;
 	private long _controlTargetTill;
 	private readonly List<ApplyPerkData> _perkData = new List<ApplyPerkData>();
 	private AtlasHeroViewController _atlasController;
@@ -1014,8 +1015,29 @@ public class Unit : AttackerBattleMapObject
 		}
 	}
 
+	/// <summary>
+	/// Once, the unit calls "summoned_units_count" helpers of its "summoned_units_class_id" class
+	/// (the owner's upgrade of it) onto its cell.
+	/// </summary>
 	protected void SeeresSummonUnits(long time, bool defender = false)
 	{
+		BattleMapView view = MonoSingleton<App>.get.BattleMapView;
+		if (_seeresSummoned || view == null)
+		{
+			return;
+		}
+		_seeresSummoned = true;
+		int unitClass = (int)DictionaryUtils.GetValueOrDefault(Properties, "summoned_units_class_id", 0);
+		int count = (int)DictionaryUtils.GetValueOrDefault(Properties, "summoned_units_count", 0);
+		if (unitClass == 0)
+		{
+			return;
+		}
+		int unitCode = ClassSingleton<LibModel>.get.GetUnitCodeByClassFromWorld(unitClass, defender);
+		for (int i = 0; i < count; i++)
+		{
+			view.AddUnitToBattle(unitCode, time, Position, Position, true, defender);
+		}
 	}
 
 	public static void CheckSeeresSphereDestroyed(Unit unit)

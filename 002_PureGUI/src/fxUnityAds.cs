@@ -25,7 +25,7 @@ public static class fxUnityAds
 	/// A zone is offered only if no cooldown is running, the ad network has a video ready, and the
 	/// reward action would succeed.
 	/// </summary>
-	public static bool IsReady(string zoneId)
+	public static bool IsReady(string zoneId = null)
 	{
 		int num = 0;
 		// "dont_show_video" holds a server-time second before which videos are suppressed; with no
@@ -55,7 +55,7 @@ public static class fxUnityAds
 		return flag;
 	}
 
-	public static void ShowAd(string zoneId)
+	public static void ShowAd(string zoneId = null)
 	{
 		string message = "Showing ad for zoneId: " + zoneId;
 		zalleZo.Info("fxUnityAds", message);

@@ -14,6 +14,11 @@ namespace PureGUI
 		public static OnPureFormOpened OnFormOpened;
 		
 		public static OnPureFormClosed OnFormClosed;
+
+		public string Name
+		{
+			get { return this.name; }
+		}
 		#endregion
 		
 		#region MonoBehaviour delegates

@@ -224,6 +224,24 @@ namespace PureGUI
       set{this.name = value;}
     }
 
+    private bool m_isVisible = true;
+
+    /// <summary>
+    /// Shows or hides the widget's renderers and its children's, leaving the widget active.
+    /// </summary>
+    public bool Visible
+    {
+      get { return m_isVisible; }
+      set
+      {
+        m_isVisible = value;
+        foreach (Renderer childRenderer in GetComponentsInChildren<Renderer>(true))
+        {
+          childRenderer.enabled = value;
+        }
+      }
+    }
+
     private BoxCollider trigger;
 
     public bool IsTriggerEnable

@@ -17,10 +17,8 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {
-        internal Type m_Type0, m_Type1, m_Type2;
+        internal Type m_Type0;
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; m_Type2 = requiredComponent3; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -32,15 +30,13 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
     public class Header : Attribute
     {
-        public readonly string header;
-        public Header(string header) { this.header = header; }
+        public Header(string header) { }
     }
 
     [AttributeUsage(AttributeTargets.Field)]
     public class Tooltip : Attribute
     {
-        public readonly string tooltip;
-        public Tooltip(string tooltip) { this.tooltip = tooltip; }
+        public Tooltip(string tooltip) { }
     }
 
     [AttributeUsage(AttributeTargets.Class)]

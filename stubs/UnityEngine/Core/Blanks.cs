@@ -43,11 +43,23 @@ namespace UnityEngine
             return slash < 0 ? path : path.Substring(slash + 1);
         }
 
-        // Asking a blank object for a component it lacks adds one, if the type can be added.
+        // Asking a blank object for a component it lacks adds one, if the type can be added; asked for a base type, a blank
+        // named after a subtype (a form's prefab is named after its class) gets that subtype.
         internal static Component AddMissing(GameObject go, Type type)
         {
-            if (!typeof(Component).IsAssignableFrom(type) || type.IsAbstract || type.IsInterface || type.ContainsGenericParameters) return null;
+            if (!typeof(Component).IsAssignableFrom(type)) return null;
+            Type named = SubtypeNamed(type, go.name.Replace("(Clone)", ""));
+            if (named != null) type = named;
+            if (type.IsAbstract || type.IsInterface || type.ContainsGenericParameters) return null;
             return go.AddComponent(type);
+        }
+
+        static Type SubtypeNamed(Type baseType, string name)
+        {
+            if (baseType.Name == name) return null;
+            foreach (Type t in baseType.Assembly.GetTypes())
+                if (t.Name == name && baseType.IsAssignableFrom(t) && !t.IsAbstract) return t;
+            return null;
         }
 
         // A blank child in the path's place (Transform.Find on a blank object).

@@ -76,7 +76,7 @@ namespace UnityEngine
                 if (go.m_Destroyed || (!includeInactive && !go.activeInHierarchy)) continue;
                 if (type.IsInstanceOfType(go)) found.Add(go);
                 foreach (Component c in go.m_Components)
-                    if (!c.m_Destroyed && type.IsInstanceOfType(c) && (includeInactive || !(c is Behaviour b) || b.enabled)) found.Add(c);
+                    if (!c.m_Destroyed && type.IsInstanceOfType(c)) found.Add(c);
             }
             return found;
         }

@@ -91,8 +91,7 @@ namespace UnityEngine
             c.m_GameObject = this;
             m_Components.Add(c);
             foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (Type t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                    if (t != null && GetComponentRaw(t) == null && !t.IsAbstract) AddComponent(t);
+                if (GetComponentRaw(req.m_Type0) == null && !req.m_Type0.IsAbstract) AddComponent(req.m_Type0);
             if (m_IsBlank) Blanks.FillFields(c);
             if (c is MonoBehaviour mb && !m_IsAsset && activeInHierarchy) mb.Activate();
             return c;

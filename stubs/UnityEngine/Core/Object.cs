@@ -7,7 +7,7 @@ namespace UnityEngine
     public class Object
     {
         static int s_NextId;
-        int m_InstanceID = System.Threading.Interlocked.Increment(ref s_NextId);
+        int m_InstanceID;
         internal bool m_Destroyed;
         internal bool m_DestroyPending;
         string m_Name = "";
@@ -20,9 +20,14 @@ namespace UnityEngine
 
         public HideFlags hideFlags { get; set; }
 
-        public int GetInstanceID() { return m_InstanceID; }
+        // Given on first use, so objects made without a constructor get one too.
+        public int GetInstanceID()
+        {
+            if (m_InstanceID == 0) m_InstanceID = System.Threading.Interlocked.Increment(ref s_NextId);
+            return m_InstanceID;
+        }
 
-        public override int GetHashCode() { return m_InstanceID; }
+        public override int GetHashCode() { return GetInstanceID(); }
 
         public override bool Equals(object other) { return ReferenceEquals(this, other) || (other == null && m_Destroyed); }
 

@@ -27,7 +27,14 @@ namespace UnityEngine
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
             this.url = url;
-            HttpRequestMessage request = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, url);
+            HttpRequestMessage request;
+            try { request = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, url); }
+            catch (Exception e)
+            {
+                m_Error = e.Message;
+                m_Done = true;
+                return;
+            }
             if (postData != null) request.Content = new ByteArrayContent(postData);
             string contentType = postData == null ? null : "application/x-www-form-urlencoded";
             if (headers != null)
@@ -38,7 +45,7 @@ namespace UnityEngine
                     else if (!request.Headers.TryAddWithoutValidation(h.Key, h.Value)) request.Content?.Headers.TryAddWithoutValidation(h.Key, h.Value);
                 }
             }
-            if (contentType != null) request.Content.Headers.TryAddWithoutValidation("Content-Type", contentType);
+            if (contentType != null && request.Content != null) request.Content.Headers.TryAddWithoutValidation("Content-Type", contentType);
             Task.Run(() => Send(request));
         }
 

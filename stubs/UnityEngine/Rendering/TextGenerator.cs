@@ -5,15 +5,9 @@ namespace UnityEngine
 {
     public struct TextGenerationSettings
     {
-        public Font font;
         public Color color;
         public int fontSize;
         public float lineSpacing;
-        public bool richText;
-        public float scaleFactor;
-        public FontStyle fontStyle;
-        public TextAnchor textAnchor;
-        public VerticalWrapMode verticalOverflow;
         public HorizontalWrapMode horizontalOverflow;
         public Vector2 generationExtents;
     }

@@ -40,15 +40,12 @@ namespace UnityEngine.UI
 
         public TextGenerator cachedTextGenerator { get { return m_TextCache ?? (m_TextCache = new TextGenerator()); } }
 
-        public override Texture mainTexture { get { return m_Font != null ? m_Font.material?.mainTexture : base.mainTexture; } }
-
         public TextGenerationSettings GetGenerationSettings(Vector2 extents)
         {
             return new TextGenerationSettings
             {
-                font = m_Font, fontSize = m_FontSize, fontStyle = m_FontStyle, textAnchor = m_Alignment, richText = m_RichText,
-                horizontalOverflow = m_HorizontalOverflow, verticalOverflow = m_VerticalOverflow, lineSpacing = m_LineSpacing,
-                color = color, generationExtents = extents, scaleFactor = 1f,
+                fontSize = m_FontSize, lineSpacing = m_LineSpacing, horizontalOverflow = m_HorizontalOverflow,
+                color = color, generationExtents = extents,
             };
         }
     }

@@ -1,0 +1,3 @@
+using System.Collections.Generic;
+
+public delegate string CallbackInfoCustomTitle(MapObject obj, Dictionary<string, object> objectData, string localizedName);

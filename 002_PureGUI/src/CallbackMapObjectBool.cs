@@ -1,0 +1,1 @@
+public delegate void CallbackMapObjectBool(MapObject obj, bool b);

@@ -1,0 +1,1 @@
+public delegate void CallbackMapObjectInt2(MapObject obj, Int2 pos);

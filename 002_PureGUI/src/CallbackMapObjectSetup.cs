@@ -1,0 +1,1 @@
+public delegate void CallbackMapObjectSetup(MapObject obj, Info setup);

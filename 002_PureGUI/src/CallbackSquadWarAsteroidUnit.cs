@@ -1,0 +1,1 @@
+public delegate void CallbackSquadWarAsteroidUnit(SquadWarAsteroid asteroid, int unitCode);

@@ -1,0 +1,3 @@
+using System.Collections;
+
+public delegate IEnumerator CallbackSync(SyncData data, QueueStatus status);

@@ -1,0 +1,1 @@
+public delegate void CallbackUnitDetailChatMessage(DonateUnitsItemWidget widget, UnitDetails item, SyncData.ChatMessage msg);
