@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 
 /// <summary>
-/// The players whose chat messages we hide, kept in the prefs; a report sends the player and the
-/// message to the server.
+/// The players whose chat messages we hide, kept in the prefs where the server's feature allows
+/// it; a report sends the player and the message to the server.
 /// </summary>
 public static class ChatMuteHelper
 {
@@ -16,7 +16,7 @@ public static class ChatMuteHelper
 		{
 			if (_muted == null)
 			{
-				string stored = PlayerPrefsManager.GetString(PREFS_KEY_MUTED);
+				string stored = Feature.SaveToPrefMutedPlayersInChat() ? PlayerPrefsManager.GetString(PREFS_KEY_MUTED) : null;
 				_muted = new HashSet<string>(string.IsNullOrEmpty(stored) ? new string[0] : stored.Split(','));
 			}
 			return _muted;
@@ -30,7 +30,7 @@ public static class ChatMuteHelper
 
 	public static void Mute(string uid)
 	{
-		if (string.IsNullOrEmpty(uid) || !Muted.Add(uid))
+		if (string.IsNullOrEmpty(uid) || !Muted.Add(uid) || !Feature.SaveToPrefMutedPlayersInChat())
 			return;
 		PlayerPrefsManager.SetString(PREFS_KEY_MUTED, string.Join(",", Muted));
 	}

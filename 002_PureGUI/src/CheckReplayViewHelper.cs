@@ -416,11 +416,10 @@ public class CheckReplayViewHelper: ReplayViewHelper
         var lootForBuilding = battleMapView.intermediate_battle_results.GetResourcesLootForBuilding(int.Parse(objectId), Mathf.Clamp(objectHitpoints - damage, 0, objectHitpoints));
         if (lootForBuilding == null)
             return;
-        // The loot array is indexed by the ResourceType numeric values, so it must be long enough
-        // to reach minerals, uranium and gold.
-        replayObjStat.resources_lost_minerals = lootForBuilding[(int)ResourceType.minerals];
-        replayObjStat.resources_lost_uranium = lootForBuilding[(int)ResourceType.uranium];
-        replayObjStat.resources_lost_gold_ore = lootForBuilding[(int)ResourceType.gold];
+        // The loot array holds minerals, uranium and gold at indexes 0, 1 and 2.
+        replayObjStat.resources_lost_minerals = lootForBuilding[0];
+        replayObjStat.resources_lost_uranium = lootForBuilding[1];
+        replayObjStat.resources_lost_gold_ore = lootForBuilding[2];
     }
 
     // Create object if object with passed parameters is not exists in passed "res" parameter

@@ -11,6 +11,9 @@ using Pathfinding.Serialization.JsonFx;
 /// both worlds.
 /// </summary>
 public class Config : MonoSingleton<Config> {
+    // Map coordinates per map cell; config distances such as AttackRange are in map coordinates.
+    public const int CellSize = GlobalConstants.CellSizeUnit;
+
     private const int ONE_HUNDRED_PERCENT = 100;
 
     private bool _configLoaded = false;

@@ -19,6 +19,13 @@ public class ConfigConstants
     public static string edit_mode_actions_wl = "rotate/switch";
     public static int left_outer_border = 23;
     public static int map_bottom_corner_y_coord = 20;
+    // The two closed corners of the map that MapView builds from these; by default their top
+    // edge lies past map_bottom_corner_y_coord and their right edge left of their left one, so no
+    // cell is closed.
+    public static int left_top_corner_y_coord = 21;
+    public static int left_top_corner_plus_map_size_div_2 = 21;
+    public static int math_test_need_in = 0;
+    public static int rightBottomCornerClosed2X = 0;
     public static string shadow_light_rotation = "45/230/0";
     public static int range_increase_defender_units = 1;
     public static int range_increase_attacker_units = 2;
@@ -361,6 +368,22 @@ public class ConfigConstants
         config = LibProcessor.GetConfigConstantByCode("map_bottom_corner_y_coord");
         res = GetConstantValue(config);
         map_bottom_corner_y_coord = (res != null) ? (int)res : map_bottom_corner_y_coord;
+
+        config = LibProcessor.GetConfigConstantByCode("left_top_corner_y_coord");
+        res = GetConstantValue(config);
+        left_top_corner_y_coord = (res != null) ? (int)res : left_top_corner_y_coord;
+
+        config = LibProcessor.GetConfigConstantByCode("left_top_corner_plus_map_size_div_2");
+        res = GetConstantValue(config);
+        left_top_corner_plus_map_size_div_2 = (res != null) ? (int)res : left_top_corner_plus_map_size_div_2;
+
+        config = LibProcessor.GetConfigConstantByCode("math_test_need_in");
+        res = GetConstantValue(config);
+        math_test_need_in = (res != null) ? (int)res : math_test_need_in;
+
+        config = LibProcessor.GetConfigConstantByCode("rightBottomCornerClosed2X");
+        res = GetConstantValue(config);
+        rightBottomCornerClosed2X = (res != null) ? (int)res : rightBottomCornerClosed2X;
 
         config = LibProcessor.GetConfigConstantByCode("shadow_light_rotation");
         res = GetConstantValue(config);

@@ -601,7 +601,7 @@ public class DebugTool : ToolBase
 		baseDic.Add ("y", 0);
 		// baseDic is a template reused for every entry. It is re-serialized into a fresh
 		// dictionary per object so the map entries do not share one instance.
-		baseDic.Add ("state", (int)MapObject.State.DeploySimulation);
+		baseDic.Add ("state", (int)MapObjectState.Normal);
 		baseDic.Add ("attacks_left", 750);
 
 		// Layout fills columns. Z starts at -22 and grows by each building's width plus its y
@@ -653,7 +653,7 @@ public class DebugTool : ToolBase
 				// of 2 adds 1 more.
 				baseDic ["x"] = currentX + buildingSize / 2 + offset.x / 2;
 				baseDic ["y"] = currentZ + buildingSize / 2 + offset.y / 2;
-				baseDic ["state"] = (int)MapObject.State.DeploySimulation;
+				baseDic ["state"] = (int)MapObjectState.Normal;
 				// Each placed object gets its config's max_attacks, which replaces the template's
 				// 750.
 				baseDic ["attacks_left"] = (int)DictionaryUtils.GetValueOrDefault (configItem, "max_attacks", 0);

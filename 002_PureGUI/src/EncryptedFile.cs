@@ -11,7 +11,6 @@ public static class EncryptedFile
 	public static void SaveDataInHiddenFile(string path, byte[] encrypted)
 	{
 		File.WriteAllBytes(path, encrypted);
-		File.SetAttributes(path, File.GetAttributes(path) | FileAttributes.Hidden);
 	}
 
 	public static void SaveData(string path, string data, Action done)

@@ -25,6 +25,8 @@ public static class Feature
 	private const string ICON_HINT_BUBBLE = "icon_hint_bubble";
 	private const string SHADOW_ADJUSTMENTS = "shadow_adjustments";
 	private const string MAPOBJECT_HIGHLIGHT_UNDER_MOUSE = "mapobject_highlight_under_mouse";
+	private const string LOST_UNITS_SCROLL = "lost_units_scroll";
+	private const string DRONE_BAY_BUFF = "drone_bay_buff";
 
 	private const int ALWAYS_DISABLED = -1;
 	private const int NO_PERFORMANCE_LIMIT = 999;
@@ -202,6 +204,16 @@ public static class Feature
     public static bool SaveToPrefMutedPlayersInChat()
 	{
 		return FeatureAvailable(ALLOW_TO_SAVE_MUTED_PLAYERS_FOR_CHAT);
+	}
+
+    public static bool LostUnitsScroll()
+	{
+		return FeatureAvailable(LOST_UNITS_SCROLL);
+	}
+
+    public static bool DroneBayBuff()
+	{
+		return FeatureAvailable(DRONE_BAY_BUFF);
 	}
 
     public static bool WebplayerPushesGenerator()

@@ -15,4 +15,14 @@ public static class FormUtilityExtensions
     {
         return FormUtility.SetImageFromAtlas(target, iconId, resizeTargetByNativeSize, applyCustomPivot);
     }
+
+    public static string FormatSeconds(this int seconds, bool returnThree = false, bool shortTimeNames = false)
+    {
+        return FormUtility.FormatSeconds(seconds, returnThree, shortTimeNames);
+    }
+
+    public static string FormatSecondsWithoutZeros(this int seconds, bool returnThree = false, bool shortTimeNames = false)
+    {
+        return FormUtility.FormatSecondsWithoutZeros(seconds, returnThree, shortTimeNames);
+    }
 }

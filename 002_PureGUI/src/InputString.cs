@@ -1,4 +1,5 @@
 global using InputType = InputString.InputType;
+global using eKeyboardType = InputString.InputType;
 using UnityEngine;
 
 /// <summary>

@@ -1,6 +1,3 @@
-global using State = Keyboard.State;
-global using InputState = Keyboard.State;
-global using FxTextInputState = Keyboard.State;
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
@@ -11,24 +8,8 @@ using UnityEngine;
 /// Bridges the shared input manager to one target label: filters each change, mirrors it into the
 /// label, keeps the cursor placed and forwards completion events to the owner's callbacks.
 /// </summary>
-public class Keyboard : MonoBehaviour
+public partial class Keyboard : MonoBehaviour
 {
-    // Other parts of the game name the same states InputState and FxTextInputState, with their own
-    // words for idle and for reading input.
-    public enum State
-    {
-        dontwork,
-        work,
-        nowork = dontwork,
-        free = dontwork,
-        None = dontwork,
-        Idle = dontwork,
-        Deactivated = dontwork,
-        NotActive = dontwork,
-        READ_NOW = work,
-        Active = work
-    }
-
     public delegate void Callback();
     public delegate void CallbackLORLEBEXLabelWidget(PureLORLEBEXLabelWidget l);
     public delegate void CallbackS(string s);

@@ -118,7 +118,7 @@ public class LoginInputTool : ToolBase
 		}
 		_loginInputForm.ApplyParams (par);
 
-		if ( _loginInputForm.InputMessage.GetInputState () == UIFormLoginInput.UIInputMessageButton.State.Enabled )
+		if ( _loginInputForm.InputMessage.GetInputState () == State.Enabled )
 		{
 			_loginInputForm.InputMessage.Cursor.gameObject.SetActive ( true );
 		}
@@ -608,7 +608,7 @@ public class LoginInputTool : ToolBase
 	{
 		MapView.PlaySound2D ( "gui", "text_output" );
 
-		if ( _loginInputForm.InputMessage.GetInputState () == UIFormLoginInput.UIInputMessageButton.State.Enabled )
+		if ( _loginInputForm.InputMessage.GetInputState () == State.Enabled )
 		{
 			return;
 		}

@@ -181,6 +181,7 @@ public class SocialAPI : MonoSingleton<SocialAPI> {
 	#endregion
 	
 	public class Friend {
+		public string uid;
 		public int fame;
 		public int level;
 		public string fb_id;

@@ -276,7 +276,9 @@ public class SquadItemWidget : PureScrollItem
 		SquadsTop,
 		SquadInfo,
 		Separator,
-		SquadInfoWithOptionalButton
+		SquadInfoWithOptionalButton,
+		// The squad control form's header row, drawn as a separator with its text.
+		HEADER = Separator
 	}
 	
 	public enum WidgetVisualType

@@ -149,6 +149,7 @@ public partial class SyncData
 		public bool hide_if_time_param_in_past = true;
 		public Dictionary<string, object> action;
 
+		public string sender_uid;
 		public string sender_name;
 
 		public int action_id;
@@ -1022,6 +1023,7 @@ public partial class SyncData
 		public int squad_units_donated_weekly;
 		
 		public bool online_status;
+		public bool online { get { return online_status; } }
 		public bool in_other_war;
 		public int squad_war_member_index;
 		public bool participate_in_wars = true;

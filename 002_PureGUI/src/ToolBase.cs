@@ -8,6 +8,14 @@ using Pathfinding.Serialization.JsonFx;
 
 public abstract class ToolBase
 {
+    /// <summary>
+    /// The name a UI form is added and found under: its type's name.
+    /// </summary>
+    protected static string GetUIFormName<T>() where T : UIForm
+    {
+        return typeof(T).Name;
+    }
+
     protected const int MAX_ITEMS = 999;
     private const string LAST_SQUADWAR_EVENT_KEY = "last_squadwar_event";
 
@@ -3061,7 +3069,7 @@ public abstract class ToolBase
                 {
                     form.HideEnergyReinforcementButton();
                     BuilderMapView bmv = View as BuilderMapView;
-                    if (bmv != null && bmv.Mode == BuilderView.States.View)
+                    if (bmv != null && bmv.Mode == BuilderMode.builder)
                         form.ShowActivateButton();
                     return;
                 }

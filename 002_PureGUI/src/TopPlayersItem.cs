@@ -12,6 +12,8 @@ public class TopPlayersItem : IScrollItemData
 	public int Fame;
 	public int OldFame;
 	public string PlayerName;
+	// The player's unique identifier, when the source of the row gives one.
+	public string Uid;
 	public string CorpName;
 	public SyncData.Badge Badge;
 	public int OldPosition;

@@ -23,7 +23,8 @@ namespace PureGUI
 
 		public float X { get { return x; } set { x = value; } }
 		public float Y { get { return y; } set { y = value; } }
-		public float Depth { get { return depth; } set { depth = value; } }
+		// Depth is the whole part of Z, the widget's place among its siblings.
+		public int Depth { get { return (int)depth; } set { depth = value; } }
 		public float Z { get { return depth; } set { depth = value; } }
 		public float Width { get { return width; } set { width = value; } }
 		public float Height { get { return height; } set { height = value; } }

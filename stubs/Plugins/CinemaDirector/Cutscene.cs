@@ -65,11 +65,25 @@ namespace CinemaDirector
                 state = CutsceneState.Paused;
         }
 
+        /// <summary>
+        /// Jumps to the end: the items not yet reached run at once, and the cutscene stops.
+        /// </summary>
+        public void Skip()
+        {
+            if (state == CutsceneState.Inactive)
+                return;
+            Advance(duration - runningTime);
+        }
+
         private void Update()
         {
             if (state != CutsceneState.Playing)
                 return;
-            float deltaTime = unscaledDeltaTime ? Time.unscaledDeltaTime : Time.deltaTime;
+            Advance(unscaledDeltaTime ? Time.unscaledDeltaTime : Time.deltaTime);
+        }
+
+        private void Advance(float deltaTime)
+        {
             float previousTime = runningTime;
             runningTime += deltaTime;
             foreach (TrackGroup group in TrackGroups)

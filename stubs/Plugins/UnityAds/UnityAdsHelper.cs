@@ -19,4 +19,8 @@ public static class UnityAdsHelper
     public static void ShowAd(string zoneId)
     {
     }
+
+    public static void SetGamerSID(string sid)
+    {
+    }
 }

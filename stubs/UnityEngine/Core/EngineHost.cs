@@ -31,6 +31,21 @@ namespace UnityEngine
             System.IO.Directory.CreateDirectory(persistentDataPath);
         }
 
+        // A device's key pressed: down for the next frame.
+        public static void PressKey(KeyCode key)
+        {
+            Input.s_Pressed.Add(key);
+        }
+
+        // Text typed into the open on-screen keyboard, then its Done key.
+        public static void TypeText(string text)
+        {
+            TouchScreenKeyboard keyboard = TouchScreenKeyboard.s_Open;
+            if (keyboard == null || !keyboard.active) return;
+            keyboard.text = text;
+            keyboard.done = true;
+        }
+
         // One frame: Start, Update, Invoke timers, coroutines, LateUpdate, end of frame, then what was destroyed goes
         // and a scene load asked for takes place.
         public static void RunFrame(float deltaTime)
@@ -52,6 +67,7 @@ namespace UnityEngine
                 if (mb.m_Started && !mb.m_Destroyed && mb.isActiveAndEnabled) Messages.Call(mb, "LateUpdate");
             RunCoroutines(true);
             RunDestroys();
+            Input.s_Pressed.Clear();
             if (s_PendingLevel.HasValue)
             {
                 int level = s_PendingLevel.Value;

@@ -1,8 +1,12 @@
-// Stands in for the Unity engine: Input; this host has no keyboard, mouse or touch screen, so nothing is ever pressed.
+// Stands in for the Unity engine: Input; this host has no keyboard, mouse or touch screen: only a key the host presses is down, for one frame.
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
     public static class Input
     {
+        internal static readonly HashSet<KeyCode> s_Pressed = new HashSet<KeyCode>();
+
         public static Vector3 mousePosition { get { return Vector3.zero; } }
 
         public static int touchCount { get { return 0; } }
@@ -11,11 +15,11 @@ namespace UnityEngine
 
         public static Touch GetTouch(int index) { return touches[index]; }
 
-        public static bool GetKey(KeyCode key) { return false; }
+        public static bool GetKey(KeyCode key) { return s_Pressed.Contains(key); }
 
         public static bool GetKey(string name) { return false; }
 
-        public static bool GetKeyDown(KeyCode key) { return false; }
+        public static bool GetKeyDown(KeyCode key) { return s_Pressed.Contains(key); }
 
         public static bool GetMouseButton(int button) { return false; }
 

@@ -28,10 +28,4 @@ namespace UnityEngine
 
         public static int GetRuntimeMemorySize(Object o) { return Profiling.Profiler.GetRuntimeMemorySize(o); }
     }
-
-    public interface ISerializationCallbackReceiver
-    {
-        void OnBeforeSerialize();
-        void OnAfterDeserialize();
-    }
 }

@@ -5,7 +5,7 @@ namespace UnityEngine
 
     public class TouchScreenKeyboard
     {
-        static TouchScreenKeyboard s_Open;
+        internal static TouchScreenKeyboard s_Open;
 
         public static bool hideInput { get; set; }
 

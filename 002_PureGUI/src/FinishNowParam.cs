@@ -1,0 +1,5 @@
+public enum FinishNowParam
+{
+	None,
+	HeroplaceHealingFinish
+}

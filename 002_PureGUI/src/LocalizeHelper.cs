@@ -1,0 +1,7 @@
+public static class LocalizeHelper
+{
+	public static string GetLocalizedText(Localize.id textId)
+	{
+		return L10N.GetLocalizedL10NInfo(textId.ToString());
+	}
+}
