@@ -41,6 +41,34 @@ public static class AnimationCurvePathHelper
         return resultDifferential;
     }
 
+    /// <summary>
+    /// Picks the top point p2 at maxXpercent of the way from p1 to p3, above the higher end by
+    /// maxYpercent of the x distance plus maxYAddition, and solves the parabola through p1, p2 and
+    /// p3. Ends that share an x value give the flat line y = p1.y.
+    /// </summary>
+    static public void CulcParabolaCoefs(Vector2 p1, Vector2 p3, out Vector2 p2, out float a, out float b, out float c, float maxXpercent, float maxYpercent, float maxYAddition)
+    {
+        float dx = p3.x - p1.x;
+        p2 = new Vector2(p1.x + dx * maxXpercent, Mathf.Max(p1.y, p3.y) + Mathf.Abs(dx) * maxYpercent + maxYAddition);
+        float d12 = p1.x - p2.x;
+        float d13 = p1.x - p3.x;
+        float d23 = p2.x - p3.x;
+        if (Mathf.Abs(d12) < _zero || Mathf.Abs(d13) < _zero || Mathf.Abs(d23) < _zero)
+        {
+            a = 0f;
+            b = 0f;
+            c = p1.y;
+            return;
+        }
+        // Lagrange form of the parabola through the three points.
+        float k1 = p1.y / (d12 * d13);
+        float k2 = p2.y / (-d12 * d23);
+        float k3 = p3.y / (d13 * d23);
+        a = k1 + k2 + k3;
+        b = -k1 * (p2.x + p3.x) - k2 * (p1.x + p3.x) - k3 * (p1.x + p2.x);
+        c = k1 * p2.x * p3.x + k2 * p1.x * p3.x + k3 * p1.x * p2.x;
+    }
+
     static public float Evaluate(float x, float a, float b, float c)
     {
         return a * x * x + b * x + c;

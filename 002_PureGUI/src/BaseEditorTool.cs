@@ -1090,6 +1090,30 @@ public partial class BaseEditorTool : ToolBase
 		_squadMapChecked = true;
 	}
 	
+	/// <summary>
+	/// The squad layout is processed once the map view has finished building.
+	/// </summary>
+	System.Collections.IEnumerator SquadMapProcessRoutine()
+	{
+		while (!View.Initialized)
+			yield return null;
+	}
+
+	/// <summary>
+	/// Waits a frame, and for a squad layout its processing, then opens the editor.
+	/// </summary>
+	System.Collections.IEnumerator LoadingStateRoutine()
+	{
+		yield return null;
+		if (_squadMap)
+		{
+			BeginSquadMapProcessJob();
+			while (!_squadMapChecked)
+				yield return null;
+		}
+		ShowEditor();
+	}
+
 	void BeginLoadingState()
 	{
 		// A running load is killed first, so only one loading job is ever active.

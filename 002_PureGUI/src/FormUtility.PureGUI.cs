@@ -59,4 +59,41 @@ public partial class FormUtility
         if (targetText != null)
             targetText.FontStyle = textStyle;
     }
+
+    /// <summary>
+    /// Puts a new instance of the named icon on layerName in place of icon: same parent, place,
+    /// size, depth and anchor; the old icon is destroyed. With resizeContent the picture is fitted
+    /// to that size. A name without an icon leaves icon as it was.
+    /// </summary>
+    public static void SetIcon(ref PureSprite icon, string name, string layerName, bool resizeContent = true)
+    {
+        GameObject newIcon = SetIcon(name, LayerMask.NameToLayer(layerName));
+        PureSprite newSprite = newIcon == null ? null : newIcon.GetComponent<PureSprite>();
+        if (newSprite == null)
+        {
+            if (newIcon != null)
+                Destroy(newIcon);
+            return;
+        }
+
+        if (icon != null)
+        {
+            newSprite.Transform.Parent = icon.Transform.Parent;
+            newSprite.Transform.X = icon.Transform.X;
+            newSprite.Transform.Y = icon.Transform.Y;
+            newSprite.Transform.Width = icon.Transform.Width;
+            newSprite.Transform.Height = icon.Transform.Height;
+            newSprite.Transform.Depth = icon.Transform.Depth;
+            newSprite.Transform.Align = icon.Transform.Align;
+            Destroy(icon.gameObject);
+        }
+        newSprite.Transform.ResizeContent = resizeContent;
+        newSprite.Transform.UpdateTransform();
+        icon = newSprite;
+    }
+
+    public static void SetIcon(ref PureSprite icon, int classId, string layerName, bool resizeContent = true)
+    {
+        SetIcon(ref icon, classId.ToString(), layerName, resizeContent);
+    }
 }

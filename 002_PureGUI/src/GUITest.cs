@@ -5,7 +5,7 @@ using PureGUI;
 /// <summary>
 /// The step kinds that a GUI test action may take.
 /// </summary>
-public enum GUIActionType { click, hover, callback, wait, changes, assert }
+public enum GUIActionType { click, hover, callback, wait, changes, assert, screenshot, select, scroll }
 
 public class GUITestActionData
 {

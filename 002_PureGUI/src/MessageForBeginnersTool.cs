@@ -74,7 +74,7 @@ public class MessageForBeginnersTool : ToolBase
 			var builderView = View as BuilderMapView;
 			// In build mode with room for more, open the shop category that holds the highlighted
 			// class; otherwise move the camera to the object.
-			if (builderView != null && builderView.Mode == MapMode.mmBuild && CanBuildMoreHighlightObjects())
+			if (builderView != null && builderView.Mode == BuilderMode.builder && CanBuildMoreHighlightObjects())
 			{
 				InitShopForm ();
 				foreach (var kvp in shopItems)

@@ -45,6 +45,16 @@ public class MonoSingleton<T> : MonoBehaviour where T : MonoBehaviour
 		return get;
 	}
 
+	/// <summary>
+	/// Set once the application quits, so that reading the singleton then creates no new one.
+	/// </summary>
+	public static bool applicationIsQuitting { get; private set; }
+
+	private void OnApplicationQuit()
+	{
+		applicationIsQuitting = true;
+	}
+
 	protected virtual void OnEnable()
 	{
 	}

@@ -39,4 +39,9 @@ public class ObjectLayer
 		}
 	}
 
+	// The PureGUI widgets' name for SetLayerForObject.
+	public static void SetLayerMask(GameObject in_parentObject, int in_layerIndex, bool includeChilds = false)
+	{
+		SetLayerForObject(in_parentObject, in_layerIndex, includeChilds);
+	}
 }

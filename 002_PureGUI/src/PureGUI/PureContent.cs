@@ -13,7 +13,7 @@ public class PureContent : PureComponent
 	[SerializeField]
 	string	contentString = null;
 	[SerializeField]
-	UnityEngine.Object	contentObject= null;
+	GameObject	contentObject= null;
 
 	public string ContentString
 		{
@@ -21,7 +21,7 @@ public class PureContent : PureComponent
 		get	{ return this.contentString; }
 		}
 
-	public UnityEngine.Object ContentObject
+	public GameObject ContentObject
 		{
 		set { this.contentObject= value; }
 		get	{ return this.contentObject; }
