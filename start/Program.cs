@@ -15,7 +15,7 @@ public static class Program
 			if (args[i] == "--server") server = args[i + 1];
 			else if (args[i] == "--seconds") seconds = float.Parse(args[i + 1], System.Globalization.CultureInfo.InvariantCulture);
 		}
-		string root = AppContext.BaseDirectory;
+		string root = Directory.GetCurrentDirectory();
 		while (!Directory.Exists(Path.Combine(root, "Resources")) && Directory.GetParent(root) != null)
 		{
 			root = Directory.GetParent(root).FullName;

@@ -148,6 +148,10 @@ public class App : MonoSingleton<App> {
             {
                 return customServerUrlFromURLSCHEME;
             }
+            else if (!string.IsNullOrEmpty(customServerUrl))
+            {
+                return customServerUrl;
+            }
             else
             {
                 return BuildSettings.SERVER_URL;
