@@ -40,8 +40,20 @@ public class MonoSingleton<T> : MonoBehaviour where T : MonoBehaviour
 		return get;
 	}
 
+	/// <summary>
+	/// Makes the instance from its prefab, Resources/ and the type's name, so that the references
+	/// set on the prefab come with it.
+	/// </summary>
 	public static T Create()
 	{
+		if (!isInstantinated)
+		{
+			GameObject prefab = Resources.Load<GameObject>(typeof(T).Name);
+			if (prefab != null)
+			{
+				_instance = ((GameObject)Instantiate(prefab)).GetComponent<T>();
+			}
+		}
 		return get;
 	}
 

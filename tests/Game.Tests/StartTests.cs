@@ -1,0 +1,61 @@
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using System.Threading.Tasks;
+using UnityEngine;
+using Xunit;
+
+[Collection("EngineHost")]
+public class StartTests
+{
+	static string Repo([CallerFilePath] string path = "")
+	{
+		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(path), "..", ".."));
+	}
+
+	static async Task<string> FirstSyncRequest(TcpListener listener)
+	{
+		while (true)
+		{
+			using (TcpClient client = await listener.AcceptTcpClientAsync())
+			{
+				string line = new StreamReader(client.GetStream()).ReadLine();
+				if (line != null && line.StartsWith("POST /v"))
+				{
+					return line;
+				}
+			}
+		}
+	}
+
+	[Fact]
+	public void AppReachesTheFirstSyncAtTheServerGiven()
+	{
+		var listener = new TcpListener(IPAddress.Loopback, 0);
+		listener.Start();
+		try
+		{
+			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			// As at a device's start: no object of the tests before stands in the scene.
+			foreach (GameObject left in Object.FindObjectsOfType<GameObject>())
+			{
+				Object.DestroyImmediate(left);
+			}
+			Host.Boot(Repo(), Path.Combine(Path.GetTempPath(), "start-tests"), "http://127.0.0.1:" + port);
+			Task<string> request = FirstSyncRequest(listener);
+			for (int frame = 0; frame < 600 && !request.IsCompleted; frame++)
+			{
+				EngineHost.RunFrame(Host.FrameTime);
+				Thread.Sleep(5);
+			}
+			Assert.True(ProtocolCipher.initialized);
+			Assert.True(request.IsCompleted, "no sync request reached the server given");
+		}
+		finally
+		{
+			listener.Stop();
+		}
+	}
+}
