@@ -18,6 +18,17 @@ public static class Host
 	{
 		EngineHost.Setup(dataPath, Path.Combine(repoRoot, "Resources"));
 		zalleZo.addConsoleLoggers();
+		// The entry scene's objects that the game finds rather than creates. The camera rig, with its two height
+		// stops (GameCamera's own example), is put together first and wakes whole, as a scene's objects do.
+		var rig = (GameObject)UnityEngine.Object.Instantiate(Resources.Load<GameObject>("GameCamera"));
+		rig.SetActive(false);
+		rig.GetComponent<GameCamera>();
+		rig.GetComponent<CameraHeightControl>().positions = new[] { new Vector3(0, 10, 0), new Vector3(0, 20, -5) };
+		rig.SetActive(true);
+		// Then the UI camera, the camera tagged "TopCamera" and the level root.
+		UICamera.Create();
+		TopCamera.Create().gameObject.tag = "TopCamera";
+		UnityEngine.Object.Instantiate(Resources.Load<GameObject>("LEVEL")).name = "LEVEL";
 		var app = new GameObject("App").AddComponent<App>();
 		if (serverUrl != null)
 		{

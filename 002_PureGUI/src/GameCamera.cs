@@ -396,10 +396,11 @@ public class GameCamera : MonoSingleton<GameCamera> {
 	 */
 	public void OverrideVisualCameraModeBySplashScreenMode(bool in_isEnable)
 	{
-		// Enabling reads the remembered masks through .Value, which throws unless an earlier mode
-		// switch has recorded them. Disabling reapplies whatever mode was set in the meantime.
+		// Enabling records the masks first, if no mode switch has yet, so that they can be
+		// restored. Disabling reapplies whatever mode was set in the meantime.
 		if(in_isEnable)
 		{
+			RememberCullingMask();
 			m_lockVisualChangeOfCameraMode = true;
 			viewControl.LockSetTransformOnLateUpdate = true;
 			//скрываем всё для гарантии :)

@@ -22,10 +22,8 @@ public class Push : MonoSingleton<Push>
 #elif UNITY_ANDROID && !UNITY_EDITOR
 		_pushImpl = this.gameObject.AddComponent<PushImpl_Android>();
 #else
-		#pragma warning disable
-		_pushImpl = null;
-		_pushImpl = _pushImpl; // to get rid of warning about unused var
-		#pragma warning restore
+		// No platform's pushes here: the Android one, whose platform calls are compiled out, answers with none.
+		_pushImpl = this.gameObject.AddComponent<PushImpl_Android>();
 #endif
     }
 

@@ -1,6 +1,7 @@
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
@@ -38,11 +39,12 @@ public class StartTests
 		try
 		{
 			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			// As at a device's start: no object of the tests before stands in the scene.
+			// As at a device's start: no object of the tests before stands in the scene, nor the form manager they made.
 			foreach (GameObject left in Object.FindObjectsOfType<GameObject>())
 			{
 				Object.DestroyImmediate(left);
 			}
+			typeof(UIFormManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			Host.Boot(Repo(), Path.Combine(Path.GetTempPath(), "start-tests"), "http://127.0.0.1:" + port);
 			Task<string> request = FirstSyncRequest(listener);
 			for (int frame = 0; frame < 600 && !request.IsCompleted; frame++)
@@ -52,6 +54,7 @@ public class StartTests
 			}
 			Assert.True(ProtocolCipher.initialized);
 			Assert.True(request.IsCompleted, "no sync request reached the server given");
+			Assert.Contains("TopCanvas\n  UIFormPreloader(Clone)\n", Host.Screen());
 		}
 		finally
 		{

@@ -34,6 +34,7 @@ namespace UnityEngine
         {
             Object o = (Object)Cloner.NewInstance(type);
             o.name = NameOf(path);
+            if (o is ScriptableObject) FillFields(o);
             return o;
         }
 
@@ -51,7 +52,9 @@ namespace UnityEngine
             Type named = SubtypeNamed(type, go.name.Replace("(Clone)", ""));
             if (named != null) type = named;
             if (type.IsAbstract || type.IsInterface || type.ContainsGenericParameters) return null;
-            return go.AddComponent(type);
+            Component added = go.AddComponent(type);
+            if (added is Renderer renderer && renderer.sharedMaterial == null) renderer.sharedMaterial = (Material)CreateAsset(typeof(Material), go.name);
+            return added;
         }
 
         static Type SubtypeNamed(Type baseType, string name)
@@ -73,40 +76,82 @@ namespace UnityEngine
             return child.transform;
         }
 
-        // Fills the serialized Component/GameObject fields of a component added to a blank object with blank children;
-        // arrays and lists of them are left empty.
-        internal static void FillFields(Component c)
+        // Fills the serialized fields of a component added to a blank object, or of a blank ScriptableObject: its
+        // Component/GameObject fields with blank children, its assets (materials, textures, text...) with blank ones,
+        // curves with flat ones, arrays of records ([Serializable] classes) with one blank record, the missing art's
+        // one variant; other arrays, lists, strings and records are made as Unity's serializer makes them, never null.
+        internal static void FillFields(Object c)
         {
             if (s_Depth == 0) s_Parts = 0;
             if (s_Depth >= MaxDepth) return;
             s_Depth++;
-            try
-            {
-                for (Type t = c.GetType(); t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
-                {
-                    foreach (FieldInfo f in t.GetFields(Flags))
-                    {
-                        if (f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
-                        Type ft = f.FieldType;
-                        object current = f.GetValue(c);
-                        if (ft.IsArray && IsPart(ft.GetElementType()))
-                        {
-                            if (current == null) f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
-                        }
-                        else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) && IsPart(ft.GetGenericArguments()[0]))
-                        {
-                            if (current == null) f.SetValue(c, Activator.CreateInstance(ft));
-                        }
-                        else if (IsPart(ft) && (current == null || (current is Object o && o == null)) && s_Parts++ < MaxParts)
-                        {
-                            object part = MakePart(c.transform, f.Name, ft);
-                            if (part != null) f.SetValue(c, part);
-                        }
-                    }
-                }
-            }
+            try { Fill(c, c as Component); }
             finally { s_Depth--; }
             Cloner.AfterDeserialize(c);
+        }
+
+        static void Fill(object target, Component owner)
+        {
+            for (Type t = target.GetType(); t != typeof(object) && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+            {
+                foreach (FieldInfo f in t.GetFields(Flags))
+                {
+                    if (f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
+                    Type ft = f.FieldType;
+                    object current = f.GetValue(target);
+                    object blank = null;
+                    if (ft.IsArray)
+                    {
+                        Type et = ft.GetElementType();
+                        if (current == null) blank = Array.CreateInstance(et, IsRecord(et) && s_Depth < MaxDepth ? 1 : 0);
+                        if (blank is Array one && one.Length == 1) one.SetValue(BlankRecord(et, owner), 0);
+                    }
+                    else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
+                    {
+                        if (current == null) blank = Activator.CreateInstance(ft);
+                    }
+                    else if (ft == typeof(TextAsset))
+                    {
+                        if (current == null) blank = new TextAsset(new byte[0]) { name = f.Name };
+                    }
+                    else if (typeof(Object).IsAssignableFrom(ft) && !IsPart(ft) && ft != typeof(Object) && !ft.IsAbstract)
+                    {
+                        if (current == null) blank = CreateAsset(ft, f.Name);
+                    }
+                    else if (ft == typeof(AnimationCurve))
+                    {
+                        if (current == null) blank = new AnimationCurve(new Keyframe(0f, 0f));
+                    }
+                    else if (ft == typeof(string))
+                    {
+                        if (current == null) blank = "";
+                    }
+                    else if (IsRecord(ft))
+                    {
+                        if (current == null && s_Depth < MaxDepth) blank = BlankRecord(ft, owner);
+                    }
+                    else if (owner != null && IsPart(ft) && (current == null || (current is Object o && o == null)) && s_Parts++ < MaxParts)
+                    {
+                        blank = MakePart(owner.transform, f.Name, ft);
+                    }
+                    if (blank != null) f.SetValue(target, blank);
+                }
+            }
+        }
+
+        static bool IsRecord(Type t)
+        {
+            return t.IsClass && t.IsDefined(typeof(SerializableAttribute), false) && !t.IsGenericType && !typeof(Object).IsAssignableFrom(t) && !(t.Namespace ?? "").StartsWith("System");
+        }
+
+        // A record's blank: its fields filled as its owner's are, its parts as the owner's blank children.
+        static object BlankRecord(Type t, Component owner)
+        {
+            object record = Cloner.NewInstance(t);
+            s_Depth++;
+            try { Fill(record, owner); }
+            finally { s_Depth--; }
+            return record;
         }
 
         static bool IsPart(Type t)

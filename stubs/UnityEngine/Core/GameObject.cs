@@ -137,7 +137,7 @@ namespace UnityEngine
         public Component GetComponentInChildren(Type type, bool includeInactive)
         {
             Component c = FindInChildren(type, includeInactive);
-            if (c == null && m_IsBlank) c = Blanks.AddMissing(this, type);
+            if (c == null && m_IsBlank) c = Blanks.AddMissing(Blanks.AddChild(transform, type.Name).gameObject, type);   // on a blank child
             return c;
         }
 
