@@ -19,7 +19,6 @@ namespace UnityEngine
             public MonoBehaviour owner;
             public string method;
             public float time;
-            public float repeat;
         }
 
         // persistentDataPath: where PlayerPrefs and the game's files go; resourcesPath: the project's Resources/ folder.
@@ -99,9 +98,9 @@ namespace UnityEngine
 
         // ---- Invoke ----
 
-        internal static void AddInvoke(MonoBehaviour owner, string method, float time, float repeat)
+        internal static void AddInvoke(MonoBehaviour owner, string method, float time)
         {
-            s_Invokes.Add(new InvokeEntry { owner = owner, method = method, time = Time.time + time, repeat = repeat });
+            s_Invokes.Add(new InvokeEntry { owner = owner, method = method, time = Time.time + time });
         }
 
         internal static void CancelInvoke(MonoBehaviour owner, string method)
@@ -120,7 +119,7 @@ namespace UnityEngine
             {
                 if (!s_Invokes.Contains(e) || e.time > Time.time) continue;
                 if (e.owner.m_Destroyed) { s_Invokes.Remove(e); continue; }
-                if (e.repeat > 0f) e.time += e.repeat; else s_Invokes.Remove(e);
+                s_Invokes.Remove(e);
                 if (!Messages.Call(e.owner, e.method)) Debug.LogError("Trying to Invoke method: " + e.owner.GetType().Name + "." + e.method + " couldn't be called.");
             }
         }

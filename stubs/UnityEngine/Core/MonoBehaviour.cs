@@ -36,9 +36,7 @@ namespace UnityEngine
             Messages.Call(this, "OnDisable");
         }
 
-        public void Invoke(string methodName, float time) { EngineHost.AddInvoke(this, methodName, time, -1f); }
-
-        public void InvokeRepeating(string methodName, float time, float repeatRate) { EngineHost.AddInvoke(this, methodName, time, repeatRate); }
+        public void Invoke(string methodName, float time) { EngineHost.AddInvoke(this, methodName, time); }
 
         public void CancelInvoke() { EngineHost.CancelInvoke(this, null); }
 

@@ -11,10 +11,6 @@ namespace UnityEngine.Profiling
 
         // No native memory is held by objects here.
         public static int GetRuntimeMemorySize(Object o) { return 0; }
-
-        public static void BeginSample(string name) { }
-
-        public static void EndSample() { }
     }
 }
 
