@@ -74,6 +74,8 @@ public class App : MonoSingleton<App> {
 
     private AtlasManager _atlasesList;
 
+    public bool AudioBundleLoaded { get { return MusicManager.get.AudioBundleLoaded; } }
+
     public AtlasManager AtlasesList
     {
         get
@@ -2714,6 +2716,19 @@ public class App : MonoSingleton<App> {
                 mainPopupTool.SetupTool();
             }
         }
+    }
+
+    /// <summary>
+    /// Opens a PureGUI popup form with the parameters; its button runs the action as
+    /// MainPopupTool's does.
+    /// </summary>
+    public void ShowPopup(PopupParameters pp, PopupInterface popup)
+    {
+        MainPopupTool tool = new MainPopupTool(null, pp);
+        OnPopupActionQuery onAction = (action, url, disableBlurscreen) => tool.PopupFinishedAction(new UIEventArgsWithObjects(null, action, url, disableBlurscreen));
+        if (popup is FormCustomWindow custom) { custom.InitializePopup(pp, onAction); custom.ShowPopup(); }
+        else if (popup is FormPopupWarning warning) { warning.InitializePopup(pp, onAction); warning.ShowPopup(); }
+        else if (popup is FormPopup info) { info.InitializePopup(pp, onAction); info.ShowPopup(); }
     }
 
     public void UpdatePopupMsg(string message)

@@ -12,6 +12,7 @@ public class AtlasManager : MonoBehaviour {
 	public const string ATLAS_TRUCOLOR				= "_Truecolor";
 	
 	public SpAtlas[] UIAtlases;
+	public exAtlas[] PureAtlases;
 
 	/// <summary>
 	/// Atlases are searched in array order and the first name match wins, so a name that appears in
@@ -50,6 +51,24 @@ public class AtlasManager : MonoBehaviour {
 		return false;
 	}
 	
+	/// <summary>
+	/// The same lookup in the PureGUI atlases, by element name.
+	/// </summary>
+	public bool FindSpriteAtlasAndSpriteIndexInAtlas(string spriteName, out exAtlas atlas, out int spriteIndex)
+	{
+		atlas = null;
+		spriteIndex = -1;
+
+		foreach(exAtlas a in PureAtlases)
+		{
+			atlas = a;
+			spriteIndex = Array.FindIndex(a.elements, e => e.name == spriteName);
+			if(spriteIndex != -1) return true;
+		}
+
+		return false;
+	}
+
 	public bool IsItAtlasSprite(Sprite sprite)
 	{
 		SpAtlas atlas = null;

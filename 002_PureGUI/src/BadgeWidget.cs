@@ -95,7 +95,7 @@ public class BadgeWidget : PureWidget
 			Color backColor = BadgeGenerator.GetColorFromInt(badge.back_color);
 			BackSprite.Sprite.NormalState.Color = backColor;
 			
-			Texture2D backImageTexture = BadgeWidgetHelper.SafeGetTexture(badge.back, back: true);
+			Texture2D backImageTexture = BadgeWidgetHelper.SafeGetTexture(badge.back, back: true)?.texture;
 			BackSprite.Active =  (backImageTexture != null);
 			BadgeWidgetHelper.SetCustomTextureToSpriteResize(BackSprite.Sprite.NormalState, backImageTexture, 1.0f);
 			BadgeWidgetHelper.SetCustomOverlayMaterial(BackSprite.Sprite.NormalState);
@@ -105,7 +105,7 @@ public class BadgeWidget : PureWidget
 		{
 			ImageSprite.Sprite.NormalState.Color = BadgeGenerator.GetColorFromInt(badge.image_color);
 		
-			Texture2D imageTexture = BadgeWidgetHelper.SafeGetTexture(badge.image, back: false);
+			Texture2D imageTexture = BadgeWidgetHelper.SafeGetTexture(badge.image, back: false)?.texture;
 			ImageSprite.Active = (imageTexture != null);
 			BadgeWidgetHelper.SetCustomTextureToSpriteResize(ImageSprite.Sprite.NormalState, imageTexture, 1.0f);
 		}

@@ -33,6 +33,16 @@ public class BadgeWidgetHelper
         }
     }
 
+    public static void SetCustomTextureToSpriteResize(PureGUI.PureState target, Texture texture, float in_scale = 1.0f)
+    {
+        if (texture != null && target != null)
+        {
+            target.Sprite.SetTexture(texture);
+            target.Sprite.width = texture.width * in_scale;
+            target.Sprite.height = texture.height * in_scale;
+        }
+    }
+
     public static void ScaleMaskableGraphics(MaskableGraphic target, float in_scale)
     {
         if (target != null)
@@ -81,6 +91,15 @@ public class BadgeWidgetHelper
             return;
         }
         target.material.shader = GetOverlayShader();
+    }
+
+    public static void SetCustomOverlayMaterial(PureGUI.PureState target)
+    {
+        if (target == null || target.renderer == null || target.renderer.material == null)
+        {
+            return;
+        }
+        target.renderer.material.shader = GetOverlayShader();
     }
 
     public static Sprite SafeGetTexture(string imageName, bool back)

@@ -13,6 +13,7 @@ public class CrystalCost : Cost
 	}
 	
 	public CrystalType Type { get; set; }
+	public int Cost { get { return Value; } set { Value = value; } }
 
 	public static bool EnoughResources(CrystalCost cost)
 	{

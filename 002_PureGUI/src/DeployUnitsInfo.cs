@@ -26,6 +26,7 @@ public class DeployUnitsInfo : IScrollItemData
     public DeployWidgetState State;
     public bool Hero;
     public HeroState HeroCurrentState;
+    public bool HeroDeployed { get { return HeroCurrentState == HeroState.HeroDeployed; } set { HeroCurrentState = value ? HeroState.HeroDeployed : HeroState.None; } }
     /// <summary>
     /// This is a fraction of full health, where 1 means undamaged.
     /// </summary>

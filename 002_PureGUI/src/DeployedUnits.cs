@@ -11,6 +11,7 @@ public class DeployedUnits : IScrollItemData, IComparable
 	public bool IsHero;
 
 	public int SortId;
+	public string LayerName;
 
 	/// <summary>
 	/// SortId comes from the unit's "factory_pos" config entry, falling back to the class id when
@@ -38,6 +39,12 @@ public class DeployedUnits : IScrollItemData, IComparable
 			// here.
 			SortId = (int)unitDetail.GetValueOrDefault("factory_pos", (object)unitClass);
 		}
+	}
+
+	public DeployedUnits(int unitClass, int unitsCount, int unitsLost, int unitLevel, string layerName, bool showMutations, bool IsSpecial, bool IsHero)
+		: this(unitClass, unitsCount, unitsLost, unitLevel, showMutations, IsSpecial, IsHero)
+	{
+		LayerName = layerName;
 	}
 
 	/// <summary>

@@ -543,12 +543,13 @@ public class FormDebugPanel : PureForm
 	private void ShowReviewHandler()
 	{
 		CloseForm();
+		string str;
 		fxSupportManager.Instance.askForReview(
 			GlobalConstants.AskForReviewConstants.DialogTitle, 
 			GlobalConstants.AskForReviewConstants.DialogDescription, 
 			GlobalConstants.AskForReviewConstants.OpenButtonText, 
 			GlobalConstants.AskForReviewConstants.LaterButtonText, 
-			GlobalConstants.AskForReviewConstants.NeverButtonText);
+			GlobalConstants.AskForReviewConstants.NeverButtonText, string.Empty, out str);
 	}
 
 	private void PerksAndEnergyHandler()

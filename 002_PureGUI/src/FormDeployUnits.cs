@@ -485,7 +485,7 @@ public class FormDeployUnits : PureForm
 		
 		var state = SelectedUnitClass == classId ? DeployWidgetState.Selected : DeployWidgetState.Normal;
 		
-		return new DeployUnitsInfo(classId, perkCount, isCurrentUnitLevel, state, perkCost, _cooldownIsActive, isHero, false);
+		return new DeployUnitsInfo(classId, perkCount, isCurrentUnitLevel, state, perkCost, _cooldownIsActive, isHero, DeployUnitsInfo.HeroState.None);
 	}	
 	
 	public override void UpdateWidgets()

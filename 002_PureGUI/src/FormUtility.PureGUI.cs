@@ -96,4 +96,36 @@ public partial class FormUtility
     {
         SetIcon(ref icon, classId.ToString(), layerName, resizeContent);
     }
+
+    public static bool SetImageFromAtlas(exSprite target, string iconId)
+    {
+        exAtlas atlas;
+        int index;
+        if (!MonoSingleton<App>.get.AtlasesList.FindSpriteAtlasAndSpriteIndexInAtlas(iconId, out atlas, out index))
+        {
+            return false;
+        }
+        target.SetSprite(atlas, index);
+        return true;
+    }
+
+    public static bool SetupImageToCrystalIcon(CrystalType type, PureSprite target)
+    {
+        return GlobalConstants.CrystallsIcons.ContainsKey(type) && SetImageFromAtlas(target.NormalState.Sprite, GlobalConstants.CrystallsIcons[type]);
+    }
+
+    /// <summary>
+    /// A unit's model by its code or, with a builder suffix, an object's.
+    /// </summary>
+    public static void SetModelToRenderer(PureRenderer3DSetup renderer, int code, string asset_version, string builderSuffix = null)
+    {
+        bool isUnit = builderSuffix == null;
+        GameObject prefab = isUnit ? ResourcesManager.FindPrefabForUnit(code.ToString(), asset_version) : ResourcesManager.FindPrefabForObject(code + builderSuffix, asset_version);
+        if (prefab != null)
+        {
+            GameObject model = Instantiate(prefab) as GameObject;
+            PrepareForGuiRenderer(model, null, isUnit);
+            renderer.ObjectToRender = model;
+        }
+    }
 }

@@ -118,8 +118,8 @@ public class LineScaleWidget : MonoBehaviour
         ScaleCounterSprite.Transform.UpdateTransform();
         ScaleCounterIncreaseSprite.Transform.UpdateTransform();
 
-        ScaleCounterSprite.Color = data.CounterValueColor;
-        ScaleCounterIncreaseSprite.Color = data.CounterIncreaseValueColor;
+        ScaleCounterSprite.Color = UILineScaleWidget.GetMappedColor(data.CounterValueColor);
+        ScaleCounterIncreaseSprite.Color = UILineScaleWidget.GetMappedColor(data.CounterIncreaseValueColor);
     }
 
     private void SetupIcon(LineScaleInfoData data)

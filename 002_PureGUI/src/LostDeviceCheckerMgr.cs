@@ -18,6 +18,7 @@ public class LostDeviceCheckerMgr : SubsystemMgrBase<LostDeviceCheckerMgr>
 
     public Action RestoreAfterLostDevice;
     public Action RestoreAfterMarkedCouldBeLostDevice;
+    public Action CheckValidResourcesAfterPause { get { return RestoreAfterMarkedCouldBeLostDevice; } set { RestoreAfterMarkedCouldBeLostDevice = value; } }
 
     public void Start()
     {

@@ -169,7 +169,7 @@ public class MainPopupTool : ToolBase
 		}
 	}
 
-	private void PopupFinishedAction(UIEventArgs args)
+	public void PopupFinishedAction(UIEventArgs args)
 	{
 		string p1, p2;
 		bool p3;

@@ -133,7 +133,7 @@ public class TestSceneBuilder : MonoBehaviour
     if (status == QueueStatus.Completed)
     {
       yield return StartCoroutine(Config.get.LoadMainConfig(
-        App.get.serverUrl, response.system.files.config.url, response.system.files.config.md5));
+        App.get.serverUrl, response.system.configs));
     }
   }
 	

@@ -252,7 +252,7 @@ public class Tester : MonoBehaviour
 		// not.
 		SyncQueue.get.ServerResponse -= OnResponse;
 		if (status == QueueStatus.Completed) {
-			yield return StartCoroutine(Config.get.LoadMainConfig(App.get.serverUrl, response.system.files.config.url, response.system.files.config.md5));
+			yield return StartCoroutine(Config.get.LoadMainConfig(App.get.serverUrl, response.system.configs));
 		}
 
 	}

@@ -1,5 +1,6 @@
 using UnityEngine;
 using PureGUI;
+using FormTutorial = UIFormTutorial;
 
 /// <summary>
 /// Shows a tutorial caption by rendering its text widget to a texture and animating that sprite up

@@ -161,6 +161,7 @@ public class AvailableTechnologyItem : IScrollItemData
     } }
     private string _text;
     public string Text { get { return _text; } set { _text = value; SetupItemsCount(_text); } }
+    public string text { get { return Text; } }
     public bool isNew = false;
     public bool isBuilding = false;
     public bool RemoveMode = false;

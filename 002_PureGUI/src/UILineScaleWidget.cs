@@ -94,7 +94,7 @@ public class UILineScaleWidget : UIVerticalScrollLayoutGroup
 	}
 
 	
-	private Color GetMappedColor(LineScaleInfoData.ScaleColor color)
+	public static Color GetMappedColor(LineScaleInfoData.ScaleColor color)
 	{
 		switch (color)
 		{

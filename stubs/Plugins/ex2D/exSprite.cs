@@ -12,7 +12,7 @@ public class exSprite : exSpriteBase
     public DestroableSpriteType DestroableMethod;
     public exAtlas atlas;
     public int index = -1;
-    public Texture2D texture;
+    public Texture texture;
 
     /// <summary>
     /// True while the sprite shows a texture of its own rather than an atlas element.
@@ -29,7 +29,7 @@ public class exSprite : exSpriteBase
         texture = null;
     }
 
-    public void SetTexture(Texture2D texture)
+    public void SetTexture(Texture texture)
     {
         this.texture = texture;
         atlas = null;
