@@ -2724,8 +2724,7 @@ public class App : MonoSingleton<App> {
     /// </summary>
     public void ShowPopup(PopupParameters pp, PopupInterface popup)
     {
-        MainPopupTool tool = new MainPopupTool(null, pp);
-        OnPopupActionQuery onAction = (action, url, disableBlurscreen) => tool.PopupFinishedAction(new UIEventArgsWithObjects(null, action, url, disableBlurscreen));
+        OnPopupActionQuery onAction = MainPopupTool.RunPopupAction;
         if (popup is FormCustomWindow custom) { custom.InitializePopup(pp, onAction); custom.ShowPopup(); }
         else if (popup is FormPopupWarning warning) { warning.InitializePopup(pp, onAction); warning.ShowPopup(); }
         else if (popup is FormPopup info) { info.InitializePopup(pp, onAction); info.ShowPopup(); }

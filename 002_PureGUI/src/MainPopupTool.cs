@@ -169,12 +169,20 @@ public class MainPopupTool : ToolBase
 		}
 	}
 
-	public void PopupFinishedAction(UIEventArgs args)
+	private void PopupFinishedAction(UIEventArgs args)
 	{
 		string p1, p2;
 		bool p3;
 		GetPopupFinishedActionArguments(args, out p1, out p2, out p3);
+		RunPopupAction(p1, p2, p3);
+		App.get.DestroyMainPopupTool ();
+	}
 
+	/// <summary>
+	/// A popup button's action: restart, or open the url; p3 takes the preloader and blur away.
+	/// </summary>
+	public static void RunPopupAction(string p1, string p2, bool p3)
+	{
 		if (p3)
 		{
 			//Disable preloader and blur screen
@@ -185,7 +193,7 @@ public class MainPopupTool : ToolBase
 		{
 			if (p1.ToLower () == "restart")
 			{
-				zalleZo.Debug(this, "Restarting application from popup");
+				zalleZo.Debug(typeof(MainPopupTool).Name, "Restarting application from popup");
 				//Restart application
 				if(!string.IsNullOrEmpty(App.get.customServerUrl) && App.get.customServerUrl.IndexOf(DebugTool.SimulateMaintenacePostFix) != -1)
 				{
@@ -199,7 +207,7 @@ public class MainPopupTool : ToolBase
 			}
 			else if (p1.ToLower () == "url" && !String.IsNullOrEmpty (p2))
 			{
-				zalleZo.Debug(this, "Opening url: " + p2);
+				zalleZo.Debug(typeof(MainPopupTool).Name, "Opening url: " + p2);
 				//Open url
 				#if UNITY_ANDROID && !UNITY_EDITOR
 				Etcetera.showWebView(p2);
@@ -208,8 +216,6 @@ public class MainPopupTool : ToolBase
 				#endif
 			}
 		}
-
-		App.get.DestroyMainPopupTool ();
 	}
 
 	public static bool GetPopupFinishedActionArguments(UIEventArgs args, out string p1, out string p2, out bool p3)
