@@ -1,7 +1,11 @@
 // The host's part, as the Unity player does it for the entry scene: sets the engine stand-in up,
 // creates the App GameObject, runs its frames and hands the user's input to the engine as a device would.
 using System;
+using System.Collections;
+using System.Globalization;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Text;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -47,7 +51,21 @@ public static class Host
 		switch (parts[0])
 		{
 			case "quit":
+				EngineHost.Quit();
 				return false;
+			case "pause":
+			case "resume":
+				EngineHost.Pause(parts[0] == "pause");
+				break;
+			case "call":
+				Call(arg);
+				break;
+			case "touch":
+				Touch(arg);
+				break;
+			case "drag":
+				Drag(arg);
+				break;
 			case "wait":
 				Run(float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture));
 				break;
@@ -66,10 +84,10 @@ public static class Host
 			case "":
 				break;
 			default:
-				Console.WriteLine("? tap PATH | type TEXT | back | wait SECONDS | screen | quit");
+				Console.WriteLine("? call TYPE.METHOD [ARG] | touch ID | drag ID X Y | tap PATH | type TEXT | back | pause | resume | wait SECONDS | screen | quit");
 				break;
 		}
-		return true;
+		return !EngineHost.quitting;
 	}
 
 	/// <summary>
@@ -78,7 +96,7 @@ public static class Host
 	public static void Run(float seconds)
 	{
 		var clock = System.Diagnostics.Stopwatch.StartNew();
-		for (int frame = 1; clock.Elapsed.TotalSeconds < seconds; frame++)
+		for (int frame = 1; clock.Elapsed.TotalSeconds < seconds && !EngineHost.quitting; frame++)
 		{
 			EngineHost.RunFrame(FrameTime);
 			int ahead = (int)(frame * FrameTime * 1000 - clock.ElapsedMilliseconds);
@@ -87,6 +105,169 @@ public static class Host
 				System.Threading.Thread.Sleep(ahead);
 			}
 		}
+	}
+
+	/// <summary>
+	/// What a prefab's persistent call does: a public handler of an active component, by type and method name, with the one
+	/// argument such a call carries. Where the handler takes a list item, ARG is its index in the list as the form holds it;
+	/// a handler with none, on a type that stands several times (list items), takes ARG as the index of that component.
+	/// </summary>
+	public static void Call(string line)
+	{
+		string[] parts = line.Split(new[] { ' ' }, 2);
+		int dot = parts[0].LastIndexOf('.');
+		string typeName = dot < 0 ? "" : parts[0].Substring(0, dot), name = parts[0].Substring(dot + 1);
+		string arg = parts.Length > 1 ? parts[1].Trim() : null;
+		MonoBehaviour[] targets = UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().Where(c => c.GetType().Name == typeName && c.isActiveAndEnabled).ToArray();
+		MethodInfo method = targets.Length == 0 ? null : Handlers(targets[0].GetType(), BindingFlags.NonPublic).FirstOrDefault(m => m.Name == name);
+		if (method == null)
+		{
+			Console.WriteLine("call: no active " + typeName + " with a handler " + name);
+			return;
+		}
+		MonoBehaviour target = targets[0];
+		object[] args = null;
+		ParameterInfo[] parameters = method.GetParameters();
+		if (parameters.Length == 0 && arg != null)
+		{
+			target = targets[int.Parse(arg, CultureInfo.InvariantCulture)];
+		}
+		else if (parameters.Length == 1)
+		{
+			args = new[] { Argument(target, parameters[0].ParameterType, arg) };
+		}
+		Console.WriteLine("call " + target.GetType().Name + "." + name + (args == null ? "" : " " + args[0]));
+		try
+		{
+			if (method.Invoke(target, args) is IEnumerator routine)
+			{
+				target.StartCoroutine(routine);
+			}
+		}
+		catch (TargetInvocationException e)
+		{
+			Debug.LogException(e.InnerException, target);
+		}
+	}
+
+	// The public methods a persistent call reaches (and, with nonPublic, those an item's SendMessage names): no result, at most one argument.
+	private static MethodInfo[] Handlers(Type type, BindingFlags nonPublic = 0)
+	{
+		return type.GetMethods(BindingFlags.Instance | BindingFlags.Public | nonPublic)
+			.Where(m => !m.IsSpecialName && !m.IsGenericMethodDefinition && m.GetParameters().Length <= 1 && (m.ReturnType == typeof(void) || m.ReturnType == typeof(IEnumerator))
+				&& m.DeclaringType.Assembly == typeof(App).Assembly && (m.IsPublic || m.DeclaringType == type)).ToArray();
+	}
+
+	// The argument of a handler: a string, number, bool or enum from ARG, or the list item ARG indexes: the component's own
+	// children of the item's type, or else the first list the component (or a part of it) holds whose items fit.
+	private static object Argument(MonoBehaviour target, Type type, string arg)
+	{
+		if (type == typeof(string))
+		{
+			return arg ?? "";
+		}
+		if (type.IsEnum)
+		{
+			return Enum.Parse(type, arg, true);
+		}
+		if (type.IsPrimitive)
+		{
+			return Convert.ChangeType(arg, type, CultureInfo.InvariantCulture);
+		}
+		int index = int.Parse(arg, CultureInfo.InvariantCulture);
+		if (typeof(Component).IsAssignableFrom(type))
+		{
+			return target.GetComponentsInChildren(type).Where(c => ((Component)c).gameObject.activeInHierarchy).ElementAt(index);
+		}
+		foreach (object holder in new object[] { target }.Concat(Members(target).OfType<Component>()))
+		{
+			foreach (object member in Members(holder))
+			{
+				Type item = member == null ? null : member.GetType().IsArray ? member.GetType().GetElementType() : member.GetType().GetGenericArguments().FirstOrDefault();
+				if (member is IList list && item != null && !typeof(UnityEngine.Object).IsAssignableFrom(item) && type.IsAssignableFrom(item))
+				{
+					return list[index];
+				}
+			}
+		}
+		return null;
+	}
+
+	private static System.Collections.Generic.IEnumerable<object> Members(object holder)
+	{
+		const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public;
+		return holder.GetType().GetFields(flags).Select(f => f.GetValue(holder))
+			.Concat(holder.GetType().GetProperties(flags).Where(p => p.GetIndexParameters().Length == 0 && p.DeclaringType.Assembly == typeof(App).Assembly).Select(p => p.GetValue(holder)));
+	}
+
+	/// <summary>
+	/// A finger's touch on map object ID: down at its screen point through the game's camera, held a frame, lifted.
+	/// </summary>
+	public static void Touch(string id)
+	{
+		Vector3? point = ObjectPoint(id);
+		if (point == null)
+		{
+			return;
+		}
+		EngineHost.TouchDown(point.Value);
+		Frames(2);
+		EngineHost.TouchUp();
+		Frames(3);
+	}
+
+	/// <summary>
+	/// A finger down at map object ID, moved to the screen point of cell X,Y, lifted there.
+	/// </summary>
+	public static void Drag(string line)
+	{
+		string[] parts = line.Split(' ');
+		Vector3? from = ObjectPoint(parts[0]);
+		if (from == null || parts.Length < 3)
+		{
+			return;
+		}
+		Vector3 to = CellPoint(int.Parse(parts[1], CultureInfo.InvariantCulture), int.Parse(parts[2], CultureInfo.InvariantCulture));
+		EngineHost.TouchDown(from.Value);
+		Frames(2);
+		for (int step = 1; step <= 5; step++)
+		{
+			EngineHost.TouchMove(Vector3.Lerp(from.Value, to, step / 5f));
+			Frames(1);
+		}
+		EngineHost.TouchUp();
+		Frames(3);
+	}
+
+	private static void Frames(int count)
+	{
+		for (int i = 0; i < count; i++)
+		{
+			Run(FrameTime);
+		}
+	}
+
+	// The map objects of the active map views, by id.
+	private static System.Collections.Generic.IEnumerable<MapObject> MapObjects()
+	{
+		return UnityEngine.Object.FindObjectsOfType<MapView>().SelectMany(view => view.MapObjectsGeneral.Values);
+	}
+
+	private static Vector3? ObjectPoint(string id)
+	{
+		MapObject found = MapObjects().FirstOrDefault(o => o.ObjectId.ToString() == id);
+		if (found == null)
+		{
+			Console.WriteLine("no map object " + id);
+			return null;
+		}
+		return CellPoint(found.Position.x, found.Position.y);
+	}
+
+	// The screen point of a map cell's middle on the ground, through the game's camera.
+	private static Vector3 CellPoint(int x, int y)
+	{
+		return MonoSingleton<GameCamera>.get.viewControl.mainCamera.WorldToScreenPoint(new Vector3(x + 0.5f, 0f, y + 0.5f));
 	}
 
 	/// <summary>
@@ -119,6 +300,12 @@ public static class Host
 				Describe(canvas.transform, 0, text);
 			}
 		}
+		foreach (MapObject obj in MapObjects())
+		{
+			Vector3 point = CellPoint(obj.Position.x, obj.Position.y);
+			text.AppendFormat(CultureInfo.InvariantCulture, "map {0} code {1} {2} cell {3},{4} (touch {0}) at {5:0},{6:0}\n",
+				obj.ObjectId, obj.Code, obj.GetType().Name, obj.Position.x, obj.Position.y, point.x, point.y);
+		}
 		return text.ToString();
 	}
 
@@ -142,6 +329,15 @@ public static class Host
 		if (node.GetComponent<IPointerClickHandler>() != null)
 		{
 			text.Append(" (tap ").Append(PathOf(node)).Append(')');
+		}
+		foreach (MonoBehaviour form in node.GetComponents<MonoBehaviour>())
+		{
+			MethodInfo[] handlers = form is UIBase ? Handlers(form.GetType()).Where(m => m.DeclaringType == form.GetType()).ToArray() : new MethodInfo[0];
+			if (handlers.Length > 0)
+			{
+				text.Append(" (call ").Append(form.GetType().Name).Append('.').Append(string.Join(" | ", handlers.Select(m =>
+					m.Name + string.Concat(m.GetParameters().Select(p => " " + p.ParameterType.Name))))).Append(')');
+			}
 		}
 		text.Append('\n');
 		for (int i = 0; i < node.childCount; i++)

@@ -1,4 +1,4 @@
-// The start: dotnet run --project start -- --server URL [--seconds N]; input lines on standard input.
+// The start: dotnet run --project start -- --server URL [--data DIR] [--seconds N]; input lines on standard input.
 using System;
 using System.Collections.Concurrent;
 using System.IO;
@@ -8,11 +8,12 @@ public static class Program
 {
 	public static int Main(string[] args)
 	{
-		string server = null;
+		string server = null, data = null;
 		float seconds = -1;
 		for (int i = 0; i + 1 < args.Length; i += 2)
 		{
 			if (args[i] == "--server") server = args[i + 1];
+			else if (args[i] == "--data") data = args[i + 1];
 			else if (args[i] == "--seconds") seconds = float.Parse(args[i + 1], System.Globalization.CultureInfo.InvariantCulture);
 		}
 		string root = Directory.GetCurrentDirectory();
@@ -20,7 +21,7 @@ public static class Program
 		{
 			root = Directory.GetParent(root).FullName;
 		}
-		string data = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "game-client");
+		data = data ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "game-client");
 		Host.Boot(root, data, server);
 
 		var lines = new BlockingCollection<string>();
@@ -33,7 +34,7 @@ public static class Program
 		if (seconds < 0 || Console.IsInputRedirected) reader.Start(); else lines.CompleteAdding();
 
 		var clock = System.Diagnostics.Stopwatch.StartNew();
-		while (seconds < 0 || clock.Elapsed.TotalSeconds < seconds)
+		while ((seconds < 0 || clock.Elapsed.TotalSeconds < seconds) && !UnityEngine.EngineHost.quitting)
 		{
 			string line;
 			if (lines.TryTake(out line))

@@ -51,8 +51,8 @@ namespace UnityEngine
 
         public static void LoadLevel(string name) { SceneManagement.SceneManager.LoadScene(name); }
 
-        // The editor ignores Quit, as Unity's does.
-        public static void Quit() { Debug.Log("Application.Quit"); }
+        // Ends the run as the host's quit does: OnApplicationQuit to every behaviour, then the host stops.
+        public static void Quit() { Debug.Log("Application.Quit"); EngineHost.Quit(); }
 
         public static void CancelQuit() { }
 

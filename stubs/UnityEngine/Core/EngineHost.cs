@@ -27,6 +27,7 @@ namespace UnityEngine
             Application.persistentDataPath = persistentDataPath;
             Application.temporaryCachePath = System.IO.Path.Combine(persistentDataPath, "Temp");
             Resources.s_Root = resourcesPath;
+            quitting = false;
             System.IO.Directory.CreateDirectory(persistentDataPath);
         }
 
@@ -34,6 +35,39 @@ namespace UnityEngine
         public static void PressKey(KeyCode key)
         {
             Input.s_Pressed.Add(key);
+        }
+
+        // A finger on the screen (one finger, id 0): down, moved, lifted. Each phase holds for the next frame; then the finger
+        // rests (Stationary) or, once lifted, is gone.
+        public static void TouchDown(Vector2 point) { SetTouch(point, TouchPhase.Began); }
+
+        public static void TouchMove(Vector2 point) { SetTouch(point, TouchPhase.Moved); }
+
+        public static void TouchUp() { if (Input.s_Touches.Count > 0) SetTouch(Input.s_Touches[0].position, TouchPhase.Ended); }
+
+        static void SetTouch(Vector2 point, TouchPhase phase)
+        {
+            Input.s_Touches.Clear();
+            Input.s_Touches.Add(new Touch { fingerId = 0, position = point, phase = phase });
+        }
+
+        // The device's pause and resume: OnApplicationPause(bool) to every behaviour of an active object.
+        public static void Pause(bool paused) { SendToAll("OnApplicationPause", paused, true); }
+
+        // Set once the run is to end: OnApplicationQuit has gone to every behaviour (from the host or Application.Quit).
+        public static bool quitting { get; private set; }
+
+        public static void Quit()
+        {
+            if (quitting) return;
+            quitting = true;
+            SendToAll("OnApplicationQuit", null, false);
+        }
+
+        static void SendToAll(string message, object arg, bool withArg)
+        {
+            foreach (MonoBehaviour mb in s_Behaviours.ToArray())
+                if (!mb.m_Destroyed && mb.gameObject.activeInHierarchy) Messages.Call(mb, message, arg, withArg);
         }
 
         // Text typed into the open on-screen keyboard, then its Done key.
@@ -67,6 +101,11 @@ namespace UnityEngine
             RunCoroutines(true);
             RunDestroys();
             Input.s_Pressed.Clear();
+            for (int i = Input.s_Touches.Count - 1; i >= 0; i--)
+            {
+                if (Input.s_Touches[i].phase == TouchPhase.Ended) Input.s_Touches.RemoveAt(i);
+                else Input.s_Touches[i] = new Touch { fingerId = Input.s_Touches[i].fingerId, position = Input.s_Touches[i].position, phase = TouchPhase.Stationary };
+            }
             if (s_PendingLevel.HasValue)
             {
                 int level = s_PendingLevel.Value;

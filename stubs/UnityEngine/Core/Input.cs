@@ -1,4 +1,5 @@
-// Stands in for the Unity engine: Input; this host has no keyboard, mouse or touch screen: only a key the host presses is down, for one frame.
+// Stands in for the Unity engine: Input; this host has no keyboard, mouse or touch screen: only a key the host presses is down, for one frame,
+// and the touch the host makes (EngineHost.TouchDown/TouchMove/TouchUp) is on the screen.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -9,9 +10,11 @@ namespace UnityEngine
 
         public static Vector3 mousePosition { get { return Vector3.zero; } }
 
-        public static int touchCount { get { return 0; } }
+        internal static readonly List<Touch> s_Touches = new List<Touch>();
 
-        public static Touch[] touches { get { return new Touch[0]; } }
+        public static int touchCount { get { return s_Touches.Count; } }
+
+        public static Touch[] touches { get { return s_Touches.ToArray(); } }
 
         public static Touch GetTouch(int index) { return touches[index]; }
 
