@@ -8,8 +8,9 @@ public static class Program
 {
 	public static int Main(string[] args)
 	{
-		string server = null, data = null;
+		string server = null;
 		float seconds = -1;
+		string data = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "game-client");
 		for (int i = 0; i + 1 < args.Length; i += 2)
 		{
 			if (args[i] == "--server") server = args[i + 1];
@@ -21,7 +22,6 @@ public static class Program
 		{
 			root = Directory.GetParent(root).FullName;
 		}
-		data = data ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "game-client");
 		Host.Boot(root, data, server);
 
 		var lines = new BlockingCollection<string>();
