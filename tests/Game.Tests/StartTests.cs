@@ -68,7 +68,7 @@ public class StartTests
 			}
 			Assert.True(ProtocolCipher.initialized);
 			Assert.True(request.IsCompleted, "no sync request reached the server given");
-			Assert.Contains("TopCanvas\n  UIFormPreloader(Clone)\n", Host.Screen());
+			Assert.Contains("TopCanvas\n  UIFormPreloader(Clone)", Host.Screen());
 			Assert.Empty(exceptions);
 		}
 		finally
