@@ -217,7 +217,8 @@ public static class Host
 	}
 
 	/// <summary>
-	/// A finger down at map object ID, moved to the screen point of cell X,Y, lifted there.
+	/// A finger down at map object ID, held as a long press (the game lifts an object to move it), moved to the screen point
+	/// of cell X,Y, lifted there.
 	/// </summary>
 	public static void Drag(string line)
 	{
@@ -229,7 +230,7 @@ public static class Host
 		}
 		Vector3 to = CellPoint(int.Parse(parts[1], CultureInfo.InvariantCulture), int.Parse(parts[2], CultureInfo.InvariantCulture));
 		EngineHost.TouchDown(from.Value);
-		Frames(2);
+		Run(0.7f);
 		for (int step = 1; step <= 5; step++)
 		{
 			EngineHost.TouchMove(Vector3.Lerp(from.Value, to, step / 5f));
