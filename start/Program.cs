@@ -1,4 +1,4 @@
-// The start: dotnet run --project start -- --server URL [--seconds N]; input lines on standard input.
+// The start: dotnet run --project start -- --server URL [--data DIR] [--seconds N]; input lines on standard input.
 using System;
 using System.Collections.Concurrent;
 using System.IO;
@@ -10,9 +10,11 @@ public static class Program
 	{
 		string server = null;
 		float seconds = -1;
+		string data = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "game-client");
 		for (int i = 0; i + 1 < args.Length; i += 2)
 		{
 			if (args[i] == "--server") server = args[i + 1];
+			else if (args[i] == "--data") data = args[i + 1];
 			else if (args[i] == "--seconds") seconds = float.Parse(args[i + 1], System.Globalization.CultureInfo.InvariantCulture);
 		}
 		string root = Directory.GetCurrentDirectory();
@@ -20,7 +22,6 @@ public static class Program
 		{
 			root = Directory.GetParent(root).FullName;
 		}
-		string data = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "game-client");
 		Host.Boot(root, data, server);
 
 		var lines = new BlockingCollection<string>();

@@ -55,7 +55,7 @@ namespace UnityEngine
             {
                 AnimationState state = m_States.Find(s => s.name == name);
                 if (state == null && clip != null && clip.name == name) m_States.Add(state = new AnimationState(clip, name));
-                if (state == null && gameObject.m_IsBlank) m_States.Add(state = new AnimationState(new AnimationClip { name = name }, name));   // a blank's missing clip
+                if (state == null && gameObject.m_IsBlank) m_States.Add(state = new AnimationState(new AnimationClip { name = name, length = 1f }, name));   // a blank's missing clip, a second long
                 return state;
             }
         }

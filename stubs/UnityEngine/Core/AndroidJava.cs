@@ -14,7 +14,12 @@ namespace UnityEngine
 
         public void CallStatic(string methodName, params object[] args) { }
 
-        public T CallStatic<T>(string methodName, params object[] args) { return Answer<T>(); }
+        public T CallStatic<T>(string methodName, params object[] args)
+        {
+            // The device's free disk space in megabytes, as the game's support plug-in tells it.
+            if (methodName == "getFreeDiskSpace") return (T)(object)(int)Math.Min(int.MaxValue, new System.IO.DriveInfo(Application.persistentDataPath).AvailableFreeSpace >> 20);
+            return Answer<T>();
+        }
 
         public T GetStatic<T>(string fieldName) { return Answer<T>(); }
 
