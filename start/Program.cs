@@ -34,7 +34,7 @@ public static class Program
 		if (seconds < 0 || Console.IsInputRedirected) reader.Start(); else lines.CompleteAdding();
 
 		var clock = System.Diagnostics.Stopwatch.StartNew();
-		while (seconds < 0 || clock.Elapsed.TotalSeconds < seconds)
+		while ((seconds < 0 || clock.Elapsed.TotalSeconds < seconds) && !UnityEngine.EngineHost.quitting)
 		{
 			string line;
 			if (lines.TryTake(out line))
