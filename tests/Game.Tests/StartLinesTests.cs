@@ -9,6 +9,7 @@ public class StartLinesTests
 	{
 		using (var s = new Session("start-lines"))
 		{
+			s.Run(2);
 			string cc = Host.Screen().Split('\n').First(line => line.Contains(" CommandCenterBuilderMapObject ")).Split(' ')[1];
 			s.Line("touch " + cc);
 			s.Run(1);
