@@ -128,13 +128,21 @@ public static class Host
 		MonoBehaviour target = targets[0];
 		object[] args = null;
 		ParameterInfo[] parameters = method.GetParameters();
-		if (parameters.Length == 0 && arg != null)
+		try
 		{
-			target = targets[int.Parse(arg, CultureInfo.InvariantCulture)];
+			if (parameters.Length == 0 && arg != null)
+			{
+				target = targets[int.Parse(arg, CultureInfo.InvariantCulture)];
+			}
+			else if (parameters.Length == 1)
+			{
+				args = new[] { Argument(target, parameters[0].ParameterType, arg) };
+			}
 		}
-		else if (parameters.Length == 1)
+		catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException || e is OverflowException)
 		{
-			args = new[] { Argument(target, parameters[0].ParameterType, arg) };
+			Console.WriteLine("call: " + typeName + " has no item " + arg + " for " + name + " (" + e.Message + ")");
+			return;
 		}
 		Console.WriteLine("call " + target.GetType().Name + "." + name + (args == null ? "" : " " + args[0]));
 		try
@@ -190,7 +198,7 @@ public static class Host
 				}
 			}
 		}
-		return null;
+		throw new ArgumentException("no list of " + type.Name);
 	}
 
 	private static System.Collections.Generic.IEnumerable<object> Members(object holder)
