@@ -4,13 +4,14 @@ using Xunit;
 [Collection("EngineHost")]
 public class ServerTests
 {
-	// The start reaches the home base from the server's world; what a sync's changes built is there at the next start.
+	// The start reaches the home base from the server's world, drones on it; what a sync's changes built is there at the next start.
 	[Fact]
 	public void StartReachesTheBaseAndTheNextStartSeesWhatWasBuilt()
 	{
 		using (var s = new Session("server"))
 		{
 			Assert.Equal(40101, App.get.CityMapView.FindObjectById(1).Code);
+			Assert.NotEmpty(App.get.CityMapView.Drones);
 			var build = new Dictionary<string, object>
 			{
 				{ "cmd", "build" }, { "object_code", 11101 }, { "object_id", 4 }, { "at", (int)GameServer.Now },

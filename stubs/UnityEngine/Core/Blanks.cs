@@ -78,8 +78,8 @@ namespace UnityEngine
 
         // Fills the serialized fields of a component added to a blank object, or of a blank ScriptableObject: its
         // Component/GameObject fields with blank children, its assets (materials, textures, text...) with blank ones,
-        // curves with flat ones, arrays of records ([Serializable] classes) with one blank record, the missing art's
-        // one variant; other arrays, lists, strings and records are made as Unity's serializer makes them, never null.
+        // curves with flat ones, arrays of records ([Serializable] classes) with one blank record and arrays of names with the field's name, the
+        // missing art's one variant; other arrays, lists, strings and records are made as Unity's serializer makes them, never null.
         internal static void FillFields(Object c)
         {
             if (s_Depth == 0) s_Parts = 0;
@@ -104,7 +104,8 @@ namespace UnityEngine
                     {
                         Type et = ft.GetElementType();
                         if (current == null) blank = Array.CreateInstance(et, IsRecord(et) && s_Depth < MaxDepth ? 1 : 0);
-                        if (blank is Array one && one.Length == 1) one.SetValue(BlankRecord(et, owner), 0);
+                        if (current == null && et == typeof(string)) blank = new[] { f.Name };   // names of art: the missing art's one
+                        if (blank is Array one && one.Length == 1 && et != typeof(string)) one.SetValue(BlankRecord(et, owner), 0);
                     }
                     else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
                     {
