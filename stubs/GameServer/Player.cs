@@ -17,6 +17,14 @@ public class Player
 		File.WriteAllText(Path.Combine(GameServer.DataDir, "players", Id + ".json"), JsonWriter.Serialize(kept));
 	}
 
+	/// <summary>world[section][object][name], 0 where missing, as the client reads it.</summary>
+	public int Get(string section, string obj, string name)
+	{
+		object objects, values, value;
+		return World.TryGetValue(section, out objects) && ((Dictionary<string, object>)objects).TryGetValue(obj, out values)
+			&& ((Dictionary<string, object>)values).TryGetValue(name, out value) ? Convert.ToInt32(value) : 0;
+	}
+
 	/// <summary>
 	/// The client's own result of an action, "class/object/name=value,...", into the world; 0 takes the key away
 	/// (and the object with its last key).
