@@ -193,6 +193,24 @@ public class BadgeWidgetHelper
         return outImage;
     }
 
+    /// <summary>
+    /// A sprite object, named in_name, showing the badge with its plate as GetRTTUIBageWidgetWithPlate
+    /// renders it, sized by in_scale; without that texture the sprite stays empty.
+    /// </summary>
+    public static GameObject CreateBadgeIconSprite(SyncData.Badge in_badge, string in_name, float in_scale)
+    {
+        exSprite sprite = new GameObject(in_name).AddComponent<exSprite>();
+        RawImage image = GetRTTUIBageWidgetWithPlate(in_badge);
+        if (image != null)
+        {
+            sprite.SetTexture(image.texture);
+            sprite.width = image.texture.width * in_scale;
+            sprite.height = image.texture.height * in_scale;
+            GameObject.Destroy(image.gameObject);
+        }
+        return sprite.gameObject;
+    }
+
     public static Color GetGreyscaleColorFromAnother(Color in_referenceColor)
     {
         Vector3 rgb = new Vector3(in_referenceColor.r, in_referenceColor.g, in_referenceColor.b);
