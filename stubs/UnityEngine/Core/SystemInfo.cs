@@ -20,12 +20,12 @@ namespace UnityEngine
 
     public static class SystemInfo
     {
-        // Stable for this machine, as Unity's is for a device.
+        // Stable for this machine and data folder, as Unity's is for a device: each data folder is a device.
         public static string deviceUniqueIdentifier
         {
             get
             {
-                byte[] hash = System.Security.Cryptography.SHA1.HashData(System.Text.Encoding.UTF8.GetBytes(Environment.MachineName));
+                byte[] hash = System.Security.Cryptography.SHA1.HashData(System.Text.Encoding.UTF8.GetBytes(Environment.MachineName + Application.persistentDataPath));
                 return Convert.ToHexString(hash).ToLowerInvariant();
             }
         }
