@@ -33,7 +33,7 @@ public static class Host
 		UICamera.Create();
 		TopCamera.Create().gameObject.tag = "TopCamera";
 		UnityEngine.Object.Instantiate(Resources.Load<GameObject>("LEVEL")).name = "LEVEL";
-		var app = new GameObject("App").AddComponent<App>();
+		var app = new GameObject("App", typeof(AtlasManager)).AddComponent<App>();   // the scene's App holds the UI atlases
 		if (serverUrl != null)
 		{
 			app.customServerUrl = serverUrl;

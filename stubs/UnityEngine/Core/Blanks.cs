@@ -90,6 +90,15 @@ namespace UnityEngine
             Cloner.AfterDeserialize(c);
         }
 
+        // A component added at run time: Unity's serializer leaves none of its serialized arrays null.
+        internal static void EmptyArrays(Component c)
+        {
+            for (Type t = c.GetType(); t != typeof(object) && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+                foreach (FieldInfo f in t.GetFields(Flags))
+                    if (f.FieldType.IsArray && !f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && !f.IsDefined(typeof(NonSerializedAttribute), false) && f.GetValue(c) == null)
+                        f.SetValue(c, Array.CreateInstance(f.FieldType.GetElementType(), 0));
+        }
+
         static void Fill(object target, Component owner)
         {
             for (Type t = target.GetType(); t != typeof(object) && t.Assembly != typeof(Object).Assembly; t = t.BaseType)

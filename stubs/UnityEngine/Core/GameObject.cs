@@ -92,7 +92,7 @@ namespace UnityEngine
             m_Components.Add(c);
             foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
                 if (GetComponentRaw(req.m_Type0) == null && !req.m_Type0.IsAbstract) AddComponent(req.m_Type0);
-            if (m_IsBlank) Blanks.FillFields(c);
+            if (m_IsBlank) Blanks.FillFields(c); else Blanks.EmptyArrays(c);
             if (c is MonoBehaviour mb && !m_IsAsset && activeInHierarchy) mb.Activate();
             return c;
         }
