@@ -1692,7 +1692,7 @@ public class MainBuilderTool : ToolBase
         // A dry build of the squad building at the next object id, used only to read back errors.
         var action = new BuildAction(ConfigConstants.squad_build_code,
                 View.LastObjectId + 1, 0, 0, View.LastObjectId + 1, 1);
-        action.Execute();
+        action.Execute(true);
         return action;
     }
 

@@ -20,7 +20,7 @@ public partial class GameServer
 		public int min_fame;
 		public int lvl = 1;
 		public int exp;
-		public object badge;
+		public Dictionary<string, object> badge;
 		public List<Member> members = new List<Member>();
 		public List<string> requests = new List<string>();
 		public int war_state;
@@ -63,13 +63,30 @@ public partial class GameServer
 		File.WriteAllText(Path.Combine(DataDir, "squads.json"), JsonConvert.SerializeObject(Squads, Formatting.Indented));
 	}
 
-	/// <summary>Starts the SmartFox stand-in at the port of realtime.sf_connection_stage (0: any free port).</summary>
-	public void StartSmartFox(int port)
+	/// <summary>
+	/// Starts the SmartFox stand-in at the port of realtime.sf_connection_stage; when that port is taken (another server
+	/// runs), at a free one, which the served config part then names.
+	/// </summary>
+	public void StartSmartFox()
 	{
+		int port = Convert.ToInt32(ConfigValue("realtime", "sf_connection_stage", "port") ?? 9933);
 		Sfs = new SmartFoxServer();
 		Sfs.CheckLogin = (uid, pass) => Players.ContainsKey(uid) && LoginPassword(Players[uid]) == pass;
 		Sfs.OnDonate = SfsDonate;
-		Sfs.Start(port);
+		try {
+			Sfs.Start(port);
+		} catch (System.Net.Sockets.SocketException) {
+			Sfs.Start(0);
+			foreach (string name in _texts.Keys.Where(n => n.StartsWith("config_")).ToList()) {
+				var part = Pathfinding.Serialization.JsonFx.JsonReader.Deserialize<Dictionary<string, object>>(_texts[name]);
+				object connection = ConfigValue("realtime", "sf_connection_stage");
+				if (((Dictionary<string, object>)part["configs"]).ContainsKey("realtime")) {
+					Section(part, "configs", "realtime", "sf_connection_stage")["port"] = ((Dictionary<string, object>)connection)["port"] = Sfs.Port;
+					_texts[name] = Pathfinding.Serialization.JsonFx.JsonWriter.Serialize(part);
+				}
+			}
+		}
+		Log("SmartFox stand-in on port " + Sfs.Port);
 	}
 
 	public Squad SquadOf(string uid)
@@ -114,10 +131,30 @@ public partial class GameServer
 		return node;
 	}
 
-	private int Constant(string code, int fallback)
+	/// <summary>A value of the merged config by its path, or null.</summary>
+	private static object ConfigValue(params string[] path)
 	{
-		object value = Section(Config, "configs", "constants", code).GetValueOrDefault("value");
-		return value == null ? fallback : Convert.ToInt32(value);
+		object node = Config;
+		foreach (string key in path) {
+			node = node is Dictionary<string, object> d ? d.GetValueOrDefault(key) : null;
+		}
+		return node;
+	}
+
+	private static int Constant(string code, int fallback)
+	{
+		return Convert.ToInt32(ConfigValue("constants", code, "value") ?? fallback);
+	}
+
+	private static string NameOf(Player p)
+	{
+		return p.Name;
+	}
+
+	private static void SetName(Player p, string name)
+	{
+		p.Name = name;
+		p.Save();
 	}
 
 	private Dictionary<string, object> MemberInfo(string uid, int role)
@@ -198,7 +235,7 @@ public partial class GameServer
 			return;
 		}
 		Squad squad = new Squad { id = Squads.next_id++, name = name, description = Convert.ToString(a.GetValueOrDefault("description")),
-			type = Convert.ToInt32(a.GetValueOrDefault("type", 0)), min_fame = Convert.ToInt32(a.GetValueOrDefault("min_fame", 0)), badge = a.GetValueOrDefault("badge") };
+			type = Convert.ToInt32(a.GetValueOrDefault("type", 0)), min_fame = Convert.ToInt32(a.GetValueOrDefault("min_fame", 0)), badge = a.GetValueOrDefault("badge") as Dictionary<string, object> };
 		squad.members.Add(new Member { uid = p.Id, role = 0 });
 		Squads.squads.Add(squad);
 		SaveSquads();
@@ -368,8 +405,7 @@ public partial class GameServer
 
 	private int Housing(string unitCode)
 	{
-		object unit = Section(Config, "configs", "units").GetValueOrDefault(unitCode);
-		return unit is Dictionary<string, object> u ? Convert.ToInt32(u.GetValueOrDefault("HousingSpace", 1)) : 1;
+		return Convert.ToInt32(ConfigValue("units", unitCode, "HousingSpace") ?? 1);
 	}
 
 	/// <summary>The SmartFox side of a donation: the requester must be in the donor's squad with room left.</summary>
@@ -413,7 +449,7 @@ public partial class GameServer
 
 	private int WarTime(string state)
 	{
-		return Convert.ToInt32(Section(Config, "configs", "squad_war_times").GetValueOrDefault(state, 60));
+		return Convert.ToInt32(ConfigValue("squad_war_times", state) ?? 60);
 	}
 
 	public void On_squad_start_war(Player p, Dictionary<string, object> a, Dictionary<string, object> reply)
