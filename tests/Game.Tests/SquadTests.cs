@@ -1,0 +1,197 @@
+// Squads, chat and donations, the squad war, top lists and visits, from the start against the server stand-in in the
+// process; the second player is one the server keeps, whose SmartFox side is a SmartFox client of the Sfs2X stand-in.
+using System.Collections.Generic;
+using System.Linq;
+using Sfs2X;
+using Sfs2X.Core;
+using Sfs2X.Entities;
+using Sfs2X.Entities.Data;
+using Sfs2X.Requests;
+using Sfs2X.Util;
+using UnityEngine;
+using Xunit;
+
+[Collection("EngineHost")]
+public class SquadTests
+{
+	// The client's player with the squad building built (and two units to give), and a second player the server keeps.
+	static Player Setup(Session s, int fame = 0)
+	{
+		var world = s.Player.World;
+		((Dictionary<string, object>)world["map"])["4"] = new Dictionary<string, object> { { "code", 45201 }, { "x", 44 }, { "y", 44 }, { "state", 2 } };
+		var user = (Dictionary<string, object>)world["user"];
+		user["squad"] = new Dictionary<string, object> { { "built", 1 }, { "donate_limit", 10 } };
+		((Dictionary<string, object>)user["stats"])["fame"] = fame;
+		world["army"] = new Dictionary<string, object> { { "1101", new Dictionary<string, object> { { "count", 2 } } } };
+		s.Player.Save();
+		s.Restart();
+		return Kept(s, "b0b0b0b0b0", "Bravo", 30);
+	}
+
+	static Player Kept(Session s, string id, string name, int fame)
+	{
+		Player p = s.Server.GetPlayer(id, name);
+		((Dictionary<string, object>)((Dictionary<string, object>)p.World["user"])["stats"])["fame"] = fame;
+		return p;
+	}
+
+	static Dictionary<string, object> Reply()
+	{
+		return new Dictionary<string, object> { { "system", new Dictionary<string, object>() } };
+	}
+
+	static Dictionary<string, object> Act(string name, object value)
+	{
+		return new Dictionary<string, object> { { name, value } };
+	}
+
+	static T Form<T>() where T : MonoBehaviour
+	{
+		return Object.FindObjectsOfType<T>().First(f => f.isActiveAndEnabled);
+	}
+
+	// The kept player's SmartFox side: logged in with its password, in its squad's room.
+	static SmartFox Sfs(Session s, Player p, List<BaseEvent> events)
+	{
+		var sfs = new SmartFox();
+		sfs.AddEventListener(SFSEvent.CONNECTION, e => {
+			var login = new SFSObject();
+			login.PutUtfString("pass", (string)ReplyOf(s, p)["login_password"]);
+			login.PutUtfString("name", p.Id);
+			sfs.Send(new LoginRequest(p.Id, "0", "GalaxyControl", login));
+		});
+		sfs.AddEventListener(SFSEvent.LOGIN, e => sfs.Send(new JoinRoomRequest("stage_squad_" + s.Server.SquadOf(p.Id).id)));
+		foreach (string type in new[] { SFSEvent.PUBLIC_MESSAGE, SFSEvent.EXTENSION_RESPONSE, SFSEvent.ROOM_JOIN }) {
+			sfs.AddEventListener(type, e => { lock (events) events.Add(e); });
+		}
+		sfs.Connect(new ConfigData { Host = "127.0.0.1", Port = s.Server.Sfs.Port });
+		return sfs;
+	}
+
+	static Dictionary<string, object> ReplyOf(Session s, Player p)
+	{
+		var reply = Reply();
+		s.Server.AddSquadFields(p, reply);
+		return reply;
+	}
+
+	[Fact]
+	public void TwoPlayersInOneSquad()
+	{
+		using var s = new Session("squad-join");
+		Player b = Setup(s);
+		s.Line("call UIFormSquadButton.SquadButtonClicked");
+		s.Run(1);
+		s.Line("call UIFormSearchJoinCreateSquad.CreateSheetButtonClicked");
+		Form<UIFormSearchJoinCreateSquad>().NewSquadNameSprite.Message = "Alpha Wing";
+		s.Line("call UIFormSearchJoinCreateSquad.CreateSquadButtonClicked");
+		s.Run(1);
+		s.Line("call UIFormMessageBox.YesClickHandler");
+		s.Run(3);
+		GameServer.Squad squad = s.Server.SquadOf(s.Player.Id);
+		Assert.Equal("Alpha Wing", squad.name);
+		Assert.Equal(squad.id, LibModel.get.squadId);
+		s.Server.On_squad_join_open(b, Act("squad_id", squad.id), Reply());
+		s.Run(4);
+		Assert.Equal(new[] { s.Player.Id, b.Id }, LibModel.get.OurSquadInfo.members.Select(m => m.uid).OrderBy(u => u != s.Player.Id).ToArray());
+	}
+
+	[Fact]
+	public void ChatReachesTheOtherAndADonatedUnitArrives()
+	{
+		using var s = new Session("squad-chat");
+		Player b = Setup(s);
+		s.Server.On_squad_create(s.Player, Act("name", "Alpha"), Reply());
+		s.Server.On_squad_join_open(b, Act("squad_id", s.Server.SquadOf(s.Player.Id).id), Reply());
+		s.Restart();
+		s.Run(3);
+		var events = new List<BaseEvent>();
+		SmartFox other = Sfs(s, b, events);
+		s.Run(2);
+		var room = other.JoinedRooms.Single();
+		other.Send(new PublicMessageRequest("{\"tp\":0,\"msg\":\"hello\",\"s_u\":\"" + b.Id + "\",\"s_n\":\"Bravo\",\"ts\":1}", null, room));
+		s.Run(2);
+		Assert.Contains(SmartFoxManager.get.SquadMessages(), m => m.message == "hello" && m.sender_name == "Bravo");
+		// Bravo asks for units; the client's player gives one through its own donation queue.
+		s.Server.On_send_request(b, Act("message", "need units"), Reply());
+		s.Run(2);
+		SyncData.ChatMessage request = SmartFoxManager.get.SquadMessages().Last(m => m.type == ChatMessageMode.DonateMessage);
+		DonateData.EnqueueAction(request.sender_uid, request.sender_name, 1101, 1, false, 0);
+		s.Run(4);
+		Assert.Equal(1, ((Dictionary<string, object>)((Dictionary<string, object>)b.World["online"])["dntu"])["1101"]);
+		Assert.Equal(1, LibModel.get.Get("army", "1101", "count"));
+		lock (events) Assert.Contains(events, e => (string)e.Params["cmd"] == "squad_unit_donated");
+		other.Disconnect();
+	}
+
+	[Fact]
+	public void SquadWarReachesItsResults()
+	{
+		using var s = new Session("squad-war");
+		Player b = Setup(s);
+		s.Server.On_squad_create(s.Player, Act("name", "Alpha"), Reply());
+		s.Server.On_squad_create(Kept(s, "c0c0c0c0c0", "Charlie", 5), Act("name", "Crows"), Reply());
+		s.Restart();
+		s.Line("call UIFormSquadButton.SquadWarButtonClicked");
+		s.Run(1);
+		s.Line("call UIFormMessageBox.YesClickHandler");
+		s.Run(3);
+		s.Line("call UIFormSelectWarMembers.StartWarButtonClicked");
+		s.Run(2);
+		GameServer.Squad squad = s.Server.SquadOf(s.Player.Id);
+		Assert.Equal(1, squad.war_state);
+		foreach (int state in new[] { 2, 3, 4 }) {
+			squad.war_until = 0;
+			s.Server.TickWar(squad);
+			Assert.Equal(state, squad.war_state);
+		}
+		Assert.Equal("Crows", s.Server.Squads.squads.First(e => e.id == squad.enemy_id).name);
+		s.Restart();
+		s.Line("call UIFormSquadButton.SquadWarButtonClicked");
+		s.Run(2);
+		Assert.IsType<SquadWarResultsTool>(App.get.CityMapView.ActiveTool.GetLatestChildOrOurself());
+	}
+
+	[Fact]
+	public void TopRanksByFameAndAVisitLoadsTheOtherBase()
+	{
+		using var s = new Session("squad-top");
+		Player b = Setup(s, 10);
+		s.Line("call UIFormRanksButton.ButtonClicked");
+		s.Run(3);
+		Assert.Equal(new[] { "Bravo", "Commander" }, TopHelper.get.TopPlayers.top100.Select(t => t.name).ToArray());
+		new VisitAction(null, "Bravo", false).Execute();
+		s.Run(4);
+		Assert.Equal(AppState.Visit, App.get.AppState);
+		Assert.Equal("Bravo", UserInfo.get.visitUserName);
+		s.Line("call UIFormVisit.ReturnHomeButtonClicked");
+		s.Run(4);
+		Assert.Equal(AppState.Builder, App.get.AppState);
+	}
+
+	[Fact]
+	public void FullOrClosedSquadsAndTakenNamesAreRefused()
+	{
+		using var s = new Session("squad-rules");
+		Player b = Setup(s);
+		Player c = Kept(s, "c0c0c0c0c0", "Charlie", 0);
+		s.Server.On_squad_create(b, Act("name", "Bravo Team"), Reply());
+		int id = s.Server.SquadOf(b.Id).id;
+		s.Server.On_squad_join_open(c, Act("squad_id", id), Reply());
+		s.Server.On_squad_join_open(s.Player, Act("squad_id", id), Reply());
+		Assert.Null(s.Server.SquadOf(s.Player.Id));
+		var closed = new Dictionary<string, object> { { "name", "Shut" }, { "type", 2 } };
+		var reply = Reply();
+		s.Server.On_squad_create(s.Player, new Dictionary<string, object> { { "name", "bravo team" } }, reply);
+		Assert.True((bool)reply["squad_create_failure"]);
+		Player d = Kept(s, "d0d0d0d0d0", "Delta", 0);
+		s.Server.On_squad_create(d, closed, Reply());
+		s.Server.On_squad_join_open(s.Player, Act("squad_id", s.Server.SquadOf(d.Id).id), Reply());
+		s.Server.On_squad_send_request(s.Player, Act("squad_id", s.Server.SquadOf(d.Id).id), Reply());
+		Assert.Null(s.Server.SquadOf(s.Player.Id));
+		Assert.Empty(s.Server.SquadOf(d.Id).requests);
+		Assert.Equal("false", ((Dictionary<string, object>)s.Server.Route_choose_name(s.Player, Act("name", "bravo")))["result"]);
+		Assert.Equal("true", ((Dictionary<string, object>)s.Server.Route_choose_name(s.Player, Act("name", "Echo")))["result"]);
+		Assert.Equal("Echo", s.Player.Name);
+	}
+}
