@@ -174,10 +174,11 @@ public static class Host
 		{
 			return Convert.ChangeType(arg, type, CultureInfo.InvariantCulture);
 		}
-		if (type == typeof(object) && target.transform.Find(arg) != null)
+		if (type == typeof(object))
 		{
 			// The sender that an item's SendMessage hands on: the game's component on the child named ARG.
-			return target.transform.Find(arg).GetComponents<MonoBehaviour>().FirstOrDefault(c => c.GetType().Assembly == typeof(App).Assembly);
+			Transform child = arg == null ? null : target.transform.Find(arg);
+			return child == null ? null : child.GetComponents<MonoBehaviour>().FirstOrDefault(c => c.GetType().Assembly == typeof(App).Assembly);
 		}
 		int index = int.Parse(arg, CultureInfo.InvariantCulture);
 		if (typeof(Component).IsAssignableFrom(type))

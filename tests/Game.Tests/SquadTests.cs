@@ -158,6 +158,8 @@ public class SquadTests
 		using var s = new Session("squad-top");
 		Player b = Setup(s, 10);
 		s.Line("call UIFormRanksButton.ButtonClicked");
+		s.Run(1);
+		s.Line("call UIFormTop.TopPlayersSheetButtonClicked");
 		s.Run(3);
 		Assert.Equal(new[] { "Bravo", "Commander" }, TopHelper.get.TopPlayers.top100.Select(t => t.name).ToArray());
 		new VisitAction(null, "Bravo", false).Execute();
