@@ -182,6 +182,12 @@ public static class Host
 		{
 			return Convert.ChangeType(arg, type, CultureInfo.InvariantCulture);
 		}
+		if (type == typeof(object))
+		{
+			// The sender that an item's SendMessage hands on: the game's component on the child named ARG.
+			Transform child = arg == null ? null : target.transform.Find(arg);
+			return child == null ? null : child.GetComponents<MonoBehaviour>().FirstOrDefault(c => c.GetType().Assembly == typeof(App).Assembly);
+		}
 		int index = int.Parse(arg, CultureInfo.InvariantCulture);
 		if (typeof(Component).IsAssignableFrom(type))
 		{
