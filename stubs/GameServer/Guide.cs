@@ -1,7 +1,7 @@
 // Stands in for the game's server: the part behind the jobs that guide the player. It keeps, in DataDir/guide.json,
 // each player's inbox (the messages and delayed actions the client gets in actions_to_execute) and the popups and
-// errors waiting for the player's next reply; it lists the replays of the battles the server keeps (/tvg) and ends
-// the tutorial on skip_tutorial.
+// errors waiting for the player's next reply; it lists the replays of the battles the server keeps (/tvg), plays
+// one by the link the client makes (process_url) and ends the tutorial on skip_tutorial.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -11,7 +11,7 @@ public partial class GameServer
 {
 	private Dictionary<string, object> guide;
 
-	/// <summary>The kept guide state: inbox, popups, errors (each by uid) and the last action id given.</summary>
+	/// <summary>The kept guide state: inbox, popups, errors, the last battle told of (each by uid) and the last action id given.</summary>
 	private Dictionary<string, object> Guide
 	{
 		get
@@ -20,7 +20,7 @@ public partial class GameServer
 			{
 				string file = Path.Combine(DataDir, "guide.json");
 				guide = File.Exists(file) ? JsonReader.Deserialize<Dictionary<string, object>>(File.ReadAllText(file)) : new Dictionary<string, object>();
-				foreach (string key in new[] { "inbox", "popups", "errors" })
+				foreach (string key in new[] { "inbox", "popups", "errors", "told" })
 				{
 					if (!guide.ContainsKey(key)) guide[key] = new Dictionary<string, object>();
 				}
@@ -72,10 +72,27 @@ public partial class GameServer
 	}
 
 	/// <summary>
-	/// What the guide adds to every reply to a sync: the inbox not yet executed, and the popups and errors waiting (once).
+	/// What the guide adds to every reply to a sync: the inbox not yet executed (with the attacks on the player since the
+	/// last reply), and the popups and errors waiting (once).
 	/// </summary>
 	public void AddGuide(Player p, Dictionary<string, object> reply)
 	{
+		var told = (Dictionary<string, object>)Guide["told"];
+		int last = Number(told.GetValueOrDefault(p.Id, 0));
+		foreach (var battle in Battles().Where(b => (string)b["defender_uid"] == p.Id && Number(b["id"]) > last))
+		{
+			// An attack on the player: the button opens the defence history.
+			told[p.Id] = battle["id"];
+			SendToInbox(p.Id, new Dictionary<string, object>
+			{
+				{ "inbox", true }, { "cmd", "invoke_tool_method_no_prms" }, { "method", "OnBattleDefence" }, { "object_code", 40101 }, { "object_id", 1 },
+				{ "inbox_params", new Dictionary<string, object>
+					{
+						{ "title", "inbox_attack_title" }, { "text", "inbox_attack_text" }, { "text_params", new[] { battle["attacker_name"].ToString() } },
+						{ "sender_name", battle["attacker_name"] }, { "show_button", true }, { "button_text", "inbox_attack_button" }
+					} }
+			});
+		}
 		reply["actions_to_execute"] = Queue("inbox", p.Id).ToArray();
 		var system = (Dictionary<string, object>)reply["system"];
 		foreach (string kind in new[] { "popups", "errors" })
@@ -121,5 +138,61 @@ public partial class GameServer
 		user["tutor"] = new Dictionary<string, object> { { "completed", 1 } };
 		user.Remove("execute_quest_on_start");
 		p.Save();
+	}
+
+	/// <summary>
+	/// The command center's level of a world, as the client reads it (its item's level, 1 without one).
+	/// </summary>
+	private int CcLevel(Dictionary<string, object> world)
+	{
+		var user = (world.GetValueOrDefault("user") as Dictionary<string, object>) ?? new Dictionary<string, object>();
+		object code = ((user.GetValueOrDefault("upgrades") as Dictionary<string, object>) ?? new Dictionary<string, object>()).GetValueOrDefault("40100");
+		var items = (Dictionary<string, object>)((Dictionary<string, object>)Config["configs"])["items"];
+		return code != null && items.GetValueOrDefault(code.ToString()) is Dictionary<string, object> item ? Number(item.GetValueOrDefault("level", 1)) : 1;
+	}
+
+	/// <summary>
+	/// The TV: the players' battles the server keeps whose defender's command center is of the level asked, newest first.
+	/// </summary>
+	object Route_tv(Player p, Dictionary<string, object> body)
+	{
+		int level = Number(body.GetValueOrDefault("cc_level", 1));
+		var result = Battles().Where(b => b["mission"] == null && CcLevel((Dictionary<string, object>)b["world"]) == level).Reverse()
+			.Select(b => new Dictionary<string, object>
+			{
+				{ "ident", b["id"].ToString() }, { "attacker_uid", b["attacker_uid"] }, { "defender_uid", b["defender_uid"] },
+				{ "attacker_name", b["attacker_name"] }, { "defender_name", b["defender_name"] }, { "battle_started_at", b["battle_started_at"] },
+				{ "stars", b["stars"] }, { "damage_percent", b["damage_percent"] }, { "minerals", b["attacker_minerals"] },
+				{ "uranium", b["attacker_uranium"] }, { "defender_cc_level", level }
+			}).ToArray();
+		return new Dictionary<string, object> { { "result", result }, { "next", (int)Now + 60 }, { "cc_level", level } };
+	}
+
+	/// <summary>
+	/// A link the client made (TV, shared replay): the query is the cipher's {"replay_ident"}; the reply is that replay.
+	/// </summary>
+	void On_process_url(Player p, Dictionary<string, object> action, Dictionary<string, object> reply)
+	{
+		string json = null;
+		ProtocolCipher.get.Decrypt(System.Convert.FromBase64String(CryptoUtils.ConvertBase64FromUrlFriendly(action["query"].ToString())), (string text) => json = text);
+		var link = json == null ? null : JsonReader.Deserialize<Dictionary<string, object>>(json);
+		var battle = link == null ? null : Battles().FirstOrDefault(b => b["id"].ToString() == link.GetValueOrDefault("replay_ident", "").ToString());
+		if (battle == null)
+		{
+			reply["replay_failure"] = true;
+			return;
+		}
+		var system = (Dictionary<string, object>)reply["system"];
+		system["has_replay"] = 1;
+		system["replay_length"] = battle["replay_length"];
+		system["opponent_uid"] = battle["defender_uid"];
+		system["opponent_world_id"] = 1;
+		reply["opponent"] = battle["world"];
+		reply["deployed_units"] = battle["deployed_units"];
+		reply["battle_log"] = battle["battle_log"];
+		foreach (string field in new[] { "attacker_uid", "defender_uid", "attacker_name", "defender_name", "stars", "damage_percent" })
+		{
+			reply["replay_" + field] = battle[field];
+		}
 	}
 }
