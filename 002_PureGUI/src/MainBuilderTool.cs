@@ -3003,7 +3003,7 @@ public class MainBuilderTool : ToolBase
         // The reward action runs as a dry execution only to read the resource and exp deltas, as
         // change.Value minus change.OldValue.
         var action = new GetQuestRewardAction(quest.Id);
-        action.Execute();
+        action.Execute(true);
         if (action.DryChanges != null)
         {
             var exists = Enum.GetNames(typeof (ResourceType));
