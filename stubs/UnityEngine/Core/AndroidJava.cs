@@ -1,30 +1,33 @@
 // Stands in for the Unity engine's Java bridge (a device plug-in): there is no Java side on this host, so calls do nothing
-// and answer the default; an object asked for is another such stand-in.
+// and answer the default; an object asked for is another such stand-in. The one call handed on: the device's mail
+// composer (DeviceMail).
 using System;
 
 namespace UnityEngine
 {
     public class AndroidJavaObject : IDisposable
     {
-        public AndroidJavaObject(string className, params object[] args) { }
+        readonly string m_Class;
 
-        public void Call(string methodName, params object[] args) { }
+        public AndroidJavaObject(string className, params object[] args) { m_Class = className; }
 
-        public T Call<T>(string methodName, params object[] args) { return Answer<T>(); }
+        public void Call(string methodName, params object[] args) { if (m_Class == DeviceMail.JavaClass && methodName == "composeEmail") DeviceMail.Compose(args); }
+
+        public T Call<T>(string methodName, params object[] args) { return Answer<T>(m_Class); }
 
         public void CallStatic(string methodName, params object[] args) { }
 
-        public T CallStatic<T>(string methodName, params object[] args) { return Answer<T>(); }
+        public T CallStatic<T>(string methodName, params object[] args) { return Answer<T>(m_Class); }
 
-        public T GetStatic<T>(string fieldName) { return Answer<T>(); }
+        public T GetStatic<T>(string fieldName) { return Answer<T>(m_Class); }
 
         public void SetStatic<T>(string fieldName, T val) { }
 
         public void Dispose() { }
 
-        static T Answer<T>()
+        static T Answer<T>(string className)
         {
-            return typeof(AndroidJavaObject).IsAssignableFrom(typeof(T)) ? (T)(object)new AndroidJavaObject("") : default(T);
+            return typeof(AndroidJavaObject).IsAssignableFrom(typeof(T)) ? (T)(object)new AndroidJavaObject(className) : default(T);
         }
     }
 

@@ -51,6 +51,14 @@ namespace UnityEngine
 
         WWW(string url, int version) : this(url) { m_CacheVersion = version; }
 
+        // A bundle from the download cache: done at once, with the bytes kept there.
+        WWW(byte[] cached, string url)
+        {
+            this.url = url;
+            m_Bytes = cached;
+            m_Done = true;
+        }
+
         async Task Send(HttpRequestMessage request)
         {
             try
@@ -76,7 +84,8 @@ namespace UnityEngine
         {
             get
             {
-                if (m_Done && m_Error == null && m_CacheVersion >= 0) Caching.Add(url, m_CacheVersion);
+                if (m_Done && m_Error == null && m_CacheVersion >= 0) Caching.Add(url, m_CacheVersion, m_Bytes);
+                if (m_Done) m_CacheVersion = -1;
                 return m_Done;
             }
         }
@@ -109,8 +118,11 @@ namespace UnityEngine
 
         public void Dispose() { if (!m_Done) m_Cancel.Cancel(); }
 
-        // No download cache on this host: the bundle is fetched each time and its version noted for Caching.IsVersionCached.
-        public static WWW LoadFromCacheOrDownload(string url, int version) { return new WWW(url, version); }
+        // From the download cache when that url and version are there, else fetched and then kept there.
+        public static WWW LoadFromCacheOrDownload(string url, int version)
+        {
+            return Caching.IsVersionCached(url, version) ? new WWW(System.IO.File.ReadAllBytes(Caching.PathOf(url, version)), url) : new WWW(url, version);
+        }
 
         public static string EscapeURL(string s) { return Uri.EscapeDataString(s).Replace("%20", "+"); }
 
@@ -128,17 +140,31 @@ namespace UnityEngine
         public void AddField(string fieldName, string value) { m_Fields.Add(WWW.EscapeURL(fieldName) + "=" + WWW.EscapeURL(value)); }
     }
 
-    // Unity's download cache: this host keeps none, it only remembers what LoadFromCacheOrDownload fetched.
+    // Unity's download cache: a file a url and version under persistentDataPath/UnityCache, so it outlasts the run.
     public static class Caching
     {
-        static readonly HashSet<(string, int)> s_Cached = new HashSet<(string, int)>();
-
         public static long maximumAvailableDiskSpace { get; set; } = long.MaxValue;
 
-        internal static void Add(string url, int version) { lock (s_Cached) s_Cached.Add((url, version)); }
+        static string Folder { get { return System.IO.Path.Combine(Application.persistentDataPath, "UnityCache"); } }
 
-        public static bool IsVersionCached(string url, int version) { lock (s_Cached) return s_Cached.Contains((url, version)); }
+        internal static string PathOf(string url, int version)
+        {
+            byte[] hash = System.Security.Cryptography.MD5.HashData(System.Text.Encoding.UTF8.GetBytes(url));
+            return System.IO.Path.Combine(Folder, Convert.ToHexString(hash) + "_" + version);
+        }
 
-        public static bool CleanCache() { lock (s_Cached) s_Cached.Clear(); return true; }
+        internal static void Add(string url, int version, byte[] bytes)
+        {
+            System.IO.Directory.CreateDirectory(Folder);
+            System.IO.File.WriteAllBytes(PathOf(url, version), bytes);
+        }
+
+        public static bool IsVersionCached(string url, int version) { return System.IO.File.Exists(PathOf(url, version)); }
+
+        public static bool CleanCache()
+        {
+            if (System.IO.Directory.Exists(Folder)) System.IO.Directory.Delete(Folder, true);
+            return true;
+        }
     }
 }
