@@ -13,21 +13,21 @@ namespace UnityEngine
 
         public void Call(string methodName, params object[] args) { if (m_Class == DeviceMail.JavaClass && methodName == "composeEmail") DeviceMail.Compose(args); }
 
-        public T Call<T>(string methodName, params object[] args) { return Answer<T>(m_Class); }
+        public T Call<T>(string methodName, params object[] args) { return Answer<T>(); }
 
         public void CallStatic(string methodName, params object[] args) { }
 
-        public T CallStatic<T>(string methodName, params object[] args) { return Answer<T>(m_Class); }
+        public T CallStatic<T>(string methodName, params object[] args) { return Answer<T>(); }
 
-        public T GetStatic<T>(string fieldName) { return Answer<T>(m_Class); }
+        public T GetStatic<T>(string fieldName) { return Answer<T>(); }
 
         public void SetStatic<T>(string fieldName, T val) { }
 
         public void Dispose() { }
 
-        static T Answer<T>(string className)
+        T Answer<T>()
         {
-            return typeof(AndroidJavaObject).IsAssignableFrom(typeof(T)) ? (T)(object)new AndroidJavaObject(className) : default(T);
+            return typeof(AndroidJavaObject).IsAssignableFrom(typeof(T)) ? (T)(object)new AndroidJavaObject(m_Class) : default(T);
         }
     }
 
