@@ -66,6 +66,9 @@ public static class Host
 			case "drag":
 				Drag(arg);
 				break;
+			case "swipe":
+				Swipe(arg);
+				break;
 			case "wait":
 				Run(float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture));
 				break;
@@ -84,7 +87,7 @@ public static class Host
 			case "":
 				break;
 			default:
-				Console.WriteLine("? call TYPE.METHOD [ARG] | touch ID | drag ID X Y | tap PATH | type TEXT | back | pause | resume | wait SECONDS | screen | quit");
+				Console.WriteLine("? call TYPE.METHOD [ARG] | touch ID | drag ID X Y | swipe X1 Y1 X2 Y2 | tap PATH | type TEXT | back | pause | resume | wait SECONDS | screen | quit");
 				break;
 		}
 		return !EngineHost.quitting;
@@ -212,6 +215,23 @@ public static class Host
 		}
 		EngineHost.TouchDown(point.Value);
 		Frames(2);
+		EngineHost.TouchUp();
+		Frames(3);
+	}
+
+	/// <summary>
+	/// A finger down at screen point X1,Y1, moved in five steps to X2,Y2, lifted there (the swipe from the left edge).
+	/// </summary>
+	public static void Swipe(string line)
+	{
+		float[] p = line.Split(' ').Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray();
+		EngineHost.TouchDown(new Vector2(p[0], p[1]));
+		Frames(2);
+		for (int step = 1; step <= 5; step++)
+		{
+			EngineHost.TouchMove(Vector2.Lerp(new Vector2(p[0], p[1]), new Vector2(p[2], p[3]), step / 5f));
+			Frames(1);
+		}
 		EngineHost.TouchUp();
 		Frames(3);
 	}
