@@ -65,6 +65,23 @@ namespace UnityEngine
             return null;
         }
 
+        // For a field of an abstract type, the subtype that the art would hold: the one whose name shares the longest start
+        // with the form's (UIFormDebugPanel: UIDebugItemWidget), past "UI"; none if no name shares more.
+        static Type SubtypeLike(Type baseType, string formName)
+        {
+            string name = formName.Replace("(Clone)", "").Replace("Form", "");
+            Type best = null;
+            int bestLength = 2;
+            foreach (Type t in baseType.Assembly.GetTypes())
+            {
+                if (t.IsAbstract || !baseType.IsAssignableFrom(t)) continue;
+                int length = 0;
+                while (length < t.Name.Length && length < name.Length && t.Name[length] == name[length]) length++;
+                if (length > bestLength) { best = t; bestLength = length; }
+            }
+            return best;
+        }
+
         // A blank child in the path's place (Transform.Find on a blank object).
         internal static Transform AddChild(Transform parent, string name)
         {
@@ -128,11 +145,15 @@ namespace UnityEngine
                     }
                     else if (IsRecord(ft))
                     {
-                        if (current == null && s_Depth < MaxDepth) blank = BlankRecord(ft, owner);
+                        if (current == null && (s_Depth < MaxDepth || ft.Assembly == typeof(Object).Assembly)) blank = BlankRecord(ft, owner);
                     }
                     else if (owner != null && IsPart(ft) && (current == null || (current is Object o && o == null)) && s_Parts++ < MaxParts)
                     {
                         blank = MakePart(owner.transform, f.Name, ft);
+                    }
+                    else if (owner != null && ft.IsAbstract && typeof(Component).IsAssignableFrom(ft) && current == null && SubtypeLike(ft, owner.transform.root.name) is Type like && s_Parts++ < MaxParts)
+                    {
+                        blank = MakePart(owner.transform, f.Name, like);   // a list's item widget: the form's own kind
                     }
                     if (blank != null) f.SetValue(target, blank);
                 }
