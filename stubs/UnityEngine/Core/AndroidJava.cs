@@ -1,6 +1,6 @@
 // Stands in for the Unity engine's Java bridge (a device plug-in): there is no Java side on this host, so calls do nothing
-// and answer the default; an object asked for is another such stand-in. The one call handed on: the device's mail
-// composer (DeviceMail).
+// and answer the default; an object asked for is another such stand-in. The calls handed on: the device's support plug-in's
+// (DeviceSupport).
 using System;
 
 namespace UnityEngine
@@ -11,7 +11,7 @@ namespace UnityEngine
 
         public AndroidJavaObject(string className, params object[] args) { m_Class = className; }
 
-        public void Call(string methodName, params object[] args) { if (m_Class == DeviceMail.JavaClass && methodName == "composeEmail") DeviceMail.Compose(args); }
+        public void Call(string methodName, params object[] args) { if (m_Class == DeviceSupport.JavaClass) DeviceSupport.Call(methodName, args); }
 
         public T Call<T>(string methodName, params object[] args) { return Answer<T>(); }
 
