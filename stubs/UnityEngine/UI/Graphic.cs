@@ -17,7 +17,10 @@ namespace UnityEngine.UI
 
         public virtual bool raycastTarget { get { return m_RaycastTarget; } set { m_RaycastTarget = value; } }
 
-        public virtual Material material { get { return m_Material; } set { m_Material = value; SetMaterialDirty(); } }
+        // Without one of its own, a graphic has the default UI material, as in Unity.
+        public virtual Material material { get { return m_Material != null ? m_Material : defaultGraphicMaterial; } set { m_Material = value; SetMaterialDirty(); } }
+
+        public static Material defaultGraphicMaterial { get; } = new Material { name = "Default UI Material" };
 
         public virtual Texture mainTexture { get { return material == null ? null : material.mainTexture; } }
 
