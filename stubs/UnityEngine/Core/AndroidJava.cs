@@ -1,14 +1,17 @@
 // Stands in for the Unity engine's Java bridge (a device plug-in): there is no Java side on this host, so calls do nothing
-// and answer the default; an object asked for is another such stand-in.
+// and answer the default; an object asked for is another such stand-in. The calls handed on: the device's support plug-in's
+// (DeviceSupport).
 using System;
 
 namespace UnityEngine
 {
     public class AndroidJavaObject : IDisposable
     {
-        public AndroidJavaObject(string className, params object[] args) { }
+        readonly string m_Class;
 
-        public void Call(string methodName, params object[] args) { }
+        public AndroidJavaObject(string className, params object[] args) { m_Class = className; }
+
+        public void Call(string methodName, params object[] args) { if (m_Class == DeviceSupport.JavaClass) DeviceSupport.Call(methodName, args); }
 
         public T Call<T>(string methodName, params object[] args) { return Answer<T>(); }
 
@@ -27,9 +30,9 @@ namespace UnityEngine
 
         public void Dispose() { }
 
-        static T Answer<T>()
+        T Answer<T>()
         {
-            return typeof(AndroidJavaObject).IsAssignableFrom(typeof(T)) ? (T)(object)new AndroidJavaObject("") : default(T);
+            return typeof(AndroidJavaObject).IsAssignableFrom(typeof(T)) ? (T)(object)new AndroidJavaObject(m_Class) : default(T);
         }
     }
 
