@@ -13,7 +13,7 @@ public class Payments_Impl_Base : MonoBehaviour {
         transaction.type = Payments.PurchaseTransactionType.DUMMY;
         transaction.transaction_data = new Dictionary<string, string>();
         transaction.transaction_data["signature"] = CryptoUtils.GetMd5FromString(TEST_STRING);
-        on_complete(true, string.Empty, null, transaction);
+        on_complete(Billing.Pay(product_id), string.Empty, null, transaction);
     }
 
 	public void consumeProducts(List<string> productIdentifiers)

@@ -1,0 +1,168 @@
+// Stands in for the game's server, its battles: scan (another player it keeps, or a base from bases.json), the
+// battles it is sent, kept in battles.json for the history and the replays, the campaign's missions, and the
+// purchases of spice, credited only for what the store stand-in (Billing) charged.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json;
+
+public partial class GameServer
+{
+	// What each player was last sent to attack: uid, world, bot, mission.
+	private readonly Dictionary<string, Dictionary<string, object>> scanned = new Dictionary<string, Dictionary<string, object>>();
+
+	private static Dictionary<string, object> Section(Dictionary<string, object> parent, string key)
+	{
+		if (!(parent.GetValueOrDefault(key) is Dictionary<string, object> section))
+		{
+			parent[key] = section = new Dictionary<string, object>();
+		}
+		return section;
+	}
+
+	private static int Number(object value)
+	{
+		return value == null ? 0 : Convert.ToInt32(value, System.Globalization.CultureInfo.InvariantCulture);
+	}
+
+	private static Dictionary<string, object> Copy(object world)
+	{
+		return (Dictionary<string, object>)Pathfinding.Serialization.JsonFx.JsonReader.Deserialize(JsonConvert.SerializeObject(world));
+	}
+
+	private Dictionary<string, object> Bases()
+	{
+		return Copy(JsonConvert.DeserializeObject(File.ReadAllText(Path.Combine(DataDir, "bases.json")).Replace("$SERVER", "")));
+	}
+
+	private List<Dictionary<string, object>> Battles()
+	{
+		string file = Path.Combine(DataDir, "battles.json");
+		return File.Exists(file) ? ((object[])Pathfinding.Serialization.JsonFx.JsonReader.Deserialize(File.ReadAllText(file)))
+			.Cast<Dictionary<string, object>>().ToList() : new List<Dictionary<string, object>>();
+	}
+
+	private static string Name(Dictionary<string, object> world, string uid)
+	{
+		return (Section(world, "user").GetValueOrDefault("name") as string) ?? uid;
+	}
+
+	public void On_scan(Player p, Dictionary<string, object> action, Dictionary<string, object> reply)
+	{
+		var resources = Section(Section(p.World, "user"), "resources");
+		var system = Section(reply, "system");
+		if (Number(resources.GetValueOrDefault("minerals")) < 0)
+		{
+			resources["minerals"] = Number(resources["minerals"]) + Number(action.GetValueOrDefault("scan_cost"));
+			reply["scan_failure"] = true;
+			reply["resources"] = resources.ToDictionary(r => r.Key, r => Number(r.Value));
+			reply["shield"] = Number(Section(Section(p.World, "user"), "other").GetValueOrDefault("shield"));
+			return;
+		}
+		string uid, mission = action.GetValueOrDefault("mission")?.ToString();
+		Dictionary<string, object> world;
+		if (mission != null)
+		{
+			uid = "mission_" + mission;
+			world = (Dictionary<string, object>)Section(Bases(), "missions")[mission];
+			reply["mission_code"] = Number(mission);
+			reply["asteroid_id"] = Number(action.GetValueOrDefault("asteroid_id"));
+		}
+		else
+		{
+			var skip = ((action.GetValueOrDefault("last_opponents_ids") as System.Collections.IEnumerable) ?? new object[0]).Cast<object>().Select(o => o.ToString());
+			var revenge = Battles().FirstOrDefault(b => action.ContainsKey("revenge") && Number(b["id"]) == Number(action["revenge"]) && (string)b["defender_uid"] == p.Id);
+			Player other = revenge != null ? Players.GetValueOrDefault((string)revenge["attacker_uid"])
+				: Players.Values.Where(o => o.Id != p.Id && !skip.Contains(o.Id) && o.World.ContainsKey("map")).OrderBy(o => o.Id).FirstOrDefault();
+			uid = other?.Id ?? "bot_1";
+			world = other != null ? Copy(other.World) : (Dictionary<string, object>)Bases()["bot"];
+		}
+		reply["opponent"] = world;
+		reply["opponent_is_bot"] = !Players.ContainsKey(uid);
+		reply["battle_trophies"] = new Dictionary<string, int> { { "win_1", 10 }, { "win_2", 20 }, { "win_3", 30 }, { "win_opponent_lose_1", 5 }, { "win_opponent_lose_2", 10 }, { "win_opponent_lose_3", 15 }, { "on_lose_attacker_lose", 5 }, { "on_lose_opponent_gain", 5 } };
+		system["opponent_uid"] = uid;
+		system["opponent_world_id"] = 1;
+		system["opponent_world_created_at"] = 0;
+		scanned[p.Id] = new Dictionary<string, object> { { "uid", uid }, { "world", world }, { "mission", mission } };
+		Log("scan: " + p.Id + " attacks " + uid);
+	}
+
+	public void On_battle(Player p, Dictionary<string, object> action, Dictionary<string, object> reply)
+	{
+		var opponent = scanned.GetValueOrDefault(p.Id);
+		if (opponent == null || (bool)action.GetValueOrDefault("intermediate_run", false))
+		{
+			return;
+		}
+		var battles = Battles();
+		string defender = (string)opponent["uid"];
+		var world = (Dictionary<string, object>)opponent["world"];
+		battles.Add(new Dictionary<string, object>
+		{
+			{ "id", battles.Count + 1 }, { "created_at", (int)Now }, { "replay_day", 0 },
+			{ "attacker_uid", p.Id }, { "attacker_name", Name(p.World, p.Id) }, { "defender_uid", defender }, { "defender_name", Name(world, defender) },
+			{ "stars", Number(action.GetValueOrDefault("stars")) }, { "damage_percent", Number(action.GetValueOrDefault("damage_percent")) },
+			{ "attacker_minerals", Number(action.GetValueOrDefault("minerals_earned")) }, { "attacker_uranium", Number(action.GetValueOrDefault("uranium_earned")) },
+			{ "replay_length", Number(action.GetValueOrDefault("battle_length")) }, { "battle_started_at", (int)(Convert.ToInt64(action.GetValueOrDefault("battle_started_at", 0)) / 1000) },
+			{ "deployed_units", action.GetValueOrDefault("deployed_units") }, { "battle_log", action.GetValueOrDefault("battle_log") },
+			{ "mission", opponent["mission"] }, { "world", world }, { "can_revenge", Players.ContainsKey(defender) }
+		});
+		File.WriteAllText(Path.Combine(DataDir, "battles.json"), JsonConvert.SerializeObject(battles));
+		Log("battle: " + p.Id + " against " + defender + ", " + action.GetValueOrDefault("stars") + " stars");
+	}
+
+	public void On_return_from_battle(Player p, Dictionary<string, object> action, Dictionary<string, object> reply)
+	{
+		scanned.Remove(p.Id);
+	}
+
+	public void On_load_replays(Player p, Dictionary<string, object> action, Dictionary<string, object> reply)
+	{
+		bool byUs = (bool)action.GetValueOrDefault("replays_by_us", false);
+		reply[byUs ? "attacks_by_us" : "attacks"] = Battles().Where(b => (string)b[byUs ? "attacker_uid" : "defender_uid"] == p.Id && b["mission"] == null)
+			.Select(b => b.Where(f => f.Key != "world" && f.Key != "deployed_units" && f.Key != "battle_log").ToDictionary(f => f.Key, f => f.Value))
+			.Select(b => { b["replay_available"] = true; b["attacks_by_us"] = byUs; b["can_revenge"] = !byUs && (bool)b["can_revenge"]; b["is_bot"] = !Players.ContainsKey((string)b["attacker_uid"]); return b; })
+			.Reverse().ToArray();
+	}
+
+	public void On_replay(Player p, Dictionary<string, object> action, Dictionary<string, object> reply)
+	{
+		var battle = Battles().FirstOrDefault(b => Number(b["id"]) == Number(action.GetValueOrDefault("replay_id")) && ((string)b["attacker_uid"] == p.Id || (string)b["defender_uid"] == p.Id));
+		if (battle == null)
+		{
+			reply["replay_failure"] = true;
+			return;
+		}
+		var system = Section(reply, "system");
+		system["has_replay"] = 1;
+		system["replay_length"] = battle["replay_length"];
+		system["opponent_uid"] = battle["defender_uid"];
+		system["opponent_world_id"] = 1;
+		reply["opponent"] = battle["world"];
+		reply["deployed_units"] = battle["deployed_units"];
+		reply["battle_log"] = battle["battle_log"];
+		reply["replay_id"] = battle["id"];
+		foreach (string field in new[] { "attacker_uid", "defender_uid", "attacker_name", "defender_name", "stars", "damage_percent", "day" })
+		{
+			reply["replay_" + field] = battle.GetValueOrDefault(field == "day" ? "replay_day" : field);
+		}
+	}
+
+	public void On_buy_spice(Player p, Dictionary<string, object> action, Dictionary<string, object> reply)
+	{
+		var item = (Dictionary<string, object>)Section(Section(Config, "configs"), "items")[action["item_code"].ToString()];
+		string product = (string)item["IapItemCode"];
+		if (!Billing.Consume(product))
+		{
+			// Not charged: the spice the client added is taken back.
+			var resources = Section(Section(p.World, "user"), "resources");
+			resources["spice"] = Number(resources.GetValueOrDefault("spice")) - Number(item["spice_amount"]);
+			Log("buy_spice: " + product + " was not paid");
+			return;
+		}
+		reply["products_to_consume"] = new[] { product };
+		reply["last_transaction_id"] = p.Id + "_" + Now;
+		Log("buy_spice: " + product + " paid, " + item["spice_amount"] + " spice");
+	}
+}
