@@ -34,6 +34,8 @@ public static class Host
 		TopCamera.Create().gameObject.tag = "TopCamera";
 		UnityEngine.Object.Instantiate(Resources.Load<GameObject>("LEVEL")).name = "LEVEL";
 		var app = new GameObject("App").AddComponent<App>();
+		// The entry scene's App object also carries the atlas list; no atlas here, as no art.
+		app.gameObject.AddComponent<AtlasManager>().UIAtlases = new SpAtlas[0];
 		if (serverUrl != null)
 		{
 			app.customServerUrl = serverUrl;

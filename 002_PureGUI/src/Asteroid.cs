@@ -371,7 +371,7 @@ public class Asteroid : BuilderMapObject
         {
             // The click action is executed here only to probe for errors that change how the
             // bubble looks.
-            string result = onClickAction.Execute();
+            string result = onClickAction.Execute(true);
             if (!string.IsNullOrEmpty(result))
             {
                 if (onClickAction.ErrorCode(onClickAction.GetFirstError()) == "command center upgrade level mismatch")
@@ -382,7 +382,7 @@ public class Asteroid : BuilderMapObject
                 else if(onClickAction.ErrorCode(onClickAction.GetFirstError()) == "complete previous campaign")
                 {
                     GetCompleteCampaignGUIParamsAction previousCampaignAction = new GetCompleteCampaignGUIParamsAction(Code, State, ObjectId);
-                    result = previousCampaignAction.Execute();
+                    result = previousCampaignAction.Execute(true);
                     if(String.IsNullOrEmpty(result))
                     {
                         // The previous-campaign params replace the normal ones only if that action
@@ -429,7 +429,7 @@ public class Asteroid : BuilderMapObject
             if (spaceport == null)
             {
                 GetAsteroidNoSpaceportGUIParamsAction action = new GetAsteroidNoSpaceportGUIParamsAction(Code, State, ObjectId);
-                action.Execute();
+                action.Execute(true);
                 return action;
             }
 
@@ -442,7 +442,7 @@ public class Asteroid : BuilderMapObject
                     GetAsteroidGUIParamsAction action = new GetAsteroidGUIParamsAction(Code, State, ObjectId);
                     int gridId = spaceport.ClassId;
                     string buildingName = L10N.GetLocalizedL10NInfoClassIdOrCode(gridId.ToString(), spaceport.Code.ToString(), "shop_item_");
-                    action.Execute();
+                    action.Execute(true);
                     action.AddParameter("hint", string.Format(GlobalConstants.DialogStrings.PleaseWaitForHarvesterToBuild, buildingName));
                     // The hint params carry no on_click, so GetAsteroidOnClickAction returns null
                     // for this case.
@@ -451,14 +451,14 @@ public class Asteroid : BuilderMapObject
                 else if (spaceport.HarvesterIsFull())
                 {
                     GetFullHarvesterGUIParamsAction action = new GetFullHarvesterGUIParamsAction(Code, State, ObjectId);
-                    action.Execute();
+                    action.Execute(true);
                     return action;
                 }
             }
         }
 
         GetAsteroidGUIParamsAction onClickAction = new GetAsteroidGUIParamsAction(Code, State, ObjectId);
-        onClickAction.Execute();
+        onClickAction.Execute(true);
         return onClickAction;
     }
 
@@ -540,7 +540,7 @@ public class Asteroid : BuilderMapObject
     public int GetMissionCode()
     {
         GetAsteroidMissionAction action = new GetAsteroidMissionAction(Code, State, ObjectId);
-        string result = action.Execute();
+        string result = action.Execute(true);
         if (String.IsNullOrEmpty(result))
         {
             // A missing mission_code also gives -1.

@@ -696,7 +696,7 @@ public class AsteroidsCampaignTool : ToolBase
         ResetFlags();
         // The first Execute call only returns an error text. An empty text means the scan can
         // start, and Execute(false) then applies it.
-        string actionResult = _action.Execute();
+        string actionResult = _action.Execute(true);
 
         if (string.IsNullOrEmpty(actionResult))
         {
@@ -918,7 +918,7 @@ public class AsteroidsCampaignTool : ToolBase
 			return;
         }
 
-        string errorMessage = action.Execute();
+        string errorMessage = action.Execute(true);
 
         if (!string.IsNullOrEmpty(errorMessage))
         {

@@ -142,7 +142,7 @@ public class BuyForSpiceTool:ToolBase
                 var NRact = new BuyResourceForSpiceAction(res.Type, res.Value);
                 // Executed only to calculate SpiceNeeded and any limit error for the prompt. It is
                 // not sent to the server yet.
-                NRact.Execute();
+                NRact.Execute(true);
 
                 if (CheckStoragesLimitAndCCLevelWithHighligh(NRact))
                 {
@@ -181,7 +181,7 @@ public class BuyForSpiceTool:ToolBase
                     return;
                 }
                 FinishNowAction act = new FinishNowAction(minorAtObject.Code, minorAtObject.State, minorAtObject.ObjectId);
-                act.Execute();
+                act.Execute(true);
                 FillBuyForSpiceFormAndShow(
                     GlobalConstants.DialogStrings.AllBuildersAreBusy,
                     GlobalConstants.DialogStrings.WantFinishBuildingForSpiceQuestion,
@@ -382,7 +382,7 @@ public class BuyForSpiceTool:ToolBase
         ResetAfterBuyForSpiceVariables();
         AfterBuyForSpiceCallback = afterCb;
         AfterBuyForSpiceCallbackParam = param;
-        action.Execute();
+        action.Execute(true);
         FillBuyForSpiceFormAndShow(!String.IsNullOrEmpty(title) ? title : GlobalConstants.DialogStrings.StartBoosting,
             boostPrompt, action.SpiceNeeded.ToString(), action);
     }
@@ -392,7 +392,7 @@ public class BuyForSpiceTool:ToolBase
         ResetAfterBuyForSpiceVariables();
         AfterBuyForSpiceCallback = afterCb;
         AfterBuyForSpiceCallbackParam = param;
-        action.Execute();
+        action.Execute(true);
         // A missing RequestCost is shown as 0.
         var val = action.RequestCost == null ? 0 : action.RequestCost.Value;
             FillBuyForSpiceFormAndShow(GlobalConstants.FormSelectedObjectConstants.RequestNowTitle,
@@ -404,7 +404,7 @@ public class BuyForSpiceTool:ToolBase
         ResetAfterBuyForSpiceVariables();
         AfterBuyForSpiceCallback = afterCb;
         AfterBuyForSpiceCallbackParam = param;
-        action.Execute();
+        action.Execute(true);
         FillBuyForSpiceFormAndShow(GlobalConstants.DialogStrings.FinishNowQuestion,
             GlobalConstants.DialogStrings.AreYouSure, action.SpiceNeeded.ToString(), action);
     }
@@ -414,7 +414,7 @@ public class BuyForSpiceTool:ToolBase
         ResetAfterBuyForSpiceVariables();
         AfterBuyForSpiceCallback = afterCb;
         AfterBuyForSpiceCallbackParam = param;
-        action.Execute();
+        action.Execute(true);
         FillBuyForSpiceFormAndShow(GlobalConstants.DialogStrings.FinishNowQuestion,
             GlobalConstants.DialogStrings.AreYouSure, action.SpiceNeeded.ToString(), action);
     }
@@ -424,7 +424,7 @@ public class BuyForSpiceTool:ToolBase
         ResetAfterBuyForSpiceVariables();
         AfterBuyForSpiceCallback = cb;
         AfterBuyForSpiceCallbackParam = param;
-        action.Execute();
+        action.Execute(true);
         FillBuyForSpiceFormAndShow(GlobalConstants.DialogStrings.BuyShieldForSpice,
             GlobalConstants.DialogStrings.AreYouSure, action.SpiceNeeded.ToString(), action);
     }
@@ -434,7 +434,7 @@ public class BuyForSpiceTool:ToolBase
         ResetAfterBuyForSpiceVariables();
         AfterBuyForSpiceCallback = cb;
         AfterBuyForSpiceCallbackParam = param;
-        action.Execute();
+        action.Execute(true);
 
         // The resource type shown is taken from the config item named by "item_code". Enum.Parse
         // throws if the config name is not a ResourceType.
@@ -451,7 +451,7 @@ public class BuyForSpiceTool:ToolBase
         ResetAfterBuyForSpiceVariables();
         AfterBuyForSpiceCallback = cb;
         AfterBuyForSpiceCallbackParam = param;
-        action.Execute();
+        action.Execute(true);
 
         // When the storage is already full there is no prompt; the parent tool highlights the
         // reason instead.

@@ -248,7 +248,7 @@ public class ScanAndHistoryTool : ToolBase
             ScanAction action = new ScanAction();
             // Executing the scan here only fetches its price; the cost read just below depends on
             // this call having run.
-            action.Execute(); // запрашиваем новый скан только для того чтобы получить стоимость сканирования
+            action.Execute(true); // запрашиваем новый скан только для того чтобы получить стоимость сканирования
 
             form.UpdateFame(ClassSingleton<LibModel>.get.Get("user", "stats", "fame"));
             form.UpdateScanCost(action.ScanCost.Value);
@@ -404,7 +404,7 @@ public class ScanAndHistoryTool : ToolBase
         if (_action == null)
             return;
 
-        error = _action.Execute();
+        error = _action.Execute(true);
 
         if(string.IsNullOrEmpty(error))
         {

@@ -5,7 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Newtonsoft.Json;
+using Pathfinding.Serialization.JsonFx;
 
 public partial class GameServer
 {
@@ -28,24 +28,23 @@ public partial class GameServer
 
 	private static Dictionary<string, object> Copy(object world)
 	{
-		return (Dictionary<string, object>)Pathfinding.Serialization.JsonFx.JsonReader.Deserialize(JsonConvert.SerializeObject(world));
+		return JsonReader.Deserialize<Dictionary<string, object>>(JsonWriter.Serialize(world));
 	}
 
 	private Dictionary<string, object> Bases()
 	{
-		return Copy(JsonConvert.DeserializeObject(File.ReadAllText(Path.Combine(DataDir, "bases.json")).Replace("$SERVER", "")));
+		return JsonReader.Deserialize<Dictionary<string, object>>(ReadData("bases.json"));
 	}
 
 	private List<Dictionary<string, object>> Battles()
 	{
 		string file = Path.Combine(DataDir, "battles.json");
-		return File.Exists(file) ? ((object[])Pathfinding.Serialization.JsonFx.JsonReader.Deserialize(File.ReadAllText(file)))
-			.Cast<Dictionary<string, object>>().ToList() : new List<Dictionary<string, object>>();
+		return File.Exists(file) ? JsonReader.Deserialize<Dictionary<string, object>[]>(File.ReadAllText(file)).ToList() : new List<Dictionary<string, object>>();
 	}
 
-	private static string Name(Dictionary<string, object> world, string uid)
+	private static string Name(string uid)
 	{
-		return (Section(world, "user").GetValueOrDefault("name") as string) ?? uid;
+		return Players.TryGetValue(uid, out Player player) ? player.Name : uid;
 	}
 
 	public void On_scan(Player p, Dictionary<string, object> action, Dictionary<string, object> reply)
@@ -80,7 +79,13 @@ public partial class GameServer
 		}
 		reply["opponent"] = world;
 		reply["opponent_is_bot"] = !Players.ContainsKey(uid);
-		reply["battle_trophies"] = new Dictionary<string, int> { { "win_1", 10 }, { "win_2", 20 }, { "win_3", 30 }, { "win_opponent_lose_1", 5 }, { "win_opponent_lose_2", 10 }, { "win_opponent_lose_3", 15 }, { "on_lose_attacker_lose", 5 }, { "on_lose_opponent_gain", 5 } };
+		var trophies = new Dictionary<string, int> { { "on_lose_attacker_lose", 5 }, { "on_lose_opponent_gain", 5 } };
+		for (int stars = 1; stars <= 5; stars++)
+		{
+			trophies["win_" + stars] = 6 * stars;
+			trophies["win_opponent_lose_" + stars] = 3 * stars;
+		}
+		reply["battle_trophies"] = trophies;
 		system["opponent_uid"] = uid;
 		system["opponent_world_id"] = 1;
 		system["opponent_world_created_at"] = 0;
@@ -101,14 +106,14 @@ public partial class GameServer
 		battles.Add(new Dictionary<string, object>
 		{
 			{ "id", battles.Count + 1 }, { "created_at", (int)Now }, { "replay_day", 0 },
-			{ "attacker_uid", p.Id }, { "attacker_name", Name(p.World, p.Id) }, { "defender_uid", defender }, { "defender_name", Name(world, defender) },
+			{ "attacker_uid", p.Id }, { "attacker_name", p.Name }, { "defender_uid", defender }, { "defender_name", Name(defender) },
 			{ "stars", Number(action.GetValueOrDefault("stars")) }, { "damage_percent", Number(action.GetValueOrDefault("damage_percent")) },
 			{ "attacker_minerals", Number(action.GetValueOrDefault("minerals_earned")) }, { "attacker_uranium", Number(action.GetValueOrDefault("uranium_earned")) },
 			{ "replay_length", Number(action.GetValueOrDefault("battle_length")) }, { "battle_started_at", (int)(Convert.ToInt64(action.GetValueOrDefault("battle_started_at", 0)) / 1000) },
 			{ "deployed_units", action.GetValueOrDefault("deployed_units") }, { "battle_log", action.GetValueOrDefault("battle_log") },
 			{ "mission", opponent["mission"] }, { "world", world }, { "can_revenge", Players.ContainsKey(defender) }
 		});
-		File.WriteAllText(Path.Combine(DataDir, "battles.json"), JsonConvert.SerializeObject(battles));
+		File.WriteAllText(Path.Combine(DataDir, "battles.json"), JsonWriter.Serialize(battles));
 		Log("battle: " + p.Id + " against " + defender + ", " + action.GetValueOrDefault("stars") + " stars");
 	}
 
@@ -151,7 +156,7 @@ public partial class GameServer
 
 	public void On_buy_spice(Player p, Dictionary<string, object> action, Dictionary<string, object> reply)
 	{
-		var item = (Dictionary<string, object>)Section(Section(Config, "configs"), "items")[action["item_code"].ToString()];
+		var item = (Dictionary<string, object>)Section(Config, "items")[action["item_code"].ToString()];
 		string product = (string)item["IapItemCode"];
 		if (!Billing.Consume(product))
 		{
