@@ -17,7 +17,14 @@ namespace UnityEngine.UI
 
         public virtual bool raycastTarget { get { return m_RaycastTarget; } set { m_RaycastTarget = value; } }
 
-        public virtual Material material { get { return m_Material; } set { m_Material = value; SetMaterialDirty(); } }
+        static Material s_DefaultGraphicMaterial;
+
+        public static Material defaultGraphicMaterial { get { return s_DefaultGraphicMaterial ?? (s_DefaultGraphicMaterial = new Material { name = "Default UI Material" }); } }
+
+        public virtual Material defaultMaterial { get { return defaultGraphicMaterial; } }
+
+        // With none set, the default material, as Unity's.
+        public virtual Material material { get { return m_Material != null ? m_Material : defaultMaterial; } set { m_Material = value; SetMaterialDirty(); } }
 
         public virtual Texture mainTexture { get { return material == null ? null : material.mainTexture; } }
 
