@@ -46,7 +46,10 @@ namespace UnityEngine
     {
         readonly List<AnimationState> m_States = new List<AnimationState>();
 
-        public AnimationClip clip { get; set; }
+        AnimationClip m_Clip;
+
+        // A blank's default clip is the missing art's one, a second long.
+        public AnimationClip clip { get { if (m_Clip == null && gameObject.m_IsBlank) m_Clip = new AnimationClip { name = "blank", length = 1f }; return m_Clip; } set { m_Clip = value; } }
         public WrapMode wrapMode { get; set; }
 
         public AnimationState this[string name]
