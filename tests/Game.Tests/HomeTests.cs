@@ -1,0 +1,169 @@
+using System.Collections.Generic;
+using Xunit;
+
+// The home base's jobs from the start, against the server stand-in in the process (config_home.json's rules).
+[Collection("EngineHost")]
+public class HomeTests
+{
+	static Dictionary<string, object> Section(Session s, string name)
+	{
+		return (Dictionary<string, object>)s.Player.World[name];
+	}
+
+	static Dictionary<string, object> Get(Dictionary<string, object> d, string key)
+	{
+		return (Dictionary<string, object>)d[key];
+	}
+
+	// What the device's home button does: the queued actions go to the server.
+	static void Flush(Session s)
+	{
+		s.Line("pause");
+		s.Line("resume");
+		s.Run(2);
+	}
+
+	static string Error(ActionBase action)
+	{
+		action.Execute(true, true, true, true);
+		return action.ErrorCode(action.GetFirstError());
+	}
+
+	// A mine's buttons: upgrade (the upgrade form's button), then finish now; the server keeps the second level,
+	// finished, and the next start shows it.
+	[Fact]
+	public void AMineIsUpgradedAndFinishedNow()
+	{
+		using (var s = new Session("home-mine"))
+		{
+			Get(Section(s, "map"), "2")["collected_at"] = (int)GameServer.Now;   // just collected: a touch selects it
+			s.Restart();
+			s.Run(3);
+			s.Line("touch 2");
+			s.Run(1);
+			s.Line("call UISelectedObjectWidget.OnButtonClick 1");
+			s.Run(1);
+			s.Line("call UIFormInfoAndUpgrade.UpgradeButtonClicked");
+			s.Run(1);
+			// The selection stays, its form hidden behind the drone's work: its finish now button's handler.
+			var selected = (SelectObjectTool)App.get.CityMapView.ActiveTool.ChildTool;
+			selected.ActionClickedHandler(new UIEventArgsWithObj(null, "finish_now"));
+			s.Run(2);
+			Flush(s);
+			var mine = Get(Section(s, "map"), "2");
+			var resources = Get(Section(s, "user"), "resources");
+			Assert.Equal(new object[] { 11102, 2, 700, 49, 1 }, new[] { mine["code"], mine["state"], resources["uranium"], resources["spice"], resources["builders"] });
+			s.Restart();
+			Assert.Equal(11102, App.get.CityMapView.FindObjectById(2).Code);
+			Assert.True(App.get.CityMapView.FindObjectById(2).ObjStateIsNormal());
+		}
+	}
+
+	// The command center's edit_base opens the layouts (SelectBaseTool); the editor's save is apply_base_edit with the
+	// moved objects' cells, which the server writes into the map: the next start has the storage where it was put.
+	[Fact]
+	public void AnEditedLayoutIsSaved()
+	{
+		using (var s = new Session("home-layout"))
+		{
+			s.Run(3);
+			s.Line("touch 1");
+			s.Run(1);
+			s.Line("call UISelectedObjectWidget.OnButtonClick 1");
+			s.Run(1);
+			Assert.IsType<SelectBaseTool>(App.get.CityMapView.ActiveTool.ChildTool.ChildTool);
+			var moved = new Dictionary<int, Dictionary<string, int>> { { 3, new Dictionary<string, int> { { "x", 60 }, { "y", 30 } } } };
+			new ApplyBaseEditAction(moved, SyncQueue.get.serverTimeSec).Execute(false, true, true, true);
+			App.get.CityMapView.SendActions(true);
+			s.Run(2);
+			var storage = Get(Section(s, "map"), "3");
+			Assert.Equal(new object[] { 60, 30 }, new[] { storage["x"], storage["y"] });
+			s.Restart();
+			Int2 cell = App.get.CityMapView.FindObjectById(3).Position;
+			Assert.Equal(new[] { 60, 30 }, new[] { cell.x, cell.y });
+		}
+	}
+
+	// The rules the jobs rest on: no upgrade without its cost, no finish before its time, a cancelled upgrade gives the
+	// cost and the builder back and the old level, a collect gives what the mine made in its time.
+	[Fact]
+	public void RulesOfCostTimeAndCancel()
+	{
+		using (var s = new Session("home-rules"))
+		{
+			Get(Section(s, "user"), "resources")["uranium"] = 100;
+			s.Restart();
+			Assert.Equal("insufficient_resource", Error(new Upgrade2Action(11101, 2, 2)));
+			Get(Section(s, "user"), "resources")["uranium"] = 1000;
+			Get(Section(s, "map"), "2")["collected_at"] = (int)GameServer.Now - 3600;
+			s.Restart();
+			new CollectAction(11101, 2, 2).Execute(false);
+			Assert.True(string.IsNullOrEmpty(new Upgrade2Action(11101, 2, 2).Execute(true, true, true, true)));
+			new Upgrade2Action(11101, 2, 2).Execute(false);
+			App.get.CityMapView.SendActions(true);
+			Assert.Equal("too_early_to_finish", Error(new OnFinishAction(11102, 1, 2, SyncQueue.get.serverTimeSec)));
+			new CancelAction(11102, 1, 2).Execute(false);
+			App.get.CityMapView.SendActions(true);
+			Flush(s);
+			var mine = Get(Section(s, "map"), "2");
+			var resources = Get(Section(s, "user"), "resources");
+			Assert.Equal(new object[] { 11101, 2, 1000, 1, 1100 },
+				new[] { mine["code"], mine["state"], resources["uranium"], resources["builders"], resources["minerals"] });
+		}
+	}
+
+	static Dictionary<string, object> Obj(params object[] pairs)
+	{
+		var d = new Dictionary<string, object>();
+		for (int i = 0; i < pairs.Length; i += 2)
+		{
+			d[(string)pairs[i]] = pairs[i + 1];
+		}
+		return d;
+	}
+
+	// A factory (with its research centre and military base) orders two units through its order screen's handler,
+	// the second cancelled, the first finished now; a laboratory starts the unit's research and cancels it: the
+	// server keeps the finished unit and every cost given back, and the next start has the unit on the map.
+	[Fact]
+	public void AUnitIsOrderedAndFinishedAndAResearchCancelled()
+	{
+		using (var s = new Session("home-army"))
+		{
+			var map = Section(s, "map");
+			map["4"] = Obj("code", 30101, "x", 20, "y", 20, "state", 2, "research_id", 5, "spaceport_id", 6);
+			map["5"] = Obj("code", 51101, "x", 20, "y", 25, "state", 2, "factory_id", 4);
+			map["6"] = Obj("code", 60101, "x", 25, "y", 20, "state", 2, "factory_id", 4);
+			map["7"] = Obj("code", 75101, "x", 60, "y", 50, "state", 2);
+			Get(Section(s, "user"), "upgrades")["100"] = 101;
+			Get(Section(s, "user"), "limits")["units"] = 20;
+			s.Restart();
+			s.Run(3);
+			s.Line("touch 4");
+			s.Run(1);
+			var selected = (SelectObjectTool)App.get.CityMapView.ActiveTool.ChildTool;
+			selected.ActionClickedHandler(new UIEventArgsWithObj(null, "order"));
+			var order = (OrderUnitsTool)selected.ChildTool;
+			order.OrderClickedHandler(new UIEventArgsWithObj(null, 100));
+			s.Run(1);
+			order.OrderClickedHandler(new UIEventArgsWithObj(null, 100));
+			App.get.CityMapView.SendActions(true);
+			new CancelUnitAction(30101, 3, 4, 1).Execute(false);
+			var finish = new FinishProductionNow(30101, 3, 4);
+			finish.Execute(true, true, true, true);
+			finish.Execute(false);
+			new UpgradeUnitAction(75101, 2, 7, 100).Execute(false);
+			App.get.CityMapView.SendActions(true);
+			Assert.Equal("too_early_to_finish", Error(new OnFinishAction(75101, 3, 7, SyncQueue.get.serverTimeSec)));
+			new CancelUpgradeUnitAction(75101, 3, 7).Execute(false);
+			App.get.CityMapView.SendActions(true);
+			Flush(s);
+			var resources = Get(Section(s, "user"), "resources");
+			Assert.Equal(new object[] { 1, 1, 950, 1000, 2 },
+				new[] { Get(Get(s.Player.World, "army"), "101")["count"], Get(Get(s.Player.World, "factory_units"), "4")["100"],
+					resources["minerals"], resources["uranium"], Get(map, "7")["state"] });
+			s.Restart();
+			Assert.Single(App.get.CityMapView.UnitsGeneral[101]);
+		}
+	}
+}
