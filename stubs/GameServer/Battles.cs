@@ -79,7 +79,9 @@ public partial class GameServer
 		}
 		reply["opponent"] = world;
 		reply["opponent_is_bot"] = !Players.ContainsKey(uid);
-		var trophies = new Dictionary<string, int> { { "on_lose_attacker_lose", 5 }, { "on_lose_opponent_gain", 5 } };
+		// A loss takes at most the fame the attacker has.
+		int fame = Math.Min(5, Number(Section(Section(p.World, "user"), "stats").GetValueOrDefault("fame")));
+		var trophies = new Dictionary<string, int> { { "on_lose_attacker_lose", fame }, { "on_lose_opponent_gain", fame } };
 		for (int stars = 1; stars <= 5; stars++)
 		{
 			trophies["win_" + stars] = 6 * stars;
