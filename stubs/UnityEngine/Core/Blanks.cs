@@ -65,6 +65,23 @@ namespace UnityEngine
             return null;
         }
 
+        // For a field of an abstract type, the subtype that the art would hold: the one whose name shares the longest start
+        // with the form's (UIFormDebugPanel: UIDebugItemWidget), past "UI"; none if no name shares more.
+        static Type SubtypeLike(Type baseType, string formName)
+        {
+            string name = formName.Replace("(Clone)", "").Replace("Form", "");
+            Type best = null;
+            int bestLength = 2;
+            foreach (Type t in baseType.Assembly.GetTypes())
+            {
+                if (t.IsAbstract || !baseType.IsAssignableFrom(t)) continue;
+                int length = 0;
+                while (length < t.Name.Length && length < name.Length && t.Name[length] == name[length]) length++;
+                if (length > bestLength) { best = t; bestLength = length; }
+            }
+            return best;
+        }
+
         // A blank child in the path's place (Transform.Find on a blank object).
         internal static Transform AddChild(Transform parent, string name)
         {
@@ -78,8 +95,8 @@ namespace UnityEngine
 
         // Fills the serialized fields of a component added to a blank object, or of a blank ScriptableObject: its
         // Component/GameObject fields with blank children, its assets (materials, textures, text...) with blank ones,
-        // curves with flat ones, arrays of records ([Serializable] classes) with one blank record, the missing art's
-        // one variant; other arrays, lists, strings and records are made as Unity's serializer makes them, never null.
+        // curves with flat ones, arrays of records ([Serializable] classes) with one blank record and arrays of names with the field's name, the
+        // missing art's one variant; other arrays, lists, strings and records are made as Unity's serializer makes them, never null.
         internal static void FillFields(Object c)
         {
             if (s_Depth == 0) s_Parts = 0;
@@ -88,6 +105,15 @@ namespace UnityEngine
             try { Fill(c, c as Component); }
             finally { s_Depth--; }
             Cloner.AfterDeserialize(c);
+        }
+
+        // A component added at run time: Unity's serializer leaves none of its serialized arrays null.
+        internal static void EmptyArrays(Component c)
+        {
+            for (Type t = c.GetType(); t != typeof(object) && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+                foreach (FieldInfo f in t.GetFields(Flags))
+                    if (f.FieldType.IsArray && !f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && !f.IsDefined(typeof(NonSerializedAttribute), false) && f.GetValue(c) == null)
+                        f.SetValue(c, Array.CreateInstance(f.FieldType.GetElementType(), 0));
         }
 
         static void Fill(object target, Component owner)
@@ -104,7 +130,8 @@ namespace UnityEngine
                     {
                         Type et = ft.GetElementType();
                         if (current == null) blank = Array.CreateInstance(et, IsRecord(et) && s_Depth < MaxDepth ? 1 : 0);
-                        if (blank is Array one && one.Length == 1) one.SetValue(BlankRecord(et, owner), 0);
+                        if (current == null && et == typeof(string)) blank = new[] { f.Name };   // names of art: the missing art's one
+                        if (blank is Array one && one.Length == 1 && et != typeof(string)) one.SetValue(BlankRecord(et, owner), 0);
                     }
                     else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
                     {
@@ -128,11 +155,15 @@ namespace UnityEngine
                     }
                     else if (IsRecord(ft))
                     {
-                        if (current == null && s_Depth < MaxDepth) blank = BlankRecord(ft, owner);
+                        if (current == null && (s_Depth < MaxDepth || ft.Assembly == typeof(Object).Assembly)) blank = BlankRecord(ft, owner);
                     }
                     else if (owner != null && IsPart(ft) && (current == null || (current is Object o && o == null)) && s_Parts++ < MaxParts)
                     {
                         blank = MakePart(owner.transform, f.Name, ft);
+                    }
+                    else if (owner != null && ft.IsAbstract && typeof(Component).IsAssignableFrom(ft) && current == null && SubtypeLike(ft, owner.transform.root.name) is Type like && s_Parts++ < MaxParts)
+                    {
+                        blank = MakePart(owner.transform, f.Name, like);   // a list's item widget: the form's own kind
                     }
                     if (blank != null) f.SetValue(target, blank);
                 }
