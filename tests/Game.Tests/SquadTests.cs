@@ -31,7 +31,9 @@ public class SquadTests
 	static Player Kept(Session s, string id, string name, int fame)
 	{
 		Player p = s.Server.GetPlayer(id, name);
-		((Dictionary<string, object>)((Dictionary<string, object>)p.World["user"])["stats"])["fame"] = fame;
+		var user = (Dictionary<string, object>)p.World["user"];
+		((Dictionary<string, object>)user["stats"])["fame"] = fame;
+		user["squad"] = new Dictionary<string, object> { { "built", 1 }, { "donate_limit", 10 } };
 		return p;
 	}
 
