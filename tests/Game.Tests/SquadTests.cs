@@ -143,7 +143,7 @@ public class SquadTests
 		GameServer.Squad squad = s.Server.SquadOf(s.Player.Id);
 		Assert.Equal(1, squad.war_state);
 		foreach (int state in new[] { 2, 3, 4 }) {
-			squad.war_until = 0;
+			squad.war_until = GameServer.Now;
 			s.Server.TickWar(squad);
 			Assert.Equal(state, squad.war_state);
 		}
