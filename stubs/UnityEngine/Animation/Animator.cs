@@ -48,7 +48,8 @@ namespace UnityEngine
         }
 
         public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
-        public void SetTrigger(int id) { m_Parameters[id] = true; }
+        // Without a controller (missing art), a trigger leads to the state of its name, as the missing controller's one transition.
+        public void SetTrigger(int id) { m_Parameters[id] = true; if (runtimeAnimatorController == null) m_States[0] = new AnimatorStateInfo { m_Hash = id }; }
         public void ResetTrigger(string name) { ResetTrigger(StringToHash(name)); }
         public void ResetTrigger(int id) { m_Parameters[id] = false; }
         public void SetBool(string name, bool value) { SetBool(StringToHash(name), value); }
