@@ -17,10 +17,13 @@ namespace UnityEngine.UI
 
         public virtual bool raycastTarget { get { return m_RaycastTarget; } set { m_RaycastTarget = value; } }
 
-        // Without one of its own, a graphic has the default UI material, as in Unity.
-        public virtual Material material { get { return m_Material != null ? m_Material : defaultGraphicMaterial; } set { m_Material = value; SetMaterialDirty(); } }
+        static Material s_DefaultUI;
 
-        public static Material defaultGraphicMaterial { get; } = new Material { name = "Default UI Material" };
+        public static Material defaultGraphicMaterial { get { return s_DefaultUI ?? (s_DefaultUI = new Material { name = "Default UI Material" }); } }
+
+        public virtual Material defaultMaterial { get { return defaultGraphicMaterial; } }
+
+        public virtual Material material { get { return m_Material != null ? m_Material : defaultMaterial; } set { m_Material = value; SetMaterialDirty(); } }
 
         public virtual Texture mainTexture { get { return material == null ? null : material.mainTexture; } }
 
