@@ -33,7 +33,7 @@ public static class Host
 		UICamera.Create();
 		TopCamera.Create().gameObject.tag = "TopCamera";
 		UnityEngine.Object.Instantiate(Resources.Load<GameObject>("LEVEL")).name = "LEVEL";
-		var app = new GameObject("App").AddComponent<App>();
+		var app = new GameObject("App", typeof(AtlasManager)).AddComponent<App>();   // the scene's App holds the UI atlases
 		if (serverUrl != null)
 		{
 			app.customServerUrl = serverUrl;
@@ -131,13 +131,21 @@ public static class Host
 		MonoBehaviour target = targets[0];
 		object[] args = null;
 		ParameterInfo[] parameters = method.GetParameters();
-		if (parameters.Length == 0 && arg != null)
+		try
 		{
-			target = targets[int.Parse(arg, CultureInfo.InvariantCulture)];
+			if (parameters.Length == 0 && arg != null)
+			{
+				target = targets[int.Parse(arg, CultureInfo.InvariantCulture)];
+			}
+			else if (parameters.Length == 1)
+			{
+				args = new[] { Argument(target, parameters[0].ParameterType, arg) };
+			}
 		}
-		else if (parameters.Length == 1)
+		catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException || e is OverflowException)
 		{
-			args = new[] { Argument(target, parameters[0].ParameterType, arg) };
+			Console.WriteLine("call: " + typeName + " has no item " + arg + " for " + name + " (" + e.Message + ")");
+			return;
 		}
 		Console.WriteLine("call " + target.GetType().Name + "." + name + (args == null ? "" : " " + args[0]));
 		try
@@ -177,6 +185,12 @@ public static class Host
 		{
 			return Convert.ChangeType(arg, type, CultureInfo.InvariantCulture);
 		}
+		if (type == typeof(object))
+		{
+			// The sender that an item's SendMessage hands on: the game's component on the child named ARG.
+			Transform child = arg == null ? null : target.transform.Find(arg);
+			return child == null ? null : child.GetComponents<MonoBehaviour>().FirstOrDefault(c => c.GetType().Assembly == typeof(App).Assembly);
+		}
 		int index = int.Parse(arg, CultureInfo.InvariantCulture);
 		if (typeof(Component).IsAssignableFrom(type))
 		{
@@ -193,7 +207,7 @@ public static class Host
 				}
 			}
 		}
-		return null;
+		throw new ArgumentException("no list of " + type.Name);
 	}
 
 	private static System.Collections.Generic.IEnumerable<object> Members(object holder)
@@ -237,7 +251,8 @@ public static class Host
 	}
 
 	/// <summary>
-	/// A finger down at map object ID, moved to the screen point of cell X,Y, lifted there.
+	/// A finger down at map object ID, held as a long press (the game lifts an object to move it), moved to the screen point
+	/// of cell X,Y, lifted there.
 	/// </summary>
 	public static void Drag(string line)
 	{
@@ -249,7 +264,7 @@ public static class Host
 		}
 		Vector3 to = CellPoint(int.Parse(parts[1], CultureInfo.InvariantCulture), int.Parse(parts[2], CultureInfo.InvariantCulture));
 		EngineHost.TouchDown(from.Value);
-		Frames(2);
+		Run(0.7f);
 		for (int step = 1; step <= 5; step++)
 		{
 			EngineHost.TouchMove(Vector3.Lerp(from.Value, to, step / 5f));
