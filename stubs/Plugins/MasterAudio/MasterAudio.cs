@@ -52,9 +52,12 @@ namespace DarkTonic.MasterAudio
             instance = this;
         }
 
+        // The playlists are the audio prefab's art, which is not here: each one asked for by name stands, empty until songs are added.
         public static Playlist GrabPlaylist(string playlistName, bool logErrorIfNotFound = true)
         {
-            return playlists.Find(p => p.playlistName == playlistName);
+            Playlist found = playlists.Find(p => p.playlistName == playlistName);
+            if (found == null && !string.IsNullOrEmpty(playlistName)) playlists.Add(found = new Playlist { playlistName = playlistName });
+            return found;
         }
 
         public static void AddSongToPlaylist(string playlistName, AudioClip song, bool loopSong = false, float songPitch = 1f, float songVolume = 1f)
