@@ -140,4 +140,47 @@ public class ServicesTests : IDisposable
 			Assert.Equal(40101, App.get.CityMapView.FindObjectById(1).Code);
 		}
 	}
+
+	// The report: the logs, then the screenshot of that call only (none from an earlier call).
+	[Fact]
+	public void TheReportCarriesOnlyItsOwnCallsScreenshot()
+	{
+		using (var s = new Session("services-report-rules"))
+		{
+			int mails = DeviceSupport.Composed.Count;
+			EmailManager.get.composeZenDeskSupportEmail(new byte[] { 1, 2, 3 });
+			RunUntil(s, () => DeviceSupport.Composed.Count > mails);
+			Assert.Contains("----SCREENSHOT----\nAQID\n", ReportText(DeviceSupport.Composed.Last().Attachment));
+			EmailManager.get.composeZenDeskSupportEmail();
+			RunUntil(s, () => DeviceSupport.Composed.Count > mails + 1);
+			Assert.DoesNotContain("----SCREENSHOT----", ReportText(DeviceSupport.Composed.Last().Attachment));
+		}
+	}
+
+	// The pushes at a pause: a shield with at least 30 minutes left warns of its end; a finished building has none.
+	[Fact]
+	public void APausesPushesFollowTheShieldAndTheBuildingsTimers()
+	{
+		using (var s = new Session("services-push-rules"))
+		{
+			var other = new Dictionary<string, object> { { "shield", (int)GameServer.Now + 7200 } };
+			((Dictionary<string, object>)s.Player.World["user"])["other"] = other;
+			var map = (Dictionary<string, object>)s.Player.World["map"];
+			map["4"] = new Dictionary<string, object> { { "code", 11101 }, { "x", 30 }, { "y", 30 }, { "state", 2 } };
+			s.Restart();
+			int from = _log.Count;
+			s.Line("pause");
+			s.Run(0.5f);
+			string pushes;
+			lock (_log) pushes = _log.Skip(from).First(m => m.Contains("Scheduled local notifications"));
+			Assert.Contains("category: shield", pushes);
+			Assert.DoesNotContain("Construction of", pushes);
+			other["shield"] = (int)GameServer.Now + 600;
+			s.Restart();
+			from = _log.Count;
+			s.Line("pause");
+			s.Run(0.5f);
+			lock (_log) Assert.DoesNotContain("category: shield", _log.Skip(from).First(m => m.Contains("Scheduled local notifications")));
+		}
+	}
 }
