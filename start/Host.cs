@@ -21,6 +21,7 @@ public static class Host
 	public static App Boot(string repoRoot, string dataPath, string serverUrl)
 	{
 		EngineHost.Setup(dataPath, Path.Combine(repoRoot, "Resources"));
+		zalleZo.removeConsoleLoggers();   // a boot again in the same process (the tests) keeps one set
 		zalleZo.addConsoleLoggers();
 		// The entry scene's objects that the game finds rather than creates. The camera rig, with its two height
 		// stops (GameCamera's own example), is put together first and wakes whole, as a scene's objects do.
