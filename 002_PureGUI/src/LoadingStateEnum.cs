@@ -4,9 +4,10 @@
 public enum LoadingStateEnum
 {
 	EMPTY,
-	NOT_LOADED,
-	NOTLOADED = NOT_LOADED,
+	// Nothing loaded (what a reset leaves), under each name the loaders ask for.
+	NOT_LOADED = EMPTY,
+	NOTLOADED = EMPTY,
 	LOADING,
 	LOADED,
-	UNLOADED
+	UNLOADED = EMPTY
 }
