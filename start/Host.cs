@@ -27,7 +27,9 @@ public static class Host
 		var rig = (GameObject)UnityEngine.Object.Instantiate(Resources.Load<GameObject>("GameCamera"));
 		rig.SetActive(false);
 		rig.GetComponent<GameCamera>();
-		rig.GetComponent<CameraHeightControl>().positions = new[] { new Vector3(0, 10, 0), new Vector3(0, 20, -5) };
+		var heights = rig.GetComponent<CameraHeightControl>();
+		// The same two stops for the base, the asteroid map and the squad war map.
+		heights.positions = heights.AsteroidsModePositions = heights.SquadWarModePositions = new[] { new Vector3(0, 10, 0), new Vector3(0, 20, -5) };
 		rig.SetActive(true);
 		// Then the UI camera, the camera tagged "TopCamera" and the level root.
 		UICamera.Create();
