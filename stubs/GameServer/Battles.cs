@@ -103,6 +103,7 @@ public partial class GameServer
 			return;
 		}
 		var battles = Battles();
+		long started = Convert.ToInt64(action.GetValueOrDefault("battle_started_at", 0));
 		string defender = (string)opponent["uid"];
 		var world = (Dictionary<string, object>)opponent["world"];
 		battles.Add(new Dictionary<string, object>
@@ -111,7 +112,7 @@ public partial class GameServer
 			{ "attacker_uid", p.Id }, { "attacker_name", p.Name }, { "defender_uid", defender }, { "defender_name", Name(defender) },
 			{ "stars", Number(action.GetValueOrDefault("stars")) }, { "damage_percent", Number(action.GetValueOrDefault("damage_percent")) },
 			{ "attacker_minerals", Number(action.GetValueOrDefault("minerals_earned")) }, { "attacker_uranium", Number(action.GetValueOrDefault("uranium_earned")) },
-			{ "replay_length", Number(action.GetValueOrDefault("battle_length")) }, { "battle_started_at", (int)(Convert.ToInt64(action.GetValueOrDefault("battle_started_at", 0)) / 1000) },
+			{ "replay_length", Math.Max(Number(action.GetValueOrDefault("battle_length")), (int)(Convert.ToInt64(action["at"]) * 1000 - started)) }, { "battle_started_at", (int)(started / 1000) },
 			{ "deployed_units", action.GetValueOrDefault("deployed_units") }, { "battle_log", action.GetValueOrDefault("battle_log") },
 			{ "mission", opponent["mission"] }, { "world", world }, { "can_revenge", Players.ContainsKey(defender) }
 		});
