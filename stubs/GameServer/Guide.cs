@@ -29,18 +29,6 @@ public partial class GameServer
 		}
 	}
 
-	/// <summary>The battles the server keeps (DataDir/battles.json), oldest first.</summary>
-	private List<Dictionary<string, object>> KeptBattles()
-	{
-		string file = Path.Combine(DataDir, "battles.json");
-		return File.Exists(file) ? JsonReader.Deserialize<Dictionary<string, object>[]>(File.ReadAllText(file)).ToList() : new List<Dictionary<string, object>>();
-	}
-
-	private static int Int(object value)
-	{
-		return value == null ? 0 : System.Convert.ToInt32(value, System.Globalization.CultureInfo.InvariantCulture);
-	}
-
 	private void SaveGuide()
 	{
 		File.WriteAllText(Path.Combine(DataDir, "guide.json"), JsonWriter.Serialize(Guide));
@@ -90,8 +78,8 @@ public partial class GameServer
 	public void AddGuide(Player p, Dictionary<string, object> reply)
 	{
 		var told = (Dictionary<string, object>)Guide["told"];
-		int last = Int(told.GetValueOrDefault(p.Id, 0));
-		foreach (var battle in KeptBattles().Where(b => (string)b["defender_uid"] == p.Id && Int(b["id"]) > last))
+		int last = Number(told.GetValueOrDefault(p.Id, 0));
+		foreach (var battle in Battles().Where(b => (string)b["defender_uid"] == p.Id && Number(b["id"]) > last))
 		{
 			// An attack on the player: the button opens the defence history.
 			told[p.Id] = battle["id"];
@@ -160,7 +148,7 @@ public partial class GameServer
 		var user = (world.GetValueOrDefault("user") as Dictionary<string, object>) ?? new Dictionary<string, object>();
 		object code = ((user.GetValueOrDefault("upgrades") as Dictionary<string, object>) ?? new Dictionary<string, object>()).GetValueOrDefault("40100");
 		var items = (Dictionary<string, object>)Config["items"];
-		return code != null && items.GetValueOrDefault(code.ToString()) is Dictionary<string, object> item ? Int(item.GetValueOrDefault("level", 1)) : 1;
+		return code != null && items.GetValueOrDefault(code.ToString()) is Dictionary<string, object> item ? Number(item.GetValueOrDefault("level", 1)) : 1;
 	}
 
 	/// <summary>
@@ -168,8 +156,8 @@ public partial class GameServer
 	/// </summary>
 	object Route_tv(Player p, Dictionary<string, object> body)
 	{
-		int level = Int(body.GetValueOrDefault("cc_level", 1));
-		var result = KeptBattles().Where(b => b["mission"] == null && CcLevel((Dictionary<string, object>)b["world"]) == level).Reverse()
+		int level = Number(body.GetValueOrDefault("cc_level", 1));
+		var result = Battles().Where(b => b["mission"] == null && CcLevel((Dictionary<string, object>)b["world"]) == level).Reverse()
 			.Select(b => new Dictionary<string, object>
 			{
 				{ "ident", b["id"].ToString() }, { "attacker_uid", b["attacker_uid"] }, { "defender_uid", b["defender_uid"] },
@@ -188,7 +176,7 @@ public partial class GameServer
 		string json = null;
 		ProtocolCipher.get.Decrypt(System.Convert.FromBase64String(CryptoUtils.ConvertBase64FromUrlFriendly(action["query"].ToString())), (string text) => json = text);
 		var link = json == null ? null : JsonReader.Deserialize<Dictionary<string, object>>(json);
-		var battle = link == null ? null : KeptBattles().FirstOrDefault(b => b["id"].ToString() == link.GetValueOrDefault("replay_ident", "").ToString());
+		var battle = link == null ? null : Battles().FirstOrDefault(b => b["id"].ToString() == link.GetValueOrDefault("replay_ident", "").ToString());
 		if (battle == null)
 		{
 			reply["replay_failure"] = true;

@@ -70,7 +70,7 @@ public class GuideTests
 
 	// A new player (the world's tutorial not done) starts in the tutorial, its messages' buttons lead through the
 	// tutorial replay to its end, which the server keeps.
-	[Fact(Skip = "the tutorial replay's battle view needs the battle config part (issue 17)")]
+	[Fact]
 	public void TutorialRunsFromANewPlayerToItsEnd()
 	{
 		using (var s = new Session("guide-tutorial"))
@@ -89,7 +89,7 @@ public class GuideTests
 			s.Line("call UIFormTutorial.OnOk");
 			Until(s, () => LibModel.get.ShouldExecuteQuest() == 8003 && App.get.CityMapView != null && App.get.CityMapView.Initialized, 40);
 			s.Line("call UIFormTutorial.OnOk");
-			Assert.True(LibModel.get.TutorialCompleted());
+			Until(s, () => LibModel.get.TutorialCompleted());
 			s.Line("pause");
 			Until(s, () => Kept(s, "user", "tutor", "completed") == 1);
 		}
