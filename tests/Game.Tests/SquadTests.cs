@@ -31,7 +31,9 @@ public class SquadTests
 	static Player Kept(Session s, string id, string name, int fame)
 	{
 		Player p = s.Server.GetPlayer(id, name);
-		((Dictionary<string, object>)((Dictionary<string, object>)p.World["user"])["stats"])["fame"] = fame;
+		var user = (Dictionary<string, object>)p.World["user"];
+		((Dictionary<string, object>)user["stats"])["fame"] = fame;
+		user["squad"] = new Dictionary<string, object> { { "built", 1 }, { "donate_limit", 10 } };
 		return p;
 	}
 
@@ -141,7 +143,7 @@ public class SquadTests
 		GameServer.Squad squad = s.Server.SquadOf(s.Player.Id);
 		Assert.Equal(1, squad.war_state);
 		foreach (int state in new[] { 2, 3, 4 }) {
-			squad.war_until = 0;
+			squad.war_until = GameServer.Now;
 			s.Server.TickWar(squad);
 			Assert.Equal(state, squad.war_state);
 		}
