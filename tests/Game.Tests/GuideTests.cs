@@ -142,7 +142,7 @@ public class GuideTests
 	}
 
 	// The TV lists the replays the server keeps, for the command center's level asked; the link a replay is played by
-	// brings that replay back; the tasks' video has no ad ready, so the game's own "not available" runs.
+	// brings that replay back.
 	[Fact]
 	public void TvListsTheServersBattlesAndPlaysOne()
 	{
@@ -155,6 +155,13 @@ public class GuideTests
 			Assert.Equal("Raider", attack.attacker_name);
 			s.Line("call UIFormTVButton.OnButtonClick");
 			Assert.IsType<TVTool>(App.get.CityMapView.ActiveTool.ChildTool);
+			// The link the TV plays a replay by (ToolBase.PlayReplay's): the server answers that replay.
+			ProtocolCipher.get.Encrypt("{\"replay_ident\":\"" + attack.ident + "\"}", (byte[] link) =>
+			{
+				string url = CryptoUtils.ConvertBase64ToUrlFriendly(Convert.ToBase64String(link));
+				new ProcessUrlAction(url, url).Execute();
+			});
+			Until(s, () => App.get.AppState == AppState.Replay);
 		}
 	}
 }
