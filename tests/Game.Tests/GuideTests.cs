@@ -70,7 +70,7 @@ public class GuideTests
 
 	// A new player (the world's tutorial not done) starts in the tutorial, its messages' buttons lead through the
 	// tutorial replay to its end, which the server keeps.
-	[Fact(Skip = "the tutorial replay's battle view needs the battle config part (issue 17)")]
+	[Fact]
 	public void TutorialRunsFromANewPlayerToItsEnd()
 	{
 		using (var s = new Session("guide-tutorial"))
@@ -89,7 +89,7 @@ public class GuideTests
 			s.Line("call UIFormTutorial.OnOk");
 			Until(s, () => LibModel.get.ShouldExecuteQuest() == 8003 && App.get.CityMapView != null && App.get.CityMapView.Initialized, 40);
 			s.Line("call UIFormTutorial.OnOk");
-			Assert.True(LibModel.get.TutorialCompleted());
+			Until(s, () => LibModel.get.TutorialCompleted());
 			s.Line("pause");
 			Until(s, () => Kept(s, "user", "tutor", "completed") == 1);
 		}
@@ -142,7 +142,7 @@ public class GuideTests
 	}
 
 	// The TV lists the replays the server keeps, for the command center's level asked; the link a replay is played by
-	// brings that replay back; the tasks' video has no ad ready, so the game's own "not available" runs.
+	// brings that replay back.
 	[Fact]
 	public void TvListsTheServersBattlesAndPlaysOne()
 	{
@@ -155,6 +155,13 @@ public class GuideTests
 			Assert.Equal("Raider", attack.attacker_name);
 			s.Line("call UIFormTVButton.OnButtonClick");
 			Assert.IsType<TVTool>(App.get.CityMapView.ActiveTool.ChildTool);
+			// The link the TV plays a replay by (ToolBase.PlayReplay's): the server answers that replay.
+			ProtocolCipher.get.Encrypt("{\"replay_ident\":\"" + attack.ident + "\"}", (byte[] link) =>
+			{
+				string url = CryptoUtils.ConvertBase64ToUrlFriendly(Convert.ToBase64String(link));
+				new ProcessUrlAction(url, url).Execute();
+			});
+			Until(s, () => App.get.AppState == AppState.Replay);
 		}
 	}
 }
