@@ -289,7 +289,7 @@ public class ShopBuildingTool : ToolBase
             // only validates; the id is committed further down.
             var action = new BuildAction(_objCode, View.LastObjectId + 1, pos2Int.x, pos2Int.y, View.LastObjectId + 1, 0);
             action.AddCheckCmd();
-            var error = action.Execute();
+            var error = action.Execute(true);
             
             if(string.IsNullOrEmpty(error))
             {

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Reflection;
 using Xunit;
 
 // The home base's jobs from the start, against the server stand-in in the process (config_home.json's rules).
@@ -29,33 +30,37 @@ public class HomeTests
 		return action.ErrorCode(action.GetFirstError());
 	}
 
-	// A mine's buttons: upgrade (the upgrade form's button), then finish now; the server keeps the second level,
-	// finished, and the next start shows it.
+	// From the shop (build button, Defences, the turret, the placed preview's accept) a turret is built: the drone goes
+	// to work and on_finish comes after its time; the server keeps it built, and the next start shows it.
 	[Fact]
-	public void AMineIsUpgradedAndFinishedNow()
+	public void ATurretIsBuiltFromTheShop()
 	{
-		using (var s = new Session("home-mine"))
+		using (var s = new Session("home-build"))
 		{
-			Get(Section(s, "map"), "2")["collected_at"] = (int)GameServer.Now;   // just collected: a touch selects it
-			s.Restart();
 			s.Run(3);
-			s.Line("touch 2");
+			s.Line("call UIFormShopButton.ButtonClicked");
 			s.Run(1);
-			s.Line("call UISelectedObjectWidget.OnButtonClick 1");
+			s.Line("call UIFormShop.OpenShopCategory Defences");
 			s.Run(1);
-			s.Line("call UIFormInfoAndUpgrade.UpgradeButtonClicked");
+			// The list's items and the preview's accept button are the prefabs' art, blank here: their handlers.
+			var shop = (ShopBuildingTool)App.get.CityMapView.ActiveTool.ChildTool.ChildTool;
+			var items = (Dictionary<ShopCategory, List<ShopItemDetails>>)typeof(ToolBase).GetField("shopItems", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(shop);
+			typeof(ShopBuildingTool).GetMethod("ItemClickHandler", BindingFlags.NonPublic | BindingFlags.Instance)
+				.Invoke(shop, new object[] { new UIEventArgsWithObj(null, items[ShopCategory.Defences][0]) });
 			s.Run(1);
-			// The selection stays, its form hidden behind the drone's work: its finish now button's handler.
-			var selected = (SelectObjectTool)App.get.CityMapView.ActiveTool.ChildTool;
-			selected.ActionClickedHandler(new UIEventArgsWithObj(null, "finish_now"));
-			s.Run(2);
+			typeof(ShopBuildingTool).GetMethod("OnSelectedObjectButtonClicked", BindingFlags.NonPublic | BindingFlags.Instance)
+				.Invoke(shop, new object[] { new UIEventArgsWithObj(null, "accept") });
+			s.Run(1);
+			Assert.Equal(1, Get(Section(s, "user"), "resources")["builders"]);   // nothing sent yet
+			Assert.Equal(0, LibModel.get.Get("user", "resources", "builders"));   // the drone at work
+			s.Run(5);
 			Flush(s);
-			var mine = Get(Section(s, "map"), "2");
+			var turret = Get(Section(s, "map"), "4");
 			var resources = Get(Section(s, "user"), "resources");
-			Assert.Equal(new object[] { 11102, 2, 700, 49, 1 }, new[] { mine["code"], mine["state"], resources["uranium"], resources["spice"], resources["builders"] });
+			Assert.Equal(new object[] { 21101, 2, 800, 1 }, new[] { turret["code"], turret["state"], resources["minerals"], resources["builders"] });
 			s.Restart();
-			Assert.Equal(11102, App.get.CityMapView.FindObjectById(2).Code);
-			Assert.True(App.get.CityMapView.FindObjectById(2).ObjStateIsNormal());
+			Assert.Equal(21101, App.get.CityMapView.FindObjectById(4).Code);
+			Assert.True(App.get.CityMapView.FindObjectById(4).ObjStateIsNormal());
 		}
 	}
 
@@ -85,7 +90,7 @@ public class HomeTests
 	}
 
 	// The rules the jobs rest on: no upgrade without its cost, no finish before its time, a cancelled upgrade gives the
-	// cost and the builder back and the old level, a collect gives what the mine made in its time.
+	// cost back, finish now costs spice by the time left, a collect gives what the mine made in its time.
 	[Fact]
 	public void RulesOfCostTimeAndCancel()
 	{
@@ -104,11 +109,19 @@ public class HomeTests
 			Assert.Equal("too_early_to_finish", Error(new OnFinishAction(11102, 1, 2, SyncQueue.get.serverTimeSec)));
 			new CancelAction(11102, 1, 2).Execute(false);
 			App.get.CityMapView.SendActions(true);
+			Assert.Equal(1000, LibModel.get.Get("user", "resources", "uranium"));
+			new Upgrade2Action(11101, 2, 2).Execute(false);
+			App.get.CityMapView.SendActions(true);
+			var finish = new FinishNowAction(11102, 1, 2);
+			Assert.Equal("", finish.Execute(true, true, true, true));
+			finish.Execute(false);
+			App.get.CityMapView.SendActions(true);
+			s.Run(2);
 			Flush(s);
 			var mine = Get(Section(s, "map"), "2");
 			var resources = Get(Section(s, "user"), "resources");
-			Assert.Equal(new object[] { 11101, 2, 1000, 1, 1100 },
-				new[] { mine["code"], mine["state"], resources["uranium"], resources["builders"], resources["minerals"] });
+			Assert.Equal(new object[] { 11102, 2, 700, 49, 1, 1100 },
+				new[] { mine["code"], mine["state"], resources["uranium"], resources["spice"], resources["builders"], resources["minerals"] });
 		}
 	}
 
