@@ -66,6 +66,9 @@ public static class Host
 			case "drag":
 				Drag(arg);
 				break;
+			case "swipe":
+				Swipe(arg);
+				break;
 			case "wait":
 				Run(float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture));
 				break;
@@ -84,7 +87,7 @@ public static class Host
 			case "":
 				break;
 			default:
-				Console.WriteLine("? call TYPE.METHOD [ARG] | touch ID | drag ID X Y | tap PATH | type TEXT | back | pause | resume | wait SECONDS | screen | quit");
+				Console.WriteLine("? call TYPE.METHOD [ARG] | touch ID | drag ID X Y | swipe X1 Y1 X2 Y2 | tap PATH | type TEXT | back | pause | resume | wait SECONDS | screen | quit");
 				break;
 		}
 		return !EngineHost.quitting;
@@ -128,13 +131,21 @@ public static class Host
 		MonoBehaviour target = targets[0];
 		object[] args = null;
 		ParameterInfo[] parameters = method.GetParameters();
-		if (parameters.Length == 0 && arg != null)
+		try
 		{
-			target = targets[int.Parse(arg, CultureInfo.InvariantCulture)];
+			if (parameters.Length == 0 && arg != null)
+			{
+				target = targets[int.Parse(arg, CultureInfo.InvariantCulture)];
+			}
+			else if (parameters.Length == 1)
+			{
+				args = new[] { Argument(target, parameters[0].ParameterType, arg) };
+			}
 		}
-		else if (parameters.Length == 1)
+		catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException || e is OverflowException)
 		{
-			args = new[] { Argument(target, parameters[0].ParameterType, arg) };
+			Console.WriteLine("call: " + typeName + " has no item " + arg + " for " + name + " (" + e.Message + ")");
+			return;
 		}
 		Console.WriteLine("call " + target.GetType().Name + "." + name + (args == null ? "" : " " + args[0]));
 		try
@@ -174,6 +185,12 @@ public static class Host
 		{
 			return Convert.ChangeType(arg, type, CultureInfo.InvariantCulture);
 		}
+		if (type == typeof(object))
+		{
+			// The sender that an item's SendMessage hands on: the game's component on the child named ARG.
+			Transform child = arg == null ? null : target.transform.Find(arg);
+			return child == null ? null : child.GetComponents<MonoBehaviour>().FirstOrDefault(c => c.GetType().Assembly == typeof(App).Assembly);
+		}
 		int index = int.Parse(arg, CultureInfo.InvariantCulture);
 		if (typeof(Component).IsAssignableFrom(type))
 		{
@@ -190,7 +207,7 @@ public static class Host
 				}
 			}
 		}
-		return null;
+		throw new ArgumentException("no list of " + type.Name);
 	}
 
 	private static System.Collections.Generic.IEnumerable<object> Members(object holder)
@@ -217,7 +234,25 @@ public static class Host
 	}
 
 	/// <summary>
-	/// A finger down at map object ID, moved to the screen point of cell X,Y, lifted there.
+	/// A finger down at screen point X1,Y1, moved in five steps to X2,Y2, lifted there (the swipe from the left edge).
+	/// </summary>
+	public static void Swipe(string line)
+	{
+		float[] p = line.Split(' ').Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray();
+		EngineHost.TouchDown(new Vector2(p[0], p[1]));
+		Frames(2);
+		for (int step = 1; step <= 5; step++)
+		{
+			EngineHost.TouchMove(Vector2.Lerp(new Vector2(p[0], p[1]), new Vector2(p[2], p[3]), step / 5f));
+			Frames(1);
+		}
+		EngineHost.TouchUp();
+		Frames(3);
+	}
+
+	/// <summary>
+	/// A finger down at map object ID, held as a long press (the game lifts an object to move it), moved to the screen point
+	/// of cell X,Y, lifted there.
 	/// </summary>
 	public static void Drag(string line)
 	{
@@ -229,7 +264,7 @@ public static class Host
 		}
 		Vector3 to = CellPoint(int.Parse(parts[1], CultureInfo.InvariantCulture), int.Parse(parts[2], CultureInfo.InvariantCulture));
 		EngineHost.TouchDown(from.Value);
-		Frames(2);
+		Run(0.7f);
 		for (int step = 1; step <= 5; step++)
 		{
 			EngineHost.TouchMove(Vector3.Lerp(from.Value, to, step / 5f));

@@ -17,13 +17,12 @@ namespace UnityEngine.UI
 
         public virtual bool raycastTarget { get { return m_RaycastTarget; } set { m_RaycastTarget = value; } }
 
-        static Material s_DefaultGraphicMaterial;
+        static Material s_DefaultUI;
 
-        public static Material defaultGraphicMaterial { get { return s_DefaultGraphicMaterial ?? (s_DefaultGraphicMaterial = new Material { name = "Default UI Material" }); } }
+        public static Material defaultGraphicMaterial { get { return s_DefaultUI ?? (s_DefaultUI = new Material { name = "Default UI Material" }); } }
 
         public virtual Material defaultMaterial { get { return defaultGraphicMaterial; } }
 
-        // With none set, the default material, as Unity's.
         public virtual Material material { get { return m_Material != null ? m_Material : defaultMaterial; } set { m_Material = value; SetMaterialDirty(); } }
 
         public virtual Texture mainTexture { get { return material == null ? null : material.mainTexture; } }
