@@ -1,6 +1,7 @@
 // Stands in for the game's server: the top lists (/topg, /top_squadsg) computed from the players and squads it keeps,
 // a visit to another player's base (visit → visit_world), and the name check (/choose_nameg), which takes a free name
-// for the player and refuses one already taken.
+// for the player and refuses one already taken; the friends' binding (/bind_friendsg): the social stand-ins are signed
+// out and no kept player has a social id, so no id binds.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -62,5 +63,10 @@ public partial class GameServer
 			system["visit_squad_badge"] = s.badge;
 			system["visit_squad_lvl"] = s.lvl;
 		}
+	}
+
+	public object Route_bind_friends(Player p, Dictionary<string, object> body)
+	{
+		return new Dictionary<string, object> { { "records", new object[0] }, { "favorite_squads", new object[0] } };
 	}
 }
