@@ -146,6 +146,11 @@ public class SquadTests
 			squad.war_until = GameServer.Now;
 			s.Server.TickWar(squad);
 			Assert.Equal(state, squad.war_state);
+			if (state == 3) {
+				var reply = Reply();
+				s.Server.On_squadwar_attack(s.Player, Act("squadwar_opponent", "c0c0c0c0c0"), reply);
+				Assert.Same(GameServer.Players["c0c0c0c0c0"].World, reply["opponent"]);
+			}
 		}
 		Assert.Equal("Crows", s.Server.Squads.squads.First(e => e.id == squad.enemy_id).name);
 		s.Restart();
