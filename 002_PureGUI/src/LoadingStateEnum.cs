@@ -4,7 +4,7 @@
 public enum LoadingStateEnum
 {
 	EMPTY,
-	NOT_LOADED,
+	NOT_LOADED = EMPTY,
 	NOTLOADED = NOT_LOADED,
 	LOADING,
 	LOADED,
