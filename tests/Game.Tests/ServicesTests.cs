@@ -115,6 +115,26 @@ public class ServicesTests : IDisposable
 		}
 	}
 
+	// Settings: ten clicks on one quality start the benchmark, which plays the replays of Resources/Tests and shows their results.
+	[Fact]
+	public void TheBenchmarkShowsItsResultsAfterItsReplays()
+	{
+		using (var s = new Session("services-benchmark"))
+		{
+			s.Line("call UIFormSettingsButton.ButtonClicked");
+			s.Run(1);
+			for (int i = 0; i < 10; i++)
+			{
+				s.Line("call UIFormFriends.OnAutoClick");
+			}
+			RunUntil(s, () => UnityEngine.Object.FindObjectsOfType<UIFormBenchmarkResults>().Any(f => f.isActiveAndEnabled), 40);
+			Assert.Contains(UnityEngine.Object.FindObjectsOfType<UIFormBenchmarkResults>(), f => f.isActiveAndEnabled);
+			Assert.Equal(new[] { "final_results", "outpost" }, App.get.BenchmarkResults.Select(r => r.replay_name));
+		}
+		// The benchmark's replays keep the server time still for the rest of the process; the next test is a new one.
+		SyncQueue.DontUpdateServerTimeTESTONLY = false;
+	}
+
 	// The debug panel from its URL flag and the swipe; its Houston; the error screen's Report restarts, and the base is back.
 	[Fact]
 	public void TheRestartFromTheErrorScreenBringsTheBaseBack()
@@ -175,7 +195,7 @@ public class ServicesTests : IDisposable
 			lock (_log) pushes = _log.Skip(from).First(m => m.Contains("Scheduled local notifications"));
 			Assert.Contains("category: shield", pushes);
 			Assert.DoesNotContain("Construction of", pushes);
-			other["shield"] = (int)GameServer.Now + 600;
+			((Dictionary<string, object>)((Dictionary<string, object>)s.Player.World["user"])["other"])["shield"] = (int)GameServer.Now + 600;
 			s.Restart();
 			from = _log.Count;
 			s.Line("pause");
