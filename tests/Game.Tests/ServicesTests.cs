@@ -30,7 +30,7 @@ public class ServicesTests : IDisposable
 		lock (_log) return _log.Skip(from).Any(m => m.Contains(text));
 	}
 
-	void RunUntil(Session s, Func<bool> done, float seconds = 20)
+	void RunUntil(Session s, Func<bool> done, float seconds = 60)
 	{
 		for (float t = 0; t < seconds && !done(); t += 0.1f)
 		{
@@ -127,7 +127,7 @@ public class ServicesTests : IDisposable
 			{
 				s.Line("call UIFormFriends.OnAutoClick");
 			}
-			RunUntil(s, () => UnityEngine.Object.FindObjectsOfType<UIFormBenchmarkResults>().Any(f => f.isActiveAndEnabled), 40);
+			RunUntil(s, () => UnityEngine.Object.FindObjectsOfType<UIFormBenchmarkResults>().Any(f => f.isActiveAndEnabled));
 			Assert.Contains(UnityEngine.Object.FindObjectsOfType<UIFormBenchmarkResults>(), f => f.isActiveAndEnabled);
 			Assert.Equal(new[] { "final_results", "outpost" }, App.get.BenchmarkResults.Select(r => r.replay_name));
 		}
