@@ -3,6 +3,7 @@
 // until BuilderMapView is initialized. Tests that use it stand in [Collection("EngineHost")].
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -98,12 +99,15 @@ public sealed class Session : IDisposable
 			}
 		}
 		typeof(UIFormManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		typeof(ObjectsPool).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);   // its pooled objects went with the run
 		foreach (Type type in typeof(App).Assembly.GetTypes())
 		{
 			Type based = type.BaseType;
 			if (based != null && based.IsGenericType && based.GetGenericTypeDefinition() == typeof(SubsystemMgrBase<>))
 			{
-				foreach (FieldInfo field in based.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static))
+				// The subsystem's own statics too (the download manager it keeps), as in a new process.
+				foreach (FieldInfo field in based.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static)
+					.Concat(type.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.DeclaredOnly).Where(f => !f.IsLiteral && !f.IsInitOnly)))
 				{
 					field.SetValue(null, field.FieldType == typeof(bool) ? (object)false : null);
 				}
