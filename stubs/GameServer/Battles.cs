@@ -137,6 +137,12 @@ public partial class GameServer
 	public void On_replay(Player p, Dictionary<string, object> action, Dictionary<string, object> reply)
 	{
 		var battle = Battles().FirstOrDefault(b => Number(b["id"]) == Number(action.GetValueOrDefault("replay_id")) && ((string)b["attacker_uid"] == p.Id || (string)b["defender_uid"] == p.Id));
+		ReplayAnswer(battle, reply);
+	}
+
+	// A kept battle as the client reads a replay (replay, a link's process_url); replay_failure when there is none.
+	void ReplayAnswer(Dictionary<string, object> battle, Dictionary<string, object> reply)
+	{
 		if (battle == null)
 		{
 			reply["replay_failure"] = true;

@@ -177,22 +177,6 @@ public partial class GameServer
 		ProtocolCipher.get.Decrypt(System.Convert.FromBase64String(CryptoUtils.ConvertBase64FromUrlFriendly(action["query"].ToString())), (string text) => json = text);
 		var link = json == null ? null : JsonReader.Deserialize<Dictionary<string, object>>(json);
 		var battle = link == null ? null : Battles().FirstOrDefault(b => b["id"].ToString() == link.GetValueOrDefault("replay_ident", "").ToString());
-		if (battle == null)
-		{
-			reply["replay_failure"] = true;
-			return;
-		}
-		var system = (Dictionary<string, object>)reply["system"];
-		system["has_replay"] = 1;
-		system["replay_length"] = battle["replay_length"];
-		system["opponent_uid"] = battle["defender_uid"];
-		system["opponent_world_id"] = 1;
-		reply["opponent"] = battle["world"];
-		reply["deployed_units"] = battle["deployed_units"];
-		reply["battle_log"] = battle["battle_log"];
-		foreach (string field in new[] { "attacker_uid", "defender_uid", "attacker_name", "defender_name", "stars", "damage_percent" })
-		{
-			reply["replay_" + field] = battle[field];
-		}
+		ReplayAnswer(battle, reply);
 	}
 }
