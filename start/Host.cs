@@ -90,7 +90,7 @@ public static class Host
 			case "":
 				break;
 			default:
-				Console.WriteLine("? call TYPE.METHOD [ARG] | touch ID | drag ID X Y | swipe X1 Y1 X2 Y2 | tap PATH | type TEXT | back | pause | resume | wait SECONDS | screen | quit");
+				Console.WriteLine("? call TYPE.METHOD [ARG] | touch ID | drag ID X Y | swipe X1 Y1 X2 Y2 | tap PATH | type [TEXT] | back | pause | resume | wait SECONDS | screen | quit");
 				break;
 		}
 		return !EngineHost.quitting;

@@ -70,13 +70,13 @@ namespace UnityEngine
                 if (!mb.m_Destroyed && mb.gameObject.activeInHierarchy) Messages.Call(mb, message, arg, withArg);
         }
 
-        // Text typed into the open on-screen keyboard, then its Done key.
+        // Text typed into the open on-screen keyboard, which the game reads on the next frames; no text: its Done key.
         public static void TypeText(string text)
         {
             TouchScreenKeyboard keyboard = TouchScreenKeyboard.s_Open;
             if (keyboard == null || !keyboard.active) return;
-            keyboard.text = text;
-            keyboard.done = true;
+            if (text.Length > 0) keyboard.text = text;
+            else keyboard.done = true;
         }
 
         // One frame: Start, Update, Invoke timers, coroutines, LateUpdate, end of frame, then what was destroyed goes
