@@ -628,7 +628,7 @@ public class UIFormChat : UIForm
         {
             return;
         }
-        // When input is not active, a simulated Enter sends through the input's own completion
+        // While input is active, a simulated Enter sends through the input's own completion
         // event.
         if (this.MessageTextInput.GetInputState() == FxTextInputState.NotActive)
         {

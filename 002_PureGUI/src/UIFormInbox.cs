@@ -484,8 +484,8 @@ public class UIFormInbox : UIForm {
             return;
         }
 
-        // The first press only starts editing, the same as pressing Enter. A second press sends a
-        // non-empty message.
+        // While editing, a press is the same as pressing Enter; otherwise it sends a non-empty
+        // message.
         if (MessageInputField.GetInputState() == FxTextInputState.None) {
             MessageInputField.SimulateEnterKeyPressed();
         } else if (!string.IsNullOrEmpty(MessageInputField.Message)) {
@@ -568,7 +568,7 @@ public class UIFormInbox : UIForm {
             return;
         }
 
-        // A tap toggles the field: if it isn't editing, it breaks input, otherwise it begins
+        // A tap toggles the field: if it is editing, it breaks input, otherwise it begins
         // input.
         if (MessageInputField.GetInputState() == FxTextInputState.None) {
             MessageInputField.BreakInput();

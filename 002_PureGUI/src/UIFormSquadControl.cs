@@ -215,7 +215,7 @@ public class UIFormSquadControl : UIForm
     }
 
     /// <summary>
-    /// Toggles typing. A click while idle ends input, otherwise input starts. The member menu is
+    /// Toggles typing. A click while typing ends input, otherwise input starts. The member menu is
     /// always closed first.
     /// </summary>
     private void OnIputFieldClicked(object sender)
@@ -807,7 +807,7 @@ public class UIFormSquadControl : UIForm
 	}
 
 	/// <summary>
-	/// When not typing, this simulates Enter so the input handles it as a keypress. When typing,
+	/// When typing, this simulates Enter so the input handles it as a keypress. When not typing,
 	/// the text is read before ClearTextAndBreakInput empties it, then it is sent.
 	/// </summary>
 	public void SendButtonClicked()
