@@ -57,6 +57,15 @@ namespace UnityEngine
             return added;
         }
 
+        // The game asks a blank child for a component of its own that a parent holds: none (a list item's button is asked
+        // for the item it sits in).
+        internal static bool HeldAbove(GameObject go, Type type)
+        {
+            for (Transform up = go.transform.parent; up != null && type.Assembly != typeof(Object).Assembly; up = up.parent)
+                if (up.gameObject.GetComponentRaw(type) != null) return true;
+            return false;
+        }
+
         static Type SubtypeNamed(Type baseType, string name)
         {
             if (baseType.Name == name) return null;
@@ -65,21 +74,41 @@ namespace UnityEngine
             return null;
         }
 
-        // For a field of an abstract type, the subtype that the art would hold: the one whose name shares the longest start
-        // with the form's (UIFormDebugPanel: UIDebugItemWidget), past "UI"; none if no name shares more.
-        static Type SubtypeLike(Type baseType, string formName)
+        // For a field of an abstract type, the subtype that the art would hold: the one whose name, past "UI", starts as the
+        // list's own name does further than the form's (ChatScrollList: UIChatMessageWidget); else one that the form's fields
+        // name (UITypedItemWidget, by its WidgetUsingType); else the one whose name shares the longest start with the form's
+        // (UIFormDebugPanel: UIDebugItemWidget), past "UI"; none if no name shares more.
+        static Type SubtypeLike(Type baseType, Component owner)
         {
-            string name = formName.Replace("(Clone)", "").Replace("Form", "");
+            string formName = owner.transform.root.name.Replace("(Clone)", "").Replace("Form", "");
+            Type byList = Like(baseType, "UI" + owner.name, 5);
+            if (byList != null && Like(baseType, formName, Shared(byList.Name, "UI" + owner.name) - 1) != byList) return byList;
+            foreach (Component form in owner.transform.root.GetComponents<Component>())
+                foreach (FieldInfo f in form.GetType().GetFields(Flags))
+                {
+                    Type named = f.FieldType.IsNested ? f.FieldType.DeclaringType : f.FieldType;
+                    if (baseType.IsAssignableFrom(named) && !named.IsAbstract) return named;
+                }
+            return Like(baseType, formName, 2);
+        }
+
+        static Type Like(Type baseType, string name, int bestLength)
+        {
             Type best = null;
-            int bestLength = 2;
             foreach (Type t in baseType.Assembly.GetTypes())
             {
                 if (t.IsAbstract || !baseType.IsAssignableFrom(t)) continue;
-                int length = 0;
-                while (length < t.Name.Length && length < name.Length && t.Name[length] == name[length]) length++;
+                int length = Shared(t.Name, name);
                 if (length > bestLength) { best = t; bestLength = length; }
             }
             return best;
+        }
+
+        static int Shared(string a, string b)
+        {
+            int length = 0;
+            while (length < a.Length && length < b.Length && a[length] == b[length]) length++;
+            return length;
         }
 
         // A blank child in the path's place (Transform.Find on a blank object).
@@ -161,7 +190,7 @@ namespace UnityEngine
                     {
                         blank = MakePart(owner.transform, f.Name, ft);
                     }
-                    else if (owner != null && ft.IsAbstract && typeof(Component).IsAssignableFrom(ft) && current == null && SubtypeLike(ft, owner.transform.root.name) is Type like && s_Parts++ < MaxParts)
+                    else if (owner != null && ft.IsAbstract && typeof(Component).IsAssignableFrom(ft) && current == null && SubtypeLike(ft, owner) is Type like && s_Parts++ < MaxParts)
                     {
                         blank = MakePart(owner.transform, f.Name, like);   // a list's item widget: the form's own kind
                     }
@@ -194,7 +223,7 @@ namespace UnityEngine
         {
             Transform child = AddChild(parent, name);
             if (type == typeof(GameObject)) return child.gameObject;
-            return child.gameObject.GetComponent(type);
+            return child.gameObject.GetComponentRaw(type) ?? AddMissing(child.gameObject, type);
         }
     }
 }
