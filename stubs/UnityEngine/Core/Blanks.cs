@@ -124,7 +124,7 @@ namespace UnityEngine
 
         // Fills the serialized fields of a component added to a blank object, or of a blank ScriptableObject: its
         // Component/GameObject fields with blank children, its assets (materials, textures, text...) with blank ones,
-        // curves with flat ones, arrays of records ([Serializable] classes) with one blank record and arrays of names with the field's name, the
+        // curves with flat ones, lists of GameObjects with three blank children, arrays of records ([Serializable] classes) with one blank record and arrays of names with the field's name, the
         // missing art's one variant; other arrays, lists, strings and records are made as Unity's serializer makes them, never null.
         internal static void FillFields(Object c)
         {
@@ -165,6 +165,8 @@ namespace UnityEngine
                     else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
                     {
                         if (current == null) blank = Activator.CreateInstance(ft);
+                        // a row of like parts in the art (a bubble's stars and flags): three blanks
+                        if (blank is List<GameObject> row && owner != null) for (int i = 0; i < 3; i++) row.Add((GameObject)MakePart(owner.transform, f.Name + i, typeof(GameObject)));
                     }
                     else if (ft == typeof(TextAsset))
                     {
