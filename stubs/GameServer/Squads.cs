@@ -473,6 +473,7 @@ public partial class GameServer
 		bool changed = false;
 		while (s.war_state != 0 && Now >= s.war_until) {
 			if (s.war_state == 1) {
+				Squads.squads.Where(e => e != s && e.war_state > 1).ToList().ForEach(TickWar);   // a war that ended by the clock frees its squads
 				Squad enemy = Squads.squads.FirstOrDefault(e => e != s && (e.war_state == 0 || e.war_state == 1 && e.enemy_id == 0) && e.members.Count > 0);
 				if (enemy == null) {
 					s.war_until = Now + WarTime("searching");
