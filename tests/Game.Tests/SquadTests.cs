@@ -47,11 +47,6 @@ public class SquadTests
 		return new Dictionary<string, object> { { name, value } };
 	}
 
-	static T Form<T>() where T : MonoBehaviour
-	{
-		return Object.FindObjectsOfType<T>().First(f => f.isActiveAndEnabled);
-	}
-
 	// The kept player's SmartFox side: logged in with its password, in its squad's room.
 	static SmartFox Sfs(Session s, Player p, List<BaseEvent> events)
 	{
@@ -85,7 +80,10 @@ public class SquadTests
 		s.Line("call UIFormSquadButton.SquadButtonClicked");
 		s.Run(1);
 		s.Line("call UIFormSearchJoinCreateSquad.CreateSheetButtonClicked");
-		Form<UIFormSearchJoinCreateSquad>().NewSquadNameSprite.Message = "Alpha Wing";
+		s.Line("call UIFormSearchJoinCreateSquad.OnNewSquadNameTriggerClicked NewSquadNameSprite");
+		s.Run(1);
+		s.Line("type Alpha Wing");
+		s.Run(0.5f);
 		s.Line("call UIFormSearchJoinCreateSquad.CreateSquadButtonClicked");
 		s.Run(1);
 		s.Line("call UIFormMessageBox.YesClickHandler");
@@ -110,10 +108,16 @@ public class SquadTests
 		var events = new List<BaseEvent>();
 		SmartFox other = Sfs(s, b, events);
 		s.Run(2);
-		var room = other.JoinedRooms.Single();
-		other.Send(new PublicMessageRequest("{\"tp\":0,\"msg\":\"hello\",\"s_u\":\"" + b.Id + "\",\"s_n\":\"Bravo\",\"ts\":1}", null, room));
+		// The client's player types a message into the squad chat and sends it; Bravo's side gets it.
+		s.Line("call UIFormSquadButton.SquadButtonClicked");
 		s.Run(2);
-		Assert.Contains(SmartFoxManager.get.SquadMessages(), m => m.message == "hello" && m.sender_name == "Bravo");
+		s.Line("call UIFormSquadControl.OnIputFieldClicked MessageTextInput");
+		s.Run(1);
+		s.Line("type hello Bravo");
+		s.Run(0.5f);
+		s.Line("call UIFormSquadControl.SendButtonClicked");
+		s.Run(2);
+		lock (events) Assert.Contains(events, e => e.Params.Contains("message") && ((string)e.Params["message"]).Contains("hello Bravo"));
 		// Bravo asks for units; the client's player gives one through its own donation queue.
 		s.Server.On_send_request(b, Act("message", "need units"), Reply());
 		s.Run(2);
@@ -150,6 +154,11 @@ public class SquadTests
 				var reply = Reply();
 				s.Server.On_squadwar_attack(s.Player, Act("squadwar_opponent", "c0c0c0c0c0"), reply);
 				Assert.Same(GameServer.Players["c0c0c0c0c0"].World, reply["opponent"]);
+				// The war map shows the enemy's base beside ours.
+				s.Restart();
+				s.Line("call UIFormSquadButton.SquadWarButtonClicked");
+				s.Run(3);
+				Assert.Contains(Object.FindObjectsOfType<AsteroidBubbleSquadWar>(), bubble => bubble.playerName.text.Contains("Charlie"));
 			}
 		}
 		Assert.Equal("Crows", s.Server.Squads.squads.First(e => e.id == squad.enemy_id).name);
