@@ -190,12 +190,8 @@ public static class Host
 		}
 		if (type == typeof(object))
 		{
-			// The sender that an item's SendMessage hands on: the game's component on the child at path ARG ("PATH N": the
-			// Nth, from 0, of the children so named there, as list rows are).
-			int space = arg == null ? -1 : arg.LastIndexOf(' '), nth = 0;
-			string path = space > 0 && int.TryParse(arg.Substring(space + 1), out nth) ? arg.Substring(0, space) : arg;
-			Transform parent = path == null ? null : path.LastIndexOf('/') < 0 ? target.transform : target.transform.Find(path.Substring(0, path.LastIndexOf('/')));
-			Transform child = parent == null ? null : parent.Cast<Transform>().Where(t => t.name == path.Substring(path.LastIndexOf('/') + 1)).ElementAtOrDefault(nth);
+			// The sender that an item's SendMessage hands on: the game's component on the child named ARG.
+			Transform child = arg == null ? null : target.transform.Find(arg);
 			return child == null ? null : child.GetComponents<MonoBehaviour>().FirstOrDefault(c => c.GetType().Assembly == typeof(App).Assembly);
 		}
 		int index = int.Parse(arg, CultureInfo.InvariantCulture);
