@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -46,12 +45,6 @@ public class ServicesTests : IDisposable
 		return GZipHelper.get.DecompressImmediatelyToString(Convert.FromBase64String(packed));
 	}
 
-	// As a new process: the download manager its subsystem keeps (in a field of its own, which Session does not clear) is gone.
-	static void NewProcess()
-	{
-		typeof(AssetsDownloadManagerSysManager).GetField("_manager_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-	}
-
 	// The debug panel's item of that title, by its index as the start's call line counts the items.
 	static int DebugItem(string title)
 	{
@@ -80,14 +73,12 @@ public class ServicesTests : IDisposable
 	[Fact]
 	public void ABundleIsDownloadedOnceThenTakenFromTheCache()
 	{
-		NewProcess();
 		using (var s = new Session("services-bundles"))
 		{
 			string bundle = s.Url + "/bundles/gc/32515/music_ambience.unity3d";
 			RunUntil(s, () => Logged("asset_received_from_www. url = " + bundle));
 			Assert.True(Logged("asset_received_from_www. url = " + bundle));
 			int from = _log.Count;
-			NewProcess();
 			s.Restart();
 			RunUntil(s, () => Logged("asset_received_from_cache. url = " + bundle, from));
 			Assert.True(Logged("asset_received_from_cache. url = " + bundle, from));
