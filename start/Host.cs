@@ -90,7 +90,7 @@ public static class Host
 			case "":
 				break;
 			default:
-				Console.WriteLine("? call TYPE.METHOD [ARG] | touch ID | drag ID X Y | swipe X1 Y1 X2 Y2 | tap PATH | type TEXT | back | pause | resume | wait SECONDS | screen | quit");
+				Console.WriteLine("? call TYPE.METHOD [ARG] | touch ID | touch X Y | drag ID X Y | swipe X1 Y1 X2 Y2 | tap PATH | type TEXT | back | pause | resume | wait SECONDS | screen | quit");
 				break;
 		}
 		return !EngineHost.quitting;
@@ -221,11 +221,13 @@ public static class Host
 	}
 
 	/// <summary>
-	/// A finger's touch on map object ID: down at its screen point through the game's camera, held a frame, lifted.
+	/// A finger's touch on map object ID (or on map cell X,Y): down at its screen point through the game's camera, held a
+	/// frame, lifted.
 	/// </summary>
 	public static void Touch(string id)
 	{
-		Vector3? point = ObjectPoint(id);
+		string[] cell = id.Split(' ');
+		Vector3? point = cell.Length == 2 ? CellPoint(int.Parse(cell[0], CultureInfo.InvariantCulture), int.Parse(cell[1], CultureInfo.InvariantCulture)) : ObjectPoint(id);
 		if (point == null)
 		{
 			return;

@@ -555,9 +555,9 @@ public partial class MapView : MonoBehaviour
         int y = pos.y - MapOffset;
         int min = MapOffset + LeftOuterBorder - BorderForDeploy;
         int max = MapSize + MapOffset - RightOuterBorder + BorderForDeploy;
-        // x and y are shifted by MapOffset while min and max still include it, so the bounds check
-        // and the _map index use these same shifted values.
-        return x >= min && x < max && y >= min && y < max && _map[x, y] == MapObjectType.Walkable;
+        // min and max include MapOffset, so the bounds check takes the map position; the _map index
+        // takes it shifted by MapOffset.
+        return pos.x >= min && pos.x < max && pos.y >= min && pos.y < max && _map[x, y] == MapObjectType.Walkable;
     }
     
 //  Очистка

@@ -163,6 +163,11 @@ public class Unit : AttackerBattleMapObject
 		_perkData.Add(new ApplyPerkData(perk, expiredAt, perkMethod));
 	}
 
+	public override MapObjectType GetObjectType()
+	{
+		return MapObjectType.Unit;
+	}
+
 	/// <summary>
 	/// With perk effects present, damage and speeds go back to their base values, expired effects
 	/// are dropped and the others are applied again.
@@ -410,11 +415,16 @@ public class Unit : AttackerBattleMapObject
 	}
 
 	/// <summary>
-	/// In battle: a new path is needed after the path map changed or while the unit stands
-	/// outside the last wave.
+	/// In battle: the unit's path map is built again when it is dirty; a new path is needed after
+	/// the path map changed or while the unit stands outside the last wave.
 	/// </summary>
 	public void BuildPath()
 	{
+		UnitPath pathMap = UnitPath.GetPathMap(Code);
+		if (pathMap != null)
+		{
+			pathMap.BuildPaths();
+		}
 		NeedNewPath = _pathChanged || _checkPathEveryMove;
 	}
 

@@ -102,6 +102,12 @@ public partial class GameServer
 		{
 			return;
 		}
+		// The loot the client worked out (apply_battle_results) goes into the attacker's world.
+		var resources = Section(Section(p.World, "user"), "resources");
+		foreach (string resource in new[] { "minerals", "uranium", "gold_ore" })
+		{
+			resources[resource] = Number(resources.GetValueOrDefault(resource)) + Number(action.GetValueOrDefault(resource + "_earned"));
+		}
 		var battles = Battles();
 		long started = Convert.ToInt64(action.GetValueOrDefault("battle_started_at", 0));
 		string defender = (string)opponent["uid"];

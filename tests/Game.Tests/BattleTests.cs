@@ -83,6 +83,16 @@ public class BattleTests
 		Application.logMessageReceived -= keep;
 	}
 
+	static void RunUntil(Session s, Func<bool> done, float seconds = 60)
+	{
+		for (float t = 0; t < seconds && !done(); t += 0.5f)
+		{
+			s.Run(0.5f);
+		}
+	}
+
+	// Scan, the bot base (bases.json); the hero deployed by a touch on a ground cell walks through AI to the buildings
+	// and destroys them: the result shows the stars and loot, and back home the loot is in the server's world.
 	[Fact]
 	public void ScanDeployAndBattleEndWithTheResultKept()
 	{
@@ -95,15 +105,19 @@ public class BattleTests
 			s.Run(6);
 			Assert.Equal(AppState.Battle, MonoSingleton<App>.get.AppState);
 			Assert.Equal(950, Resource(s, "minerals"));
-			s.Line("touch 2");
-			s.Run(28);
-			Assert.NotNull(Form<UIFormBattleResult>());
+			s.Line("touch -15 0");
+			RunUntil(s, () => Form<UIFormBattleResult>() != null);
+			var view = UnityEngine.Object.FindObjectOfType<BattleMapView>();
+			Assert.Equal(5, view.Stars);
+			Assert.Equal(1625, view.GetMineralsEarned());
 			string kept = File.ReadAllText(Path.Combine(s.ServerData, "battles.json"));
 			Assert.Contains("\"attacker_uid\":\"" + s.Player.Id + "\"", kept);
-			Assert.Contains("\"defender_uid\":\"bot_1\"", kept);
+			Assert.Contains("\"stars\":5", kept);
 			s.Line("call UIFormBattleResult.CloseHandler");
 			s.Run(5);
 			Assert.Equal(AppState.Builder, MonoSingleton<App>.get.AppState);
+			Assert.Equal(950 + 1625, Resource(s, "minerals"));
+			Assert.Equal(950 + 1625, ClassSingleton<LibModel>.get.Get("user", "resources", "minerals"));
 		}
 	}
 
@@ -144,6 +158,28 @@ public class BattleTests
 			Assert.Equal(AppState.Battle, MonoSingleton<App>.get.AppState);
 			Assert.Equal(1001, ClassSingleton<LibModel>.get.MissionCode);
 			Assert.Equal(20, ClassSingleton<LibModel>.get.AsteroidId);
+		}
+	}
+
+	// The battle's time (constant battle_time) runs out before the hero reaches a building: no stars, nothing looted.
+	[Fact]
+	public void BattleTimedOutEndsWithNoStars()
+	{
+		using (var s = new Session("battle_timeout"))
+		{
+			Army(s);
+			ConfigConstants.battle_time = 1000;
+			s.Line("call UIFormBattleButton.ButtonClicked");
+			s.Run(2);
+			s.Line("call UIFormCampaignAsteroidsButtons.FightClicked");
+			s.Run(6);
+			s.Line("touch -20 0");
+			RunUntil(s, () => Form<UIFormBattleResult>() != null);
+			Assert.Equal(0, UnityEngine.Object.FindObjectOfType<BattleMapView>().Stars);
+			Assert.Contains("\"stars\":0", File.ReadAllText(Path.Combine(s.ServerData, "battles.json")));
+			s.Line("call UIFormBattleResult.CloseHandler");
+			s.Run(5);
+			Assert.Equal(950, Resource(s, "minerals"));
 		}
 	}
 

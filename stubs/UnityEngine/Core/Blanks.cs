@@ -78,6 +78,7 @@ namespace UnityEngine
                 int length = 0;
                 while (length < t.Name.Length && length < name.Length && t.Name[length] == name[length]) length++;
                 if (length > bestLength) { best = t; bestLength = length; }
+                if (best == null && typeof(UI.LayoutGroup).IsAssignableFrom(baseType)) best = t;   // a layout: any kind of it
             }
             return best;
         }
