@@ -100,6 +100,7 @@ namespace UnityEngine
                 if (t.IsAbstract || !baseType.IsAssignableFrom(t)) continue;
                 int length = Shared(t.Name, name);
                 if (length > bestLength) { best = t; bestLength = length; }
+                if (best == null && typeof(UI.LayoutGroup).IsAssignableFrom(baseType)) best = t;   // a layout: any kind of it
             }
             return best;
         }
