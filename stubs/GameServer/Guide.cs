@@ -89,7 +89,7 @@ public partial class GameServer
 				{ "inbox_params", new Dictionary<string, object>
 					{
 						{ "title", "inbox_attack_title" }, { "text", "inbox_attack_text" }, { "text_params", new[] { battle["attacker_name"].ToString() } },
-						{ "sender_name", battle["attacker_name"] }, { "show_button", true }, { "button_text", "inbox_attack_button" }
+						{ "sender_name", battle["attacker_name"] }, { "show_button", true }, { "button_text", "inbox_attack_button" }, { "image_id", _url + "/images/inbox_attack.png" }
 					} }
 			});
 		}

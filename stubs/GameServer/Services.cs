@@ -1,4 +1,5 @@
-// The game's server stand-in, issue 20's part: the bundles' content, the error the debug panel's "Houston" asks for.
+// The game's server stand-in, issue 20's part: the bundles' content, the images' (blank), the error the debug panel's "Houston" asks for.
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
@@ -31,5 +32,12 @@ public partial class GameServer
 			}
 			return bytes.ToArray();
 		}
+	}
+
+	/// <summary>An image for GET /images/NAME.png (an inbox message's image_id): a blank 1x1 PNG, as missing art is.</summary>
+	static byte[] Image(string path)
+	{
+		Log("GET " + path + ": a blank image");
+		return Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAAC0lEQVR4nGNgAAIAAAUAAXpeqz8AAAAASUVORK5CYII=");
 	}
 }
