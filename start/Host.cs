@@ -190,8 +190,13 @@ public static class Host
 		}
 		if (type == typeof(object))
 		{
-			// The sender that an item's SendMessage hands on: the game's component on the child named ARG.
-			Transform child = arg == null ? null : target.transform.Find(arg);
+			// The sender that an item's SendMessage hands on: the game's component on the child named ARG (a path of names;
+			// where rows share a name, the active one, not a list's pooled one).
+			Transform child = target.transform;
+			foreach (string name in (arg ?? "").Split('/'))
+			{
+				child = child == null ? null : child.Cast<Transform>().Where(c => c.name == name).OrderBy(c => !c.gameObject.activeInHierarchy).FirstOrDefault();
+			}
 			return child == null ? null : child.GetComponents<MonoBehaviour>().FirstOrDefault(c => c.GetType().Assembly == typeof(App).Assembly);
 		}
 		int index = int.Parse(arg, CultureInfo.InvariantCulture);

@@ -152,7 +152,7 @@ public partial class GameServer
 	}
 
 	/// <summary>
-	/// The TV: the players' battles the server keeps whose defender's command center is of the level asked, newest first.
+	/// The TV: the players' battles the server keeps whose defender's command center is of the level asked, newest first, each with the count of units deployed by code (attack_info).
 	/// </summary>
 	object Route_tv(Player p, Dictionary<string, object> body)
 	{
@@ -163,7 +163,8 @@ public partial class GameServer
 				{ "ident", b["id"].ToString() }, { "attacker_uid", b["attacker_uid"] }, { "defender_uid", b["defender_uid"] },
 				{ "attacker_name", b["attacker_name"] }, { "defender_name", b["defender_name"] }, { "battle_started_at", b["battle_started_at"] },
 				{ "stars", b["stars"] }, { "damage_percent", b["damage_percent"] }, { "minerals", b["attacker_minerals"] },
-				{ "uranium", b["attacker_uranium"] }, { "defender_cc_level", level }
+				{ "uranium", b["attacker_uranium"] }, { "defender_cc_level", level }, { "heroes", new int[0] },
+				{ "attack_info", ((b["deployed_units"] as Dictionary<string, object>) ?? new Dictionary<string, object>()).ToDictionary(u => u.Key, u => (u.Value as object[] ?? new object[0]).Length) }
 			}).ToArray();
 		return new Dictionary<string, object> { { "result", result }, { "next", (int)Now + 60 }, { "cc_level", level } };
 	}

@@ -45,8 +45,16 @@ namespace UnityEngine
         }
 
         // Asking a blank object for a component it lacks adds one, if the type can be added; asked for a base type, a blank
-        // named after a subtype (a form's prefab is named after its class) gets that subtype.
+        // named after a subtype (a form's prefab is named after its class) gets that subtype. A game's script that a parent
+        // holds is not added: it stands on that parent (a list row's widget, asked for from the row's button).
         internal static Component AddMissing(GameObject go, Type type)
+        {
+            for (Transform t = go.transform.m_Parent; t != null && type.Assembly != typeof(Object).Assembly; t = t.m_Parent)
+                if (t.gameObject.GetComponentRaw(type) != null) return null;
+            return Add(go, type);
+        }
+
+        static Component Add(GameObject go, Type type)
         {
             if (!typeof(Component).IsAssignableFrom(type)) return null;
             Type named = SubtypeNamed(type, go.name.Replace("(Clone)", ""));
@@ -65,8 +73,9 @@ namespace UnityEngine
             return null;
         }
 
-        // For a field of an abstract type, the subtype that the art would hold: the one whose name shares the longest start
-        // with the form's (UIFormDebugPanel: UIDebugItemWidget), past "UI"; none if no name shares more.
+        // For a field of an abstract type, the subtype that the art would hold: the form's item widget by name (UIFormTV:
+        // UITVItemWidget), else the one whose name shares the longest start with the form's (UIFormDebugPanel:
+        // UIDebugItemWidget), past "UI"; none if no name shares more.
         static Type SubtypeLike(Type baseType, string formName)
         {
             string name = formName.Replace("(Clone)", "").Replace("Form", "");
@@ -75,6 +84,7 @@ namespace UnityEngine
             foreach (Type t in baseType.Assembly.GetTypes())
             {
                 if (t.IsAbstract || !baseType.IsAssignableFrom(t)) continue;
+                if (t.Name == name + "ItemWidget") return t;
                 int length = 0;
                 while (length < t.Name.Length && length < name.Length && t.Name[length] == name[length]) length++;
                 if (length > bestLength) { best = t; bestLength = length; }
@@ -163,7 +173,10 @@ namespace UnityEngine
                     }
                     else if (owner != null && ft.IsAbstract && typeof(Component).IsAssignableFrom(ft) && current == null && SubtypeLike(ft, owner.transform.root.name) is Type like && s_Parts++ < MaxParts)
                     {
-                        blank = MakePart(owner.transform, f.Name, like);   // a list's item widget: the form's own kind
+                        int depth = s_Depth;
+                        s_Depth = 1;   // a list's item widget: the form's own kind, a prefab of its own, filled as a form's parts
+                        try { blank = MakePart(owner.transform, f.Name, like); }
+                        finally { s_Depth = depth; }
                     }
                     if (blank != null) f.SetValue(target, blank);
                 }
@@ -194,7 +207,7 @@ namespace UnityEngine
         {
             Transform child = AddChild(parent, name);
             if (type == typeof(GameObject)) return child.gameObject;
-            return child.gameObject.GetComponent(type);
+            return Add(child.gameObject, type);
         }
     }
 }
