@@ -107,6 +107,30 @@ public partial class GameServer
 	}
 
 	/// <summary>
+	/// The server under maintenance, as the debug panel's SIMULATE MAINTENANCE reaches it (the client's server address with
+	/// /ping): it takes no action. Every reply has the warning popup, whose button restarts the client (which drops /ping);
+	/// actions sent are refused with an error.
+	/// </summary>
+	object Maintenance(Dictionary<string, object> request)
+	{
+		Player p = GetPlayer(request["user_id"].ToString(), null);
+		bool sent = request.GetValueOrDefault("actions") is System.Collections.IEnumerable actions && actions.Cast<object>().Any();
+		Log("maintenance: " + p.Id + (sent ? ", its actions refused" : ""));
+		if (sent)
+		{
+			SendNotice("errors", p.Id, new Dictionary<string, object> { { "code", "maintenance" } });
+		}
+		SendNotice("popups", p.Id, new Dictionary<string, object>
+		{
+			{ "popup_type", "warning" }, { "title", "maintenance_title" }, { "description", "maintenance_text" },
+			{ "warning_param", new Dictionary<string, object> { { "total_time", 600 }, { "current_time", 0 }, { "action", "restart" } } },
+			{ "buttons", new[] { new Dictionary<string, object> { { "text", "maintenance_button" }, { "action", "restart" } } } }
+		});
+		request.Remove("actions");
+		return Sync(request);
+	}
+
+	/// <summary>
 	/// An inbox message's button ran its command: the message with that action id leaves the inbox.
 	/// </summary>
 	private void Executed(Player p, Dictionary<string, object> action)

@@ -95,27 +95,42 @@ public class GuideTests
 		}
 	}
 
-	// An attack on the player that the server keeps comes to the inbox with the next reply; the inbox opens with it; a
-	// popup waiting for the player opens MainPopupTool, and its restart button restarts.
+	// An attack on the player that the server keeps comes to the inbox with the next reply; the message's button (its row's,
+	// as the list shows it) runs its command, which opens the defence history and takes the message out of the server's inbox.
 	[Fact]
-	public void InboxGetsTheAttackAndAPopupRestarts()
+	public void InboxMessagesButtonRunsItsCommand()
 	{
 		using (var s = new Session("guide-inbox"))
 		{
 			KeepAttackOn(s);
-			s.Server.SendNotice("popups", s.Player.Id, new Dictionary<string, object>
-			{
-				{ "title", "inbox_attack_title" }, { "description", "inbox_attack_text" },
-				{ "buttons", new[] { new Dictionary<string, object> { { "text", "tutor_next" }, { "action", "restart" } } } }
-			});
 			s.Restart();
 			var message = LibModel.get.InboxActions.Single();
 			Assert.Equal("inbox_attack_title", message.title);
-			Assert.Equal("OnBattleDefence", message.action["method"]);
 			s.Line("call UIFormInboxButton.ButtonClicked");
 			Assert.IsType<InboxTool>(App.get.CityMapView.ActiveTool.ChildTool);
-			Until(s, () => UnityEngine.Object.FindObjectOfType<UIFormPopup>() != null);
-			s.Line("call UIFormPopup.BottomButtonClicked");
+			Until(s, () => s.Line("call UIFormInbox.InboxButtonClicked InboxMessagesScrollList/ui_layout/scrollItemWidget(Clone)/InboxButton")
+				&& App.get.CityMapView.ActiveTool.ChildTool is ScanAndHistoryTool);
+			Assert.Empty(LibModel.get.InboxActions);
+			s.Line("pause");
+			Until(s, () => !File.ReadAllText(Path.Combine(s.ServerData, "guide.json")).Contains("inbox_attack_title"));
+		}
+	}
+
+	// Under maintenance (the client's server address with /ping, what the debug panel's item sets), a sync with actions is
+	// refused with an error, one without gets the warning popup, whose button restarts the client on its server.
+	[Fact]
+	public void MaintenancePopupRestartsOnTheServer()
+	{
+		using (var s = new Session("guide-maintenance"))
+		{
+			string url = App.get.serverUrl;
+			typeof(DebugTool).GetMethod("ControlMainenanceMode", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+				.Invoke(new DebugTool(App.get.CityMapView), null);
+			Assert.Equal(url + DebugTool.SimulateMaintenacePostFix, App.get.serverUrl);
+			s.Line("call App.ForceReloadLocaleAndRestart en");
+			Until(s, () => UnityEngine.Object.FindObjectOfType<UIFormPopupWarning>() != null, 40);
+			s.Line("call UIFormPopupWarning.BottomButtonClicked");
+			Assert.Equal(url, App.get.serverUrl);
 			s.Run(2);
 			Until(s, () => App.get.CityMapView != null && App.get.CityMapView.Initialized, 40);
 		}
