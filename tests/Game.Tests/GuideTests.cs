@@ -136,6 +136,19 @@ public class GuideTests
 		}
 	}
 
+	// Earn: the video quest's row runs check_video_ads; the ad stand-in has no ad ready, so the game says it is not available.
+	[Fact]
+	public void EarnRedminsVideoIsNotAvailable()
+	{
+		using (var s = new Session("guide-earn"))
+		{
+			s.Line("call UIFormEarnRedminsButton.ButtonClicked");
+			Assert.IsType<EarnRedminsTool>(App.get.CityMapView.ActiveTool.ChildTool);
+			Until(s, () => s.Line("call UIFormEarnRedmins.OptionalStepClicked AllQuestsScrollList/ui_layout/Watch a video/AchievementOptionalStepButton")
+				&& Host.Screen().Contains(GlobalConstants.DialogStrings.VideoAdsNotAvailableText));
+		}
+	}
+
 	// The settings kept across a restart; Russian chosen: the restart loads the Russian locale the server serves, and the
 	// main screen's buttons read in Russian.
 	[Fact]
