@@ -31,6 +31,13 @@ public class GuideTests
 		Assert.True(done());
 	}
 
+	// A list's row of that widget type holding the item, by its index as the start's call line counts them.
+	static int Row<T>(Func<PureGUI.IScrollItemData, bool> item) where T : UIScrollItem
+	{
+		var rows = UnityEngine.Object.FindObjectsOfType<UnityEngine.MonoBehaviour>().Where(c => c is T && c.isActiveAndEnabled).Cast<T>().ToList();
+		return rows.FindIndex(r => r.ScrollItemData != null && item(r.ScrollItemData));
+	}
+
 	// A battle the server keeps (battles.json), by another player against this one.
 	static void KeepAttackOn(Session s)
 	{
@@ -162,15 +169,17 @@ public class GuideTests
 			s.Line("call UIFormFriends.OnLanguageSelectClick");
 			s.Run(1);
 			Assert.NotNull(UnityEngine.Object.FindObjectOfType<UIFormLanguageSelect>());
-			s.Line("call App.ForceReloadLocaleAndRestart ru");
+			s.Line("call UILanguageSelectItemWidget.OnClick " + Row<UILanguageSelectItemWidget>(i => ((LanguageSelectItem)i).LocaleName == "ru"));
+			s.Run(1);
+			s.Line("call UIFormMessageBox.YesClickHandler");
 			s.Run(2);
 			Until(s, () => Host.Screen().Contains("ButtonText \"Задания\""), 40);
 			Assert.Equal(0.25f, DarkTonic.MasterAudio.MasterAudio.PlaylistMasterVolume);
 		}
 	}
 
-	// The TV lists the replays the server keeps, for the command center's level asked; the link a replay is played by
-	// brings that replay back.
+	// The TV lists the replays the server keeps, for the command center's level asked; its row plays one, which the server
+	// brings back by the replay's link.
 	[Fact]
 	public void TvListsTheServersBattlesAndPlaysOne()
 	{
@@ -183,12 +192,10 @@ public class GuideTests
 			Assert.Equal("Raider", attack.attacker_name);
 			s.Line("call UIFormTVButton.OnButtonClick");
 			Assert.IsType<TVTool>(App.get.CityMapView.ActiveTool.ChildTool);
-			// The link the TV plays a replay by (ToolBase.PlayReplay's): the server answers that replay.
-			ProtocolCipher.get.Encrypt("{\"replay_ident\":\"" + attack.ident + "\"}", (byte[] link) =>
-			{
-				string url = CryptoUtils.ConvertBase64ToUrlFriendly(Convert.ToBase64String(link));
-				new ProcessUrlAction(url, url).Execute();
-			});
+			Until(s, () => UnityEngine.Object.FindObjectOfType<UIFormTV>() != null);
+			s.Line("call UIFormTV.EnableForm");
+			Until(s, () => Row<UITVItemWidget>(i => ((SyncData.TVAttack)i).ident == attack.ident) >= 0);
+			s.Line("call UITVItemWidget.OnReplayClicked " + Row<UITVItemWidget>(i => ((SyncData.TVAttack)i).ident == attack.ident));
 			Until(s, () => App.get.AppState == AppState.Replay);
 		}
 	}
