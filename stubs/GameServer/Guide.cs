@@ -107,6 +107,30 @@ public partial class GameServer
 	}
 
 	/// <summary>
+	/// The server under maintenance, as the debug panel's SIMULATE MAINTENANCE reaches it (the client's server address with
+	/// /ping): it takes no action. Every reply has the warning popup, whose button restarts the client (which drops /ping);
+	/// actions sent are refused with an error.
+	/// </summary>
+	object Maintenance(Dictionary<string, object> request)
+	{
+		Player p = GetPlayer(request["user_id"].ToString(), null);
+		bool sent = request.GetValueOrDefault("actions") is System.Collections.IEnumerable actions && actions.Cast<object>().Any();
+		Log("maintenance: " + p.Id + (sent ? ", its actions refused" : ""));
+		if (sent)
+		{
+			SendNotice("errors", p.Id, new Dictionary<string, object> { { "code", "maintenance" } });
+		}
+		SendNotice("popups", p.Id, new Dictionary<string, object>
+		{
+			{ "popup_type", "warning" }, { "title", "maintenance_title" }, { "description", "maintenance_text" },
+			{ "warning_param", new Dictionary<string, object> { { "total_time", 600 }, { "current_time", 0 }, { "action", "restart" } } },
+			{ "buttons", new[] { new Dictionary<string, object> { { "text", "maintenance_button" }, { "action", "restart" } } } }
+		});
+		request.Remove("actions");
+		return Sync(request);
+	}
+
+	/// <summary>
 	/// An inbox message's button ran its command: the message with that action id leaves the inbox.
 	/// </summary>
 	private void Executed(Player p, Dictionary<string, object> action)
@@ -152,7 +176,7 @@ public partial class GameServer
 	}
 
 	/// <summary>
-	/// The TV: the players' battles the server keeps whose defender's command center is of the level asked, newest first.
+	/// The TV: the players' battles the server keeps whose defender's command center is of the level asked, newest first, each with the count of units deployed by code (attack_info).
 	/// </summary>
 	object Route_tv(Player p, Dictionary<string, object> body)
 	{
@@ -163,7 +187,8 @@ public partial class GameServer
 				{ "ident", b["id"].ToString() }, { "attacker_uid", b["attacker_uid"] }, { "defender_uid", b["defender_uid"] },
 				{ "attacker_name", b["attacker_name"] }, { "defender_name", b["defender_name"] }, { "battle_started_at", b["battle_started_at"] },
 				{ "stars", b["stars"] }, { "damage_percent", b["damage_percent"] }, { "minerals", b["attacker_minerals"] },
-				{ "uranium", b["attacker_uranium"] }, { "defender_cc_level", level }
+				{ "uranium", b["attacker_uranium"] }, { "defender_cc_level", level }, { "heroes", new int[0] },
+				{ "attack_info", ((b["deployed_units"] as Dictionary<string, object>) ?? new Dictionary<string, object>()).ToDictionary(u => u.Key, u => (u.Value as object[] ?? new object[0]).Length) }
 			}).ToArray();
 		return new Dictionary<string, object> { { "result", result }, { "next", (int)Now + 60 }, { "cc_level", level } };
 	}

@@ -31,6 +31,13 @@ public class GuideTests
 		Assert.True(done());
 	}
 
+	// A list's row of that widget type holding the item, by its index as the start's call line counts them.
+	static int Row<T>(Func<PureGUI.IScrollItemData, bool> item) where T : UIScrollItem
+	{
+		var rows = UnityEngine.Object.FindObjectsOfType<UnityEngine.MonoBehaviour>().Where(c => c is T && c.isActiveAndEnabled).Cast<T>().ToList();
+		return rows.FindIndex(r => r.ScrollItemData != null && item(r.ScrollItemData));
+	}
+
 	// A battle the server keeps (battles.json), by another player against this one.
 	static void KeepAttackOn(Session s)
 	{
@@ -95,29 +102,57 @@ public class GuideTests
 		}
 	}
 
-	// An attack on the player that the server keeps comes to the inbox with the next reply; the inbox opens with it; a
-	// popup waiting for the player opens MainPopupTool, and its restart button restarts.
+	// An attack on the player that the server keeps comes to the inbox with the next reply; the message's button (its row's,
+	// as the list shows it) runs its command, which opens the defence history and takes the message out of the server's inbox.
 	[Fact]
-	public void InboxGetsTheAttackAndAPopupRestarts()
+	public void InboxMessagesButtonRunsItsCommand()
 	{
 		using (var s = new Session("guide-inbox"))
 		{
 			KeepAttackOn(s);
-			s.Server.SendNotice("popups", s.Player.Id, new Dictionary<string, object>
-			{
-				{ "title", "inbox_attack_title" }, { "description", "inbox_attack_text" },
-				{ "buttons", new[] { new Dictionary<string, object> { { "text", "tutor_next" }, { "action", "restart" } } } }
-			});
 			s.Restart();
 			var message = LibModel.get.InboxActions.Single();
 			Assert.Equal("inbox_attack_title", message.title);
-			Assert.Equal("OnBattleDefence", message.action["method"]);
 			s.Line("call UIFormInboxButton.ButtonClicked");
 			Assert.IsType<InboxTool>(App.get.CityMapView.ActiveTool.ChildTool);
-			Until(s, () => UnityEngine.Object.FindObjectOfType<UIFormPopup>() != null);
-			s.Line("call UIFormPopup.BottomButtonClicked");
+			Until(s, () => s.Line("call UIFormInbox.InboxButtonClicked InboxMessagesScrollList/ui_layout/scrollItemWidget(Clone)/InboxButton")
+				&& App.get.CityMapView.ActiveTool.ChildTool is ScanAndHistoryTool);
+			Assert.Empty(LibModel.get.InboxActions);
+			s.Line("pause");
+			Until(s, () => !File.ReadAllText(Path.Combine(s.ServerData, "guide.json")).Contains("inbox_attack_title"));
+		}
+	}
+
+	// Under maintenance (the client's server address with /ping, what the debug panel's item sets), a sync with actions is
+	// refused with an error, one without gets the warning popup, whose button restarts the client on its server.
+	[Fact]
+	public void MaintenancePopupRestartsOnTheServer()
+	{
+		using (var s = new Session("guide-maintenance"))
+		{
+			string url = App.get.serverUrl;
+			typeof(DebugTool).GetMethod("ControlMainenanceMode", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+				.Invoke(new DebugTool(App.get.CityMapView), null);
+			Assert.Equal(url + DebugTool.SimulateMaintenacePostFix, App.get.serverUrl);
+			s.Line("call App.ForceReloadLocaleAndRestart en");
+			Until(s, () => UnityEngine.Object.FindObjectOfType<UIFormPopupWarning>() != null, 40);
+			s.Line("call UIFormPopupWarning.BottomButtonClicked");
+			Assert.Equal(url, App.get.serverUrl);
 			s.Run(2);
 			Until(s, () => App.get.CityMapView != null && App.get.CityMapView.Initialized, 40);
+		}
+	}
+
+	// Earn: the video quest's row runs check_video_ads; the ad stand-in has no ad ready, so the game says it is not available.
+	[Fact]
+	public void EarnRedminsVideoIsNotAvailable()
+	{
+		using (var s = new Session("guide-earn"))
+		{
+			s.Line("call UIFormEarnRedminsButton.ButtonClicked");
+			Assert.IsType<EarnRedminsTool>(App.get.CityMapView.ActiveTool.ChildTool);
+			Until(s, () => s.Line("call UIFormEarnRedmins.OptionalStepClicked AllQuestsScrollList/ui_layout/Watch a video/AchievementOptionalStepButton")
+				&& Host.Screen().Contains(GlobalConstants.DialogStrings.VideoAdsNotAvailableText));
 		}
 	}
 
@@ -134,15 +169,17 @@ public class GuideTests
 			s.Line("call UIFormFriends.OnLanguageSelectClick");
 			s.Run(1);
 			Assert.NotNull(UnityEngine.Object.FindObjectOfType<UIFormLanguageSelect>());
-			s.Line("call App.ForceReloadLocaleAndRestart ru");
+			s.Line("call UILanguageSelectItemWidget.OnClick " + Row<UILanguageSelectItemWidget>(i => ((LanguageSelectItem)i).LocaleName == "ru"));
+			s.Run(1);
+			s.Line("call UIFormMessageBox.YesClickHandler");
 			s.Run(2);
 			Until(s, () => Host.Screen().Contains("ButtonText \"Задания\""), 40);
 			Assert.Equal(0.25f, DarkTonic.MasterAudio.MasterAudio.PlaylistMasterVolume);
 		}
 	}
 
-	// The TV lists the replays the server keeps, for the command center's level asked; the link a replay is played by
-	// brings that replay back.
+	// The TV lists the replays the server keeps, for the command center's level asked; its row plays one, which the server
+	// brings back by the replay's link.
 	[Fact]
 	public void TvListsTheServersBattlesAndPlaysOne()
 	{
@@ -155,12 +192,10 @@ public class GuideTests
 			Assert.Equal("Raider", attack.attacker_name);
 			s.Line("call UIFormTVButton.OnButtonClick");
 			Assert.IsType<TVTool>(App.get.CityMapView.ActiveTool.ChildTool);
-			// The link the TV plays a replay by (ToolBase.PlayReplay's): the server answers that replay.
-			ProtocolCipher.get.Encrypt("{\"replay_ident\":\"" + attack.ident + "\"}", (byte[] link) =>
-			{
-				string url = CryptoUtils.ConvertBase64ToUrlFriendly(Convert.ToBase64String(link));
-				new ProcessUrlAction(url, url).Execute();
-			});
+			Until(s, () => UnityEngine.Object.FindObjectOfType<UIFormTV>() != null);
+			s.Line("call UIFormTV.EnableForm");
+			Until(s, () => Row<UITVItemWidget>(i => ((SyncData.TVAttack)i).ident == attack.ident) >= 0);
+			s.Line("call UITVItemWidget.OnReplayClicked " + Row<UITVItemWidget>(i => ((SyncData.TVAttack)i).ident == attack.ident));
 			Until(s, () => App.get.AppState == AppState.Replay);
 		}
 	}

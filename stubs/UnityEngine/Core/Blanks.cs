@@ -45,8 +45,16 @@ namespace UnityEngine
         }
 
         // Asking a blank object for a component it lacks adds one, if the type can be added; asked for a base type, a blank
-        // named after a subtype (a form's prefab is named after its class) gets that subtype.
+        // named after a subtype (a form's prefab is named after its class) gets that subtype. A game's script that a parent
+        // holds is not added: it stands on that parent (a list row's widget, asked for from the row's button).
         internal static Component AddMissing(GameObject go, Type type)
+        {
+            for (Transform t = go.transform.m_Parent; t != null && type.Assembly != typeof(Object).Assembly; t = t.m_Parent)
+                if (t.gameObject.GetComponentRaw(type) != null) return null;
+            return Add(go, type);
+        }
+
+        static Component Add(GameObject go, Type type)
         {
             if (!typeof(Component).IsAssignableFrom(type)) return null;
             Type named = SubtypeNamed(type, go.name.Replace("(Clone)", ""));
@@ -75,14 +83,17 @@ namespace UnityEngine
         }
 
         // For a field of an abstract type, the subtype that the art would hold: the one whose name, past "UI", starts as the
-        // list's own name does further than the form's (ChatScrollList: UIChatMessageWidget); else one that the form's fields
-        // name (UITypedItemWidget, by its WidgetUsingType); else the one whose name shares the longest start with the form's
-        // (UIFormDebugPanel: UIDebugItemWidget), past "UI"; none if no name shares more.
+        // list's own name does further than the form's (ChatScrollList: UIChatMessageWidget); else the form's item widget by
+        // name (UIFormTV: UITVItemWidget); else one that the form's fields name (UITypedItemWidget, by its WidgetUsingType);
+        // else the one whose name shares the longest start with the form's (UIFormDebugPanel: UIDebugItemWidget), past "UI";
+        // none if no name shares more.
         static Type SubtypeLike(Type baseType, Component owner)
         {
             string formName = owner.transform.root.name.Replace("(Clone)", "").Replace("Form", "");
             Type byList = Like(baseType, "UI" + owner.name, 5);
             if (byList != null && Like(baseType, formName, Shared(byList.Name, "UI" + owner.name) - 1) != byList) return byList;
+            foreach (Type t in baseType.Assembly.GetTypes())
+                if (t.Name == formName + "ItemWidget" && baseType.IsAssignableFrom(t)) return t;
             foreach (Component form in owner.transform.root.GetComponents<Component>())
                 foreach (FieldInfo f in form.GetType().GetFields(Flags))
                 {
@@ -195,7 +206,10 @@ namespace UnityEngine
                     }
                     else if (owner != null && ft.IsAbstract && typeof(Component).IsAssignableFrom(ft) && current == null && SubtypeLike(ft, owner) is Type like && s_Parts++ < MaxParts)
                     {
-                        blank = MakePart(owner.transform, f.Name, like);   // a list's item widget: the form's own kind
+                        int depth = s_Depth;
+                        s_Depth = 1;   // a list's item widget: the form's own kind, a prefab of its own, filled as a form's parts
+                        try { blank = MakePart(owner.transform, f.Name, like); }
+                        finally { s_Depth = depth; }
                     }
                     if (blank != null) f.SetValue(target, blank);
                 }
