@@ -136,8 +136,7 @@ public class GuideTests
 			Assert.Equal(url + DebugTool.SimulateMaintenacePostFix, App.get.serverUrl);
 			s.Line("call App.ForceReloadLocaleAndRestart en");
 			Until(s, () => UnityEngine.Object.FindObjectOfType<UIFormPopupWarning>() != null, 40);
-			s.Line("call UIFormPopupWarning.BottomButtonClicked");
-			Assert.Equal(url, App.get.serverUrl);
+			Until(s, () => s.Line("call UIFormPopupWarning.BottomButtonClicked") && App.get.serverUrl == url);
 			s.Run(2);
 			Until(s, () => App.get.CityMapView != null && App.get.CityMapView.Initialized, 40);
 		}
