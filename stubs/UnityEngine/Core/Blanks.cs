@@ -65,15 +65,6 @@ namespace UnityEngine
             return added;
         }
 
-        // The game asks a blank child for a component of its own that a parent holds: none (a list item's button is asked
-        // for the item it sits in).
-        internal static bool HeldAbove(GameObject go, Type type)
-        {
-            for (Transform up = go.transform.parent; up != null && type.Assembly != typeof(Object).Assembly; up = up.parent)
-                if (up.gameObject.GetComponentRaw(type) != null) return true;
-            return false;
-        }
-
         static Type SubtypeNamed(Type baseType, string name)
         {
             if (baseType.Name == name) return null;
@@ -90,10 +81,10 @@ namespace UnityEngine
         static Type SubtypeLike(Type baseType, Component owner)
         {
             string formName = owner.transform.root.name.Replace("(Clone)", "").Replace("Form", "");
-            Type byList = Like(baseType, "UI" + owner.name, 5);
-            if (byList != null && Like(baseType, formName, Shared(byList.Name, "UI" + owner.name) - 1) != byList) return byList;
             foreach (Type t in baseType.Assembly.GetTypes())
                 if (t.Name == formName + "ItemWidget" && baseType.IsAssignableFrom(t)) return t;
+            Type byList = Like(baseType, "UI" + owner.name, 5);
+            if (byList != null && Like(baseType, formName, Shared(byList.Name, "UI" + owner.name) - 1) != byList) return byList;
             foreach (Component form in owner.transform.root.GetComponents<Component>())
                 foreach (FieldInfo f in form.GetType().GetFields(Flags))
                 {
@@ -240,7 +231,7 @@ namespace UnityEngine
         {
             Transform child = AddChild(parent, name);
             if (type == typeof(GameObject)) return child.gameObject;
-            return child.gameObject.GetComponentRaw(type) ?? AddMissing(child.gameObject, type);
+            return child.gameObject.GetComponentRaw(type) ?? Add(child.gameObject, type);
         }
     }
 }

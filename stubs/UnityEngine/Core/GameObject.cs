@@ -107,7 +107,7 @@ namespace UnityEngine
         public Component GetComponent(Type type)
         {
             Component c = GetComponentRaw(type);
-            if (c == null && m_IsBlank && !Blanks.HeldAbove(this, type)) c = Blanks.AddMissing(this, type);
+            if (c == null && m_IsBlank) c = Blanks.AddMissing(this, type);
             return c;
         }
 
