@@ -40,14 +40,48 @@ public class BattleTests
 		s.Restart();
 	}
 
-	static void ClickSpicePack(Session s)
+	static void ClickShopItem<T>(Session s, ShopCategory category, int code) where T : ToolBase
 	{
-		var tool = MonoSingleton<App>.get.CityMapView.ActiveTool.FindToolInHierarchy<ShopTreasureTool>();
+		var tool = MonoSingleton<App>.get.CityMapView.ActiveTool.FindToolInHierarchy<T>();
 		var items = (Dictionary<ShopCategory, List<ShopItemDetails>>)typeof(ToolBase).GetField("shopItems", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(tool);
 		// What the form's item click hands on to the tool.
-		typeof(ShopTreasureTool).GetMethod("ItemClickHandler", BindingFlags.Instance | BindingFlags.NonPublic)
-			.Invoke(tool, new object[] { new UIEventArgsWithObj(null, items[ShopCategory.Supply].First(i => i.ItemCode == 95101)) });
+		typeof(T).GetMethod("ItemClickHandler", BindingFlags.Instance | BindingFlags.NonPublic)
+			.Invoke(tool, new object[] { new UIEventArgsWithObj(null, items[category].First(i => i.ItemCode == code)) });
 		s.Run(3);
+	}
+
+	static void ClickSpicePack(Session s)
+	{
+		ClickShopItem<ShopTreasureTool>(s, ShopCategory.Supply, 95101);
+	}
+
+	// Spice buys a shield (ShopShieldTool: buy_shield) and minerals (the supply's resource item: buy_resource), each
+	// through BuyForSpiceTool's prompt and its yes; the server's world has them.
+	[Fact]
+	public void ShieldAndMineralsAreBoughtForSpice()
+	{
+		using (var s = new Session("battle_shop"))
+		{
+			s.Line("call UIFormShopButton.ButtonClicked");
+			s.Run(1);
+			s.Line("call UIFormShop.OpenShopCategory Shield");
+			s.Run(1);
+			ClickShopItem<ShopShieldTool>(s, ShopCategory.Shield, 95301);
+			s.Line("call UIFormMessageBox.YesClickHandler");
+			s.Run(2);
+			s.Line("call UIFormShopButton.ButtonClicked");
+			s.Run(1);
+			s.Line("call UIFormShop.OpenShopCategory Supply");
+			s.Run(1);
+			ClickShopItem<ShopTreasureTool>(s, ShopCategory.Supply, 95201);
+			s.Line("call UIFormMessageBox.YesClickHandler");
+			s.Run(2);
+			s.Line("pause");
+			s.Run(3);
+			Assert.Equal(50 - 20 - 10, Resource(s, "spice"));
+			Assert.Equal(1000 + 1000, Resource(s, "minerals"));
+			Assert.True(s.Player.Get("user", "other", "shield") > GameServer.Now);
+		}
 	}
 
 	[Fact]
@@ -91,6 +125,23 @@ public class BattleTests
 		}
 	}
 
+	// A touch on a ground cell once the battle's map stands (a loaded machine loads it slower), then the battle to its
+	// result.
+	static BattleMapView Deploy(Session s, string cell)
+	{
+		RunUntil(s, () => UnityEngine.Object.FindObjectOfType<BattleMapView>() is BattleMapView map && map.Initialized && Form<UIFormDeployUnits>() != null);
+		var view = UnityEngine.Object.FindObjectOfType<BattleMapView>();
+		// Slow frames make a touch a long press, which deploys nothing: the finger touches again.
+		for (int i = 0; i < 5 && !view.BattleBegan; i++)
+		{
+			s.Run(1);
+			s.Line("touch " + cell);
+		}
+		RunUntil(s, () => Form<UIFormBattleResult>() != null);
+		s.Run(2);
+		return view;
+	}
+
 	// Scan, the bot base (bases.json); the hero deployed by a touch on a ground cell walks through AI to the buildings
 	// and destroys them: the result shows the stars and loot, and back home the loot is in the server's world.
 	[Fact]
@@ -105,9 +156,7 @@ public class BattleTests
 			s.Run(6);
 			Assert.Equal(AppState.Battle, MonoSingleton<App>.get.AppState);
 			Assert.Equal(950, Resource(s, "minerals"));
-			s.Line("touch -15 0");
-			RunUntil(s, () => Form<UIFormBattleResult>() != null);
-			var view = UnityEngine.Object.FindObjectOfType<BattleMapView>();
+			var view = Deploy(s, "-15 0");
 			Assert.Equal(5, view.Stars);
 			Assert.Equal(1625, view.GetMineralsEarned());
 			string kept = File.ReadAllText(Path.Combine(s.ServerData, "battles.json"));
@@ -121,14 +170,19 @@ public class BattleTests
 		}
 	}
 
+	// A battle the program played (the benchmark's replay: the hero on the bot base), kept as an attack on the player:
+	// the battle log lists it, and its replay plays the deploys back until the buildings fall, to the battle's end.
 	[Fact]
 	public void KeptBattleIsListedAndItsReplayPlayedToItsEnd()
 	{
 		using (var s = new Session("battle_replay"))
 		{
+			var played = (Dictionary<string, object>)((System.Collections.IList)Pathfinding.Serialization.JsonFx.JsonReader.Deserialize<Dictionary<string, object>>(
+				File.ReadAllText(Path.Combine(Session.Repo(), "Resources", "Tests", "benchmark.json")))["Replays"])[0];
 			File.WriteAllText(Path.Combine(s.ServerData, "battles.json"), "[{\"id\":1,\"created_at\":1,\"replay_day\":0,\"attacker_uid\":\"bot_1\",\"attacker_name\":\"Outpost\",\"defender_uid\":\"" + s.Player.Id
-				+ "\",\"defender_name\":\"Commander\",\"stars\":0,\"damage_percent\":0,\"replay_length\":3000,\"battle_started_at\":1,\"deployed_units\":{},\"battle_log\":\"\",\"mission\":null,\"can_revenge\":false,\"world\":"
-				+ Pathfinding.Serialization.JsonFx.JsonWriter.Serialize(s.Player.World) + "}]");
+				+ "\",\"defender_name\":\"Commander\",\"stars\":5,\"damage_percent\":100,\"replay_length\":11994,\"battle_started_at\":1,\"mission\":null,\"can_revenge\":false,\"deployed_units\":"
+				+ Pathfinding.Serialization.JsonFx.JsonWriter.Serialize(played["deployed_units"]) + ",\"battle_log\":" + Pathfinding.Serialization.JsonFx.JsonWriter.Serialize(played["battle_log"])
+				+ ",\"world\":" + Pathfinding.Serialization.JsonFx.JsonWriter.Serialize(played["opponent"]) + "}]");
 			s.Line("call UIFormBattleButton.ButtonClicked");
 			s.Run(2);
 			s.Line("call UIFormCampaignAsteroidsButtons.BattleLogClicked");
@@ -140,13 +194,17 @@ public class BattleTests
 				.Invoke(form, new object[] { form.ReplayEvent, new UIEventArgsWithThreeObj(form, attack.id, attack.replay_day, attack.attacks_by_us), false });
 			s.Run(6);
 			Assert.Equal(AppState.Replay, MonoSingleton<App>.get.AppState);
-			s.Run(6);
-			Assert.True(UnityEngine.Object.FindObjectOfType<BattleMapView>().BattleEnded);
+			var view = UnityEngine.Object.FindObjectOfType<BattleMapView>();
+			RunUntil(s, () => view.BattleEnded);
+			Assert.True(view.BattleEnded);
+			Assert.Equal(5, view.Stars);
 		}
 	}
 
+	// An asteroid's mission (its on_click command attack_mission): the mission base, the hero deployed wins the battle,
+	// and the mission's stars are counted in the player's world (pve).
 	[Fact]
-	public void AsteroidMissionBattleLoadsTheMissionBase()
+	public void AsteroidMissionBattleIsWonAndItsStarsCounted()
 	{
 		using (var s = new Session("battle_mission"))
 		{
@@ -158,6 +216,8 @@ public class BattleTests
 			Assert.Equal(AppState.Battle, MonoSingleton<App>.get.AppState);
 			Assert.Equal(1001, ClassSingleton<LibModel>.get.MissionCode);
 			Assert.Equal(20, ClassSingleton<LibModel>.get.AsteroidId);
+			Assert.True(Deploy(s, "-15 0").Victory);
+			Assert.Equal(5, s.Player.Get("pve", "1001", "stars"));
 		}
 	}
 
@@ -173,9 +233,7 @@ public class BattleTests
 			s.Run(2);
 			s.Line("call UIFormCampaignAsteroidsButtons.FightClicked");
 			s.Run(6);
-			s.Line("touch -20 0");
-			RunUntil(s, () => Form<UIFormBattleResult>() != null);
-			Assert.Equal(0, UnityEngine.Object.FindObjectOfType<BattleMapView>().Stars);
+			Assert.Equal(0, Deploy(s, "-20 0").Stars);
 			Assert.Contains("\"stars\":0", File.ReadAllText(Path.Combine(s.ServerData, "battles.json")));
 			s.Line("call UIFormBattleResult.CloseHandler");
 			s.Run(5);

@@ -65,6 +65,16 @@ namespace UnityEngine
             return null;
         }
 
+        // A list's item widget: the game's subtype that a handler of the form's own takes (what the item's SendMessage hands it).
+        static Type SubtypeTaken(Type baseType, Transform form)
+        {
+            foreach (Component c in form.GetComponents<MonoBehaviour>())
+                foreach (MethodInfo m in c.GetType().GetMethods(Flags))
+                    foreach (ParameterInfo p in m.GetParameters())
+                        if (!p.ParameterType.IsAbstract && p.ParameterType != baseType && p.ParameterType.Assembly == c.GetType().Assembly && baseType.IsAssignableFrom(p.ParameterType)) return p.ParameterType;
+            return null;
+        }
+
         // For a field of an abstract type, the subtype that the art would hold: the one whose name shares the longest start
         // with the form's (UIFormDebugPanel: UIDebugItemWidget), past "UI"; none if no name shares more.
         static Type SubtypeLike(Type baseType, string formName)
@@ -162,7 +172,7 @@ namespace UnityEngine
                     {
                         blank = MakePart(owner.transform, f.Name, ft);
                     }
-                    else if (owner != null && ft.IsAbstract && typeof(Component).IsAssignableFrom(ft) && current == null && SubtypeLike(ft, owner.transform.root.name) is Type like && s_Parts++ < MaxParts)
+                    else if (owner != null && ft.IsAbstract && typeof(Component).IsAssignableFrom(ft) && current == null && (SubtypeTaken(ft, owner.transform.root) ?? SubtypeLike(ft, owner.transform.root.name)) is Type like && s_Parts++ < MaxParts)
                     {
                         blank = MakePart(owner.transform, f.Name, like);   // a list's item widget: the form's own kind
                     }
