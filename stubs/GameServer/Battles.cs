@@ -112,6 +112,12 @@ public partial class GameServer
 		long started = Convert.ToInt64(action.GetValueOrDefault("battle_started_at", 0));
 		string defender = (string)opponent["uid"];
 		var world = (Dictionary<string, object>)opponent["world"];
+		// A kept defender's world takes what the battle changed in it (the client's opponent_changes: the loot it lost).
+		if (Players.TryGetValue(defender, out Player lost) && action.ContainsKey("opponent_changes"))
+		{
+			lost.Apply(action["opponent_changes"].ToString());
+			lost.Save();
+		}
 		battles.Add(new Dictionary<string, object>
 		{
 			{ "id", battles.Count + 1 }, { "created_at", (int)Now }, { "replay_day", 0 },
