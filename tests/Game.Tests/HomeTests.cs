@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Reflection;
 using Xunit;
 
 // The home base's jobs from the start, against the server stand-in in the process (config_home.json's rules).
@@ -42,14 +41,9 @@ public class HomeTests
 			s.Run(1);
 			s.Line("call UIFormShop.OpenShopCategory Defences");
 			s.Run(1);
-			// The list's items and the preview's accept button are the prefabs' art, blank here: their handlers.
-			var shop = (ShopBuildingTool)App.get.CityMapView.ActiveTool.ChildTool.ChildTool;
-			var items = (Dictionary<ShopCategory, List<ShopItemDetails>>)typeof(ToolBase).GetField("shopItems", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(shop);
-			typeof(ShopBuildingTool).GetMethod("ItemClickHandler", BindingFlags.NonPublic | BindingFlags.Instance)
-				.Invoke(shop, new object[] { new UIEventArgsWithObj(null, items[ShopCategory.Defences][0]) });
+			s.Line("call UIShopItem.Click 0");   // the list's item: its button's call
 			s.Run(1);
-			typeof(ShopBuildingTool).GetMethod("OnSelectedObjectButtonClicked", BindingFlags.NonPublic | BindingFlags.Instance)
-				.Invoke(shop, new object[] { new UIEventArgsWithObj(null, "accept") });
+			s.Line("call UISelectedObjectWidget.OnButtonClick 0");   // the placed preview's accept
 			s.Run(1);
 			Assert.Equal(1, Get(Section(s, "user"), "resources")["builders"]);   // nothing sent yet
 			Assert.Equal(0, LibModel.get.Get("user", "resources", "builders"));   // the drone at work
@@ -64,8 +58,9 @@ public class HomeTests
 		}
 	}
 
-	// The command center's edit_base opens the layouts (SelectBaseTool); the editor's save is apply_base_edit with the
-	// moved objects' cells, which the server writes into the map: the next start has the storage where it was put.
+	// The command center's edit_base opens the layouts (SelectBaseTool) once the form's show has ended; the active layout is
+	// edited (BaseEditorTool): the storage, touched, is dragged to a cell and accepted; save is apply_base_edit with the moved
+	// objects' cells, which the server writes into the map: the next start has the storage where it was put.
 	[Fact]
 	public void AnEditedLayoutIsSaved()
 	{
@@ -75,17 +70,24 @@ public class HomeTests
 			s.Line("touch 1");
 			s.Run(1);
 			s.Line("call UISelectedObjectWidget.OnButtonClick 1");
+			s.Run(2);
+			s.Line("call UIFormManageBase.EditBaseClickHandler");
 			s.Run(1);
-			Assert.IsType<SelectBaseTool>(App.get.CityMapView.ActiveTool.ChildTool.ChildTool);
-			var moved = new Dictionary<int, Dictionary<string, int>> { { 3, new Dictionary<string, int> { { "x", 60 }, { "y", 30 } } } };
-			new ApplyBaseEditAction(moved, SyncQueue.get.serverTimeSec).Execute(false, true, true, true);
-			App.get.CityMapView.SendActions(true);
+			s.Line("call UIFormMessageBox.YesClickHandler");
+			s.Run(2);
+			Assert.IsType<BaseEditorTool>(App.get.CityMapView.ActiveTool);
+			s.Line("touch 3");
+			s.Run(1);
+			s.Line("drag 3 10 5");
+			s.Line("call UISelectedObjectWidget.OnButtonClick 0");   // accept
+			s.Run(1);
+			s.Line("call UIFormBaseEditor.SaveAndReturn");
 			s.Run(2);
 			var storage = Get(Section(s, "map"), "3");
-			Assert.Equal(new object[] { 60, 30 }, new[] { storage["x"], storage["y"] });
+			Assert.Equal(new object[] { 10, 5 }, new[] { storage["x"], storage["y"] });
 			s.Restart();
 			Int2 cell = App.get.CityMapView.FindObjectById(3).Position;
-			Assert.Equal(new[] { 60, 30 }, new[] { cell.x, cell.y });
+			Assert.Equal(new[] { 10, 5 }, new[] { cell.x, cell.y });
 		}
 	}
 

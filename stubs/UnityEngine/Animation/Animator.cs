@@ -1,4 +1,5 @@
 // Stands in for the Unity engine: Animator and its controller types; an animator keeps its parameters and the state asked for and animates nothing.
+using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -49,7 +50,23 @@ namespace UnityEngine
 
         public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
         // Without a controller (missing art), a trigger leads to the state of its name, as the missing controller's one transition.
-        public void SetTrigger(int id) { m_Parameters[id] = true; if (runtimeAnimatorController == null) m_States[0] = new AnimatorStateInfo { m_Hash = id }; }
+        // A form's missing Show clip lasts a second (on unscaled time, as forms animate) and ends with its animation event,
+        // EnableForm, sent to the form (a blank's animator is a child of the object that the art's animator is on).
+        public void SetTrigger(int id)
+        {
+            m_Parameters[id] = true;
+            if (runtimeAnimatorController != null) return;
+            m_States[0] = new AnimatorStateInfo { m_Hash = id };
+            MonoBehaviour owner = id == StringToHash("Show") ? GetComponentInParent<MonoBehaviour>() : null;
+            if (owner != null) owner.StartCoroutine(ShowClipEnd(owner.gameObject, id));
+        }
+
+        IEnumerator ShowClipEnd(GameObject form, int state)
+        {
+            for (float end = Time.unscaledTime + 1f; Time.unscaledTime < end;) yield return null;
+            if (isActiveAndEnabled && GetCurrentAnimatorStateInfo(0).fullPathHash == state) form.SendMessage("EnableForm", SendMessageOptions.DontRequireReceiver);
+        }
+
         public void ResetTrigger(string name) { ResetTrigger(StringToHash(name)); }
         public void ResetTrigger(int id) { m_Parameters[id] = false; }
         public void SetBool(string name, bool value) { SetBool(StringToHash(name), value); }

@@ -66,8 +66,9 @@ namespace UnityEngine
         }
 
         // For a field of an abstract type, the subtype that the art would hold: the one whose name shares the longest start
-        // with the form's (UIFormDebugPanel: UIDebugItemWidget), past "UI"; none if no name shares more.
-        static Type SubtypeLike(Type baseType, string formName)
+        // with the form's (UIFormDebugPanel: UIDebugItemWidget), past "UI"; none if no name shares more. Of those sharing as
+        // much, the one named after the list's own part (the shop's deck: UIShopDeckItemWidget), else the plainest (shortest).
+        static Type SubtypeLike(Type baseType, string formName, string partName)
         {
             string name = formName.Replace("(Clone)", "").Replace("Form", "");
             Type best = null;
@@ -77,7 +78,9 @@ namespace UnityEngine
                 if (t.IsAbstract || !baseType.IsAssignableFrom(t)) continue;
                 int length = 0;
                 while (length < t.Name.Length && length < name.Length && t.Name[length] == name[length]) length++;
-                if (length > bestLength) { best = t; bestLength = length; }
+                bool named = t.Name.IndexOf(partName, StringComparison.OrdinalIgnoreCase) >= 0;
+                bool bestNamed = best != null && best.Name.IndexOf(partName, StringComparison.OrdinalIgnoreCase) >= 0;
+                if (length > bestLength || length == bestLength && best != null && (named && !bestNamed || named == bestNamed && t.Name.Length < best.Name.Length)) { best = t; bestLength = length; }
             }
             return best;
         }
@@ -95,8 +98,8 @@ namespace UnityEngine
 
         // Fills the serialized fields of a component added to a blank object, or of a blank ScriptableObject: its
         // Component/GameObject fields with blank children, its assets (materials, textures, text...) with blank ones,
-        // curves with flat ones, arrays of records ([Serializable] classes) with one blank record and arrays of names with the field's name, the
-        // missing art's one variant; other arrays, lists, strings and records are made as Unity's serializer makes them, never null.
+        // curves with flat ones, arrays of records ([Serializable] classes) and lists of the game's widgets with one blank, and
+        // arrays of names with the field's name, the missing art's one variant; other arrays, lists, strings and records are made as Unity's serializer makes them, never null.
         internal static void FillFields(Object c)
         {
             if (s_Depth == 0) s_Parts = 0;
@@ -136,6 +139,8 @@ namespace UnityEngine
                     else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
                     {
                         if (current == null) blank = Activator.CreateInstance(ft);
+                        Type et = ft.GetGenericArguments()[0];   // a list of the game's own widgets (a form's slots)
+                        if (blank is IList slots && owner != null && IsPart(et) && et.Assembly != typeof(Object).Assembly && s_Parts++ < MaxParts) slots.Add(MakePart(owner.transform, f.Name, et));
                     }
                     else if (ft == typeof(TextAsset))
                     {
@@ -161,9 +166,9 @@ namespace UnityEngine
                     {
                         blank = MakePart(owner.transform, f.Name, ft);
                     }
-                    else if (owner != null && ft.IsAbstract && typeof(Component).IsAssignableFrom(ft) && current == null && SubtypeLike(ft, owner.transform.root.name) is Type like && s_Parts++ < MaxParts)
+                    else if (owner != null && ft.IsAbstract && typeof(Component).IsAssignableFrom(ft) && current == null && SubtypeLike(ft, owner.transform.root.name, owner.name) is Type like && s_Parts++ < MaxParts)
                     {
-                        blank = MakePart(owner.transform, f.Name, like);   // a list's item widget: the form's own kind
+                        blank = CreatePrefab(f.Name).GetComponent(like);   // a list's item widget: a prefab of the form's own kind, not in the scene
                     }
                     if (blank != null) f.SetValue(target, blank);
                 }
