@@ -190,8 +190,10 @@ public static class Host
 		}
 		if (type == typeof(object))
 		{
-			// The sender that an item's SendMessage hands on: the game's component on the child named ARG.
-			Transform child = arg == null ? null : target.transform.Find(arg);
+			// The sender that an item's SendMessage hands on: the game's component on the child named ARG (a path).
+			int slash = arg == null ? -1 : arg.LastIndexOf('/'), nth = 0;   // PATH/N: the N-th child under PATH (items of one name)
+			Transform list = slash > 0 && int.TryParse(arg.Substring(slash + 1), out nth) ? target.transform.Find(arg.Substring(0, slash)) : null;
+			Transform child = list != null && nth < list.childCount ? list.GetChild(nth) : arg == null ? null : target.transform.Find(arg);
 			return child == null ? null : child.GetComponents<MonoBehaviour>().FirstOrDefault(c => c.GetType().Assembly == typeof(App).Assembly);
 		}
 		int index = int.Parse(arg, CultureInfo.InvariantCulture);

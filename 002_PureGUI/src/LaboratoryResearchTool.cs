@@ -158,6 +158,7 @@ public class LaboratoryResearchTool : ToolBase
 
         Subscribe(form.OnCloseEvent, OnCloseFormInfoAndUpgradeHandler);
         Subscribe(form.OnUnitUpgradeFinishNowEvent, OnUnitUpgradeFinishNowHandler);
+        Subscribe(form.CancelButtonEvent, CancelUpgradeHandler);
 
         int objPBA = ClassSingleton<LibModel>.Instance.Get("map",
                                                            _laboratory.ObjectId.ToString(),
@@ -296,7 +297,7 @@ public class LaboratoryResearchTool : ToolBase
         AddChildTool(tool);
     }
 
-    private void CancelUpgradeHandler()
+    private void CancelUpgradeHandler(UIEventArgs args)
     {
         var action = new CancelUpgradeUnitAction(_laboratory.Code,
                                                  _laboratory.State,

@@ -137,41 +137,52 @@ public class HomeTests
 		return d;
 	}
 
-	// A factory (with its research centre and military base) orders two units through its order screen's handler,
-	// the second cancelled, the first finished now; a laboratory starts the unit's research and cancels it: the
-	// server keeps the finished unit and every cost given back, and the next start has the unit on the map.
+	// A factory (with its research centre and military base) orders two units on its order screen, the second cancelled from
+	// the queue, the first finished now; a laboratory starts the unit's research from its list and the upgrade form, and its
+	// cancel gives it back: the server keeps the finished unit and every cost given back, and the next start has the unit.
 	[Fact]
 	public void AUnitIsOrderedAndFinishedAndAResearchCancelled()
 	{
 		using (var s = new Session("home-army"))
 		{
 			var map = Section(s, "map");
-			map["4"] = Obj("code", 30101, "x", 20, "y", 20, "state", 2, "research_id", 5, "spaceport_id", 6);
-			map["5"] = Obj("code", 51101, "x", 20, "y", 25, "state", 2, "factory_id", 4);
-			map["6"] = Obj("code", 60101, "x", 25, "y", 20, "state", 2, "factory_id", 4);
-			map["7"] = Obj("code", 75101, "x", 60, "y", 50, "state", 2);
+			map["4"] = Obj("code", 30101, "x", 0, "y", 0, "state", 2, "research_id", 5, "spaceport_id", 6);
+			map["5"] = Obj("code", 51101, "x", 0, "y", 5, "state", 2, "factory_id", 4);
+			map["6"] = Obj("code", 60101, "x", 5, "y", 0, "state", 2, "factory_id", 4);
+			map["7"] = Obj("code", 75101, "x", -8, "y", 0, "state", 2);
 			Get(Section(s, "user"), "upgrades")["100"] = 101;
+			Get(Section(s, "user"), "upgrades")["50100"] = 50101;   // the training centre: the lab may research its units
 			Get(Section(s, "user"), "limits")["units"] = 20;
 			s.Restart();
 			s.Run(3);
 			s.Line("touch 4");
 			s.Run(1);
-			var selected = (SelectObjectTool)App.get.CityMapView.ActiveTool.ChildTool;
-			selected.ActionClickedHandler(new UIEventArgsWithObj(null, "order"));
-			var order = (OrderUnitsTool)selected.ChildTool;
-			order.OrderClickedHandler(new UIEventArgsWithObj(null, 100));
+			s.Line("call UISelectedObjectWidget.OnButtonClick 1");   // order
+			s.Run(2);
+			s.Line("call UIOrderUnitsItemWidget.ItemClick 1");
 			s.Run(1);
-			order.OrderClickedHandler(new UIEventArgsWithObj(null, 100));
-			App.get.CityMapView.SendActions(true);
-			new CancelUnitAction(30101, 3, 4, 1).Execute(false);
-			var finish = new FinishProductionNow(30101, 3, 4);
-			finish.Execute(true, true, true, true);
-			finish.Execute(false);
-			new UpgradeUnitAction(75101, 2, 7, 100).Execute(false);
-			App.get.CityMapView.SendActions(true);
+			s.Line("call UIOrderUnitsItemWidget.ItemClick 1");
+			s.Run(1);
+			s.Line("call UIOrderUnitsQueueItemWidget.RemoveClick 0");
+			s.Run(1);
+			s.Line("call UIFormOrderUnits.TrainingButtonClick");   // finish now, for spice
+			s.Run(1);
+			s.Line("call UIFormMessageBox.YesClickHandler");
+			s.Run(1);
+			s.Line("call UIFormOrderUnits.OnClose");
+			s.Run(1);
+			s.Line("touch 7");
+			s.Run(1);
+			s.Line("call UISelectedObjectWidget.OnButtonClick 3");   // upgrade_unit
+			s.Run(2);
+			s.Line("call UIFormLaboratoryResearch.LaboratoryOrderItemClicked UnitsItems/1");
+			s.Run(2);
+			s.Line("call UIFormInfoAndUpgrade.UpgradeButtonClicked");
+			s.Run(1);
+			Assert.Equal(600, LibModel.get.Get("user", "resources", "uranium"));
 			Assert.Equal("too_early_to_finish", Error(new OnFinishAction(75101, 3, 7, SyncQueue.get.serverTimeSec)));
-			new CancelUpgradeUnitAction(75101, 3, 7).Execute(false);
-			App.get.CityMapView.SendActions(true);
+			s.Line("call UIFormInfoAndUpgrade.CancelButtonClicked");
+			s.Run(1);
 			Flush(s);
 			var resources = Get(Section(s, "user"), "resources");
 			Assert.Equal(new object[] { 1, 1, 950, 1000, 2 },
