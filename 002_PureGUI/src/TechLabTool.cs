@@ -346,7 +346,7 @@ public class TechLabTool : ToolBase
             // The rush price is recalculated on every timer tick from a fresh FinishNowAction,
             // because the premium cost depends on time left. The form shows its SpiceNeeded value.
             var finishAction = new FinishNowAction(_techLab.Code, _techLab.State, _techLab.ObjectId);
-            finishAction.Execute();
+            finishAction.Execute(true, true, true, true);
             _finishNowCost.Value = finishAction.SpiceNeeded;
             form.UpdateFinishNowButton(_finishNowCost);
         });

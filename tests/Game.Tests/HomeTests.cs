@@ -192,4 +192,39 @@ public class HomeTests
 			Assert.Single(App.get.CityMapView.UnitsGeneral[101]);
 		}
 	}
+
+	// The tech lab's create: a statue chosen on its screen is made for its crystals (none without them), finished now for
+	// spice; the server keeps the lab holding the finished statue, and the next start has it so.
+	[Fact]
+	public void AStatueIsCreatedAndFinishedInTheTechLab()
+	{
+		using (var s = new Session("home-techlab"))
+		{
+			Section(s, "map")["4"] = Obj("code", 85101, "x", -8, "y", 8, "state", 2);
+			var resources = Get(Section(s, "user"), "resources");
+			resources["entity_fr"] = 5;
+			s.Restart();
+			Assert.Equal("insufficient_resource", Error(new CreateAction(85101, 2, 4, 501)));
+			resources["entity_fr"] = 50;
+			s.Restart();
+			s.Run(3);
+			s.Line("touch 4");
+			s.Run(1);
+			s.Line("call UISelectedObjectWidget.OnButtonClick 1");   // create
+			s.Run(2);
+			s.Line("call UIFormTechLab.StatueItemClicked StatueScroll/ui_layout/0");
+			s.Line("call UIFormTechLab.CreateFinishButtonClicked");
+			s.Run(2);
+			Assert.Equal(3, LibModel.get.Get("map", "4", "state"));   // at work, not finished by the screen's timer
+			s.Line("call UIFormTechLab.CreateFinishButtonClicked");   // now finish, for spice
+			s.Run(1);
+			s.Line("call UIFormMessageBox.YesClickHandler");
+			s.Run(2);
+			Flush(s);
+			var lab = Get(Section(s, "map"), "4");
+			Assert.Equal(new object[] { 5, 501, 40, 49 }, new[] { lab["state"], lab["statue"], resources["entity_fr"], resources["spice"] });
+			s.Restart();
+			Assert.IsType<FullState>(App.get.CityMapView.FindObjectById(4).ObjState);
+		}
+	}
 }

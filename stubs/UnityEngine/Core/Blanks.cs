@@ -65,22 +65,23 @@ namespace UnityEngine
             return null;
         }
 
-        // For a field of an abstract type, the subtype that the art would hold: the one whose name shares the longest start
-        // with the form's (UIFormDebugPanel: UIDebugItemWidget), past "UI"; none if no name shares more. Of those sharing as
-        // much, the one named after the list's own part (the shop's deck: UIShopDeckItemWidget), else the plainest (shortest).
+        // For a field of an abstract type, the subtype that the art would hold: one named after the list's own part (the shop's
+        // deck: UIShopDeckItemWidget; the tech lab's StatueScroll: UIStatueWidget), else the one whose name shares the longest
+        // start with the form's (UIFormDebugPanel: UIDebugItemWidget), past "UI"; of those alike, the plainest (shortest).
         static Type SubtypeLike(Type baseType, string formName, string partName)
         {
             string name = formName.Replace("(Clone)", "").Replace("Form", "");
             Type best = null;
-            int bestLength = 2;
+            int bestScore = 2;
             foreach (Type t in baseType.Assembly.GetTypes())
             {
                 if (t.IsAbstract || !baseType.IsAssignableFrom(t)) continue;
                 int length = 0;
                 while (length < t.Name.Length && length < name.Length && t.Name[length] == name[length]) length++;
-                bool named = t.Name.IndexOf(partName, StringComparison.OrdinalIgnoreCase) >= 0;
-                bool bestNamed = best != null && best.Name.IndexOf(partName, StringComparison.OrdinalIgnoreCase) >= 0;
-                if (length > bestLength || length == bestLength && best != null && (named && !bestNamed || named == bestNamed && t.Name.Length < best.Name.Length)) { best = t; bestLength = length; }
+                string core = t.Name.Substring(Math.Min(2, t.Name.Length)).Replace("Widget", "").Replace("Item", "");
+                bool named = t.Name.IndexOf(partName, StringComparison.OrdinalIgnoreCase) >= 0 || core.Length > 2 && partName.IndexOf(core, StringComparison.OrdinalIgnoreCase) >= 0;
+                int score = (named ? 1000 : 0) + length;
+                if (score > bestScore || score == bestScore && best != null && t.Name.Length < best.Name.Length) { best = t; bestScore = score; }
             }
             return best;
         }
