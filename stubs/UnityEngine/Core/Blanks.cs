@@ -82,6 +82,7 @@ namespace UnityEngine
                 bool named = t.Name.IndexOf(partName, StringComparison.OrdinalIgnoreCase) >= 0 || core.Length > 2 && partName.IndexOf(core, StringComparison.OrdinalIgnoreCase) >= 0;
                 int score = (named ? 1000 : 0) + length;
                 if (score > bestScore || score == bestScore && best != null && t.Name.Length < best.Name.Length) { best = t; bestScore = score; }
+                if (best == null && typeof(UI.LayoutGroup).IsAssignableFrom(baseType)) best = t;   // a layout: any kind of it
             }
             return best;
         }
@@ -169,7 +170,8 @@ namespace UnityEngine
                     }
                     else if (owner != null && ft.IsAbstract && typeof(Component).IsAssignableFrom(ft) && current == null && SubtypeLike(ft, owner.transform.root.name, owner.name) is Type like && s_Parts++ < MaxParts)
                     {
-                        blank = CreatePrefab(f.Name).GetComponent(like);   // a list's item widget: a prefab of the form's own kind, not in the scene
+                        // a list's item widget: a prefab of the form's own kind, not in the scene; a layout is a part of the form
+                        blank = typeof(UI.LayoutGroup).IsAssignableFrom(ft) ? MakePart(owner.transform, f.Name, like) : CreatePrefab(f.Name).GetComponent(like);
                     }
                     if (blank != null) f.SetValue(target, blank);
                 }
