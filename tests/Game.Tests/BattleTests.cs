@@ -202,7 +202,7 @@ public class BattleTests
 	}
 
 	// An asteroid's mission (its on_click command attack_mission): the mission base, the hero deployed wins the battle,
-	// and the mission's stars are counted in the player's world (pve).
+	// and the mission's stars are counted in the player's world (pve) and into the star bonus, whose reward is taken.
 	[Fact]
 	public void AsteroidMissionBattleIsWonAndItsStarsCounted()
 	{
@@ -218,6 +218,19 @@ public class BattleTests
 			Assert.Equal(20, ClassSingleton<LibModel>.get.AsteroidId);
 			Assert.True(Deploy(s, "-15 0").Victory);
 			Assert.Equal(5, s.Player.Get("pve", "1001", "stars"));
+			// Back home the stars finish the star-bonus quest (3001); its bonus, minerals, is taken on the asteroid map.
+			s.Line("call UIFormBattleResult.CloseHandler");
+			s.Run(5);
+			s.Line("call UIFormBattleButton.ButtonClicked");
+			s.Run(2);
+			s.Line("call UIFormCampaignAsteroidsButtons.GetBonusButtonClicked");
+			s.Run(2);
+			int minerals = ClassSingleton<LibModel>.get.Get("user", "resources", "minerals");
+			s.Line("call UIFormSelectReward.GetRewardItemClicked RewardScroll/ui_layout/scrollItemWidget(Clone)");
+			s.Line("pause");
+			s.Run(3);
+			Assert.Equal(minerals + 500, Resource(s, "minerals"));
+			Assert.Equal(1, s.Player.Get("quests", "3001", "status"));
 		}
 	}
 
