@@ -191,11 +191,13 @@ public static class Host
 		if (type == typeof(object))
 		{
 			// The sender that an item's SendMessage hands on: the game's component on the child named ARG (a path of names;
-			// where rows share a name, the active one, not a list's pooled one).
+			// where rows share a name, the active one, not a list's pooled one; a number N where no child has that name: the
+			// N-th child, items of one name).
 			Transform child = target.transform;
 			foreach (string name in (arg ?? "").Split('/'))
 			{
-				child = child == null ? null : child.Cast<Transform>().Where(c => c.name == name).OrderBy(c => !c.gameObject.activeInHierarchy).FirstOrDefault();
+				child = child == null ? null : child.Find(name) == null && int.TryParse(name, out int nth) && nth < child.childCount ? child.GetChild(nth)
+					: child.Cast<Transform>().Where(c => c.name == name).OrderBy(c => !c.gameObject.activeInHierarchy).FirstOrDefault();
 			}
 			return child == null ? null : child.GetComponents<MonoBehaviour>().FirstOrDefault(c => c.GetType().Assembly == typeof(App).Assembly);
 		}

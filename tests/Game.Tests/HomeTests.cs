@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Reflection;
 using Xunit;
 
 // The home base's jobs from the start, against the server stand-in in the process (config_home.json's rules).
@@ -42,14 +41,9 @@ public class HomeTests
 			s.Run(1);
 			s.Line("call UIFormShop.OpenShopCategory Defences");
 			s.Run(1);
-			// The list's items and the preview's accept button are the prefabs' art, blank here: their handlers.
-			var shop = (ShopBuildingTool)App.get.CityMapView.ActiveTool.ChildTool.ChildTool;
-			var items = (Dictionary<ShopCategory, List<ShopItemDetails>>)typeof(ToolBase).GetField("shopItems", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(shop);
-			typeof(ShopBuildingTool).GetMethod("ItemClickHandler", BindingFlags.NonPublic | BindingFlags.Instance)
-				.Invoke(shop, new object[] { new UIEventArgsWithObj(null, items[ShopCategory.Defences][0]) });
+			s.Line("call UIShopItem.Click 0");   // the list's item: its button's call
 			s.Run(1);
-			typeof(ShopBuildingTool).GetMethod("OnSelectedObjectButtonClicked", BindingFlags.NonPublic | BindingFlags.Instance)
-				.Invoke(shop, new object[] { new UIEventArgsWithObj(null, "accept") });
+			s.Line("call UISelectedObjectWidget.OnButtonClick 0");   // the placed preview's accept
 			s.Run(1);
 			Assert.Equal(1, Get(Section(s, "user"), "resources")["builders"]);   // nothing sent yet
 			Assert.Equal(0, LibModel.get.Get("user", "resources", "builders"));   // the drone at work
@@ -64,8 +58,9 @@ public class HomeTests
 		}
 	}
 
-	// The command center's edit_base opens the layouts (SelectBaseTool); the editor's save is apply_base_edit with the
-	// moved objects' cells, which the server writes into the map: the next start has the storage where it was put.
+	// The command center's edit_base opens the layouts (SelectBaseTool) once the form's show has ended; the active layout is
+	// edited (BaseEditorTool): the storage, touched, is dragged to a cell and accepted; save is apply_base_edit with the moved
+	// objects' cells, which the server writes into the map: the next start has the storage where it was put.
 	[Fact]
 	public void AnEditedLayoutIsSaved()
 	{
@@ -75,17 +70,24 @@ public class HomeTests
 			s.Line("touch 1");
 			s.Run(1);
 			s.Line("call UISelectedObjectWidget.OnButtonClick 1");
+			s.Run(2);
+			s.Line("call UIFormManageBase.EditBaseClickHandler");
 			s.Run(1);
-			Assert.IsType<SelectBaseTool>(App.get.CityMapView.ActiveTool.ChildTool.ChildTool);
-			var moved = new Dictionary<int, Dictionary<string, int>> { { 3, new Dictionary<string, int> { { "x", 60 }, { "y", 30 } } } };
-			new ApplyBaseEditAction(moved, SyncQueue.get.serverTimeSec).Execute(false, true, true, true);
-			App.get.CityMapView.SendActions(true);
+			s.Line("call UIFormMessageBox.YesClickHandler");
+			s.Run(2);
+			Assert.IsType<BaseEditorTool>(App.get.CityMapView.ActiveTool);
+			s.Line("touch 3");
+			s.Run(1);
+			s.Line("drag 3 10 5");
+			s.Line("call UISelectedObjectWidget.OnButtonClick 0");   // accept
+			s.Run(1);
+			s.Line("call UIFormBaseEditor.SaveAndReturn");
 			s.Run(2);
 			var storage = Get(Section(s, "map"), "3");
-			Assert.Equal(new object[] { 60, 30 }, new[] { storage["x"], storage["y"] });
+			Assert.Equal(new object[] { 10, 5 }, new[] { storage["x"], storage["y"] });
 			s.Restart();
 			Int2 cell = App.get.CityMapView.FindObjectById(3).Position;
-			Assert.Equal(new[] { 60, 30 }, new[] { cell.x, cell.y });
+			Assert.Equal(new[] { 10, 5 }, new[] { cell.x, cell.y });
 		}
 	}
 
@@ -135,41 +137,52 @@ public class HomeTests
 		return d;
 	}
 
-	// A factory (with its research centre and military base) orders two units through its order screen's handler,
-	// the second cancelled, the first finished now; a laboratory starts the unit's research and cancels it: the
-	// server keeps the finished unit and every cost given back, and the next start has the unit on the map.
+	// A factory (with its research centre and military base) orders two units on its order screen, the second cancelled from
+	// the queue, the first finished now; a laboratory starts the unit's research from its list and the upgrade form, and its
+	// cancel gives it back: the server keeps the finished unit and every cost given back, and the next start has the unit.
 	[Fact]
 	public void AUnitIsOrderedAndFinishedAndAResearchCancelled()
 	{
 		using (var s = new Session("home-army"))
 		{
 			var map = Section(s, "map");
-			map["4"] = Obj("code", 30101, "x", 20, "y", 20, "state", 2, "research_id", 5, "spaceport_id", 6);
-			map["5"] = Obj("code", 51101, "x", 20, "y", 25, "state", 2, "factory_id", 4);
-			map["6"] = Obj("code", 60101, "x", 25, "y", 20, "state", 2, "factory_id", 4);
-			map["7"] = Obj("code", 75101, "x", 60, "y", 50, "state", 2);
+			map["4"] = Obj("code", 30101, "x", 0, "y", 0, "state", 2, "research_id", 5, "spaceport_id", 6);
+			map["5"] = Obj("code", 51101, "x", 0, "y", 5, "state", 2, "factory_id", 4);
+			map["6"] = Obj("code", 60101, "x", 5, "y", 0, "state", 2, "factory_id", 4);
+			map["7"] = Obj("code", 75101, "x", -8, "y", 0, "state", 2);
 			Get(Section(s, "user"), "upgrades")["100"] = 101;
+			Get(Section(s, "user"), "upgrades")["50100"] = 50101;   // the training centre: the lab may research its units
 			Get(Section(s, "user"), "limits")["units"] = 20;
 			s.Restart();
 			s.Run(3);
 			s.Line("touch 4");
 			s.Run(1);
-			var selected = (SelectObjectTool)App.get.CityMapView.ActiveTool.ChildTool;
-			selected.ActionClickedHandler(new UIEventArgsWithObj(null, "order"));
-			var order = (OrderUnitsTool)selected.ChildTool;
-			order.OrderClickedHandler(new UIEventArgsWithObj(null, 100));
+			s.Line("call UISelectedObjectWidget.OnButtonClick 1");   // order
+			s.Run(2);
+			s.Line("call UIOrderUnitsItemWidget.ItemClick 1");
 			s.Run(1);
-			order.OrderClickedHandler(new UIEventArgsWithObj(null, 100));
-			App.get.CityMapView.SendActions(true);
-			new CancelUnitAction(30101, 3, 4, 1).Execute(false);
-			var finish = new FinishProductionNow(30101, 3, 4);
-			finish.Execute(true, true, true, true);
-			finish.Execute(false);
-			new UpgradeUnitAction(75101, 2, 7, 100).Execute(false);
-			App.get.CityMapView.SendActions(true);
+			s.Line("call UIOrderUnitsItemWidget.ItemClick 1");
+			s.Run(1);
+			s.Line("call UIOrderUnitsQueueItemWidget.RemoveClick 0");
+			s.Run(1);
+			s.Line("call UIFormOrderUnits.TrainingButtonClick");   // finish now, for spice
+			s.Run(1);
+			s.Line("call UIFormMessageBox.YesClickHandler");
+			s.Run(1);
+			s.Line("call UIFormOrderUnits.OnClose");
+			s.Run(1);
+			s.Line("touch 7");
+			s.Run(1);
+			s.Line("call UISelectedObjectWidget.OnButtonClick 3");   // upgrade_unit
+			s.Run(2);
+			s.Line("call UIFormLaboratoryResearch.LaboratoryOrderItemClicked UnitsItems/1");
+			s.Run(2);
+			s.Line("call UIFormInfoAndUpgrade.UpgradeButtonClicked");
+			s.Run(1);
+			Assert.Equal(600, LibModel.get.Get("user", "resources", "uranium"));
 			Assert.Equal("too_early_to_finish", Error(new OnFinishAction(75101, 3, 7, SyncQueue.get.serverTimeSec)));
-			new CancelUpgradeUnitAction(75101, 3, 7).Execute(false);
-			App.get.CityMapView.SendActions(true);
+			s.Line("call UIFormInfoAndUpgrade.CancelButtonClicked");
+			s.Run(1);
 			Flush(s);
 			var resources = Get(Section(s, "user"), "resources");
 			Assert.Equal(new object[] { 1, 1, 950, 1000, 2 },
@@ -177,6 +190,41 @@ public class HomeTests
 					resources["minerals"], resources["uranium"], Get(map, "7")["state"] });
 			s.Restart();
 			Assert.Single(App.get.CityMapView.UnitsGeneral[101]);
+		}
+	}
+
+	// The tech lab's create: a statue chosen on its screen is made for its crystals (none without them), finished now for
+	// spice; the server keeps the lab holding the finished statue, and the next start has it so.
+	[Fact]
+	public void AStatueIsCreatedAndFinishedInTheTechLab()
+	{
+		using (var s = new Session("home-techlab"))
+		{
+			Section(s, "map")["4"] = Obj("code", 85101, "x", -8, "y", 8, "state", 2);
+			var resources = Get(Section(s, "user"), "resources");
+			resources["entity_fr"] = 5;
+			s.Restart();
+			Assert.Equal("insufficient_resource", Error(new CreateAction(85101, 2, 4, 501)));
+			resources["entity_fr"] = 50;
+			s.Restart();
+			s.Run(3);
+			s.Line("touch 4");
+			s.Run(1);
+			s.Line("call UISelectedObjectWidget.OnButtonClick 1");   // create
+			s.Run(2);
+			s.Line("call UIFormTechLab.StatueItemClicked StatueScroll/ui_layout/0");
+			s.Line("call UIFormTechLab.CreateFinishButtonClicked");
+			s.Run(2);
+			Assert.Equal(3, LibModel.get.Get("map", "4", "state"));   // at work, not finished by the screen's timer
+			s.Line("call UIFormTechLab.CreateFinishButtonClicked");   // now finish, for spice
+			s.Run(1);
+			s.Line("call UIFormMessageBox.YesClickHandler");
+			s.Run(2);
+			Flush(s);
+			var lab = Get(Section(s, "map"), "4");
+			Assert.Equal(new object[] { 5, 501, 40, 49 }, new[] { lab["state"], lab["statue"], resources["entity_fr"], resources["spice"] });
+			s.Restart();
+			Assert.IsType<FullState>(App.get.CityMapView.FindObjectById(4).ObjState);
 		}
 	}
 }

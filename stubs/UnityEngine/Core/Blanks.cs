@@ -73,35 +73,51 @@ namespace UnityEngine
             return null;
         }
 
-        // For a field of an abstract type, the subtype that the art would hold: the one whose name, past "UI", starts as the
-        // list's own name does further than the form's (ChatScrollList: UIChatMessageWidget); else the form's item widget by
-        // name (UIFormTV: UITVItemWidget); else one that the form's fields name (UITypedItemWidget, by its WidgetUsingType);
-        // else the one whose name shares the longest start with the form's (UIFormDebugPanel: UIDebugItemWidget), past "UI";
-        // none if no name shares more.
+        // A list's item widget: the game's subtype that a handler of the form's own takes (what the item's SendMessage hands it).
+        static Type SubtypeTaken(Type baseType, Transform form)
+        {
+            foreach (Component c in form.GetComponents<MonoBehaviour>())
+                foreach (MethodInfo m in c.GetType().GetMethods(Flags))
+                    foreach (ParameterInfo p in m.GetParameters())
+                        if (!p.ParameterType.IsAbstract && p.ParameterType != baseType && p.ParameterType.Assembly == c.GetType().Assembly && baseType.IsAssignableFrom(p.ParameterType)) return p.ParameterType;
+            return null;
+        }
+
+        // For a field of an abstract type, the subtype that the art would hold: the one that a handler of the form's takes;
+        // else the form's item widget by name (UIFormTV: UITVItemWidget); else the one whose name, past "UI", starts as the
+        // list's own name does further than the form's (ChatScrollList: UIChatMessageWidget); else one that the form's fields
+        // name (UITypedItemWidget, by its WidgetUsingType); else one named after the list's own part (the shop's deck:
+        // UIShopDeckItemWidget; the tech lab's StatueScroll: UIStatueWidget), else the one whose name shares the longest
+        // start with the form's (UIFormDebugPanel: UIDebugItemWidget), past "UI"; of those alike, the plainest (shortest).
         static Type SubtypeLike(Type baseType, Component owner)
         {
             string formName = owner.transform.root.name.Replace("(Clone)", "").Replace("Form", "");
+            Type taken = SubtypeTaken(baseType, owner.transform.root);
+            if (taken != null) return taken;
             foreach (Type t in baseType.Assembly.GetTypes())
                 if (t.Name == formName + "ItemWidget" && baseType.IsAssignableFrom(t)) return t;
-            Type byList = Like(baseType, "UI" + owner.name, 5);
-            if (byList != null && Like(baseType, formName, Shared(byList.Name, "UI" + owner.name) - 1) != byList) return byList;
+            Type byList = Like(baseType, "UI" + owner.name, 5, "");
+            if (byList != null && Like(baseType, formName, Shared(byList.Name, "UI" + owner.name) - 1, "") != byList) return byList;
             foreach (Component form in owner.transform.root.GetComponents<Component>())
                 foreach (FieldInfo f in form.GetType().GetFields(Flags))
                 {
                     Type named = f.FieldType.IsNested ? f.FieldType.DeclaringType : f.FieldType;
                     if (baseType.IsAssignableFrom(named) && !named.IsAbstract) return named;
                 }
-            return Like(baseType, formName, 2);
+            return Like(baseType, formName, 2, owner.name);
         }
 
-        static Type Like(Type baseType, string name, int bestLength)
+        static Type Like(Type baseType, string name, int bestScore, string partName)
         {
             Type best = null;
             foreach (Type t in baseType.Assembly.GetTypes())
             {
                 if (t.IsAbstract || !baseType.IsAssignableFrom(t)) continue;
                 int length = Shared(t.Name, name);
-                if (length > bestLength) { best = t; bestLength = length; }
+                string core = t.Name.Substring(Math.Min(2, t.Name.Length)).Replace("Widget", "").Replace("Item", "");
+                bool named = partName.Length > 0 && (t.Name.IndexOf(partName, StringComparison.OrdinalIgnoreCase) >= 0 || core.Length > 2 && partName.IndexOf(core, StringComparison.OrdinalIgnoreCase) >= 0);
+                int score = (named ? 1000 : 0) + length;
+                if (score > bestScore || score == bestScore && best != null && t.Name.Length < best.Name.Length) { best = t; bestScore = score; }
                 if (best == null && typeof(UI.LayoutGroup).IsAssignableFrom(baseType)) best = t;   // a layout: any kind of it
             }
             return best;
@@ -127,8 +143,9 @@ namespace UnityEngine
 
         // Fills the serialized fields of a component added to a blank object, or of a blank ScriptableObject: its
         // Component/GameObject fields with blank children, its assets (materials, textures, text...) with blank ones,
-        // curves with flat ones, lists of GameObjects with three blank children, arrays of records ([Serializable] classes) with one blank record and arrays of names with the field's name, the
-        // missing art's one variant; other arrays, lists, strings and records are made as Unity's serializer makes them, never null.
+        // curves with flat ones, lists of GameObjects with three blank children, arrays of records ([Serializable] classes) and
+        // lists of the game's widgets with one blank, and arrays of names with the field's name, the missing art's one variant;
+        // other arrays, lists, strings and records are made as Unity's serializer makes them, never null.
         internal static void FillFields(Object c)
         {
             if (s_Depth == 0) s_Parts = 0;
@@ -170,6 +187,8 @@ namespace UnityEngine
                         if (current == null) blank = Activator.CreateInstance(ft);
                         // a row of like parts in the art (a bubble's stars and flags): three blanks
                         if (blank is List<GameObject> row && owner != null) for (int i = 0; i < 3; i++) row.Add((GameObject)MakePart(owner.transform, f.Name + i, typeof(GameObject)));
+                        Type et = ft.GetGenericArguments()[0];   // a list of the game's own widgets (a form's slots)
+                        if (blank is IList slots && owner != null && IsPart(et) && et.Assembly != typeof(Object).Assembly && s_Parts++ < MaxParts) slots.Add(MakePart(owner.transform, f.Name, et));
                     }
                     else if (ft == typeof(TextAsset))
                     {
@@ -197,9 +216,11 @@ namespace UnityEngine
                     }
                     else if (owner != null && ft.IsAbstract && typeof(Component).IsAssignableFrom(ft) && current == null && SubtypeLike(ft, owner) is Type like && s_Parts++ < MaxParts)
                     {
+                        // a list's item widget: a prefab of the form's own kind, not in the scene, filled as a form's parts; a
+                        // layout is a part of the form
                         int depth = s_Depth;
-                        s_Depth = 1;   // a list's item widget: the form's own kind, a prefab of its own, filled as a form's parts
-                        try { blank = MakePart(owner.transform, f.Name, like); }
+                        s_Depth = 1;
+                        try { blank = typeof(UI.LayoutGroup).IsAssignableFrom(ft) ? MakePart(owner.transform, f.Name, like) : CreatePrefab(f.Name).GetComponent(like); }
                         finally { s_Depth = depth; }
                     }
                     if (blank != null) f.SetValue(target, blank);
