@@ -83,21 +83,21 @@ namespace UnityEngine
             return null;
         }
 
-        // For a field of an abstract type, the subtype that the art would hold: the one that a handler of the form's takes;
-        // else the form's item widget by name (UIFormTV: UITVItemWidget); else the one whose name, past "UI", starts as the
-        // list's own name does further than the form's (ChatScrollList: UIChatMessageWidget); else one that the form's fields
+        // For a field of an abstract type, the subtype that the art would hold: the one whose name, past "UI", starts as the
+        // list's own name does further than the form's (ChatScrollList: UIChatMessageWidget); else the form's item widget by
+        // name (UIFormInbox: UIInboxItemWidget); else the one that a handler of the form's takes; else one that the form's fields
         // name (UITypedItemWidget, by its WidgetUsingType); else one named after the list's own part (the shop's deck:
         // UIShopDeckItemWidget; the tech lab's StatueScroll: UIStatueWidget), else the one whose name shares the longest
         // start with the form's (UIFormDebugPanel: UIDebugItemWidget), past "UI"; of those alike, the plainest (shortest).
         static Type SubtypeLike(Type baseType, Component owner)
         {
             string formName = owner.transform.root.name.Replace("(Clone)", "").Replace("Form", "");
-            Type taken = SubtypeTaken(baseType, owner.transform.root);
-            if (taken != null) return taken;
-            foreach (Type t in baseType.Assembly.GetTypes())
-                if (t.Name == formName + "ItemWidget" && baseType.IsAssignableFrom(t)) return t;
             Type byList = Like(baseType, "UI" + owner.name, 5, "");
             if (byList != null && Like(baseType, formName, Shared(byList.Name, "UI" + owner.name) - 1, "") != byList) return byList;
+            foreach (Type t in baseType.Assembly.GetTypes())
+                if (t.Name == formName + "ItemWidget" && baseType.IsAssignableFrom(t)) return t;
+            Type taken = SubtypeTaken(baseType, owner.transform.root);
+            if (taken != null) return taken;
             foreach (Component form in owner.transform.root.GetComponents<Component>())
                 foreach (FieldInfo f in form.GetType().GetFields(Flags))
                 {
