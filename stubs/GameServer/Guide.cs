@@ -188,7 +188,7 @@ public partial class GameServer
 				{ "attacker_name", b["attacker_name"] }, { "defender_name", b["defender_name"] }, { "battle_started_at", b["battle_started_at"] },
 				{ "stars", b["stars"] }, { "damage_percent", b["damage_percent"] }, { "minerals", b["attacker_minerals"] },
 				{ "uranium", b["attacker_uranium"] }, { "defender_cc_level", level }, { "heroes", new int[0] },
-				{ "attack_info", ((b["deployed_units"] as Dictionary<string, object>) ?? new Dictionary<string, object>()).ToDictionary(u => u.Key, u => (u.Value as object[] ?? new object[0]).Length) }
+				{ "attack_info", ((b["deployed_units"] as Dictionary<string, object>) ?? new Dictionary<string, object>()).Where(u => int.TryParse(u.Key, out _)).ToDictionary(u => u.Key, u => (u.Value as object[] ?? new object[0]).Length) }
 			}).ToArray();
 		return new Dictionary<string, object> { { "result", result }, { "next", (int)Now + 60 }, { "cc_level", level } };
 	}

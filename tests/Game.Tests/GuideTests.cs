@@ -46,7 +46,8 @@ public class GuideTests
 		{
 			{ "id", 1 }, { "attacker_uid", "other" }, { "attacker_name", "Raider" }, { "defender_uid", s.Player.Id }, { "defender_name", "Commander" },
 			{ "stars", 1 }, { "damage_percent", 40 }, { "attacker_minerals", 100 }, { "attacker_uranium", 50 }, { "replay_length", 5 },
-			{ "battle_started_at", 0 }, { "deployed_units", null }, { "battle_log", null }, { "mission", null }, { "world", world }
+			{ "battle_started_at", 0 },
+			{ "deployed_units", new Dictionary<string, object> { { "attacker_limits", new object[0] } } }, { "battle_log", null }, { "mission", null }, { "world", world }
 		};
 		File.WriteAllText(Path.Combine(s.ServerData, "battles.json"), Pathfinding.Serialization.JsonFx.JsonWriter.Serialize(new[] { battle }));
 	}
@@ -177,8 +178,8 @@ public class GuideTests
 		}
 	}
 
-	// The TV lists the replays the server keeps, for the command center's level asked; its row plays one, which the server
-	// brings back by the replay's link.
+	// The TV lists the replays the server keeps, for the command center's level asked, with the units deployed (none:
+	// the battle's limits are no unit); its row plays one, which the server brings back by the replay's link.
 	[Fact]
 	public void TvListsTheServersBattlesAndPlaysOne()
 	{
@@ -189,6 +190,7 @@ public class GuideTests
 			Until(s, () => TVHelper.get.attacks.ContainsKey(1));
 			var attack = TVHelper.get.attacks[1].Single();
 			Assert.Equal("Raider", attack.attacker_name);
+			Assert.Empty(attack.attack_info);
 			s.Line("call UIFormTVButton.OnButtonClick");
 			Assert.IsType<TVTool>(App.get.CityMapView.ActiveTool.ChildTool);
 			Until(s, () => UnityEngine.Object.FindObjectOfType<UIFormTV>() != null);
