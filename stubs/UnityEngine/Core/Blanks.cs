@@ -83,19 +83,21 @@ namespace UnityEngine
             return null;
         }
 
-        // For a field of an abstract type, the subtype that the art would hold: the one that a handler of the form's takes;
-        // else the form's item widget by name (UIFormTV: UITVItemWidget); else the one whose name, past "UI", starts as the
-        // list's own name does further than the form's (ChatScrollList: UIChatMessageWidget); else one that the form's fields
-        // name (UITypedItemWidget, by its WidgetUsingType); else one named after the list's own part (the shop's deck:
-        // UIShopDeckItemWidget; the tech lab's StatueScroll: UIStatueWidget), else the one whose name shares the longest
+        // For a field of an abstract type, the subtype that the art would hold: the one that a handler of the form's takes,
+        // unless the form's item widget by name (UIFormTV: UITVItemWidget) is named more as the list is (UIFormInbox's
+        // InboxMessagesScrollList: UIInboxItemWidget; its ChatScrollList: UIChatMessageWidget, which a handler takes);
+        // else that one; else the one whose name, past "UI", starts as the list's own name does further than the form's
+        // (ChatScrollList: UIChatMessageWidget); else one that the form's fields name (UITypedItemWidget, by its
+        // WidgetUsingType); else one named after the list's own part (the shop's deck: UIShopDeckItemWidget; the tech
+        // lab's StatueScroll: UIStatueWidget), else the one whose name shares the longest
         // start with the form's (UIFormDebugPanel: UIDebugItemWidget), past "UI"; of those alike, the plainest (shortest).
         static Type SubtypeLike(Type baseType, Component owner)
         {
             string formName = owner.transform.root.name.Replace("(Clone)", "").Replace("Form", "");
             Type taken = SubtypeTaken(baseType, owner.transform.root);
-            if (taken != null) return taken;
-            foreach (Type t in baseType.Assembly.GetTypes())
-                if (t.Name == formName + "ItemWidget" && baseType.IsAssignableFrom(t)) return t;
+            Type own = Array.Find(baseType.Assembly.GetTypes(), t => t.Name == formName + "ItemWidget" && baseType.IsAssignableFrom(t));
+            if (taken != null && (own == null || Shared(taken.Name, "UI" + owner.name) >= Shared(own.Name, "UI" + owner.name))) return taken;
+            if (own != null) return own;
             Type byList = Like(baseType, "UI" + owner.name, 5, "");
             if (byList != null && Like(baseType, formName, Shared(byList.Name, "UI" + owner.name) - 1, "") != byList) return byList;
             foreach (Component form in owner.transform.root.GetComponents<Component>())
