@@ -20,6 +20,7 @@ public class ObjColliderScript : MonoBehaviour
         // Only colliders on this object's layer are tested, so nearer objects on other layers do
         // not block the hit.
         _hitLayerMask = 1 << gameObject.layer;
+        m_collider = GetComponent<Collider>();
     }
 
     void OnEnable()
@@ -77,7 +78,7 @@ public class ObjColliderScript : MonoBehaviour
         // The dist argument is ignored; the ray is cast without limit.
         if (Physics.Raycast(ray, out hit, float.MaxValue, _hitLayerMask))
         {
-            if (hit.collider == GetComponent<Collider>() && cb != null)
+            if (hit.collider == m_collider && cb != null)
             {
                 cb();
             }

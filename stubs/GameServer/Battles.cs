@@ -129,6 +129,10 @@ public partial class GameServer
 			{ "mission", opponent["mission"] }, { "world", world }, { "can_revenge", Players.ContainsKey(defender) }
 		});
 		File.WriteAllText(Path.Combine(DataDir, "battles.json"), JsonWriter.Serialize(battles));
+		if ((bool)action.GetValueOrDefault("squadwar", false))
+		{
+			SquadWarBattle(p, Number(action.GetValueOrDefault("stars")));
+		}
 		Log("battle: " + p.Id + " against " + defender + ", " + action.GetValueOrDefault("stars") + " stars");
 	}
 

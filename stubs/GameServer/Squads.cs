@@ -36,6 +36,7 @@ public partial class GameServer
 		public int role;
 		public int attacks;
 		public List<string> attacked = new List<string>();
+		public List<int> stars = new List<int>();
 	}
 
 	public class SquadStore
@@ -195,6 +196,7 @@ public partial class GameServer
 				{ "attacks_count", m.attacks }, { "cc_level", 1 } };
 			for (int i = 0; i < m.attacked.Count; i++) {
 				row["opponent_" + (i + 1) + "_uid"] = m.attacked[i];
+				row["opponent_" + (i + 1) + "_stars"] = i < m.stars.Count ? m.stars[i] : 0;
 			}
 			return row;
 		}).ToList();
@@ -462,9 +464,20 @@ public partial class GameServer
 		s.war_members = selected.Count > 0 ? selected : s.members.Select(m => m.uid).ToList();
 		s.war_state = 1;
 		s.war_until = Now + WarTime("searching");
-		s.members.ForEach(m => { m.attacks = 0; m.attacked.Clear(); });
+		s.members.ForEach(m => { m.attacks = 0; m.attacked.Clear(); m.stars.Clear(); });
 		SaveSquads();
 		AddSquadFields(p, reply);
+	}
+
+	private long warClock;
+
+	/// <summary>The wars move on by the clock while no request comes: once a second, from the server's frame.</summary>
+	public void TickWars()
+	{
+		if (Now != warClock) {
+			warClock = Now;
+			Squads.squads.Where(s => s.war_state != 0).ToList().ForEach(TickWar);
+		}
 	}
 
 	/// <summary>Moves the war on by the clock: searching → (an enemy squad is matched) preparing → active → results → idle.</summary>
@@ -526,5 +539,17 @@ public partial class GameServer
 		system["opponent_uid"] = target;
 		system["opponent_world_id"] = 1;
 		system["opponent_name"] = NameOf(opponent);
+		system["squadwar_opponent"] = true;
+		scanned[p.Id] = new Dictionary<string, object> { { "uid", target }, { "world", opponent.World }, { "mission", null } };
+	}
+
+	/// <summary>A war battle's stars, for the attack the member made last.</summary>
+	private void SquadWarBattle(Player p, int stars)
+	{
+		Member me = SquadOf(p.Id)?.members.FirstOrDefault(m => m.uid == p.Id);
+		if (me != null && me.stars.Count < me.attacked.Count) {
+			me.stars.Add(stars);
+			SaveSquads();
+		}
 	}
 }

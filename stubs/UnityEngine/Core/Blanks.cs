@@ -46,7 +46,8 @@ namespace UnityEngine
 
         // Asking a blank object for a component it lacks adds one, if the type can be added; asked for a base type, a blank
         // named after a subtype (a form's prefab is named after its class) gets that subtype. A game's script that a parent
-        // holds is not added: it stands on that parent (a list row's widget, asked for from the row's button).
+        // holds is not added: it stands on that parent (a list row's widget, asked for from the row's button). A collider is
+        // a unit box, as the art's shape would be, so that a touch through the camera's ray reaches the object.
         internal static Component AddMissing(GameObject go, Type type)
         {
             for (Transform t = go.transform.m_Parent; t != null && type.Assembly != typeof(Object).Assembly; t = t.m_Parent)
@@ -59,6 +60,7 @@ namespace UnityEngine
             if (!typeof(Component).IsAssignableFrom(type)) return null;
             Type named = SubtypeNamed(type, go.name.Replace("(Clone)", ""));
             if (named != null) type = named;
+            if (type == typeof(Collider)) type = typeof(BoxCollider);
             if (type.IsAbstract || type.IsInterface || type.ContainsGenericParameters) return null;
             Component added = go.AddComponent(type);
             if (added is Renderer renderer && renderer.sharedMaterial == null) renderer.sharedMaterial = (Material)CreateAsset(typeof(Material), go.name);
