@@ -193,7 +193,8 @@ public partial class GameServer
 			Member m = s.members.FirstOrDefault(x => x.uid == uid) ?? new Member { uid = uid };
 			var row = new Dictionary<string, object> { { "uid", uid }, { "name", NameOf(Players[uid]) }, { "squad_id", s.id }, { "enemy_squad_id", enemy.id },
 				{ "fame", Stat(Players[uid], "fame") }, { "level", Stat(Players[uid], "level") }, { "sort_id", ++sort }, { "in_squad", s.members.Contains(m) },
-				{ "attacks_count", m.attacks }, { "cc_level", 1 } };
+				{ "attacks_count", m.attacks }, { "cc_level", 1 },
+				{ "defence_status", enemy.members.SelectMany(x => x.attacked.Select((t, i) => t == uid && i < x.stars.Count ? x.stars[i] : 0)).DefaultIfEmpty(0).Max() } };
 			for (int i = 0; i < m.attacked.Count; i++) {
 				row["opponent_" + (i + 1) + "_uid"] = m.attacked[i];
 				row["opponent_" + (i + 1) + "_stars"] = i < m.stars.Count ? m.stars[i] : 0;

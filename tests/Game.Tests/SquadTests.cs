@@ -154,6 +154,10 @@ public class SquadTests
 				var reply = Reply();
 				s.Server.On_squadwar_attack(s.Player, Act("squadwar_opponent", "c0c0c0c0c0"), reply);
 				Assert.Same(GameServer.Players["c0c0c0c0c0"].World, reply["opponent"]);
+				Assert.Equal(true, ((Dictionary<string, object>)reply["system"])["squadwar_opponent"]);
+				// The war battle's stars are the enemy base's defence status.
+				s.Server.On_battle(s.Player, new Dictionary<string, object> { { "squadwar", true }, { "stars", 3 }, { "at", GameServer.Now } }, Reply());
+				Assert.Equal(3, ((List<Dictionary<string, object>>)s.Server.SquadInfo(squad, true)["squad_war_enemy"])[0]["defence_status"]);
 				// The war map shows the enemy's base beside ours.
 				s.Restart();
 				s.Line("call UIFormSquadButton.SquadWarButtonClicked");
