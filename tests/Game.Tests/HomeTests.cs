@@ -159,9 +159,9 @@ public class HomeTests
 			s.Run(1);
 			s.Line("call UISelectedObjectWidget.OnButtonClick 1");   // order
 			s.Run(2);
-			s.Line("call UIOrderUnitsItemWidget.ItemClick 0");
+			s.Line("call UIOrderUnitsItemWidget.ItemClick 1");
 			s.Run(1);
-			s.Line("call UIOrderUnitsItemWidget.ItemClick 0");
+			s.Line("call UIOrderUnitsItemWidget.ItemClick 1");
 			s.Run(1);
 			s.Line("call UIOrderUnitsQueueItemWidget.RemoveClick 0");
 			s.Run(1);
@@ -175,7 +175,7 @@ public class HomeTests
 			s.Run(1);
 			s.Line("call UISelectedObjectWidget.OnButtonClick 3");   // upgrade_unit
 			s.Run(2);
-			s.Line("call UIFormLaboratoryResearch.LaboratoryOrderItemClicked UnitsItems/0");
+			s.Line("call UIFormLaboratoryResearch.LaboratoryOrderItemClicked UnitsItems/1");
 			s.Run(2);
 			s.Line("call UIFormInfoAndUpgrade.UpgradeButtonClicked");
 			s.Run(1);

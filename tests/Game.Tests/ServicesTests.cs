@@ -145,7 +145,7 @@ public class ServicesTests : IDisposable
 			BuilderMapView before = App.get.CityMapView;
 			int mails = DeviceSupport.Composed.Count;
 			s.Line("call UIFormHouston.ButtonReportClicked");
-			RunUntil(s, () => App.get.CityMapView != before && App.get.CityMapView != null && App.get.CityMapView.Initialized);
+			RunUntil(s, () => App.get.CityMapView != before && App.get.CityMapView != null && App.get.CityMapView.Initialized && DeviceSupport.Composed.Count > mails);
 			Assert.True(App.get.CityMapView.Initialized);
 			Assert.Equal(mails + 1, DeviceSupport.Composed.Count);
 			Assert.Equal(40101, App.get.CityMapView.FindObjectById(1).Code);
