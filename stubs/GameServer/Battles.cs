@@ -79,18 +79,21 @@ public partial class GameServer
 		}
 		reply["opponent"] = world;
 		reply["opponent_is_bot"] = !Players.ContainsKey(uid);
-		// A loss takes at most the fame the attacker has.
+		// A loss takes at most the fame the attacker has, a win at most the fame the defender has.
 		int fame = Math.Min(5, Number(Section(Section(p.World, "user"), "stats").GetValueOrDefault("fame")));
+		int defenderFame = Number(Section(Section(world, "user"), "stats").GetValueOrDefault("fame"));
 		var trophies = new Dictionary<string, int> { { "on_lose_attacker_lose", fame }, { "on_lose_opponent_gain", fame } };
 		for (int stars = 1; stars <= 5; stars++)
 		{
 			trophies["win_" + stars] = 6 * stars;
-			trophies["win_opponent_lose_" + stars] = 3 * stars;
+			trophies["win_opponent_lose_" + stars] = Math.Min(3 * stars, defenderFame);
 		}
 		reply["battle_trophies"] = trophies;
 		system["opponent_uid"] = uid;
 		system["opponent_world_id"] = 1;
 		system["opponent_world_created_at"] = 0;
+		system["visit_username"] = Players.ContainsKey(uid) ? Name(uid) : Section(world, "user").GetValueOrDefault("name");
+		system["visit_userlevel"] = Number(Section(Section(world, "user"), "stats").GetValueOrDefault("level"));
 		scanned[p.Id] = new Dictionary<string, object> { { "uid", uid }, { "world", world }, { "mission", mission } };
 		Log("scan: " + p.Id + " attacks " + uid);
 	}
@@ -142,7 +145,7 @@ public partial class GameServer
 		bool byUs = (bool)action.GetValueOrDefault("replays_by_us", false);
 		reply[byUs ? "attacks_by_us" : "attacks"] = Battles().Where(b => (string)b[byUs ? "attacker_uid" : "defender_uid"] == p.Id && b["mission"] == null)
 			.Select(b => b.Where(f => f.Key != "world" && f.Key != "deployed_units" && f.Key != "battle_log").ToDictionary(f => f.Key, f => f.Value))
-			.Select(b => { b["replay_available"] = true; b["attacks_by_us"] = byUs; b["can_revenge"] = !byUs && (bool)b["can_revenge"]; b["is_bot"] = !Players.ContainsKey((string)b["attacker_uid"]); return b; })
+			.Select(b => { b["replay_available"] = true; b["ident"] = b["id"].ToString(); b["attacks_by_us"] = byUs; b["can_revenge"] = !byUs && (bool)b["can_revenge"]; b["is_bot"] = !Players.ContainsKey((string)b["attacker_uid"]); return b; })
 			.Reverse().ToArray();
 	}
 
@@ -169,6 +172,7 @@ public partial class GameServer
 		reply["deployed_units"] = battle["deployed_units"];
 		reply["battle_log"] = battle["battle_log"];
 		reply["replay_id"] = battle["id"];
+		reply["replay_ident"] = battle["id"].ToString();
 		foreach (string field in new[] { "attacker_uid", "defender_uid", "attacker_name", "defender_name", "stars", "damage_percent", "day" })
 		{
 			reply["replay_" + field] = battle.GetValueOrDefault(field == "day" ? "replay_day" : field);

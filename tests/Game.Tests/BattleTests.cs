@@ -170,6 +170,26 @@ public class BattleTests
 		}
 	}
 
+	// Another kept player, a new one (world_new.json): its name is shown, its base stands on the battle map and falls; a
+	// defender without fame loses none, so the battle is sent and the attacker gains the win's fame.
+	[Fact]
+	public void KeptPlayerWithoutFameIsBeaten()
+	{
+		using (var s = new Session("battle_player"))
+		{
+			s.Server.GetPlayer("raider", "Raider");
+			Army(s);
+			s.Line("call UIFormBattleButton.ButtonClicked");
+			s.Run(2);
+			s.Line("call UIFormCampaignAsteroidsButtons.FightClicked");
+			s.Run(6);
+			Assert.Equal("Raider", MonoSingleton<UserInfo>.get.visitUserName);
+			Assert.Equal(5, Deploy(s, "-15 0").Stars);
+			Assert.Contains("\"defender_uid\":\"raider\"", File.ReadAllText(Path.Combine(s.ServerData, "battles.json")));
+			Assert.Equal(30, s.Player.Get("user", "stats", "fame"));
+		}
+	}
+
 	// A battle the program played (the benchmark's replay: the hero on the bot base), kept as an attack on the player:
 	// the battle log lists it, and its replay plays the deploys back until the buildings fall, to the battle's end.
 	[Fact]
