@@ -138,6 +138,8 @@ public static class Host
 		{
 			if (parameters.Length == 0 && arg != null)
 			{
+				// Items under one parent count in the order the screen shows them (a pool hands them out of creation order).
+				targets = targets.GroupBy(c => c.transform.parent).SelectMany(g => g.OrderBy(c => c.transform.GetSiblingIndex())).ToArray();
 				target = targets[int.Parse(arg, CultureInfo.InvariantCulture)];
 			}
 			else if (parameters.Length == 1)
@@ -196,7 +198,7 @@ public static class Host
 			Transform child = target.transform;
 			foreach (string name in (arg ?? "").Split('/'))
 			{
-				child = child == null ? null : child.Find(name) == null && int.TryParse(name, out int nth) && nth < child.childCount ? child.GetChild(nth)
+				child = child == null ? null : child.Cast<Transform>().All(c => c.name != name) && int.TryParse(name, out int nth) && nth < child.childCount ? child.GetChild(nth)
 					: child.Cast<Transform>().Where(c => c.name == name).OrderBy(c => !c.gameObject.activeInHierarchy).FirstOrDefault();
 			}
 			return child == null ? null : child.GetComponents<MonoBehaviour>().FirstOrDefault(c => c.GetType().Assembly == typeof(App).Assembly);
