@@ -198,8 +198,8 @@ public static class Host
 			Transform child = target.transform;
 			foreach (string name in (arg ?? "").Split('/'))
 			{
-				child = child == null ? null : child.Cast<Transform>().All(c => c.name != name) && int.TryParse(name, out int nth) && nth < child.childCount ? child.GetChild(nth)
-					: child.Cast<Transform>().Where(c => c.name == name).OrderBy(c => !c.gameObject.activeInHierarchy).FirstOrDefault();
+				child = child == null ? null : int.TryParse(name, out int nth) && nth < child.childCount && child.Cast<Transform>().All(c => c.name != name) ? child.GetChild(nth)
+					: child.Find(name) == null ? null : child.Cast<Transform>().Where(c => c.name == name).OrderBy(c => !c.gameObject.activeInHierarchy).FirstOrDefault();
 			}
 			return child == null ? null : child.GetComponents<MonoBehaviour>().FirstOrDefault(c => c.GetType().Assembly == typeof(App).Assembly);
 		}
