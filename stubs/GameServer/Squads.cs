@@ -36,6 +36,7 @@ public partial class GameServer
 		public int role;
 		public int attacks;
 		public List<string> attacked = new List<string>();
+		public List<int> stars = new List<int>();
 	}
 
 	public class SquadStore
@@ -192,9 +193,11 @@ public partial class GameServer
 			Member m = s.members.FirstOrDefault(x => x.uid == uid) ?? new Member { uid = uid };
 			var row = new Dictionary<string, object> { { "uid", uid }, { "name", NameOf(Players[uid]) }, { "squad_id", s.id }, { "enemy_squad_id", enemy.id },
 				{ "fame", Stat(Players[uid], "fame") }, { "level", Stat(Players[uid], "level") }, { "sort_id", ++sort }, { "in_squad", s.members.Contains(m) },
-				{ "attacks_count", m.attacks }, { "cc_level", 1 } };
+				{ "attacks_count", m.attacks }, { "cc_level", 1 },
+				{ "defence_status", enemy.members.SelectMany(x => x.attacked.Select((t, i) => t == uid && i < x.stars.Count ? x.stars[i] : 0)).DefaultIfEmpty(0).Max() } };
 			for (int i = 0; i < m.attacked.Count; i++) {
 				row["opponent_" + (i + 1) + "_uid"] = m.attacked[i];
+				row["opponent_" + (i + 1) + "_stars"] = i < m.stars.Count ? m.stars[i] : 0;
 			}
 			return row;
 		}).ToList();
@@ -462,9 +465,20 @@ public partial class GameServer
 		s.war_members = selected.Count > 0 ? selected : s.members.Select(m => m.uid).ToList();
 		s.war_state = 1;
 		s.war_until = Now + WarTime("searching");
-		s.members.ForEach(m => { m.attacks = 0; m.attacked.Clear(); });
+		s.members.ForEach(m => { m.attacks = 0; m.attacked.Clear(); m.stars.Clear(); });
 		SaveSquads();
 		AddSquadFields(p, reply);
+	}
+
+	private long warClock;
+
+	/// <summary>The wars move on by the clock while no request comes: once a second, from the server's frame.</summary>
+	public void TickWars()
+	{
+		if (Now != warClock) {
+			warClock = Now;
+			Squads.squads.Where(s => s.war_state != 0).ToList().ForEach(TickWar);
+		}
 	}
 
 	/// <summary>Moves the war on by the clock: searching → (an enemy squad is matched) preparing → active → results → idle.</summary>
@@ -526,5 +540,17 @@ public partial class GameServer
 		system["opponent_uid"] = target;
 		system["opponent_world_id"] = 1;
 		system["opponent_name"] = NameOf(opponent);
+		system["squadwar_opponent"] = true;
+		scanned[p.Id] = new Dictionary<string, object> { { "uid", target }, { "world", opponent.World }, { "mission", null } };
+	}
+
+	/// <summary>A war battle's stars, for the attack the member made last.</summary>
+	private void SquadWarBattle(Player p, int stars)
+	{
+		Member me = SquadOf(p.Id)?.members.FirstOrDefault(m => m.uid == p.Id);
+		if (me != null && me.stars.Count < me.attacked.Count) {
+			me.stars.Add(stars);
+			SaveSquads();
+		}
 	}
 }
