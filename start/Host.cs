@@ -138,8 +138,6 @@ public static class Host
 		{
 			if (parameters.Length == 0 && arg != null)
 			{
-				// Items under one parent count in the order the screen shows them (a pool hands them out of creation order).
-				targets = targets.GroupBy(c => c.transform.parent).SelectMany(g => g.OrderBy(c => c.transform.GetSiblingIndex())).ToArray();
 				target = targets[int.Parse(arg, CultureInfo.InvariantCulture)];
 			}
 			else if (parameters.Length == 1)
