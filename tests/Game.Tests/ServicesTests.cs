@@ -141,7 +141,8 @@ public class ServicesTests : IDisposable
 			s.Line("call UIDebugItemWidget.OnButton " + DebugItem("[MISC]"));
 			s.Run(1);
 			s.Line("call UIDebugItemWidget.OnButton " + DebugItem("Houston"));
-			RunUntil(s, () => UnityEngine.Object.FindObjectOfType<UIFormHouston>() != null);
+			RunUntil(s, () => UnityEngine.Object.FindObjectsOfType<UIFormHouston>().Any(f => f.isActiveAndEnabled));
+			s.Run(1);   // the shown form's events are wired on the next frames
 			BuilderMapView before = App.get.CityMapView;
 			int mails = DeviceSupport.Composed.Count;
 			s.Line("call UIFormHouston.ButtonReportClicked");
