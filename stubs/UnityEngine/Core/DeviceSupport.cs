@@ -1,8 +1,7 @@
 // Stands in for the device's support plug-in (the Java class gl.fx.unity_android_library.fxSupport, reached through the
 // Java bridge): its mail composer logs what it is handed and keeps the mails composed, as the player would see them in
-// the mail app, the last one's attachment also in the file mail_attachment.txt of the data folder; sendToBackground puts the app in the background, which the game hears as OnApplicationPause(true).
+// the mail app; sendToBackground puts the app in the background, which the game hears as OnApplicationPause(true).
 using System.Collections.Generic;
-using System.IO;
 
 namespace UnityEngine
 {
@@ -24,7 +23,6 @@ namespace UnityEngine
                 // composeEmail(title, to, subject, body, attachment), as fxSupport takes it.
                 var mail = new Mail { Title = (string)args[0], To = (string)args[1], Subject = (string)args[2], Body = (string)args[3], Attachment = (string)args[4] };
                 lock (Composed) Composed.Add(mail);
-                File.WriteAllText(Path.Combine(Application.persistentDataPath, "mail_attachment.txt"), mail.Attachment);
                 Debug.Log(string.Format("[Mail composer] to: {0}, subject: {1}, body: {2}, attachment: {3} characters", mail.To, mail.Subject, mail.Body, mail.Attachment.Length));
             }
             else if (method == "sendToBackground")
