@@ -101,6 +101,7 @@ public sealed class Session : IDisposable
 		typeof(UIFormManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		typeof(ObjectsPool).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);   // its pooled objects went with the run
 		typeof(SquadDataLoaderHelper).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);   // and the tools it calls back
+		SharedScrollItemsPool.Clear();   // lists' rows, pooled by type from the run before
 		foreach (Type type in typeof(App).Assembly.GetTypes())
 		{
 			Type based = type.BaseType;

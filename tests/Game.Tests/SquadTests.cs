@@ -182,13 +182,50 @@ public class SquadTests
 		s.Line("call UIFormTop.TopPlayersSheetButtonClicked");
 		s.Run(3);
 		Assert.Equal(new[] { "Bravo", "Commander" }, TopHelper.get.TopPlayers.top100.Select(t => t.name).ToArray());
-		new VisitAction(null, "Bravo", false).Execute();
+		s.Line("call UIFormTop.TypedItemClicked TopPlayersScroll/ui_layout/0");
+		s.Run(1);
+		s.Line("call UIFormTop.MenuItemClicked SelectedItemWidgetMenu/SelectedItemWidgetMenu0/Button");
 		s.Run(4);
 		Assert.Equal(AppState.Visit, App.get.AppState);
 		Assert.Equal("Bravo", UserInfo.get.visitUserName);
 		s.Line("call UIFormVisit.ReturnHomeButtonClicked");
 		s.Run(4);
 		Assert.Equal(AppState.Builder, App.get.AppState);
+	}
+
+	[Fact]
+	public void TheCommanderPromotesAndKicksThroughTheMembersMenuAndLeaves()
+	{
+		using var s = new Session("squad-roles");
+		Player b = Setup(s);
+		s.Server.On_squad_create(s.Player, Act("name", "Alpha"), Reply());
+		s.Server.On_squad_join_open(b, Act("squad_id", s.Server.SquadOf(s.Player.Id).id), Reply());
+		s.Restart();
+		GameServer.Squad squad = s.Server.SquadOf(s.Player.Id);
+		s.Line("call UIFormSquadButton.SquadButtonClicked");
+		s.Run(2);
+		// Bravo's row, its menu: promote to commander, promote to sergeant, kick, visit.
+		s.Line("call UIFormSquadControl.TypedItemClicked SquadMembersScrollList/ui_layout/0");
+		s.Line("call UIFormSquadControl.MenuItemClicked ButtonsMenu/ButtonsMenu1/Button");
+		s.Run(1);
+		s.Line("call UIFormMessageBox.YesClickHandler");
+		s.Run(3);
+		Assert.Equal(1, squad.members.First(m => m.uid == b.Id).role);
+		// The row stays selected after the action: a tap unselects it, the next opens its menu again.
+		s.Line("call UIFormSquadControl.TypedItemClicked SquadMembersScrollList/ui_layout/0");
+		s.Line("call UIFormSquadControl.TypedItemClicked SquadMembersScrollList/ui_layout/0");
+		s.Line("call UIFormSquadControl.MenuItemClicked ButtonsMenu/ButtonsMenu2/Button");
+		s.Run(1);
+		s.Line("call UIFormMessageBox.YesClickHandler");
+		s.Run(3);
+		Assert.Equal(new[] { s.Player.Id }, squad.members.Select(m => m.uid).ToArray());
+		// The squad's plate menu: view info, commander message, leave.
+		s.Line("call UIFormSquadControl.SquadInfoPlateMenuButtonClicked SquadInfoRequestButton");
+		s.Line("call UIFormSquadControl.MenuItemClicked ButtonsMenu/ButtonsMenu2/Button");
+		s.Run(1);
+		s.Line("call UIFormMessageBox.YesClickHandler");
+		s.Run(3);
+		Assert.Null(s.Server.SquadOf(s.Player.Id));
 	}
 
 	[Fact]

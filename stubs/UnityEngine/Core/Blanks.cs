@@ -87,10 +87,11 @@ namespace UnityEngine
 
         // For a field of an abstract type, the subtype that the art would hold: the one whose name, past "UI", starts as the
         // list's own name does further than the form's (ChatScrollList: UIChatMessageWidget); else the form's item widget by
-        // name (UIFormInbox: UIInboxItemWidget); else the one that a handler of the form's takes; else one that the form's fields
-        // name (UITypedItemWidget, by its WidgetUsingType); else one named after the list's own part (the shop's deck:
-        // UIShopDeckItemWidget; the tech lab's StatueScroll: UIStatueWidget), else the one whose name shares the longest
-        // start with the form's (UIFormDebugPanel: UIDebugItemWidget), past "UI"; of those alike, the plainest (shortest).
+        // name (UIFormInbox: UIInboxItemWidget); else one that the form's fields name (UITypedItemWidget, by its WidgetUsingType:
+        // the squad's members beside its chat); else the one that a handler of the form's takes; else one named after the
+        // list's own part (the shop's deck: UIShopDeckItemWidget; the tech lab's StatueScroll: UIStatueWidget), else the one
+        // whose name shares the longest start with the form's (UIFormDebugPanel: UIDebugItemWidget), past "UI"; of those
+        // alike, the plainest (shortest).
         static Type SubtypeLike(Type baseType, Component owner)
         {
             string formName = owner.transform.root.name.Replace("(Clone)", "").Replace("Form", "");
@@ -98,15 +99,13 @@ namespace UnityEngine
             if (byList != null && Like(baseType, formName, Shared(byList.Name, "UI" + owner.name) - 1, "") != byList) return byList;
             foreach (Type t in baseType.Assembly.GetTypes())
                 if (t.Name == formName + "ItemWidget" && baseType.IsAssignableFrom(t)) return t;
-            Type taken = SubtypeTaken(baseType, owner.transform.root);
-            if (taken != null) return taken;
             foreach (Component form in owner.transform.root.GetComponents<Component>())
                 foreach (FieldInfo f in form.GetType().GetFields(Flags))
                 {
                     Type named = f.FieldType.IsNested ? f.FieldType.DeclaringType : f.FieldType;
                     if (baseType.IsAssignableFrom(named) && !named.IsAbstract) return named;
                 }
-            return Like(baseType, formName, 2, owner.name);
+            return SubtypeTaken(baseType, owner.transform.root) ?? Like(baseType, formName, 2, owner.name);
         }
 
         static Type Like(Type baseType, string name, int bestScore, string partName)
@@ -155,6 +154,9 @@ namespace UnityEngine
             s_Depth++;
             try { Fill(c, c as Component); }
             finally { s_Depth--; }
+            // a layout of the game's own (a row's menu) lays out the like parts of its art, its children: five blanks
+            if (c is UI.HorizontalOrVerticalLayoutGroup layout && layout.GetType().Assembly != typeof(Object).Assembly && layout.transform.childCount == 0)
+                for (int i = 0; i < 5; i++) AddChild(layout.transform, layout.name + i);
             Cloner.AfterDeserialize(c);
         }
 
