@@ -91,11 +91,17 @@ public class GuideTests
 			s.Player.Save();
 			s.Restart();
 			Assert.False(LibModel.get.TutorialCompleted());
+			// The intro cutscene plays and the main forms wait for its end: its item (art) is the call line here.
+			Assert.True(FlyBy.get.Playing);
+			Assert.Null(UnityEngine.Object.FindObjectOfType<UIFormShopButton>());
+			s.Line("call App.IntroCompleted");
 			s.Run(1);
+			Assert.NotNull(UnityEngine.Object.FindObjectOfType<UIFormShopButton>());
 			s.Line("call UIFormTutorial.OnOk");
 			s.Run(1);
 			s.Line("call UIFormTutorial.OnOk");
-			Until(s, () => LibModel.get.ShouldExecuteQuest() == 8003 && App.get.CityMapView != null && App.get.CityMapView.Initialized, 40);
+			Until(s, () => LibModel.get.ShouldExecuteQuest() == 8003 && App.get.CityMapView != null && App.get.CityMapView.Initialized
+				&& UnityEngine.Object.FindObjectOfType<UIFormTutorial>() != null, 40);
 			s.Line("call UIFormTutorial.OnOk");
 			Until(s, () => LibModel.get.TutorialCompleted());
 			s.Line("pause");
