@@ -28,6 +28,16 @@ public class SquadTests
 		return Kept(s, "b0b0b0b0b0", "Bravo", 30);
 	}
 
+	// The client's player, the commander of Alpha, and Bravo in it.
+	static Player InOneSquad(Session s)
+	{
+		Player b = Setup(s);
+		s.Server.On_squad_create(s.Player, Act("name", "Alpha"), Reply());
+		s.Server.On_squad_join_open(b, Act("squad_id", s.Server.SquadOf(s.Player.Id).id), Reply());
+		s.Restart();
+		return b;
+	}
+
 	static Player Kept(Session s, string id, string name, int fame)
 	{
 		Player p = s.Server.GetPlayer(id, name);
@@ -100,10 +110,7 @@ public class SquadTests
 	public void ChatReachesTheOtherAndADonatedUnitArrives()
 	{
 		using var s = new Session("squad-chat");
-		Player b = Setup(s);
-		s.Server.On_squad_create(s.Player, Act("name", "Alpha"), Reply());
-		s.Server.On_squad_join_open(b, Act("squad_id", s.Server.SquadOf(s.Player.Id).id), Reply());
-		s.Restart();
+		Player b = InOneSquad(s);
 		s.Run(3);
 		var events = new List<BaseEvent>();
 		SmartFox other = Sfs(s, b, events);
@@ -197,10 +204,7 @@ public class SquadTests
 	public void TheCommanderPromotesAndKicksThroughTheMembersMenuAndLeaves()
 	{
 		using var s = new Session("squad-roles");
-		Player b = Setup(s);
-		s.Server.On_squad_create(s.Player, Act("name", "Alpha"), Reply());
-		s.Server.On_squad_join_open(b, Act("squad_id", s.Server.SquadOf(s.Player.Id).id), Reply());
-		s.Restart();
+		Player b = InOneSquad(s);
 		GameServer.Squad squad = s.Server.SquadOf(s.Player.Id);
 		s.Line("call UIFormSquadButton.SquadButtonClicked");
 		s.Run(2);
