@@ -73,7 +73,7 @@ public partial class GameServer
 			var skip = ((action.GetValueOrDefault("last_opponents_ids") as System.Collections.IEnumerable) ?? new object[0]).Cast<object>().Select(o => o.ToString());
 			var revenge = Battles().FirstOrDefault(b => action.ContainsKey("revenge") && Number(b["id"]) == Number(action["revenge"]) && (string)b["defender_uid"] == p.Id);
 			Player other = revenge != null ? Players.GetValueOrDefault((string)revenge["attacker_uid"])
-				: Players.Values.Where(o => o.Id != p.Id && !skip.Contains(o.Id) && o.World.ContainsKey("map")).OrderBy(o => o.Id).FirstOrDefault();
+				: Players.Values.Where(o => o.Id != p.Id && !skip.Contains(o.Id) && o.World.ContainsKey("map") && o.Get("user", "other", "shield") <= Now).OrderBy(o => o.Id).FirstOrDefault();
 			uid = other?.Id ?? "bot_1";
 			world = other != null ? Copy(other.World) : (Dictionary<string, object>)Bases()["bot"];
 		}

@@ -221,6 +221,31 @@ public class BattleTests
 		}
 	}
 
+	// Shields (user/other/shield, the end time): the scan finds no kept player whose shield runs (the bot base instead);
+	// the attacker's own shield stops the scan with the warning (the config's check of check_shield), whose Yes scans
+	// without the check and ends the shield.
+	[Fact]
+	public void ShieldedPlayerIsNotFoundAndTheAttackersShieldIsLostOnAScan()
+	{
+		using (var s = new Session("battle_shield"))
+		{
+			s.Server.GetPlayer("raider", "Raider").Apply("user/other/shield=" + (GameServer.Now + 3600));
+			s.Player.Apply("user/other/shield=" + (GameServer.Now + 3600));
+			Army(s);
+			s.Line("call UIFormBattleButton.ButtonClicked");
+			s.Run(2);
+			s.Line("call UIFormCampaignAsteroidsButtons.FightClicked");
+			s.Run(3);
+			Assert.Equal(AppState.Builder, MonoSingleton<App>.get.AppState);
+			Assert.NotNull(Form<UIFormMessageBox>());
+			s.Line("call UIFormMessageBox.YesClickHandler");
+			s.Run(6);
+			Assert.Equal(AppState.Battle, MonoSingleton<App>.get.AppState);
+			Assert.NotEqual("Raider", MonoSingleton<UserInfo>.get.visitUserName);
+			Assert.Equal(0, s.Player.Get("user", "other", "shield"));
+		}
+	}
+
 	// An asteroid's mission (its on_click command attack_mission): the mission base, the hero deployed wins the battle,
 	// and the mission's stars are counted in the player's world (pve) and into the star bonus, whose reward is taken.
 	[Fact]
