@@ -134,7 +134,7 @@ public partial class GameServer
 		File.WriteAllText(Path.Combine(DataDir, "battles.json"), JsonWriter.Serialize(battles));
 		if ((bool)action.GetValueOrDefault("squadwar", false))
 		{
-			SquadWarBattle(p, Number(action.GetValueOrDefault("stars")));
+			SquadWarBattle(p, action);
 		}
 		Log("battle: " + p.Id + " against " + defender + ", " + action.GetValueOrDefault("stars") + " stars");
 	}

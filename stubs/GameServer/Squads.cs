@@ -37,6 +37,7 @@ public partial class GameServer
 		public int attacks;
 		public List<string> attacked = new List<string>();
 		public List<int> stars = new List<int>();
+		public List<Dictionary<string, int>> results = new List<Dictionary<string, int>>();
 	}
 
 	public class SquadStore
@@ -198,6 +199,9 @@ public partial class GameServer
 			for (int i = 0; i < m.attacked.Count; i++) {
 				row["opponent_" + (i + 1) + "_uid"] = m.attacked[i];
 				row["opponent_" + (i + 1) + "_stars"] = i < m.stars.Count ? m.stars[i] : 0;
+				foreach (var field in m.results.ElementAtOrDefault(i) ?? new Dictionary<string, int>()) {
+					row["opponent_" + (i + 1) + "_" + field.Key] = field.Value;
+				}
 			}
 			return row;
 		}).ToList();
@@ -465,7 +469,7 @@ public partial class GameServer
 		s.war_members = selected.Count > 0 ? selected : s.members.Select(m => m.uid).ToList();
 		s.war_state = 1;
 		s.war_until = Now + WarTime("searching");
-		s.members.ForEach(m => { m.attacks = 0; m.attacked.Clear(); m.stars.Clear(); });
+		s.members.ForEach(m => { m.attacks = 0; m.attacked.Clear(); m.stars.Clear(); m.results.Clear(); });
 		SaveSquads();
 		AddSquadFields(p, reply);
 	}
@@ -544,12 +548,15 @@ public partial class GameServer
 		scanned[p.Id] = new Dictionary<string, object> { { "uid", target }, { "world", opponent.World }, { "mission", null } };
 	}
 
-	/// <summary>A war battle's stars, for the attack the member made last.</summary>
-	private void SquadWarBattle(Player p, int stars)
+	/// <summary>A war battle's stars, damage and loot, for the attack the member made last.</summary>
+	private void SquadWarBattle(Player p, Dictionary<string, object> action)
 	{
 		Member me = SquadOf(p.Id)?.members.FirstOrDefault(m => m.uid == p.Id);
 		if (me != null && me.stars.Count < me.attacked.Count) {
-			me.stars.Add(stars);
+			me.stars.Add(Number(action.GetValueOrDefault("stars")));
+			me.results.Add(new Dictionary<string, int> { { "dmg_percent", Number(action.GetValueOrDefault("damage_percent")) },
+				{ "minerals", Number(action.GetValueOrDefault("minerals_earned")) }, { "uranium", Number(action.GetValueOrDefault("uranium_earned")) },
+				{ "gold_ore", Number(action.GetValueOrDefault("gold_ore_earned")) } });
 			SaveSquads();
 		}
 	}
