@@ -1,4 +1,4 @@
-// The game's server stand-in, issue 20's part: the bundles' content, the images' (blank), the error the debug panel's "Houston" asks for.
+// The game's server stand-in, issue 20's part: the bundles' content, the images' (blank), the error the debug panel's "Houston" asks for, the store's coupon check.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -7,20 +7,27 @@ using System.IO.Compression;
 public partial class GameServer
 {
 	/// <summary>
-	/// The debug panel's "Houston" sends this action so that the server answers it with an error; a notify-only one,
-	/// as the client then keeps its error screen (with Report) up rather than restarting at once.
+	/// The debug panel's "Houston" sends this action so that the server answers it with an error; not a notify-only one,
+	/// so the client's error screen offers Report (and the client restarts).
 	/// </summary>
 	void On___this_action_produce_error(Player p, Dictionary<string, object> action, Dictionary<string, object> reply)
 	{
 		((Dictionary<string, object>)reply["system"])["errors"] = new object[]
 		{
-			new Dictionary<string, object> { { "code", "produced_error" }, { "notify_only", true } },
+			new Dictionary<string, object> { { "code", "produced_error" } },
 		};
 	}
 
+	/// <summary>The textures a land bundle (hires_land, hires_land_2, ..., midres_land) holds: those its processor asks for by name.</summary>
+	static readonly string[] LandTextures =
+	{
+		"Land_BridgeAlbedoNew", "Land_TitaniumAlbedo", "Land_Geyser1Albedo", "Land_Geyser2Albedo", "Land_CrystalsAlbedo", "Land_RockUpAlbedo",
+		"Land_RockSideAlbedo", "Land_BridgeGlowMask", "Land_BridgeNoiseMask", "Land_GridSandAlbedo", "Land_GridRockAlbedo", "Land_Platform", "Land_PlatformDestroyed",
+	};
+
 	/// <summary>
 	/// A bundle for GET /bundles/.../NAME.unity3d: a zip (the engine stand-in's bundle) holding one blank asset named as
-	/// the bundle, the texture or music clip the client takes out of it by that name.
+	/// the bundle, the texture or music clip the client takes out of it by that name; a land bundle holds the land's textures.
 	/// </summary>
 	static byte[] Bundle(string file)
 	{
@@ -29,9 +36,27 @@ public partial class GameServer
 			using (var zip = new ZipArchive(bytes, ZipArchiveMode.Create))
 			{
 				zip.CreateEntry(Path.GetFileNameWithoutExtension(file));
+				foreach (string name in file.Contains("_land") ? LandTextures : new string[0])
+				{
+					zip.CreateEntry(name);
+				}
 			}
 			return bytes.ToArray();
 		}
+	}
+
+	/// <summary>
+	/// A store coupon (the settings' coupon button): standing in for the store's coupon check, the server knows no coupon
+	/// and refuses each one with a popup the client shows on this reply.
+	/// </summary>
+	void On_promo_coupon_use(Player p, Dictionary<string, object> action, Dictionary<string, object> reply)
+	{
+		Log("coupon " + action.GetValueOrDefault("coupon") + ": refused");
+		SendNotice("popups", p.Id, new Dictionary<string, object>
+		{
+			{ "popup_type", "info" }, { "title", "fsc_tstore_failed_title_text" }, { "description", "fsc_tstore_failed_message_text" }, { "error", true },
+			{ "buttons", new[] { new Dictionary<string, object> { { "text", "fsc_tstore_ok_text" } } } }
+		});
 	}
 
 	/// <summary>An image for GET /images/NAME.png (an inbox message's image_id): a blank 1x1 PNG, as missing art is.</summary>

@@ -154,10 +154,21 @@ namespace UnityEngine
             s_Depth++;
             try { Fill(c, c as Component); }
             finally { s_Depth--; }
+            // a list's blank scroll rect scrolls the list's layout, its content in the art
+            if (c is Component list && !(c is UI.ScrollRect) && Part<UI.ScrollRect>(list) is UI.ScrollRect scroll && scroll.content == null)
+                scroll.content = Part<Component>(list, "Layout")?.transform as RectTransform;
             // a layout of the game's own (a row's menu) lays out the like parts of its art, its children: five blanks
             if (c is UI.HorizontalOrVerticalLayoutGroup layout && layout.GetType().Assembly != typeof(Object).Assembly && layout.transform.childCount == 0)
                 for (int i = 0; i < 5; i++) AddChild(layout.transform, layout.name + i);
             Cloner.AfterDeserialize(c);
+        }
+
+        // The owner's part of the kind held in a field whose type is named so (a list's scroll rect, its layout).
+        static T Part<T>(Component owner, string named = "") where T : class
+        {
+            foreach (FieldInfo f in owner.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                if (f.GetValue(owner) is T part && f.FieldType.Name.EndsWith(named)) return part;
+            return null;
         }
 
         // A component added at run time: Unity's serializer leaves none of its serialized arrays null.
