@@ -8,7 +8,8 @@ public partial class GameServer
 {
 	/// <summary>
 	/// The debug panel's "Houston" sends this action so that the server answers it with an error; not a notify-only one,
-	/// so the client's error screen offers Report (and the client restarts).
+	/// so the client's error screen offers Report, and with the world, so the client keeps that screen up rather than
+	/// restarting at once.
 	/// </summary>
 	void On___this_action_produce_error(Player p, Dictionary<string, object> action, Dictionary<string, object> reply)
 	{
@@ -16,6 +17,7 @@ public partial class GameServer
 		{
 			new Dictionary<string, object> { { "code", "produced_error" } },
 		};
+		reply["world"] = p.World;
 	}
 
 	/// <summary>The textures a land bundle (hires_land, hires_land_2, ..., midres_land) holds: those its processor asks for by name.</summary>
