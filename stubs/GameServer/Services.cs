@@ -15,7 +15,7 @@ public partial class GameServer
 	{
 		((Dictionary<string, object>)reply["system"])["errors"] = new object[]
 		{
-			new Dictionary<string, object> { { "code", "produced_error" } },
+			new Dictionary<string, object> { { "code", "produced_error" }, { "message_code", "fprr_message" } },
 		};
 		reply["world"] = p.World;
 	}
