@@ -91,9 +91,13 @@ namespace UnityEngine
         // the squad's members beside its chat); else the one that a handler of the form's takes; else one named after the
         // list's own part (the shop's deck: UIShopDeckItemWidget; the tech lab's StatueScroll: UIStatueWidget), else the one
         // whose name shares the longest start with the form's (UIFormDebugPanel: UIDebugItemWidget), past "UI"; of those
-        // alike, the plainest (shortest).
+        // alike, the plainest (shortest). A list named after the data that the form keeps for it (the result's
+        // DeployedUnitsList, its LostUnits of DeployedUnits) takes the widget named after that field (UILostUnitWidget).
         static Type SubtypeLike(Type baseType, Component owner)
         {
+            foreach (Component form in owner.transform.root.GetComponents<Component>())
+                foreach (FieldInfo f in form.GetType().GetFields(Flags))
+                    if (f.FieldType.IsGenericType && f.FieldType.GetGenericArguments()[0].Name + "List" == owner.name && Like(baseType, "", 999, f.Name) is Type kept) return kept;
             string formName = owner.transform.root.name.Replace("(Clone)", "").Replace("Form", "");
             Type byList = Like(baseType, "UI" + owner.name, 5, "");
             if (byList != null && Like(baseType, formName, Shared(byList.Name, "UI" + owner.name) - 1, "") != byList) return byList;
@@ -144,7 +148,7 @@ namespace UnityEngine
 
         // Fills the serialized fields of a component added to a blank object, or of a blank ScriptableObject: its
         // Component/GameObject fields with blank children, its assets (materials, textures, text...) with blank ones,
-        // curves with flat ones, lists of GameObjects with five blank children, arrays of records ([Serializable] classes) and
+        // curves with flat ones, lists of GameObjects and arrays of maskable graphics (stars) with five blank children, arrays of records ([Serializable] classes) and
         // lists of the game's widgets with one blank, and arrays of names with the field's name, the missing art's one variant;
         // other arrays, lists, strings and records are made as Unity's serializer makes them, never null.
         internal static void FillFields(Object c)
@@ -184,6 +188,12 @@ namespace UnityEngine
                         Type et = ft.GetElementType();
                         if (current == null) blank = Array.CreateInstance(et, IsRecord(et) && s_Depth < MaxDepth ? 1 : 0);
                         if (current == null && et == typeof(string)) blank = new[] { f.Name };   // names of art: the missing art's one
+                        if (current == null && et == typeof(UI.MaskableGraphic) && owner != null)   // graphics shown in turn (a result's stars, as many as a battle's)
+                        {
+                            Array row = Array.CreateInstance(et, 5);
+                            for (int i = 0; i < 5; i++) row.SetValue(MakePart(owner.transform, f.Name + i, typeof(UI.Image)), i);
+                            blank = row;
+                        }
                         if (blank is Array one && one.Length == 1 && et != typeof(string)) one.SetValue(BlankRecord(et, owner), 0);
                     }
                     else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
