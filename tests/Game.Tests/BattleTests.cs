@@ -191,7 +191,8 @@ public class BattleTests
 	}
 
 	// A battle the program played (the benchmark's replay: the hero on the bot base), kept as an attack on the player:
-	// the battle log lists it, and its replay plays the deploys back until the buildings fall, to the battle's end.
+	// the battle log lists it (its row shows the attacker's name), and its replay plays the deploys back until the
+	// buildings fall, to the battle's end.
 	[Fact]
 	public void KeptBattleIsListedAndItsReplayPlayedToItsEnd()
 	{
@@ -210,6 +211,7 @@ public class BattleTests
 			SyncData.Attack attack = Assert.Single(ClassSingleton<LibModel>.get.Attacks);
 			Assert.Equal("Outpost", attack.attacker_name);
 			var form = Form<UIFormScanAndHistory>();
+			Assert.Equal("Outpost", form.GetComponentInChildren<UIAttackHistoryItemWidget>().playerName.text);
 			typeof(UIForm).GetMethod("InvokeUIAction", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)
 				.Invoke(form, new object[] { form.ReplayEvent, new UIEventArgsWithThreeObj(form, attack.id, attack.replay_day, attack.attacks_by_us), false });
 			s.Run(6);
