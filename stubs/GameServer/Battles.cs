@@ -127,6 +127,9 @@ public partial class GameServer
 			{ "attacker_uid", p.Id }, { "attacker_name", p.Name }, { "defender_uid", defender }, { "defender_name", Name(defender) },
 			{ "stars", Number(action.GetValueOrDefault("stars")) }, { "damage_percent", Number(action.GetValueOrDefault("damage_percent")) },
 			{ "attacker_minerals", Number(action.GetValueOrDefault("minerals_earned")) }, { "attacker_uranium", Number(action.GetValueOrDefault("uranium_earned")) },
+			{ "attacker_gold_ore", Number(action.GetValueOrDefault("gold_ore_earned")) }, { "minerals", Number(action.GetValueOrDefault("minerals_earned")) },
+			{ "uranium", Number(action.GetValueOrDefault("uranium_earned")) }, { "gold_ore", Number(action.GetValueOrDefault("gold_ore_earned")) },
+			{ "attacker_fame", p.Get("user", "stats", "fame") }, { "defender_fame", lost?.Get("user", "stats", "fame") ?? 0 },
 			{ "replay_length", Math.Max(Number(action.GetValueOrDefault("battle_length")), (int)(Convert.ToInt64(action["at"]) * 1000 - started)) }, { "battle_started_at", (int)(started / 1000) },
 			{ "deployed_units", action.GetValueOrDefault("deployed_units") }, { "battle_log", action.GetValueOrDefault("battle_log") },
 			{ "mission", opponent["mission"] }, { "world", world }, { "can_revenge", Players.ContainsKey(defender) }
