@@ -44,7 +44,7 @@ public class Asteroid : BuilderMapObject
 
         // First Execute is a dry run that returns an error string; only an empty result leads to
         // the real run with false.
-        string ret = action.Execute();
+        string ret = action.Execute(true);
         if (String.IsNullOrEmpty(ret))
         {
             action.Execute(false);

@@ -923,7 +923,7 @@ public class LibProcessor : ClassSingleton<LibProcessor>
 					LevelUpAction action = new LevelUpAction(at);
 					// The first Execute is a trial check; the second, with false, applies the
 					// level-up only if the trial returned no error.
-					string err = action.Execute();
+					string err = action.Execute(true);
 					if (string.IsNullOrEmpty(err))
 					{
 						action.Execute(false);
@@ -972,7 +972,7 @@ public class LibProcessor : ClassSingleton<LibProcessor>
 					int state = LibModel.Instance.Get("map", key.ToString(), "state");
 
 					ResumeProductionAction ra = new ResumeProductionAction(item_code, state, key, at);
-					string res = ra.Execute();
+					string res = ra.Execute(true);
 					if (string.IsNullOrEmpty(res))
 					{
 						ra.Execute(false);

@@ -4912,7 +4912,7 @@ public class MapObject
     public virtual void ExecuteOnFinish(bool process = true)
     {
         OnFinishAction action = new OnFinishAction(Code, State, ObjectId, SyncQueue.get.serverTimeSec);
-        string res = action.Execute();
+        string res = action.Execute(true);
 
         if (string.IsNullOrEmpty(res))
         {

@@ -656,10 +656,10 @@ public class TechLabTool : ToolBase
 
             var deployAction = new DeployAction(_techLab.Code, _techLab.State, _techLab.ObjectId, currObjPosInt.x, currObjPosInt.y, View.LastObjectId + 1);
 
-            // The first Execute() only validates and returns an error string. The call with false
+            // The first Execute(true) only validates and returns an error string. The call with false
             // after the id increment performs the deploy, so it must stay after View.LastObjectId
             // is advanced to match the id passed in.
-            string errorMess = deployAction.Execute();
+            string errorMess = deployAction.Execute(true);
             if (string.IsNullOrEmpty(errorMess))
             {
                 // Preview teardown runs before the deploy is applied, which clears the preview

@@ -54,14 +54,14 @@ public class VideoAdsTool : ToolBase
     }
 
     /// <summary>
-    /// The first Execute() call returns an error string and a null or empty one lets the flow
+    /// The first Execute(true) call returns an error string and a null or empty one lets the flow
     /// continue; Execute(false) then applies the reward and SendActions pushes it.
     /// </summary>
     void onFinishedEvent()
     {
         var videoRewardAction = new GetVideoReward();
 
-        var err = videoRewardAction.Execute();
+        var err = videoRewardAction.Execute(true);
         if (string.IsNullOrEmpty(err) == false)
         {
             zalleZo.Warn(this, $"onFinishedEvent -> err: {err}");

@@ -58,6 +58,23 @@ public class HomeTests
 		}
 	}
 
+	// A building's time runs out while the base is shown: the dry check before its on_finish runs nothing, so the drone
+	// comes back once (the drones counter reads 1/1) and one on_finish goes to the server.
+	[Fact]
+	public void AFinishedBuildingGivesItsDroneBackOnce()
+	{
+		using (var s = new Session("home-finish"))
+		{
+			Section(s, "map")["4"] = Obj("code", 21101, "x", 0, "y", 0, "state", 1, "at", (int)GameServer.Now + 3);
+			Get(Section(s, "user"), "resources")["builders"] = 0;
+			s.Restart();
+			s.Run(5);
+			Assert.Equal(1, UserInfo.get.builders);   // the drones counter's
+			Flush(s);
+			Assert.Equal(new object[] { 2, 1 }, new[] { Get(Section(s, "map"), "4")["state"], Get(Section(s, "user"), "resources")["builders"] });
+		}
+	}
+
 	// The command center's edit_base opens the layouts (SelectBaseTool) once the form's show has ended; the active layout is
 	// edited (BaseEditorTool): the storage, touched, is dragged to a cell and accepted; save is apply_base_edit with the moved
 	// objects' cells, which the server writes into the map: the next start has the storage where it was put.
