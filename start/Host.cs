@@ -314,7 +314,7 @@ public static class Host
 	// The screen point of a map cell's middle on the ground, through the game's camera.
 	private static Vector3 CellPoint(int x, int y)
 	{
-		return MonoSingleton<GameCamera>.get.viewControl.mainCamera.WorldToScreenPoint(new Vector3(x + 0.5f, 0f, y + 0.5f));
+		return MonoSingleton<GameCamera>.get.viewControl.mainCamera.WorldToScreenPoint(new Vector3(x, 0f, y));
 	}
 
 	/// <summary>

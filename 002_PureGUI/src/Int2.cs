@@ -21,9 +21,11 @@ public struct Int2
 	{
 	}
 
+	// The nearest cell: a cell's middle is its whole x and y, so a point half a cell back (the middle
+	// of an even-sized object, MapObject.GetFixedPosition) belongs to the cell ahead.
 	public static Int2 CreateFromFloat(float x, float y, bool inited = true)
 	{
-		return new Int2(Mathf.FloorToInt(x), Mathf.FloorToInt(y), inited);
+		return new Int2(Mathf.FloorToInt(x + .5f), Mathf.FloorToInt(y + .5f), inited);
 	}
 
 	public int GetDistanceSquared(Int2 other)

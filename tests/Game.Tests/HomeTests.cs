@@ -75,6 +75,30 @@ public class HomeTests
 		}
 	}
 
+	// A 2x2 building (the turret), moved: touched, its move pressed, dragged to a cell and accepted, stands in that cell (the
+	// cell under a point is the nearest one; the middle of an even-sized object is half a cell back).
+	[Fact]
+	public void AnEvenSizedBuildingIsMovedWhereItIsPut()
+	{
+		using (var s = new Session("home-move"))
+		{
+			Section(s, "map")["4"] = Obj("code", 21101, "x", 4, "y", -16, "state", 2);
+			s.Restart();
+			s.Run(3);
+			s.Line("touch 4");
+			s.Run(1);
+			s.Line("call UIFormSelectedObject.ClickHandler move");
+			s.Run(1);
+			s.Line("drag 4 6 -16");
+			s.Run(1);
+			s.Line("call UIFormSelectedObject.ClickHandler accept");
+			s.Run(1);
+			Flush(s);
+			var turret = Get(Section(s, "map"), "4");
+			Assert.Equal(new object[] { 6, -16 }, new[] { turret["x"], turret["y"] });
+		}
+	}
+
 	// The command center's edit_base opens the layouts (SelectBaseTool) once the form's show has ended; the active layout is
 	// edited (BaseEditorTool): the storage, touched, is dragged to a cell and accepted; save is apply_base_edit with the moved
 	// objects' cells, which the server writes into the map: the next start has the storage where it was put.
