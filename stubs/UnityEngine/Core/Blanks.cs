@@ -145,7 +145,7 @@ namespace UnityEngine
         // Fills the serialized fields of a component added to a blank object, or of a blank ScriptableObject: its
         // Component/GameObject fields with blank children, its assets (materials, textures, text...) with blank ones,
         // curves with flat ones, lists of GameObjects with five blank children, arrays of records ([Serializable] classes) and
-        // lists of the game's widgets with one blank, and arrays of names with the field's name, the missing art's one variant;
+        // lists of the game's widgets with three, and arrays of names with the field's name, the missing art's one variant;
         // other arrays, lists, strings and records are made as Unity's serializer makes them, never null.
         internal static void FillFields(Object c)
         {
@@ -191,8 +191,8 @@ namespace UnityEngine
                         if (current == null) blank = Activator.CreateInstance(ft);
                         // a row of like parts in the art (a bubble's stars, as many as a battle's, and flags): five blanks
                         if (blank is List<GameObject> row && owner != null) for (int i = 0; i < 5; i++) row.Add((GameObject)MakePart(owner.transform, f.Name + i, typeof(GameObject)));
-                        Type et = ft.GetGenericArguments()[0];   // a list of the game's own widgets (a form's slots)
-                        if (blank is IList slots && owner != null && IsPart(et) && et.Assembly != typeof(Object).Assembly && s_Parts++ < MaxParts) slots.Add(MakePart(owner.transform, f.Name, et));
+                        Type et = ft.GetGenericArguments()[0];   // a list of the game's own widgets (a form's slots, as the layouts' three)
+                        if (blank is IList slots && owner != null && IsPart(et) && et.Assembly != typeof(Object).Assembly) for (int i = 0; i < 3 && s_Parts++ < MaxParts; i++) slots.Add(MakePart(owner.transform, f.Name + i, et));
                     }
                     else if (ft == typeof(TextAsset))
                     {
