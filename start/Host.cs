@@ -234,7 +234,7 @@ public static class Host
 	public static void Touch(string id)
 	{
 		string[] cell = id.Split(' ');
-		Vector3? point = cell.Length == 2 ? CellPoint(int.Parse(cell[0], CultureInfo.InvariantCulture), int.Parse(cell[1], CultureInfo.InvariantCulture)) : ObjectPoint(id);
+		Vector3? point = cell.Length == 2 ? CellPoint(float.Parse(cell[0], CultureInfo.InvariantCulture), float.Parse(cell[1], CultureInfo.InvariantCulture)) : ObjectPoint(id);
 		if (point == null)
 		{
 			return;
@@ -311,8 +311,8 @@ public static class Host
 		return CellPoint(found.Position.x, found.Position.y);
 	}
 
-	// The screen point of a map cell's middle on the ground, through the game's camera.
-	private static Vector3 CellPoint(int x, int y)
+	// The screen point of a map cell's middle (or of a point between cells) on the ground, through the game's camera.
+	private static Vector3 CellPoint(float x, float y)
 	{
 		return MonoSingleton<GameCamera>.get.viewControl.mainCamera.WorldToScreenPoint(new Vector3(x, 0f, y));
 	}

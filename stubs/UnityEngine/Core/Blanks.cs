@@ -205,6 +205,12 @@ namespace UnityEngine
                             for (int i = 0; i < 5; i++) row.SetValue(MakePart(owner.transform, f.Name + i, typeof(UI.Image)), i);
                             blank = row;
                         }
+                        if (current == null && owner != null && IsPart(et) && et.Assembly != typeof(Object).Assembly && s_Parts + 3 <= MaxParts)   // a row of the game's own widgets (the war result's loot counters): three, as a list's
+                        {
+                            Array row = Array.CreateInstance(et, 3);
+                            for (int i = 0; i < 3; i++, s_Parts++) row.SetValue(MakePart(owner.transform, f.Name + i, et), i);
+                            blank = row;
+                        }
                         if (blank is Array one && one.Length == 1 && et != typeof(string)) one.SetValue(BlankRecord(et, owner), 0);
                     }
                     else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
