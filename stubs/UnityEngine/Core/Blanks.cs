@@ -87,7 +87,8 @@ namespace UnityEngine
 
         // For a field of an abstract type, the subtype that the art would hold: the one whose name, past "UI", starts as the
         // list's own name does further than the form's (ChatScrollList: UIChatMessageWidget); else the form's item widget by
-        // name (UIFormInbox: UIInboxItemWidget); else one that the form's fields name (UITypedItemWidget, by its WidgetUsingType:
+        // name (UIFormInbox: UIInboxItemWidget) or one whose name holds the list's, past its kind (WarEventsScroll:
+        // UISquadWarEventsItemWidget, not the member widget that its form keeps); else one that the form's fields name (UITypedItemWidget, by its WidgetUsingType:
         // the squad's members beside its chat); else the one that a handler of the form's takes; else one named after the
         // list's own part (the shop's deck: UIShopDeckItemWidget; the tech lab's StatueScroll: UIStatueWidget), else the one
         // whose name shares the longest start with the form's (UIFormDebugPanel: UIDebugItemWidget), past "UI"; of those
@@ -101,8 +102,9 @@ namespace UnityEngine
             string formName = owner.transform.root.name.Replace("(Clone)", "").Replace("Form", "");
             Type byList = Like(baseType, "UI" + owner.name, 5, "");
             if (byList != null && Like(baseType, formName, Shared(byList.Name, "UI" + owner.name) - 1, "") != byList) return byList;
+            string listed = owner.name.Replace("Scroll", "").Replace("List", "");
             foreach (Type t in baseType.Assembly.GetTypes())
-                if (t.Name == formName + "ItemWidget" && baseType.IsAssignableFrom(t)) return t;
+                if ((t.Name == formName + "ItemWidget" || listed.Length > 2 && t.Name.Contains(listed)) && baseType.IsAssignableFrom(t)) return t;
             foreach (Component form in owner.transform.root.GetComponents<Component>())
                 foreach (FieldInfo f in form.GetType().GetFields(Flags))
                 {
