@@ -544,6 +544,8 @@ public partial class GameServer
 		system["opponent_uid"] = target;
 		system["opponent_world_id"] = 1;
 		system["opponent_name"] = NameOf(opponent);
+		system["visit_username"] = NameOf(opponent);
+		system["visit_userlevel"] = opponent.Get("user", "stats", "level");
 		system["squadwar_opponent"] = true;
 		scanned[p.Id] = new Dictionary<string, object> { { "uid", target }, { "world", opponent.World }, { "mission", null } };
 	}
