@@ -121,11 +121,17 @@ public partial class GameServer
 			lost.Apply(action["opponent_changes"].ToString());
 			lost.Save();
 		}
+		// The fame the battle moved, each side's, as the client counts it from the scan's trophies: none in a mission or a squad war.
+		var trophies = action.GetValueOrDefault("battle_trophies") as Dictionary<string, object> ?? new Dictionary<string, object>();
+		if (opponent["mission"] != null || (bool)action.GetValueOrDefault("squadwar", false)) trophies.Clear();
+		int stars = Number(action.GetValueOrDefault("stars"));
 		battles.Add(new Dictionary<string, object>
 		{
 			{ "id", battles.Count + 1 }, { "created_at", (int)Now }, { "replay_day", 0 },
 			{ "attacker_uid", p.Id }, { "attacker_name", p.Name }, { "defender_uid", defender }, { "defender_name", Name(defender) },
-			{ "stars", Number(action.GetValueOrDefault("stars")) }, { "damage_percent", Number(action.GetValueOrDefault("damage_percent")) },
+			{ "stars", stars }, { "damage_percent", Number(action.GetValueOrDefault("damage_percent")) },
+			{ "fame_for_attacker", Number(trophies.GetValueOrDefault(stars > 0 ? "win_" + stars : "on_lose_attacker_lose")) },
+			{ "fame", Number(trophies.GetValueOrDefault(stars > 0 ? "win_opponent_lose_" + stars : "on_lose_opponent_gain")) },
 			{ "attacker_minerals", Number(action.GetValueOrDefault("minerals_earned")) }, { "attacker_uranium", Number(action.GetValueOrDefault("uranium_earned")) },
 			{ "attacker_gold_ore", Number(action.GetValueOrDefault("gold_ore_earned")) }, { "minerals", Number(action.GetValueOrDefault("minerals_earned")) },
 			{ "uranium", Number(action.GetValueOrDefault("uranium_earned")) }, { "gold_ore", Number(action.GetValueOrDefault("gold_ore_earned")) },
