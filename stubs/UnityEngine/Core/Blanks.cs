@@ -89,8 +89,9 @@ namespace UnityEngine
         // list's own name does further than the form's (ChatScrollList: UIChatMessageWidget); else the form's item widget by
         // name (UIFormInbox: UIInboxItemWidget) or one whose name holds the list's, past its kind (WarEventsScroll:
         // UISquadWarEventsItemWidget, not the member widget that its form keeps); else one that the form's fields name
-        // (UITypedItemWidget, by its WidgetUsingType: the squad's members beside its chat); else the one that a handler of the form's takes; else one named after the
-        // list's own part (the shop's deck: UIShopDeckItemWidget; the tech lab's StatueScroll: UIStatueWidget), else the one
+        // (UITypedItemWidget, by its WidgetUsingType: the squad's members beside its chat); else the one that a handler of
+        // the form's takes; else one named after the list's own part (the shop's deck: UIShopDeckItemWidget; the tech
+        // lab's StatueScroll: UIStatueWidget), else the one
         // whose name shares the longest start with the form's (UIFormDebugPanel: UIDebugItemWidget), past "UI"; of those
         // alike, the plainest (shortest). A list named after the data that the form keeps for it (the result's
         // DeployedUnitsList, its LostUnits of DeployedUnits) takes the widget named after that field (UILostUnitWidget).
