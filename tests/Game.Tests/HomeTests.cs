@@ -51,9 +51,9 @@ public class HomeTests
 			Flush(s);
 			var turret = Get(Section(s, "map"), "4");
 			var resources = Get(Section(s, "user"), "resources");
-			Assert.Equal(new object[] { 21101, 2, 800, 1 }, new[] { turret["code"], turret["state"], resources["minerals"], resources["builders"] });
+			Assert.Equal(new object[] { 10101, 2, 800, 1 }, new[] { turret["code"], turret["state"], resources["minerals"], resources["builders"] });
 			s.Restart();
-			Assert.Equal(21101, App.get.CityMapView.FindObjectById(4).Code);
+			Assert.Equal(10101, App.get.CityMapView.FindObjectById(4).Code);
 			Assert.True(App.get.CityMapView.FindObjectById(4).ObjStateIsNormal());
 		}
 	}
@@ -65,7 +65,7 @@ public class HomeTests
 	{
 		using (var s = new Session("home-finish"))
 		{
-			Section(s, "map")["4"] = Obj("code", 21101, "x", 0, "y", 0, "state", 1, "at", (int)GameServer.Now + 3);
+			Section(s, "map")["4"] = Obj("code", 10101, "x", 0, "y", 0, "state", 1, "at", (int)GameServer.Now + 3);
 			Get(Section(s, "user"), "resources")["builders"] = 0;
 			s.Restart();
 			s.Run(5);
@@ -82,7 +82,7 @@ public class HomeTests
 	{
 		using (var s = new Session("home-move"))
 		{
-			Section(s, "map")["4"] = Obj("code", 21101, "x", 4, "y", -16, "state", 2);
+			Section(s, "map")["4"] = Obj("code", 10101, "x", 4, "y", -16, "state", 2);
 			s.Restart();
 			s.Run(3);
 			s.Line("touch 4");
@@ -141,21 +141,21 @@ public class HomeTests
 		{
 			Get(Section(s, "user"), "resources")["uranium"] = 100;
 			s.Restart();
-			Assert.Equal("insufficient_resource", Error(new Upgrade2Action(11101, 2, 2)));
+			Assert.Equal("insufficient_resource", Error(new Upgrade2Action(30301, 2, 2)));
 			Get(Section(s, "user"), "resources")["uranium"] = 1000;
 			Get(Section(s, "map"), "2")["collected_at"] = (int)GameServer.Now - 3600;
 			s.Restart();
-			new CollectAction(11101, 2, 2).Execute(false);
-			Assert.True(string.IsNullOrEmpty(new Upgrade2Action(11101, 2, 2).Execute(true, true, true, true)));
-			new Upgrade2Action(11101, 2, 2).Execute(false);
+			new CollectAction(30301, 2, 2).Execute(false);
+			Assert.True(string.IsNullOrEmpty(new Upgrade2Action(30301, 2, 2).Execute(true, true, true, true)));
+			new Upgrade2Action(30301, 2, 2).Execute(false);
 			App.get.CityMapView.SendActions(true);
-			Assert.Equal("too_early_to_finish", Error(new OnFinishAction(11102, 1, 2, SyncQueue.get.serverTimeSec)));
-			new CancelAction(11102, 1, 2).Execute(false);
+			Assert.Equal("too_early_to_finish", Error(new OnFinishAction(30302, 1, 2, SyncQueue.get.serverTimeSec)));
+			new CancelAction(30302, 1, 2).Execute(false);
 			App.get.CityMapView.SendActions(true);
 			Assert.Equal(1000, LibModel.get.Get("user", "resources", "uranium"));
-			new Upgrade2Action(11101, 2, 2).Execute(false);
+			new Upgrade2Action(30301, 2, 2).Execute(false);
 			App.get.CityMapView.SendActions(true);
-			var finish = new FinishNowAction(11102, 1, 2);
+			var finish = new FinishNowAction(30302, 1, 2);
 			Assert.Equal("", finish.Execute(true, true, true, true));
 			finish.Execute(false);
 			App.get.CityMapView.SendActions(true);
@@ -163,7 +163,7 @@ public class HomeTests
 			Flush(s);
 			var mine = Get(Section(s, "map"), "2");
 			var resources = Get(Section(s, "user"), "resources");
-			Assert.Equal(new object[] { 11102, 2, 700, 49, 1, 1100 },
+			Assert.Equal(new object[] { 30302, 2, 700, 49, 1, 1100 },
 				new[] { mine["code"], mine["state"], resources["uranium"], resources["spice"], resources["builders"], resources["minerals"] });
 		}
 	}
@@ -187,12 +187,12 @@ public class HomeTests
 		using (var s = new Session("home-army"))
 		{
 			var map = Section(s, "map");
-			map["4"] = Obj("code", 30101, "x", 0, "y", 0, "state", 2, "research_id", 5, "spaceport_id", 6);
+			map["4"] = Obj("code", 50101, "x", 0, "y", 0, "state", 2, "research_id", 5, "spaceport_id", 6);
 			map["5"] = Obj("code", 51101, "x", 0, "y", 5, "state", 2, "factory_id", 4);
 			map["6"] = Obj("code", 60101, "x", 5, "y", 0, "state", 2, "factory_id", 4);
-			map["7"] = Obj("code", 75101, "x", -8, "y", 0, "state", 2);
+			map["7"] = Obj("code", 70101, "x", -8, "y", 0, "state", 2);
 			Get(Section(s, "user"), "upgrades")["100"] = 101;
-			Get(Section(s, "user"), "upgrades")["50100"] = 50101;   // the training centre: the lab may research its units
+			Get(Section(s, "user"), "upgrades")["50100"] = 50101;   // the factory: the lab may research its units
 			Get(Section(s, "user"), "limits")["units"] = 20;
 			s.Restart();
 			s.Run(3);
@@ -221,7 +221,7 @@ public class HomeTests
 			s.Line("call UIFormInfoAndUpgrade.UpgradeButtonClicked");
 			s.Run(1);
 			Assert.Equal(600, LibModel.get.Get("user", "resources", "uranium"));
-			Assert.Equal("too_early_to_finish", Error(new OnFinishAction(75101, 3, 7, SyncQueue.get.serverTimeSec)));
+			Assert.Equal("too_early_to_finish", Error(new OnFinishAction(70101, 3, 7, SyncQueue.get.serverTimeSec)));
 			s.Line("call UIFormInfoAndUpgrade.CancelButtonClicked");
 			s.Run(1);
 			Flush(s);
@@ -241,11 +241,11 @@ public class HomeTests
 	{
 		using (var s = new Session("home-techlab"))
 		{
-			Section(s, "map")["4"] = Obj("code", 85101, "x", -8, "y", 8, "state", 2);
+			Section(s, "map")["4"] = Obj("code", 75101, "x", -8, "y", 8, "state", 2);
 			var resources = Get(Section(s, "user"), "resources");
 			resources["entity_fr"] = 5;
 			s.Restart();
-			Assert.Equal("insufficient_resource", Error(new CreateAction(85101, 2, 4, 501)));
+			Assert.Equal("insufficient_resource", Error(new CreateAction(75101, 2, 4, 501)));
 			resources["entity_fr"] = 50;
 			s.Restart();
 			s.Run(3);

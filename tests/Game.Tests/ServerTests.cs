@@ -14,8 +14,8 @@ public class ServerTests
 			Assert.NotEmpty(App.get.CityMapView.Drones);
 			var build = new Dictionary<string, object>
 			{
-				{ "cmd", "build" }, { "object_code", 11101 }, { "object_id", 4 }, { "at", (int)GameServer.Now },
-				{ "changes", "map/4/code=11101,map/4/state=2,map/4/x=30,map/4/y=30,user/buildings/11100=2" },
+				{ "cmd", "build" }, { "object_code", 30301 }, { "object_id", 4 }, { "at", (int)GameServer.Now },
+				{ "changes", "map/4/code=30301,map/4/state=2,map/4/x=30,map/4/y=30,user/buildings/30300=2" },
 			};
 			App.get.SendRequest(new SyncData.SystemRequest { actions = new List<Dictionary<string, object>> { build } }, ActionType.server);
 			var map = (Dictionary<string, object>)s.Player.World["map"];
@@ -24,7 +24,7 @@ public class ServerTests
 				s.Run(0.1f);
 			}
 			s.Restart();
-			Assert.Equal(11101, App.get.CityMapView.FindObjectById(4).Code);
+			Assert.Equal(30301, App.get.CityMapView.FindObjectById(4).Code);
 		}
 	}
 }

@@ -93,7 +93,7 @@ public class ServicesTests : IDisposable
 		using (var s = new Session("services-push"))
 		{
 			var map = (Dictionary<string, object>)s.Player.World["map"];
-			map["4"] = new Dictionary<string, object> { { "code", 11101 }, { "x", 30 }, { "y", 30 }, { "state", 1 }, { "at", (int)GameServer.Now + 600 } };
+			map["4"] = new Dictionary<string, object> { { "code", 30301 }, { "x", 30 }, { "y", 30 }, { "state", 1 }, { "at", (int)GameServer.Now + 600 } };
 			s.Restart();
 			int from = _log.Count;
 			s.Line("pause");
@@ -178,7 +178,7 @@ public class ServicesTests : IDisposable
 			var other = new Dictionary<string, object> { { "shield", (int)GameServer.Now + 7200 } };
 			((Dictionary<string, object>)s.Player.World["user"])["other"] = other;
 			var map = (Dictionary<string, object>)s.Player.World["map"];
-			map["4"] = new Dictionary<string, object> { { "code", 11101 }, { "x", 30 }, { "y", 30 }, { "state", 2 } };
+			map["4"] = new Dictionary<string, object> { { "code", 30301 }, { "x", 30 }, { "y", 30 }, { "state", 2 } };
 			s.Restart();
 			int from = _log.Count;
 			s.Line("pause");
