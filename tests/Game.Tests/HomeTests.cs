@@ -198,7 +198,7 @@ public class HomeTests
 			s.Run(3);
 			s.Line("touch 4");
 			s.Run(1);
-			s.Line("call UISelectedObjectWidget.OnButtonClick 1");   // order
+			s.Line("call UISelectedObjectWidget.OnButtonClick 0");   // order (the factory, 50100, has no info button)
 			s.Run(2);
 			s.Line("call UIOrderUnitsItemWidget.ItemClick 1");
 			s.Run(1);
