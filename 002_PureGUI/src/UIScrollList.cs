@@ -1170,8 +1170,8 @@ public class UIScrollList : UIBehaviour, IPointerClickHandler
 		var forOneElementMovement = Vector2.zero;
 		forOneElementMovement[_axis] = UILayout.GetChildSizeAlongAxis(widgets [index].rectTransform, _axis) + ui_layout.spacing;
 
-		// A positive step moves vertical content up in anchoredPosition, so the sign flips for y.
-		step = _axis == 0 ? step : step * -1;
+		// A positive step moves vertical content up in anchoredPosition (toward the later items), so the sign flips for x.
+		step = _axis == 0 ? step * -1 : step;
 		_targetPosition = content.anchoredPosition + Mathf.Sign(step) * forOneElementMovement;
 		_scrolling = true;
 	}

@@ -101,6 +101,55 @@ public class UiTests
 		EngineHost.RunFrame(0.02f);
 	}
 
+	// A row of the game's own list kit, of a fixed size.
+	class UIRow : UIScrollItem
+	{
+	}
+
+	[Fact]
+	public void UIScrollListStepsUpTowardItsFirstRow()
+	{
+		// A vertical list whose view holds three rows of 100, its layout anchored at the view's top left.
+		GameObject go = new GameObject("UIList");
+		RectTransform view = go.AddComponent<RectTransform>();
+		view.sizeDelta = new Vector2(100, 300);
+		UIScrollList list = go.AddComponent<UIScrollList>();
+		list.scrollRect = go.GetComponent<UIManagedScrollRect>();
+		list.scrollRect.horizontal = false;
+		list.visibilityRect = view;
+		GameObject content = new GameObject("ui_layout");
+		content.transform.SetParent(go.transform, false);
+		RectTransform contentRect = content.AddComponent<RectTransform>();
+		contentRect.anchorMin = contentRect.anchorMax = contentRect.pivot = new Vector2(0, 1);
+		list.scrollRect.content = contentRect;
+		list.ui_layout = content.AddComponent<UILayout>();
+		list.ui_layout.type = UILayout.LayoutType.vertical;
+		list.ui_layout.padding = new RectOffset();
+		GameObject row = new GameObject("UIRow");
+		row.AddComponent<RectTransform>();
+		list.scrollItemWidget = row.AddComponent<UIRow>();
+		list.scrollItemWidget.FixedSize = true;
+		List<IScrollItemData> rows = Rows(10);
+
+		list.Refresh(rows);
+		EngineHost.RunFrame(0.02f);
+		list.JumpTo(3);
+		EngineHost.RunFrame(0.02f);
+		// Row 3 at the view's top: the layout, rows 2 to 9, stands one row up.
+		Assert.Equal(3, list.GetDataIndex(list.GetAllScrollWidgets().Find(w => list.ChildRectFullVisible(w.rectTransform))));
+		Assert.Equal(100f, contentRect.anchoredPosition.y, 0.01f);
+
+		// A step up (as a new chat message at the list's top) shows the row before, not the one after.
+		list.StepUp();
+		for (int i = 0; i < 60; i++)
+			EngineHost.RunFrame(0.05f);
+		Assert.InRange(contentRect.anchoredPosition.y, -1f, 1f);
+
+		UnityEngine.Object.Destroy(go);
+		UnityEngine.Object.Destroy(row);
+		EngineHost.RunFrame(0.02f);
+	}
+
 	[Fact]
 	public void TextCounterCountsToItsTargetValue()
 	{
