@@ -158,13 +158,9 @@ namespace UnityEngine
             s_Depth++;
             try { Fill(c, c as Component); }
             finally { s_Depth--; }
-            // a list's blank scroll rect scrolls the list's layout, its content in the art; its view, as the art's, holds several
-            // rows (a blank view of one blank row, 100 by 100, hides the row beside a chat's newest, and the list builds none before it)
+            // a list's blank scroll rect scrolls the list's layout, its content in the art
             if (c is Component list && !(c is UI.ScrollRect) && Part<UI.ScrollRect>(list) is UI.ScrollRect scroll && scroll.content == null)
-            {
                 scroll.content = Part<Component>(list, "Layout")?.transform as RectTransform;
-                if (scroll.transform is RectTransform view) view.sizeDelta *= 6;
-            }
             // a layout of the game's own (a row's menu) lays out the like parts of its art, its children: five blanks
             if (c is UI.HorizontalOrVerticalLayoutGroup layout && layout.GetType().Assembly != typeof(Object).Assembly && layout.transform.childCount == 0)
                 for (int i = 0; i < 5; i++) AddChild(layout.transform, layout.name + i);
