@@ -220,11 +220,11 @@ namespace UnityEngine
                     {
                         Type et = ft.GetGenericArguments()[0];   // a list of the game's own widgets (a form's slots, as the layouts' three)
                         if (current == null) blank = Activator.CreateInstance(ft);
-                        // a UI part's pool of UI widgets that its code starts empty holds the art's too (the info form's figures' widgets)
+                        // a UI part's pool of UI widgets that its code starts empty holds the art's too (the info form's figures' widgets): seven, the most lines an info setup lists (InfoUpgradeSetup's Raven fields)
                         else if (current is IList { Count: 0 } && owner is EventSystems.UIBehaviour && typeof(EventSystems.UIBehaviour).IsAssignableFrom(et)) blank = current;
                         // a row of like parts in the art (a bubble's stars, as many as a battle's, and flags): five blanks
                         if (blank is List<GameObject> row && owner != null) for (int i = 0; i < 5; i++) row.Add((GameObject)MakePart(owner.transform, f.Name + i, typeof(GameObject)));
-                        if (blank is IList slots && owner != null && IsPart(et) && et.Assembly != typeof(Object).Assembly) for (int i = 0; i < 3 && s_Parts++ < MaxParts; i++) slots.Add(MakePart(owner.transform, f.Name + i, et));
+                        if (blank is IList slots && owner != null && IsPart(et) && et.Assembly != typeof(Object).Assembly) for (int i = 0; i < (current == null ? 3 : 7) && s_Parts++ < MaxParts; i++) slots.Add(MakePart(owner.transform, f.Name + i, et));
                     }
                     else if (ft == typeof(TextAsset))
                     {
