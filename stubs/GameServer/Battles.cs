@@ -143,7 +143,7 @@ public partial class GameServer
 		File.WriteAllText(Path.Combine(DataDir, "battles.json"), JsonWriter.Serialize(battles));
 		if ((bool)action.GetValueOrDefault("squadwar", false))
 		{
-			SquadWarBattle(p, action);
+			SquadWarBattle(p, action, battles[battles.Count - 1]);
 		}
 		Log("battle: " + p.Id + " against " + defender + ", " + action.GetValueOrDefault("stars") + " stars");
 	}

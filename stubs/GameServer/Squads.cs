@@ -37,7 +37,7 @@ public partial class GameServer
 		public int attacks;
 		public List<string> attacked = new List<string>();
 		public List<int> stars = new List<int>();
-		public List<Dictionary<string, int>> results = new List<Dictionary<string, int>>();
+		public List<Dictionary<string, object>> results = new List<Dictionary<string, object>>();
 	}
 
 	public class SquadStore
@@ -199,7 +199,7 @@ public partial class GameServer
 			for (int i = 0; i < m.attacked.Count; i++) {
 				row["opponent_" + (i + 1) + "_uid"] = m.attacked[i];
 				row["opponent_" + (i + 1) + "_stars"] = i < m.stars.Count ? m.stars[i] : 0;
-				foreach (var field in m.results.ElementAtOrDefault(i) ?? new Dictionary<string, int>()) {
+				foreach (var field in m.results.ElementAtOrDefault(i) ?? new Dictionary<string, object>()) {
 					row["opponent_" + (i + 1) + "_" + field.Key] = field.Value;
 				}
 			}
@@ -550,15 +550,15 @@ public partial class GameServer
 		scanned[p.Id] = new Dictionary<string, object> { { "uid", target }, { "world", opponent.World }, { "mission", null } };
 	}
 
-	/// <summary>A war battle's stars, damage and loot, for the attack the member made last.</summary>
-	private void SquadWarBattle(Player p, Dictionary<string, object> action)
+	/// <summary>A war battle's stars, damage and loot, and the kept battle's ident and time, for the attack the member made last.</summary>
+	private void SquadWarBattle(Player p, Dictionary<string, object> action, Dictionary<string, object> battle)
 	{
 		Member me = SquadOf(p.Id)?.members.FirstOrDefault(m => m.uid == p.Id);
 		if (me != null && me.stars.Count < me.attacked.Count) {
 			me.stars.Add(Number(action.GetValueOrDefault("stars")));
-			me.results.Add(new Dictionary<string, int> { { "dmg_percent", Number(action.GetValueOrDefault("damage_percent")) },
+			me.results.Add(new Dictionary<string, object> { { "dmg_percent", Number(action.GetValueOrDefault("damage_percent")) },
 				{ "minerals", Number(action.GetValueOrDefault("minerals_earned")) }, { "uranium", Number(action.GetValueOrDefault("uranium_earned")) },
-				{ "gold_ore", Number(action.GetValueOrDefault("gold_ore_earned")) } });
+				{ "gold_ore", Number(action.GetValueOrDefault("gold_ore_earned")) }, { "ident", battle["id"].ToString() }, { "replay_created_at", battle["created_at"] } });
 			SaveSquads();
 		}
 	}
