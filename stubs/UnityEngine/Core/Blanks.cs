@@ -151,7 +151,7 @@ namespace UnityEngine
 
         // Fills the serialized fields of a component added to a blank object, or of a blank ScriptableObject: its
         // Component/GameObject fields with blank children, its assets (materials, textures, text...) with blank ones,
-        // curves with flat ones, lists of GameObjects and arrays of maskable graphics (stars) with five blank children, arrays of records ([Serializable] classes) and
+        // curves with flat ones, lists of GameObjects and of images and arrays of maskable graphics (stars) with five blank children, arrays of records ([Serializable] classes) and
         // lists of the game's widgets with three, and arrays of names with the field's name, the missing art's one variant;
         // other arrays, lists, strings and records are made as Unity's serializer makes them, never null.
         internal static void FillFields(Object c)
@@ -222,8 +222,8 @@ namespace UnityEngine
                         if (current == null) blank = Activator.CreateInstance(ft);
                         // a UI part's pool of UI widgets that its code starts empty holds the art's too (the info form's figures' widgets): seven, the most lines an info setup lists (InfoUpgradeSetup's Raven fields)
                         else if (current is IList { Count: 0 } && owner is EventSystems.UIBehaviour && typeof(EventSystems.UIBehaviour).IsAssignableFrom(et)) blank = current;
-                        // a row of like parts in the art (a bubble's stars, as many as a battle's, and flags): five blanks
-                        if (blank is List<GameObject> row && owner != null) for (int i = 0; i < 5; i++) row.Add((GameObject)MakePart(owner.transform, f.Name + i, typeof(GameObject)));
+                        // a row of like parts in the art (a bubble's stars, as many as a battle's, and flags; a war attack's and a unit's star images): five blanks
+                        if ((blank is List<GameObject> || blank is List<UI.Image>) && blank is IList row && owner != null) for (int i = 0; i < 5; i++) row.Add(MakePart(owner.transform, f.Name + i, et));
                         if (blank is IList slots && owner != null && IsPart(et) && et.Assembly != typeof(Object).Assembly) for (int i = 0; i < (current == null ? 3 : 7) && s_Parts++ < MaxParts; i++) slots.Add(MakePart(owner.transform, f.Name + i, et));
                     }
                     else if (ft == typeof(TextAsset))
