@@ -170,6 +170,8 @@ public class SquadTests
 				s.Line("call UIFormSquadButton.SquadWarButtonClicked");
 				s.Run(3);
 				Assert.Contains(Object.FindObjectsOfType<AsteroidBubbleSquadWar>(), bubble => bubble.playerName.text.Contains("Charlie"));
+				// The attack's row names the battle kept for it, the replay's ident.
+				Assert.Equal("1", LibModel.get.OurSquadInfo.GetAttacks()[0].ident);
 			}
 		}
 		Assert.Equal("Crows", s.Server.Squads.squads.First(e => e.id == squad.enemy_id).name);
