@@ -152,7 +152,7 @@ namespace UnityEngine
         // Fills the serialized fields of a component added to a blank object, or of a blank ScriptableObject: its
         // Component/GameObject fields with blank children, its assets (materials, textures, text...) with blank ones,
         // curves with flat ones, lists of GameObjects and of images and arrays of maskable graphics (stars) with five blank children, arrays of records ([Serializable] classes) and
-        // lists of the game's widgets with three, and arrays of names with the field's name, the missing art's one variant;
+        // lists of the game's widgets with three (a UI part's pool that its code starts empty with seven), and arrays of names with the field's name, the missing art's one variant;
         // other arrays, lists, strings and records are made as Unity's serializer makes them, never null.
         internal static void FillFields(Object c)
         {
