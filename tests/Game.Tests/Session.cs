@@ -114,6 +114,11 @@ public sealed class Session : IDisposable
 					field.SetValue(null, field.FieldType == typeof(bool) ? (object)false : null);
 				}
 			}
+			if (based != null && based.IsGenericType && based.GetGenericTypeDefinition() == typeof(ClassSingleton<>))
+			{
+				// Its events hold the tools of the run before (LibProcessor's ShowGUI, the builder's): a new process has none.
+				based.GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			}
 			if (based != null && based.IsGenericType && based.GetGenericTypeDefinition() == typeof(MonoSingleton<>))
 			{
 				based.GetProperty("applicationIsQuitting").SetValue(null, false);
