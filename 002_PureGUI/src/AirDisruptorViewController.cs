@@ -194,13 +194,13 @@ public class AirDisruptorViewController : EffectsControllerBase
     }
 
     /// <summary>
-    /// Maps charge time onto release time at a 2:1 rate, capped at 1. For example, 2 s gives 1 -
-    /// 1*0.5 = 0.5, so the release starts halfway through. At 3 s or later the result is 0 or
-    /// negative, so no release is shown.
+    /// Maps charge time onto release time at a 2:1 rate, kept between 0 and 1 and scaled to the
+    /// release window. For example, 2 s gives (1 - 1*0.5) * 0.5 = 0.25, so the release starts halfway
+    /// through. At 3 s or later the result is 0, so the full release is shown.
     /// </summary>
     private float ConvertChargeTimeToRelease(float in_time)
     {
-        return Mathf.Min(1.0f, 1.0f - (in_time - m_idleStateEndTime) * 0.5f);
+        return Mathf.Clamp01(1.0f - (in_time - m_idleStateEndTime) * 0.5f) * RELEASE_TIMELENGHT;
     }
 
     private void SetChargeValue(float in_value, float in_dt, CHARGE_STATE in_state)
