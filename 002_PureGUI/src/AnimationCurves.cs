@@ -107,8 +107,9 @@ public class AnimationCurves : MonoBehaviour
 
 		if (_completedCallback != null)
 		{
-			_completedCallback();
+			var cb = _completedCallback;
 			_completedCallback = null;
+			cb();
 		}
 	}
 
@@ -306,7 +307,7 @@ public class AnimationCurves : MonoBehaviour
 			return;
 
 		var s = target.localScale;
-		target.localScale = new Vector3(valueX ?? s.x, valueY ?? s.y);
+		target.localScale = new Vector3(valueX ?? s.x, valueY ?? s.y, s.z);
 	}
 
 	public void SetScaleValue(RectTransform target, Vector3 value)
