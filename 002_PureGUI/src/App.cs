@@ -555,6 +555,7 @@ public class App : MonoSingleton<App> {
 
         if (_blurScreenTool != null) {
             _blurScreenTool.Destroy();
+            _blurScreenTool = null;
         }
 
         if (_preloaderTool != null)
