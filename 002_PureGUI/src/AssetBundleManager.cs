@@ -96,6 +96,8 @@ public static class AssetBundleManager
                 w.assetBundle.Unload(true);
             }
 
+            if (www == w)
+                www = null;
             w = null;
         }
 
@@ -108,6 +110,7 @@ public static class AssetBundleManager
             using (var temp_www = WWW.LoadFromCacheOrDownload(url, version))
             {
                 w = temp_www;
+                www = temp_www;
                 DateTime start = DateTime.Now;
                 yield return w;
                 // If an unload job started while this download was in progress, the result is
@@ -115,6 +118,8 @@ public static class AssetBundleManager
                 if (JobHelper.is_running(_downloadBundleAndUnloadJob))
                 {
                     UnloadBundleDisposeWWWAndKillUnloadBundleJob(w);
+                    if (www == w)
+                        www = null;
                     yield break;
                 }
                 TimeSpan downloaded_in_time = DateTime.Now - start;
@@ -146,25 +151,29 @@ public static class AssetBundleManager
                     }
                 }
             }
+            if (www == w)
+                www = null;
             w = null;
         }
         else
         {
             // Any earlier memory load is finished and unloaded first, so two loads of the same
             // bundle do not overlap.
-            if (assetBundleCreateRequest != null)
+            var previousRequest = assetBundleCreateRequest;
+            if (previousRequest != null)
             {
-                if (assetBundleCreateRequest.assetBundle == null || !assetBundleCreateRequest.isDone)
-                    yield return assetBundleCreateRequest;
+                if (previousRequest.assetBundle == null || !previousRequest.isDone)
+                    yield return previousRequest;
 
-                if (assetBundleCreateRequest.assetBundle != null)
+                if (previousRequest.assetBundle != null)
                 {
-                    assetBundleCreateRequest.assetBundle.Unload(true);
+                    previousRequest.assetBundle.Unload(true);
                     zalleZo.Info("AssetBundleManager", "downloadAssetBundle -> Asset bundle has just been unloaded");
                     yield return null;
                 }
 
-                assetBundleCreateRequest = null;
+                if (assetBundleCreateRequest == previousRequest)
+                    assetBundleCreateRequest = null;
             }
 
             DateTime start = DateTime.Now;
@@ -173,11 +182,13 @@ public static class AssetBundleManager
             {
                 byte[] fileBytes = StreamUtils.ReadAllBytes(reader);
                 // The whole file is read into memory before the asynchronous load starts.
-                assetBundleCreateRequest = AssetBundle.LoadFromMemoryAsync(fileBytes);
+                var request = AssetBundle.LoadFromMemoryAsync(fileBytes);
+                assetBundleCreateRequest = request;
 
-                yield return assetBundleCreateRequest;
-                var assetBundle = assetBundleCreateRequest.assetBundle;
-                assetBundleCreateRequest = null;
+                yield return request;
+                var assetBundle = request.assetBundle;
+                if (assetBundleCreateRequest == request)
+                    assetBundleCreateRequest = null;
                 TimeSpan downloaded_in_time = DateTime.Now - start;
                 AssetBundleRef abRef = new AssetBundleRef(url, version);
                 abRef.assetBundle = assetBundle;
@@ -194,7 +205,8 @@ public static class AssetBundleManager
         AssetBundleRef abRef;
         if (dictAssetBundleRefs.TryGetValue(keyName, out abRef))
         {
-            abRef.assetBundle.Unload(allObjects);
+            if (abRef.assetBundle != null)
+                abRef.assetBundle.Unload(allObjects);
             abRef.assetBundle = null;
             dictAssetBundleRefs.Remove(keyName);
         }
@@ -207,6 +219,7 @@ public static class AssetBundleManager
             if (www != null)
             {
                 CheckWWWAssetBundleUnload(www);
+                www = null;
             }
         }
         catch (Exception ex)
