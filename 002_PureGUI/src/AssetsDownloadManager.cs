@@ -294,6 +294,7 @@ public class AssetsDownloadManager
 	private Job DownloadJob;
 	private Job ApplyAlreadyDownloadedAssetsJob;
 	private Job StartRetryJob;
+	private Action download_finish_action;
 
 	public void StartDownload(Action finishAction = null)
 	{
@@ -316,6 +317,7 @@ public class AssetsDownloadManager
 		// coroutine begins.
 		StopAllJobs();
 		
+		download_finish_action = finishAction;
 		DownloadJob = Job.make(Download(finishAction));
 	}
 
@@ -367,7 +369,7 @@ public class AssetsDownloadManager
 		applying = true;
 		
 		// Stops a download that is still running; ApplyAlreadyDownloadedAssets then handles only
-		// bundles already marked downloaded.
+		// bundles already marked downloaded and starts the download again afterwards.
 		StopAllJobs();
 		
 		ApplyAlreadyDownloadedAssetsJob = Job.make(ApplyAlreadyDownloadedAssets());
@@ -712,6 +714,11 @@ public class AssetsDownloadManager
 		application_completed = true;
 		
 		zalleZo.Info(this, "Done application of assets");
+		if (started && !download_completed && !InShutdownMode)
+		{
+			DownloadJob = Job.make(Download(download_finish_action));
+			yield break;
+		}
 		StartRetryIfAllDone();
 	}
 
@@ -819,6 +826,12 @@ public class AssetsDownloadManager
 			return false;
 		}
 
+		if (settings_quality == EAssetDownloaderSettingsQuality.MEDIUM && metadata.quality != EAssetDownloaderSettingsQuality.MEDIUM && metadata.quality != EAssetDownloaderSettingsQuality.AUTO)
+		{
+			zalleZo.Info(this, "Skipping " + metadata.bundle_name + " because it do not want MEDIUM quality - this bundle for " + metadata.quality.ToString());
+			return false;
+		}
+
 		if (settings_quality == EAssetDownloaderSettingsQuality.LOW && metadata.quality != EAssetDownloaderSettingsQuality.LOW && metadata.quality != EAssetDownloaderSettingsQuality.AUTO)
 		{
 			zalleZo.Info(this, "Skipping " + metadata.bundle_name + " because it do not want LOW quality - this bundle for " + metadata.quality.ToString());
@@ -898,10 +911,10 @@ public class AssetsDownloadManager
 			
 		// Appends the digits of the running Unity version to the bundle version, e.g. version 7
 		// with Unity "2019.4.1f1" gives "7" + "201941" + "1" = 72019411. If the concatenation does
-		// not fit in an int, TryParse fails, outputVersion is reset to 0 and 0 is returned, not
-		// the input version.
+		// not fit in an int, TryParse fails and the input version is returned.
 		if (!int.TryParse(version + StringUtils.GetNumbers(Application.unityVersion), out outputVersion))
 		{
+			outputVersion = version;
 			zalleZo.Warn("VersionWithUnityVersion", "Failed to parse unity version for asset bundle version");
 		}
 
