@@ -230,7 +230,11 @@ public class AsteroidBubble : MonoBehaviour
     {
         Reset();
 
-        if (data == null || data.Count == 0) return;
+        if (data == null || data.Count == 0)
+        {
+            UpdateButtonGroup();
+            return;
+        }
 
         var formatFields = FillFormatParameters(data);
 
@@ -332,6 +336,7 @@ public class AsteroidBubble : MonoBehaviour
     private void Reset()
     {
         _optionalButtonIsActive = false;
+        _optionalButton2IsActive = false;
         _hintIsActive = false;
         _hintOnSelectedOnly = false;
 
