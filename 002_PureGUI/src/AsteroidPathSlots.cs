@@ -102,10 +102,11 @@ public class AsteroidPathSlots
             int currentSearchLeftSlotIndex  = sourceSlotIndex;
             int currentSearchRightSlotIndex = sourceSlotIndex;
             
-            // The starting search direction depends on whether the direction's slot position (as a
+            // When forced to one direction, the search follows in_CCW. Otherwise the starting search
+            // direction depends on whether the direction's slot position (as a
             // float) is above half a step. This is measured from slot 0, not from the nearest
             // slot, so any slot past the first starts the search upward.
-            bool searchCCW = sourceIndexAsFloat > 0.5f;
+            bool searchCCW = in_searchOnDirection ? in_CCW : sourceIndexAsFloat > 0.5f;
             
             for(int realSearchIndex = 0; realSearchIndex < maxSlotSearchCount; ++realSearchIndex)
             {            
