@@ -396,7 +396,7 @@ public class AsteroidViewController : EffectsControllerBase
         {
             // This pool key is stored only with a building, so the building returns under the code
             // it was requested with.
-            ObjectsPool.instance.disable_obj(_playerBuilding, _playerBuildingCode, "1", ObjectPrefabType.Effect, true);
+            ObjectsPool.instance.disable_obj(_playerBuilding, _playerBuildingCode, "1", ObjectPrefabType.MapObject, true);
         }
 
         _playerBuildingCode = null;
@@ -445,7 +445,7 @@ public class AsteroidViewController : EffectsControllerBase
     {
         if (_destroyEffect != null)
         {
-            ObjectsPool.instance.disable_obj(_destroyEffect, _destroyEffectCode, "1", ObjectPrefabType.Effect, true);
+            ObjectsPool.instance.disable_obj(_destroyEffect, _destroyEffectCode, "1", ObjectPrefabType.DestroyEffect, true);
         }
 
         _destroyEffectCode = null;
