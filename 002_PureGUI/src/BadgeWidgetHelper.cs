@@ -90,6 +90,10 @@ public class BadgeWidgetHelper
         {
             return;
         }
+        if (target.material == target.defaultMaterial)
+        {
+            target.material = new Material(target.defaultMaterial);
+        }
         target.material.shader = GetOverlayShader();
     }
 
