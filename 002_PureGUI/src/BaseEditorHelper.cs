@@ -901,7 +901,7 @@ public class BaseEditorHelper
 		if (oldData != null)
 		{
 			Dictionary<string, object> result = new Dictionary<string, object>();
-			result[BASE_EDITOR_STATE_KEY] = oldData;
+			result[BASE_EDITOR_STATE_KEY] = oldData.MapStr;
 			result[IS_ACTIVE_KEY] = false;
 			result[HAS_REMOVED_ITEMS_KEY] = true;
 			SaveBaseEditState(result, defaultKey);
