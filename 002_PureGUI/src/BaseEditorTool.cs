@@ -598,7 +598,7 @@ public partial class BaseEditorTool : ToolBase
 
 	/// <summary>
 	/// The entry is dropped once its last object is taken out, so the scroll never shows an empty
-	/// button; the counter rises only when the tag was found.
+	/// button; the counter rises only when the object was in the list.
 	/// </summary>
 	EditObjectData RemoveObjectFromList(MapObject item, bool changeObjectsCounter, out int objIndex)
 	{
@@ -611,14 +611,14 @@ public partial class BaseEditorTool : ToolBase
 		{
 			find = _objects[objIndex];
 
-			find.Objects.Remove(item);
+			bool removed = find.Objects.Remove(item);
 
 			if (find.Objects.Count == 0)
 			{
 				_objects.Remove(find);
 			}
 
-			if (changeObjectsCounter)
+			if (changeObjectsCounter && removed)
 			{
 				++_currentMapObjectsCounter;
 			}
