@@ -40,7 +40,7 @@ public class BasicEffectSetter : MonoBehaviour
                     }
                 }
 
-                if(UnscaledDeltaTime == true)
+                if(UnscaledDeltaTime == true && _effect.GetComponent<UnscaledTimeParticleController>() == null)
                 {
                     _effect.AddComponent<UnscaledTimeParticleController>();
                 }
