@@ -373,19 +373,19 @@ public class BattleMapObject : MapObject
             return false;
         }
 
-        _selfDestroyEffectCode = specialDestroy.SpecialDestroyCode;
+        _specialDestroyEffectCode = specialDestroy.SpecialDestroyCode;
 
-        _selfDestroyEffect = ObjectsPool.instance.request_obj_instance(
-            _selfDestroyEffectCode,
+        _specialDestroyEffect = ObjectsPool.instance.request_obj_instance(
+            _specialDestroyEffectCode,
             "1",
             GetFixedPosition(),
             UnityEngine.Quaternion.identity,
             ObjectPrefabType.DestroyEffect
         );
 
-        if (_selfDestroyEffect != null)
+        if (_specialDestroyEffect != null)
         {
-            UniversalDestroyController destroyController = _selfDestroyEffect.GetComponent<UniversalDestroyController>();
+            UniversalDestroyController destroyController = _specialDestroyEffect.GetComponent<UniversalDestroyController>();
 
             if (destroyController != null)
             {
