@@ -602,6 +602,7 @@ public static class BattleModifier
 						Dictionary<string, object> error_ = LibModifiers.get.gpgs_increment_event(_modifier_params, cmd, item);
 						if (error_ != null && error_.Count > 0)
 						{
+							ClassSingleton<LibModel>.get.world = world_;
 							return error_;
 						}
 					}
@@ -709,6 +710,7 @@ public static class BattleModifier
 				zalleZo.Error("BattleModifier -> apply_battle_modifier", "Battle trophies are empty!");
 				Dictionary<string, object> res = new Dictionary<string, object>();
 				res.Add("code", "no battle trophies");
+				ClassSingleton<LibModel>.get.world = world_;
 				return res;
 			}
 		}
@@ -728,6 +730,7 @@ public static class BattleModifier
 					Dictionary<string, object> subtract_trophies_error = LibModifiers.get.subtract(_modifier_params, cmd, item);
 					if (subtract_trophies_error != null && subtract_trophies_error.Count > 0)
 					{
+						ClassSingleton<LibModel>.get.world = world_;
 						return subtract_trophies_error;
 					}
 				}
@@ -736,6 +739,7 @@ public static class BattleModifier
 					Dictionary<string, object> add_trophies_error = LibModifiers.get.add(_modifier_params, cmd, item);
 					if (add_trophies_error != null && add_trophies_error.Count > 0)
 					{
+						ClassSingleton<LibModel>.get.world = world_;
 						return add_trophies_error;
 					}
 				}
@@ -756,6 +760,7 @@ public static class BattleModifier
 					Dictionary<string, object> subtract_opponent_minerals_error = subtract_opponent_resources(cmd, item, is_victory, ResourceType.minerals, subtract_opponent_minerals);
 					if (subtract_opponent_minerals_error != null && subtract_opponent_minerals_error.Count > 0)
 					{
+						ClassSingleton<LibModel>.get.world = world_;
 						return subtract_opponent_minerals_error;
 					}
 
@@ -763,6 +768,7 @@ public static class BattleModifier
 
 					if (subtract_opponent_uranium_error != null && subtract_opponent_uranium_error.Count > 0)
 					{
+						ClassSingleton<LibModel>.get.world = world_;
 						return subtract_opponent_uranium_error;
 					}
 
@@ -770,24 +776,28 @@ public static class BattleModifier
 
 					if (subtract_opponent_gold_ore_error != null && subtract_opponent_gold_ore_error.Count > 0)
 					{
+						ClassSingleton<LibModel>.get.world = world_;
 						return subtract_opponent_gold_ore_error;
 					}
 
 					Dictionary<string, object> subtract_spaceport_minerals_error = subtract_spaceports_resources(cmd, item, spaceport_minerals, is_victory);
 					if (subtract_spaceport_minerals_error != null && subtract_spaceport_minerals_error.Count > 0)
 					{
+						ClassSingleton<LibModel>.get.world = world_;
 						return subtract_spaceport_minerals_error;
 					}
 
 					Dictionary<string, object> subtract_spaceport_uranium_error = subtract_spaceports_resources(cmd, item, spaceport_uranium, is_victory);
 					if (subtract_spaceport_uranium_error != null && subtract_spaceport_uranium_error.Count > 0)
 					{
+						ClassSingleton<LibModel>.get.world = world_;
 						return subtract_spaceport_uranium_error;
 					}
 
 					Dictionary<string, object> subtract_spaceport_gold_ore_error = subtract_spaceports_resources(cmd, item, spaceport_gold_ore, is_victory);
 					if (subtract_spaceport_gold_ore_error != null && subtract_spaceport_gold_ore_error.Count > 0)
 					{
+						ClassSingleton<LibModel>.get.world = world_;
 						return subtract_spaceport_gold_ore_error;
 					}
 
@@ -804,6 +814,7 @@ public static class BattleModifier
 						Dictionary<string, object> add_defender_win_defends_error = LibModifiers.get.add(_modifier_params, cmd, item);
 						if (add_defender_win_defends_error != null && add_defender_win_defends_error.Count > 0)
 						{
+							ClassSingleton<LibModel>.get.world = world_;
 							return add_defender_win_defends_error;
 						}
 					}
@@ -843,6 +854,7 @@ public static class BattleModifier
 					Dictionary<string, object> prismatic_shots_error = ProcessTowersShots(prismatic_bullets, cmd, item);
 					if (prismatic_shots_error != null && prismatic_shots_error.Count > 0)
 					{
+						ClassSingleton<LibModel>.get.world = world_;
 						return prismatic_shots_error;
 					}
 
@@ -850,6 +862,7 @@ public static class BattleModifier
 					Dictionary<string, object> destroyed_bombs_error = ProcessBomds(destroyed_bombs, cmd, item);
 					if (destroyed_bombs_error != null && destroyed_bombs_error.Count > 0)
 					{
+						ClassSingleton<LibModel>.get.world = world_;
 						return destroyed_bombs_error;
 					}
 					//heroes damages
@@ -857,6 +870,7 @@ public static class BattleModifier
 					Dictionary<string, object> execute_heroes_damages_error = ExecuteRegenCmd(heroes_damages, cmd, destroyed_attributes);
 					if (execute_heroes_damages_error != null && execute_heroes_damages_error.Count > 0)
 					{
+						ClassSingleton<LibModel>.get.world = world_;
 						return execute_heroes_damages_error;
 					}
 				}
