@@ -407,13 +407,14 @@ public class Benchmark : MonoBehaviour
 
     /// <summary>
     /// Restarts from a clean state. Any running job is killed and the lists and the flag are
-    /// cleared before the city-scene wait begins. The battle index is not reset here.
+    /// cleared before the city-scene wait begins. The battle index goes back to the first replay.
     /// </summary>
     public void StartReplays(bool full = false)
     {
         _full = full;
         JobHelper.kill_job(_replaysJob);
         _replaysJob = null;
+        _battleIndex = 0;
         _allCompleted = false;
         _benchmarkIScrollItemDataList.Clear();
         _statsDataList.Clear();
