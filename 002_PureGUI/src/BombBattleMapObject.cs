@@ -97,7 +97,7 @@ public class BombBattleMapObject : AttackerBattleMapObject
         {
             // Non-splash path casts Target to Unit for the log; a target that is not a Unit would
             // throw here.
-            BattleLogBuilder.Instance().AddEntryBuilding(ObjectId, time, BuildingLogAction.A, (Target as Unit).UnitIndex);
+            BattleLogBuilder.Instance().AddEntryBuilding(ObjectId, time, BuildingLogAction.A, Target != null ? (Target as Unit).UnitIndex : -1);
             DealDamage(time, favouriteTarget);            
         }
     }
