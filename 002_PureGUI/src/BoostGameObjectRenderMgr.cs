@@ -161,6 +161,11 @@ public class BoostGameObjectRenderMgr : SubsystemMgrBase<BoostGameObjectRenderMg
 
     public void SetMaterialTexture(Texture2D tex)
     {
+        if(!m_resourcesExist)
+        {
+            return;
+        }
+
         foreach(var currObj in m_registeredMapObjectsDict)
         {
             foreach (var currMat in currObj.Value.materialSet)
