@@ -1099,8 +1099,8 @@ public class BuilderMapView : MapView
     private void SetTimerForDaysUpdate(SetDaysInRowCounterAction action)
     {
         JobHelper.kill_job(_daysUpdateJob);
-        // action is read here before the null check on the next line.
-        int beginOfTheCurrentDay = action.At;
+        // A missing action gives zero for both day boundaries.
+        int beginOfTheCurrentDay = action != null ? action.At : 0;
         int beginOfTheNextDay = action != null ? (int)DictionaryUtils.GetValueOrDefault<string, object>(action.Parameters, "begin_of_the_next_day", 0) : 0;
         int secToTheNextDay = beginOfTheNextDay - beginOfTheCurrentDay;
         // Any missing or reversed day boundary gives a zero delay, so the update runs again on the
@@ -1147,7 +1147,7 @@ public class BuilderMapView : MapView
         }
         int interval = (int)DictionaryUtils.GetValueOrDefault<string, object>(upgradeItem, "obst_gen_interval", 0);
         // Generation waits until a full interval has passed since last_gen in server seconds.
-        if (lastGen + interval > SyncQueue.Get().serverTimeSec)
+        if (interval == 0 || lastGen + interval > SyncQueue.Get().serverTimeSec)
         {
             return;
         }
@@ -1189,8 +1189,7 @@ public class BuilderMapView : MapView
         //detect the number of generations to make
         MersenneTwister rnd = new MersenneTwister((uint)SyncQueue.Get().serverTimeSec);
         // Number of obstacle spawns owed since the last generation, e.g. 95 s elapsed with a 30 s
-        // interval gives 3; the interval is known to be non-zero here only if the config value is
-        // positive, otherwise this divides by zero.
+        // interval gives 3; a zero interval has already returned above.
         int numberOfGenerations = (SyncQueue.Get().serverTimeSec - lastGen) / interval;
         // Never spawn past the configured cap; with a cap of 10 and 8 already built, at most 2 are
         // generated.
