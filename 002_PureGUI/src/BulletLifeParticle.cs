@@ -191,12 +191,12 @@ public class BulletLifeParticle : MonoBehaviour
 			int paticleIndex = 0;
 			m_activeBullet.RemoveWhere(bulletInfo =>
 		    {
-				// Expired bullets spawn the impact effect at their start position and are removed.
+				// Expired bullets spawn the impact effect at their destination and are removed.
 				if (serverTime > bulletInfo._at)
 				{
 					if (m_owner != null)
 					{
-						m_owner.InstantiateDamageEffectAnyway(true, bulletInfo._currentPosition, bulletInfo._targetTransform, false);
+						m_owner.InstantiateDamageEffectAnyway(true, bulletInfo._destination, bulletInfo._targetTransform, false);
 					}
 					return true;
 				}
@@ -219,8 +219,11 @@ public class BulletLifeParticle : MonoBehaviour
 	{
 		if (m_bulletParticleSystemObj != null)
 		{
-			m_particleSystem.Clear();
-			m_particleSystem.time = 0.0f;
+			if (m_particleSystem != null)
+			{
+				m_particleSystem.Clear();
+				m_particleSystem.time = 0.0f;
+			}
 			m_particleSystem = null;
 			m_particleSystemExist = false;
 
