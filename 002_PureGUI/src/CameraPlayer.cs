@@ -105,9 +105,12 @@ public class CameraPlayer
 			_tracks = new List<Track>();
 		}
 
+		bool replayAddsTracks = false;
+
 		if(_replayJob == null || _replayJob.running == false)
 		{
 			_replayJob = new Job(Replay(), false);
+			replayAddsTracks = true;
 		}
 		
 		foreach(KeyValuePair<long, Waypoint> kvp in waypoints)
@@ -124,7 +127,10 @@ public class CameraPlayer
 
 			_tracks.Add(track);
 			
-			_replayJob.createAndAddChildJob(track.Move());
+			if(replayAddsTracks == false)
+			{
+				_replayJob.createAndAddChildJob(track.Move());
+			}
 		}
 
 		if(_replayJob.running == false)
