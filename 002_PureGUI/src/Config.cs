@@ -456,7 +456,7 @@ public class Config : MonoSingleton<Config> {
                 }
             }
         }));
-        while (_loadLocaleJob.running)
+        while (_loadLocaleJob != null && _loadLocaleJob.running)
             yield return null;
         _loadLocaleJob = null;
     }
