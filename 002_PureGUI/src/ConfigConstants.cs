@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -263,17 +264,17 @@ public class ConfigConstants
         {
             // Each component is written in place as it parses. On the first failure the earlier
             // components stay set and the later ones stay zero, so "3/x/5" gives (3, 0, 0).
-            // float.TryParse follows the current culture's number format, so decimals like "6.6"
-            // are read with that culture's separator.
-            if (!float.TryParse(splits[0], out result.x))
+            // float.TryParse uses the invariant culture's number format, so decimals like "6.6"
+            // are read with a dot separator on every device.
+            if (!float.TryParse(splits[0], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out result.x))
             {
                 return result;
             }
-            if (!float.TryParse(splits[1], out result.y))
+            if (!float.TryParse(splits[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out result.y))
             {
                 return result;
             }
-            if (!float.TryParse(splits[2], out result.z))
+            if (!float.TryParse(splits[2], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out result.z))
             {
                 return result;
             }
