@@ -334,7 +334,7 @@ public class CounterSpriteAnimation : MonoBehaviour
 					Height = rt.sizeDelta.y,
 					Opacity = animation.GetOpacity(rt.gameObject),
 					EulerAngles =
-						new Vector3(rt.transform.eulerAngles.x, rt.transform.eulerAngles.y, rt.transform.eulerAngles.z),
+						new Vector3(rt.transform.localEulerAngles.x, rt.transform.localEulerAngles.y, rt.transform.localEulerAngles.z),
 					Scale = animation.GetScale(rt.gameObject)
 				};
 
