@@ -1494,14 +1494,14 @@ public class DebugTool : ToolBase
 	static int AddEnergy (int energyToAdd)
 	{
 		Dictionary<string, object> world = LibModel.instance.our_world;
-		var user = world ["user"] as Dictionary<string, object>;
+		var user = DictionaryUtils.GetValueOrDefault (world, "user", null) as Dictionary<string, object>;
 		if (user == null) 
 		{
 			user = new Dictionary<string, object> ();
 			LibModel.instance.our_world ["user"] = user;
 		}
 
-		var our_buildings = user ["buildings"] as Dictionary<string, object>;
+		var our_buildings = DictionaryUtils.GetValueOrDefault (user, "buildings", null) as Dictionary<string, object>;
 		if (our_buildings == null) 
 		{
 			our_buildings = new Dictionary<string, object> ();
@@ -1512,7 +1512,7 @@ public class DebugTool : ToolBase
 		our_buildings [90100.ToString()] = 1;
 
 		//Perks
-		var our_upgrades = user ["upgrades"] as Dictionary<string, object>;
+		var our_upgrades = DictionaryUtils.GetValueOrDefault (user, "upgrades", null) as Dictionary<string, object>;
 		if (our_upgrades == null) 
 		{
 			our_upgrades = new Dictionary<string, object> ();
@@ -1526,7 +1526,7 @@ public class DebugTool : ToolBase
 		our_upgrades[trainingPerkLevel.ToString()] = trainingPerkLevel + 3;
 
 		//Energy
-		var our_resources = user ["resources"] as Dictionary<string, object>;
+		var our_resources = DictionaryUtils.GetValueOrDefault (user, "resources", null) as Dictionary<string, object>;
 		if (our_resources == null) 
 		{
 			our_resources = new Dictionary<string, object> ();
