@@ -966,14 +966,15 @@ public class DeployTool : ToolBase
 
 				int fame = 0;
 				int fameLoss = 0;
-				// Both keys are read with no check. UpdateBattleTrophies only warns when "win_5"
-				// or "on_lose_attacker_lose" is missing, so a dictionary without them throws here.
+				// UpdateBattleTrophies only warns when "win_5" or "on_lose_attacker_lose" is
+				// missing, so a missing key leaves its value at 0 here.
 				if (_battleTrophies != null)
 				{
-					fame = _battleTrophies["win_5"];
+					_battleTrophies.TryGetValue("win_5", out fame);
 					// The loss value is negated for display. For example, a stored 12 shows as
 					// -12.
-					fameLoss = -_battleTrophies["on_lose_attacker_lose"];
+					_battleTrophies.TryGetValue("on_lose_attacker_lose", out fameLoss);
+					fameLoss = -fameLoss;
 				}
 
 				form.Fame = fame;
