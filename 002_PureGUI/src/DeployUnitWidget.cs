@@ -195,7 +195,8 @@ public class DeployUnitWidget : PureScrollItem
             if( m_bageWidget ) 
             {
                 m_bageWidget.Active = false;
-                GameObject.Destroy(m_bageWidget);
+                GameObject.Destroy(m_bageWidget.gameObject);
+                m_bageWidget = null;
             }
         }
     
