@@ -289,9 +289,10 @@ public class Drone : Unit
             }
             else
             {
-                // With no command center this retries with another random pick; if every object is
-                // under construction, this recurses without an end.
-                SetRandomObject();
+                // With no command center another random pick is made among objects not under
+                // construction; if there are none, no object is chosen.
+                List<MapObject> ready = MapObjects.FindAll(o => o == null || !(o.ObjState is BuildingProcessState));
+                WorkingWithObject = ready.Count > 0 ? ready[UnityEngine.Random.Range(0, ready.Count)] : null;
             }
         }
         else
