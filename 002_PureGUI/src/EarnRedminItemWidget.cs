@@ -142,6 +142,8 @@ public class EarnRedminItemWidget : PureScrollItem
         }
         else if( item.Status == QuestStatus.Finished && item.Rewarded )
         {
+            AchievementClaimRewardButton.Active     = false;
+            AchievementClaimRewardButton.Enabled    = false;
             AchievementRewardGroup.Active           = false;
             AchievementCompleteText.Active          = true;
         }

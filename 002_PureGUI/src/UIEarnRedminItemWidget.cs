@@ -210,6 +210,8 @@ public class UIEarnRedminItemWidget : UIScrollItem
         }
         else if (item.Status == QuestStatus.Finished && item.Rewarded)
         {
+            AchievementClaimRewardButton.gameObject.SetActive(false);
+            AchievementClaimRewardButton.enabled = false;
             AchievementRewardGroup.SetActive(false);
             AchievementCompleteText.gameObject.SetActive(true);
 
