@@ -74,6 +74,12 @@ public class FormCursorMarker : PureForm
 		SubscribeToScreenshotCapture();
 	}
 
+	private void OnDestroy()
+	{
+		UnsubscribeFromScreenshotCapture();
+		base.OnDestroy();
+	}
+
 	protected override void OnEnable()
 	{
 		base.OnEnable();
