@@ -558,14 +558,14 @@ public class FormDebugPanel : PureForm
 		int energyCount = 10000;
 		// Missing "user", "buildings", "upgrades" or "resources" dictionaries are created, so the
 		// writes below always have a target.
-		var user = LibModel.Instance.our_world["user"] as Dictionary<string, object>;
+		var user = DictionaryUtils.GetValueOrDefault(LibModel.Instance.our_world, "user", null) as Dictionary<string, object>;
 
 		if (user == null) {
 			user = new Dictionary<string, object>();
 			LibModel.Instance.our_world["user"] = user;
 		}
 
-		var buildings = user["buildings"] as Dictionary<string, object>;
+		var buildings = DictionaryUtils.GetValueOrDefault(user, "buildings", null) as Dictionary<string, object>;
 		if (buildings == null) {
 			buildings = new Dictionary<string, object>();
 			user["buildings"] = buildings;
@@ -574,14 +574,14 @@ public class FormDebugPanel : PureForm
 		// not added.
 		buildings["90100"] = 1;
 		
-		var upgrades = user["upgrades"] as Dictionary<string, object>;
+		var upgrades = DictionaryUtils.GetValueOrDefault(user, "upgrades", null) as Dictionary<string, object>;
 		if (upgrades == null) {
 			upgrades = new Dictionary<string, object>();
 			user["upgrades"] = upgrades;
 		}
 		upgrades["90100"] = 90105;
 		
-		var resources = user["resources"] as Dictionary<string, object>;
+		var resources = DictionaryUtils.GetValueOrDefault(user, "resources", null) as Dictionary<string, object>;
 		if (resources == null) {
 			resources = new Dictionary<string, object>();
 			user["resources"] = resources;
