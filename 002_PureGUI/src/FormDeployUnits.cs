@@ -75,6 +75,7 @@ public class FormDeployUnits : PureForm
 		// Resetting to -1 means no stale selection is re-marked as Selected when the rows are
 		// rebuilt next time.
 		SelectedUnitClass = -1;
+		_selectedDeployUnitsInfo = null;
 		
 		ResetCooldownFlag();
 		
@@ -374,6 +375,11 @@ public class FormDeployUnits : PureForm
 			_selectedDeployUnitsInfo.State = newInfo.State;
 			
 			RefreshDeployUnitWidgeIfVisible(_selectedDeployUnitsInfo);
+			
+			if (newInfo.HeroDeployed)
+			{
+				_selectedDeployUnitsInfo = null;
+			}
 		}
 		else
 		{
