@@ -106,7 +106,7 @@ public class FormDonateUnits : PureForm
 	
 	/// <summary>
 	/// Order matters: the units are refreshed first, then the grid is placed, because placement
-	/// counts every pooled widget.
+	/// counts the widgets of the current unit list.
 	/// </summary>
 	public void Refresh(int maxUnits, int unitsDonated, int spaceLeft, bool canDonate, ChatMessage message)
 	{
@@ -261,6 +261,7 @@ public class FormDonateUnits : PureForm
 			var widget = _allDonateUnits[i];
 			
 			widget.InfoButton.Active = false;
+			widget.Active = false;
 		}
 	}
 	
@@ -272,12 +273,18 @@ public class FormDonateUnits : PureForm
 	{
 		var xOffset = 0.0f;
 		var yOffset = 0.0f;
+		var placedCount = 0;
 		
 		for (int i = 0; i < _allDonateUnits.Count; i++)
 		{
 			var widget = _allDonateUnits[i];
 			
-			if (i > 0 && i % UnitsCountInTheRow == 0)
+			if (!UnitsInfo.Exists(u => u.ClassId == widget.ClassId))
+			{
+				continue;
+			}
+			
+			if (placedCount > 0 && placedCount % UnitsCountInTheRow == 0)
 			{
 				xOffset = 0.0f;
 				yOffset += UnitsHeight + UnitsRowsOffsetY;
@@ -290,18 +297,19 @@ public class FormDonateUnits : PureForm
 			widget.Transform.UpdateTransform();
 			
 			xOffset += UnitsWidth + UnitsOffsetX;
+			placedCount++;
 		}
 		
 		// Rounds up: a partly filled last row still counts as a row.
-		var rowsCount = _allDonateUnits.Count % UnitsCountInTheRow > 0 ? 
-							_allDonateUnits.Count / UnitsCountInTheRow + 1 : 
-							_allDonateUnits.Count / UnitsCountInTheRow;
+		var rowsCount = placedCount % UnitsCountInTheRow > 0 ? 
+							placedCount / UnitsCountInTheRow + 1 : 
+							placedCount / UnitsCountInTheRow;
 		
 		var allUnitsHeight = (float)rowsCount * UnitsHeight - DonateUnitsLabelCounterGroupHeightPlusOffsetY +  
 								((float)rowsCount - 1.0f) * UnitsRowsOffsetY;
 		
-		var allUnitsWidth = _allDonateUnits.Count < UnitsCountInTheRow ? 
-							_allDonateUnits.Count * UnitsWidth + (float)UnitsOffsetX * (_allDonateUnits.Count - 1) : 
+		var allUnitsWidth = placedCount < UnitsCountInTheRow ? 
+							placedCount * UnitsWidth + (float)UnitsOffsetX * (placedCount - 1) : 
 								UnitsCountInTheRow * UnitsWidth + (float)UnitsOffsetX * (UnitsCountInTheRow - 1);
 		
 		UnitsGroup.Transform.X = -allUnitsWidth / 2 + UnitsWidth / 2;
