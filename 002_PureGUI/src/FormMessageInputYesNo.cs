@@ -411,7 +411,7 @@ public class FormMessageInputYesNo : PureForm {
 
         // Enter applies only when the button is enabled, so the minimum length rule also applies
         // to Enter.
-        if (ApplyButton.Enabled) {
+        if (ApplyButtonEnabled) {
             Apply_PureMessage(null);
         }
     }
@@ -420,6 +420,7 @@ public class FormMessageInputYesNo : PureForm {
         // Only the desktop and web keyboard applies on Enter here, and only while input is active.
         if (InputKeyboard.GetInputType() != InputString.InputType.StandaloneOrEditorOrWeb) {return;}
         if (InputKeyboard.GetInputState() == Keyboard.State.dontwork) {return;}
+        if (ApplyButtonEnabled == false) {return;}
         Apply_PureMessage(null);
     }
 
