@@ -148,11 +148,14 @@ public class FormPopupWarning : PureForm, PopupInterface
 			BottomButtonVisibility = false;
 			TimeText = string.Empty;
 			
-			// Killing the job stops it; TimerJobComplete is the path that detaches its completion
-			// handler and clears the reference.
+			// The completion handler is detached and the reference cleared before the kill, so the
+			// killed job reports nothing.
 			SetProgressScale(0f);
-			if (timerJob != null)
-				timerJob.kill();
+			if (timerJob != null) {
+				Job job = timerJob;
+				ReleaseTimerJob();
+				job.kill();
+			}
 
 			Widget.Active = false;
 			if (OnClosed != null) OnClosed.Invoke(this);
@@ -198,7 +201,7 @@ public class FormPopupWarning : PureForm, PopupInterface
         /// </summary>
         private void CreateTimerJob()
 		{
-	        if( timerJob != null ) timerJob.kill();
+	        if( timerJob != null ) { timerJob.jobComplete -= TimerJobComplete; timerJob.kill(); }
 
             timerJob = new Job(ControlTime());
             timerJob.jobComplete += TimerJobComplete;
@@ -213,7 +216,7 @@ public class FormPopupWarning : PureForm, PopupInterface
 
 		/// <summary>
 		/// Runs when the job ends, including after a kill. The action and url fall back to empty
-		/// when the parameters were already cleared by ClosePopup.
+		/// when the parameters were already cleared.
 		/// </summary>
 		private void TimerJobComplete(bool complete)
 		{
