@@ -89,7 +89,8 @@ public class FormReinforceConfirmation : PureForm
 
         UpdateReinforceUnitsScroll(scrollData);
 
-        ControlReinforceUnitsScrollXPosition(scrollData);
+        if (scrollData != null)
+            ControlReinforceUnitsScrollXPosition(scrollData);
     }
 
     void ControlReinforceUnitsScrollXPosition(List<DeployedUnits> scrollData)
