@@ -473,9 +473,9 @@ public class FormSquadControl : PureForm
             _selectedSquadMemberUid = squadMemberWidget.SquadMemberInfo.uid;
             _selectedSquadMemberName = squadMemberWidget.SquadMemberInfo.name;                      
         }
-        // squadMemberWidget is used below without a null check. It is not null only when the click
-        // came from a member row; otherwise the uid from an earlier selection is used.
-        if (SquadItemMenu!=null && _selectedSquadMemberUid!=MonoSingleton<UserInfo>.get.uniqueIdentifier)
+        // squadMemberWidget is not null only when the click came from a member row; otherwise no
+        // menu is shown.
+        if (squadMemberWidget!=null && SquadItemMenu!=null && _selectedSquadMemberUid!=MonoSingleton<UserInfo>.get.uniqueIdentifier)
         {
             SquadItemWidgetMenu.SetLayer(squadMemberWidget.gameObject.layer, SquadItemMenu.gameObject);
             SquadItemMenu.Transform.X = squadMemberWidget.GetRightEdgeWithoutBorderGlobalX() - SquadItemMenu.Transform.Width / 2 ;

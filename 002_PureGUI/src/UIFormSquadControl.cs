@@ -594,7 +594,7 @@ public class UIFormSquadControl : UIForm
 
 		HideButtonsMenu(false);
 
-		if(ButtonsMenu != null)
+		if(itemWidget != null && ButtonsMenu != null)
 		{
 			List<string> buttons = new List<string>();
 			// For other members, roles decide the actions. Role 0 (Commander) can accept or reject
