@@ -779,7 +779,7 @@ public partial class FormUtility : MonoBehaviour
         // The new object is parented without keeping its world position and is placed at local
         // zero, at the given position among its siblings.
         item = (new GameObject(in_name)).AddComponent<T>();
-        item.rectTransform.SetParent(parent);
+        item.rectTransform.SetParent(parent, false);
         item.transform.localPosition = Vector3.zero;
         item.rectTransform.SetSiblingIndex(siblingIndex);
 
@@ -816,16 +816,16 @@ public partial class FormUtility : MonoBehaviour
         float guiScale = 1.0f;
         if (screenRatio > 1.5f)
         {
-            // Here the scale comes from the given vector, not the screen, and the vector is
-            // multiplied, not divided, so this is not the inverse of the method above.
-            guiScale = realResolution.y / 640.0f;
+            // The scale comes from the screen and the vector is divided by it, so this is the
+            // inverse of the method above.
+            guiScale = screenHeight / 640.0f;
         }
         else
         {
-            guiScale = realResolution.x / 960.0f;
+            guiScale = screenWidth / 960.0f;
         }
 
-        return realResolution * guiScale;
+        return realResolution / guiScale;
     }
 
     public static void ControlFormatedDigitsText( FxText ps, string val, bool ToDigitNumber )
