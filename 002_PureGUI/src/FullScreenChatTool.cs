@@ -594,12 +594,14 @@ public class FullScreenChatTool : ToolBase
 			UIFormChat form = p.GetFormInstance<UIFormChat>();
 			if(form != null) {
 				SyncData.ChatMessage msg;
-				// No message in the args means the form asked for a plain redraw. That happens
-				// only while in squad chat; otherwise execution falls through with msg unset.
-				if(!args.GetParamT(out msg) && _chatMode == UIFormChat.ChatScrollMode.SquadChat) {
-					// call from UpdateActiveChatScrollList, 
-					// it's forcing to update list with existing messages
-					form.UpdateActiveChatScrollList(_squadMessagesQueue);
+				// No message in the args means the form asked for a plain redraw. The redraw is
+				// done only while in squad chat; in any other mode nothing else happens.
+				if(!args.GetParamT(out msg)) {
+					if(_chatMode == UIFormChat.ChatScrollMode.SquadChat) {
+						// call from UpdateActiveChatScrollList, 
+						// it's forcing to update list with existing messages
+						form.UpdateActiveChatScrollList(_squadMessagesQueue);
+					}
 					return;
 				}
 		
