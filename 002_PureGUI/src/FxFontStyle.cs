@@ -27,7 +27,7 @@ public class FxFontStyle : ScriptableObject
 	/// </summary>
 	public static FxFontStyle CreateClone(FxFontStyle source)
 	{
-		FxFontStyle ret = new  FxFontStyle();
+		FxFontStyle ret = ScriptableObject.CreateInstance<FxFontStyle>();
 		ret.Material = source.Material;
 		ret.Color = source.Color;
         ret.Font = source.Font;
