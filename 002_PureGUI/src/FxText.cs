@@ -259,7 +259,7 @@ public class FxText : Text
 
     public void SetColor(Color value)
     {
-        color = _fxFontStyle.Color;
+        color = value;
         ControlGrayScale(true);
     }
 
@@ -623,7 +623,9 @@ public class FxText : Text
             zalleZo.Error(this, e.ToString());
         }
 
+        bool containsSpecials = ContainsSpecials;
         value = FormatValue(value, false, false);
+        ContainsSpecials = containsSpecials;
 
         value = ReplaceSpecSymbolsRightToLeftInEnglishWordsForRtl(value);
 
@@ -1306,8 +1308,8 @@ public class FxText : Text
             if (outline)
             {
                 // если цвета обводки и тени схожи применяем слияние
-                if (shadowClr.r == outlineClr.r || 
-                    shadowClr.g == outlineClr.g || 
+                if (shadowClr.r == outlineClr.r && 
+                    shadowClr.g == outlineClr.g && 
                     shadowClr.b == outlineClr.b)
                 {
                     // Alphas are added and clamped to 255, so 200 + 100 gives 255 instead of
