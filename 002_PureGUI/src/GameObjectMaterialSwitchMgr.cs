@@ -118,6 +118,18 @@ public class GameObjectMaterialSwitchMgr : SubsystemMgrBase<GameObjectMaterialSw
             // property block on renderers whose clones are being destroyed.
             JobHelper.kill_job(m_HiglightRoutineJob);
 
+            if (m_holderSet != null)
+            {
+                MaterialPropertyBlock emptyBlock = new MaterialPropertyBlock();
+                foreach (EffectChangeHolder holder in m_holderSet)
+                {
+                    if (holder.renderer != null)
+                    {
+                        holder.renderer.SetPropertyBlock(emptyBlock);
+                    }
+                }
+            }
+
             SubsystemMgrBase<GameObjectMaterialSwitchMgr>.instance.RemoveEffectMaterialFromGameObject(in_obj, EFFECT_TYPE_ENUM.HIGHLIGHT);
         }
 
@@ -411,9 +423,9 @@ public class GameObjectMaterialSwitchMgr : SubsystemMgrBase<GameObjectMaterialSw
                 {
                     var holder = v.Value;
 
-                    // Re-fetches the Renderer component from the key; a destroyed renderer
+                    // Uses the renderer stored as the key; a destroyed renderer
                     // compares equal to null and is skipped, while its clone is still destroyed.
-                    Renderer rendererRef = v.Key.GetComponent<Renderer>();
+                    Renderer rendererRef = v.Key;
                     if (rendererRef != null)
                     {
                         rendererRef.sharedMaterial = holder.baseMaterial;
