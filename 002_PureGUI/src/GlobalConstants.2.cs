@@ -295,15 +295,14 @@ public static partial class GlobalConstants
 	/// </summary>
 	public static float TargetFrameTime()
 	{
-		// Treats a targetFrameRate of 0 as 30 fps and caches the result. If the rate later changes
-		// from 0, the cached 1/30 s stays until ResetTargetFrameTime clears it.
-		if (Application.targetFrameRate == 0)
+		// Treats a targetFrameRate of 0 or below (such as -1) as 30 fps and caches the result. If
+		// the rate later changes, the cached 1/30 s stays until ResetTargetFrameTime clears it.
+		if (Application.targetFrameRate <= 0)
 		{
 			_targetFrameTime = 1.0f / 30f;
 		}
 		// The cache is filled only once. Any change to Application.targetFrameRate needs
-		// ResetTargetFrameTime to take effect. A negative rate (-1) would pass this check and give
-		// a negative frame time.
+		// ResetTargetFrameTime to take effect.
 		if (_targetFrameTime == 0f)
 		{
 			_targetFrameTime = 1.0f / Application.targetFrameRate;
