@@ -358,7 +358,7 @@ public static partial class GlobalConstants {
 		public static string CreateSquadQuestionFormat = "You are about to create squad with name \"{0}\". Are you sure?";
 		
 		[Localizable("ds_join_squad_question_format")]
-		public static string JoinSquadQuestionFormat = "You are about to leave squad \"{0}\". Are you sure?";
+		public static string JoinSquadQuestionFormat = "You are about to join squad \"{0}\". Are you sure?";
 		
 		[Localizable("ds_creating_squad")]
 		public static string CreatingSquad = "creating squad...";
