@@ -317,7 +317,7 @@ public class GlobalMapEnvViewController : MonoBehaviour
         {
             m_lockEnvModeSplashScreen = false;
             
-            if(m_currentGameCameraMode == GameCamera.CameraMode.Hijack)
+            if(m_currentGameCameraMode == GameCamera.CameraMode.Hijack || m_currentGameCameraMode == GameCamera.CameraMode.HijackBuilder)
             {
                 SwitchEnvRootObjectsByMode(ENV_MODE.HIJACK_MAP);
             }
