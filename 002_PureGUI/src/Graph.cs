@@ -61,9 +61,8 @@ public class Graph : MonoBehaviour
             return new List<Vector2>();
         }
         List<float> _points = new List<float>(points);
-        // Max starts at zero, so if every value is negative max stays 0, dividing by it gives
-        // infinities or NaN, and maxIndex stays 0.
-        float max = 0;
+        // Max starts at the lowest float, so it always ends at the largest value in the window.
+        float max = float.MinValue;
         float min = float.MaxValue;
         float minNormalized = float.MaxValue;
         int maxIndex = 0;
@@ -83,9 +82,9 @@ public class Graph : MonoBehaviour
         }
         for (int i = 0; i < _points.Count; i++)
         {
-            // Values become fractions of max, so the max maps to 1. For example, 5 and 10 become
-            // 0.5 and 1.
-            _points[i] = _points[i] / max;
+            // When max is positive, values become fractions of max, so the max maps to 1. For
+            // example, 5 and 10 become 0.5 and 1. Otherwise values are left as they are.
+            _points[i] = max > 0 ? _points[i] / max : _points[i];
             if (_points[i] < minNormalized)
             {
                 minNormalized = _points[i];
@@ -96,7 +95,7 @@ public class Graph : MonoBehaviour
         // Steps use maxPoints rather than the current count, so a partly filled graph fills only
         // the left part of the width.
         float xStep = _rectTransform.rect.width / maxPoints;
-        float availableHeight = 1 - minNormalized;
+        float availableHeight = _points[maxIndex] - minNormalized;
         // With all values equal, availableHeight is 0 and every point lies at the bottom.
         float yMultiplier = availableHeight != 0 ? _rectTransform.rect.height / availableHeight : _rectTransform.rect.height;
         List<Vector2> normalizedPoints = new List<Vector2>();
