@@ -586,7 +586,7 @@ public class HarvesterViewController : MonoBehaviour
 				// Keeps the old arrival time and adds time only when the new port is farther than
 				// the old target. A nearer port is reached at the old time, so the flight gets
 				// slower rather than faster.
-				float num2 = vector.magnitude - vector2.magnitude;
+				float num2 = vector2.magnitude - vector.magnitude;
 				serverTime = at;
 				if (num2 > 0f)
 				{
