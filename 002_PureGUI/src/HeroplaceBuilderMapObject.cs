@@ -328,10 +328,10 @@ public class HeroplaceBuilderMapObject : BuilderMapObject, IHeroplaceMapObject
 	public override Int2 GetEntrancePoint()
 	{
 		var position = GetFixedPosition(Position, Width, Height);
-		// When idle, not regenerating and not defending, the entrance moves along y. For Height 3
+		// When idle, not regenerating and not defending, the entrance moves along z. For Height 3
 		// the shift is 3/2 + 3%2 - 1 = 1.
 		if (!IsRegenOrUpgradeState() && !IsDefendState())
-			position.y += Height / 2 + Height % 2 - 1;
+			position.z += Height / 2 + Height % 2 - 1;
 
 		return Int2.CreateFromFloat(position.x, position.z);
 	}
