@@ -135,7 +135,7 @@ public class HideWidgets : MonoBehaviour
 		{
 			// Both Show and Hide hide the console widget, the DialogShowSystem camera and the
 			// black root form before handling the widget lists.
-			HideWidget consoleWidget = GlobalConstants.Tutorial.TutorialWidgets.ConsoleWidget;
+			HideWidget consoleWidget = GlobalConstants.Tutorial.TutorialWidgets != null ? GlobalConstants.Tutorial.TutorialWidgets.ConsoleWidget : null;
 			if(consoleWidget != null && consoleWidget.RefWidget != null)
 			{
 				consoleWidget.RefWidget.Active = false;
