@@ -9,15 +9,27 @@ public class HttpViaTcpTransport : IHttpTransport
 {
 	private Job SendRequestJob;	
 	/// <summary>
-	/// Only one callback is held, so a second sendRest before the reply overwrites the first
-	/// caller's callback.
+	/// Only one callback is held, so a second sendRest before the reply is refused.
 	/// </summary>
 	private Action<string, string> cb;
+	
+	private Action<string, string> TakeCallback()
+	{
+		Action<string, string> taken = cb;
+		cb = null;
+		return taken;
+	}
 	
 	private string decodedMessage;
 	
 	public void sendRest(HttpRequest request, Action<string, string> _cb)
 	{
+		if(cb != null)
+		{
+			_cb("request_in_progress", null);
+			return;
+		}
+		
 		cb = _cb;
 		
 		if(MonoSingleton<TcpTransport>.get.is_connected)
@@ -27,7 +39,7 @@ public class HttpViaTcpTransport : IHttpTransport
 		}
 		else
 		{
-			cb("tcp_is_not_connected", null);
+			TakeCallback()("tcp_is_not_connected", null);
 		}
 	}
 	
@@ -53,7 +65,7 @@ public class HttpViaTcpTransport : IHttpTransport
 		zalleZo.Error(this, "TcpTransport has disconnected in request send");
 			
 		UnsubscribeFromEvents();
-		cb("tcp_disconnected", null);
+		TakeCallback()("tcp_disconnected", null);
 	}
 	
 	private void onMessageHandler(byte[] message)
@@ -62,11 +74,12 @@ public class HttpViaTcpTransport : IHttpTransport
 
 		// Unsubscribes before handling, so each subscription receives exactly one message.
 		UnsubscribeFromEvents();
+		Action<string, string> callback = TakeCallback();
 		
 		if(message == null)
 		{
 			zalleZo.Error(this, "Message is null");
-			cb("message_is_null", null);
+			callback("message_is_null", null);
 			return;
 		}
 		
@@ -74,7 +87,7 @@ public class HttpViaTcpTransport : IHttpTransport
 		{
 			if(data == null)
 			{
-				cb("decrypt_failed", null);
+				callback("decrypt_failed", null);
 				return;
 			}
 			
@@ -82,7 +95,7 @@ public class HttpViaTcpTransport : IHttpTransport
 			{
 				// A decompression failure reaches the caller as (null, null), not as an error
 				// string.
-				cb(null, res);	
+				callback(null, res);	
 			});
 
 		});
