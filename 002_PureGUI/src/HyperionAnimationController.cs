@@ -181,6 +181,14 @@ public class HyperionAnimationController : MonoBehaviour
 
         m_gunPerkAnimationQueue.Clear();
         m_dronePerkAnimationQueue.Clear();
+        m_gunAnimationState = GUN_ANNIMATUIN_STATE_ENUM.IDLE;
+        m_currentActiveGunAnimation = null;
+        m_currentGunStateTime = 0;
+        m_droneAnimationState = DRONE_SLOT_ANIMATION_STATE_ENUM.CLOSE;
+        m_currentActiveDroneAnimation = null;
+        m_currentSlotAnimationTime = 0;
+        m_droneDeployed = false;
+        m_openSlotEffectDeployed = false;
         foreach (var move in m_perkMovementSet)
         {
             ReleasePerkMovement(move);
@@ -342,10 +350,10 @@ public class HyperionAnimationController : MonoBehaviour
 
                         if (m_gunPerkAnimationQueue.Count > 0)
                         {
+                            m_currentGunStateTime -= m_currentActiveGunAnimation.activateTimeWithoutTargeting;
+
                             m_currentActiveGunAnimation = m_gunPerkAnimationQueue.Dequeue();
                             m_gunAnimationState = GUN_ANNIMATUIN_STATE_ENUM.TARGETING;
-
-                            m_currentGunStateTime -= m_currentActiveGunAnimation.activateTimeWithoutTargeting;
 
                             FindTargetRotation();
                         }
