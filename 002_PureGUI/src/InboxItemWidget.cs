@@ -47,6 +47,8 @@ public class InboxItemWidget : PureScrollItem
 
 	private bool _inited;
 
+	private string _photoUid;
+
 	private string _title			= string.Empty;
 	public string Title
 	{
@@ -127,6 +129,7 @@ public class InboxItemWidget : PureScrollItem
 		}
 		else
 		{
+			_photoUid = null;
 			SetupImage(message, Image);
 		}
 	}
@@ -137,11 +140,14 @@ public class InboxItemWidget : PureScrollItem
 		FriendsPhoto.gameObject.SetActive (false);
 
 		string uid = msg.sender_uid;
+		_photoUid = uid;
 		MonoSingleton<SocialAPI_FriendPictureLoader>.get.UpdateFriendPic (
 			msg.sender_uid,
 			((int)FriendsPhoto.Size.x),
 			((int)FriendsPhoto.Size.y),
 			delegate (Texture2D res, string friendUid) {
+				if (uid != _photoUid)
+					return;
 				if (friendUid != uid) {
 					res = null;
 				}

@@ -36,6 +36,7 @@ public class UIInboxItemWidget : UIScrollItem
 	private float? _defaultMessageLayoutPreferredHeight;
 	private string _title = string.Empty;
 	private string _message = string.Empty;
+	private string _photoSender;
 	/// <summary>
 	/// Shared by every row, so a resource texture is loaded at most once per path and then stays
 	/// cached for the life of the process.
@@ -137,6 +138,7 @@ public class UIInboxItemWidget : UIScrollItem
 		}
 		TitleTextSprite.gameObject.SetActive( !string.IsNullOrEmpty(Title) );
 		MessageTextSprite.gameObject.SetActive( !string.IsNullOrEmpty( Message ) );
+		_photoSender = null;
 		// An invite with no sender name falls through to SetupImage.
 		if ( messageData.type == SyncData.InboxMessage.Type.InviteToSquadMessage && messageData.sender_name != null )
 		{
@@ -197,11 +199,14 @@ public class UIInboxItemWidget : UIScrollItem
 	{
 		FriendsPhoto.gameObject.SetActive(false);
 		var senderName = msg.sender_name;
+		_photoSender = senderName;
 		var size = FriendsPhoto.rectTransform.sizeDelta;
 		// Rows are recycled, so a picture arriving for another friend is dropped and the default
 		// icon is shown.
 		MonoSingleton<SocialAPI_FriendPictureLoader>.get.UpdateFriendPic(senderName, (int)size.x, (int)size.y, delegate(Texture2D res, string friendName)
 		{
+			if ( senderName != _photoSender )
+				return;
 			if ( friendName != senderName )
 			{
 				res = null;
