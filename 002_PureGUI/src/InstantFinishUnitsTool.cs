@@ -166,6 +166,7 @@ public class InstantFinishUnitsTool : ToolBase
             ShowBuySpiceDialog(_spiceNeeded);
         } else {
             KillAllJobs();
+            _finishProductionStarted = true;
             _finishProductionAllJob = new Job(FinishProductionNowAllRoutine());
         }
     }
