@@ -196,7 +196,7 @@ public class IntermediateBattleResults
                     seconds = DictionaryUtils.GetValueOrDefault(shield_times, "shield_29", 0);
                 else if (damage_percents < 50)
                     seconds = DictionaryUtils.GetValueOrDefault(shield_times, "shield_49", 0);
-                else if (damage_percents < 89)
+                else if (damage_percents < 90)
                     seconds = DictionaryUtils.GetValueOrDefault(shield_times, "shield_89", 0);
                 else
                     seconds = DictionaryUtils.GetValueOrDefault(shield_times, "shield_90", 0);
