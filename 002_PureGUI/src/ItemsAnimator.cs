@@ -95,8 +95,9 @@ public class ItemsAnimator : MonoBehaviour
         
 		if (this._comletedCallback != null)
 		{
-			this._comletedCallback();
+			Action callback = this._comletedCallback;
 			this._comletedCallback = null;
+			callback();
 		}
 	}
 
