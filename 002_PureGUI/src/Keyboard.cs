@@ -370,6 +370,8 @@ public partial class Keyboard : MonoBehaviour
     private void AttachCursorToLabel(PureLORLEBEXLabelWidget in_label)
     {
         if (Cursor == null)
+            return;
+        if (in_label == null)
         {
             Cursor.SpriteToControl = null;
             return;
