@@ -113,8 +113,10 @@ public static class L10N
             // Left-to-right syntax is tried first. The right-to-left mask is used only when
             // nothing matched and the Config singleton already exists with an RTL locale.
             MatchCollection pluralConstructions = Regex.Matches(target, PluralRegexMask);
+            bool rightToLeft = false;
             if (pluralConstructions.Count == 0 && MonoSingleton<Config>.isInstantinated && MonoSingleton<Config>.get.IsRtlLocale) {
 				pluralConstructions = Regex.Matches(target, PluralRegexMaskRtl, RegexOptions.RightToLeft);
+				rightToLeft = true;
             }
             if (pluralConstructions.Count > 0) { //Если в строке присутствуют конструкции, 
 				int parIndex = -1;
@@ -127,7 +129,7 @@ public static class L10N
                 // Matches are replaced from last to first, so removing and inserting text never
                 // moves the Index of a match that has not been handled yet.
                 for (int i = pluralConstructions.Count - 1; i >= 0; i--) { //для кадого вхождения проводим замену
-					match = pluralConstructions[i];
+					match = pluralConstructions[rightToLeft ? pluralConstructions.Count - 1 - i : i];
 					// Safe without a try because the mask allows only digits here, but a very long
 					// digit run would still overflow int and fall into the catch.
 					parIndex = int.Parse(match.Groups["par_index"].Value);
