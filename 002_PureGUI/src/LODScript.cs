@@ -211,7 +211,7 @@ public class LODScript : MonoBehaviour
 			}
 			else
 			{
-				shadowCastingMode = ShadowCastingMode.On;
+				shadowCastingMode = (in_isCastShadows ? ShadowCastingMode.On : ShadowCastingMode.Off);
 			}
 			// The HashSet means a GameObject shared by several LOD slots is set only once.
 			HashSet<GameObject> hashSet = new HashSet<GameObject>(new GameObject[]
