@@ -532,15 +532,16 @@ public class LORLEBEX_Text : MonoBehaviour {
 	private void ResetCharsColors() {		
 		m_needResetCharsColors = false;
 
-		// With no ranges the per-char colours are left as they are and no rebuild is flagged.
-		if(ColorRangeIsEmpty()) {
-			return;
-		}
-
+		// Per-char colours are first reset to the font colours; with no ranges nothing more is applied.
 		int charSetupListLenght = m_charSetupList.Count;
 		for(int i = 0; i < m_charSetupList.Count; ++ i) {
 			m_charSetupList[i].selfColorTop 	= _privateProperties.fontColorTop;
 			m_charSetupList[i].selfColorButton 	= _privateProperties.fontColorBottom;
+		}
+
+		if(ColorRangeIsEmpty()) {
+			m_needRebuildBuffers = true;
+			return;
 		}
 
 		for(int i = 0; i < m_colorRangeList.Count; ++ i) {
@@ -639,6 +640,7 @@ public class LORLEBEX_Text : MonoBehaviour {
 					textLinePtr = new lorlebex_TextLineType();
 					inout_textLinePtrListRef.Add(textLinePtr);
 					currentHeightOffset += spacingInPixels;
+					maxAviableLines -= 1;
 					needUpdateSrcLine = true;
 					continue;
 				}
