@@ -1086,7 +1086,7 @@ public class LibModifiers : ClassSingleton<LibModifiers>
 
 	public Dictionary<string, object> register_push(Dictionary<string, object> params_, Dictionary<string, object> cmd, Dictionary<string, object> item)
 	{
-		if (ClassSingleton<LibModel>.get.DryMode)
+		if (!ClassSingleton<LibModel>.get.DryMode)
 		{
 			ClassSingleton<LibProcessor>.get.RegisterPush(params_);
 		}
