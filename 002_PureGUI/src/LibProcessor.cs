@@ -846,9 +846,8 @@ public class LibProcessor : ClassSingleton<LibProcessor>
 			SetFilters(false);
 			SetShowMessage(false, null);
 			ClearPushes();
-			// Rollback here happens only if modifiers had already reported results. An exception
-			// thrown before any result leaves the model alone.
-			if (!LibModel.Instance.DryMode && results.Count > 0)
+			// Any uncommitted model changes made before the exception are rolled back.
+			if (!LibModel.Instance.DryMode)
 			{
 				LibModel.Instance.Rollback();
 			}
