@@ -51,7 +51,7 @@ public class AirDisruptorViewController : EffectsControllerBase
             return;
 
         m_isInit = true;
-        if (LightParticlesRender != null && LightParticlesRender.material != null)
+        if (LightParticlesRender != null && LightParticlesRender.sharedMaterial != null)
         {
             m_lightParticlesMatPropBlock = new MaterialPropertyBlock();
             m_lightParticlesMatPropBlock.Clear();

@@ -87,7 +87,7 @@ public class LightBlinker : MonoBehaviour
         isInit = true;
         renderer = this.gameObject.GetComponent<Renderer>();
 
-        if (renderer != null && renderer.material != null)
+        if (renderer != null && renderer.sharedMaterial != null)
         {
             contentExist = true;
 
