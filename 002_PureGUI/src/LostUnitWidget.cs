@@ -204,7 +204,7 @@ public class LostUnitWidget : PureScrollItem
         LevelText.Active = unit.IsHero;
         LevelText.Text = unit.UnitLevel.ToString();
 
-        LostUnitsInfoGroup.Active = !unit.IsHero;
+        LostUnitsInfoGroup.Active = ShowLostUnits && !unit.IsHero;
 
         // Perks have no skull icon, so the counter shifts to the x position set for the no-skull
         // layout.
