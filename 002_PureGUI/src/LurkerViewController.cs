@@ -91,7 +91,12 @@ public class LurkerViewController : EffectsControllerBase {
 		m_currentState = LURKER_STATE.VISIBLE;
 		m_targetState = m_currentState;
 		SetActualMaterialsByState(m_currentState);
+		if(m_propBlock != null)
+		{
+			m_propBlock.Clear();
+		}
 		SetTransitionMaterialProps(0f, m_currentState);
+		m_propBlock = null;
 	}
 
 	public override void StartAttackRepeatableEffectsImpl()
