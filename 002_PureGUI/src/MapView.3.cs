@@ -590,9 +590,9 @@ public partial class MapView : MonoBehaviour {
                         break;
                     }
 
-                    // Overwrites any true value set earlier in the batch with this object's
+                    // Keeps any true value set earlier in the batch and adds this object's
                     // result.
-                    shouldStartBuilding = UpdateObjectAfterCodeChange(
+                    shouldStartBuilding |= UpdateObjectAfterCodeChange(
                         objectsWithSomethingChanged, i, changesFlags
                         );
                 }
