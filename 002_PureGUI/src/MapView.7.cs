@@ -663,7 +663,12 @@ public partial class MapView : MonoBehaviour
 				// With slowing, each frame covers a fraction of the remaining gap, so the ship
 				// decelerates. The loop ends once Unity's approximate Vector3 equality treats the
 				// ship as arrived.
-				ship.GameObject.transform.position = Vector3.Lerp(ship.GameObject.transform.position, destination, Time.smoothDeltaTime / 3f);
+				Vector3 current = ship.GameObject.transform.position;
+				Vector3 next = Vector3.Lerp(current, destination, Time.smoothDeltaTime / 3f);
+				// When rounding leaves the ship in place, it is snapped onto the destination.
+				if (next.Equals(current) && Time.smoothDeltaTime > 0f)
+					next = destination;
+				ship.GameObject.transform.position = next;
 				ship.GameObject.transform.rotation = Quaternion.Slerp(ship.GameObject.transform.rotation, destinationRot, Time.smoothDeltaTime / 3f);
 			}
 			else
@@ -797,7 +802,7 @@ public partial class MapView : MonoBehaviour
 
 				if (_freeCellsForObstacles.Count > 0)
 				{
-					_freeCellsForObstacles.Remove(new Int2(x, y));
+					_freeCellsForObstacles.Remove(new Int2(x + MapOffset, y + MapOffset));
 				}
 
 				if (x >= 0 && x < MapSize && y >= 0 && y < MapSize)
