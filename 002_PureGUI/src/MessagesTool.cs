@@ -197,6 +197,7 @@ public class MessagesTool : ToolBase
 		zalleZo.Debug (this, "OnSuccessServerResponseHandler -> smartFoxNotConnected = " + smartFoxNotConnected);
 
 		_lastServerResponseSuccessful = true;
+		JobHelper.kill_job (_connectionLostShowIconDelay);
 		SetActiveToConnectionLostIcon(smartFoxNotConnected);
 	}
 
