@@ -61,11 +61,12 @@ public class MissleTurretViewController : EffectsControllerBase
         FireEffectObj.SetActive(false);
         FireEffectObj.SetActive(true);
 
-        // The struct is copied, so the job stored on bs never reaches the list; a later Reset
-        // cannot kill that coroutine.
+        // The struct is copied, so bs is written back to the list to keep the job for a later
+        // Reset that kills that coroutine.
         MissleBoneStructHelper bs = m_strictHelperList[nextMissleBoneIndex];
         Reset(ref bs);
         bs.animationJob = Job.make(StartMissleAnimation(bs));
+        m_strictHelperList[nextMissleBoneIndex] = bs;
 
         // The index wraps, so with 3 bones shots go 0, 1, 2, 0.
         ++nextMissleBoneIndex;
@@ -98,6 +99,7 @@ public class MissleTurretViewController : EffectsControllerBase
         {
             MissleBoneStructHelper bs = m_strictHelperList[i];
             Reset(ref bs);
+            m_strictHelperList[i] = bs;
         }
     }
 
