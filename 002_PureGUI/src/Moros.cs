@@ -17,7 +17,7 @@ public class Moros : Unit
 	private bool HasFavouriteTargetByClass()
 	{
 		this.InitFavourites();
-		return this._favourites.Count > 0;
+		return this._favourites != null && this._favourites.Count > 0;
 	}
 
 	/// <summary>
@@ -49,8 +49,8 @@ public class Moros : Unit
 	}
 
 	/// <summary>
-	/// Runs once; a FavouriteClass of 0 leaves the list null, and HasFavouriteTargetByClass needs
-	/// it set.
+	/// Runs once; a FavouriteClass of 0 leaves the list null, and HasFavouriteTargetByClass treats
+	/// that as no favourites.
 	/// </summary>
 	private void InitFavourites()
 	{
