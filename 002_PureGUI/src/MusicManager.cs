@@ -169,8 +169,8 @@ public class MusicManager : MonoSingleton<MusicManager>
     
     private IEnumerator builderMusicChanger()
     {
-        // Waits until App exists or the audio bundle is loaded, whichever comes first.
-        while (!App.isInstantinated && !AudioBundleLoaded)
+        // Waits until App exists and the audio bundle is loaded.
+        while (!App.isInstantinated || !AudioBundleLoaded)
         {
             yield return null;
         }
