@@ -70,7 +70,7 @@ public class NuclearStrikePerk : StimpackPerk
 			zalleZo.Warn(this, "WARN: Trying to deal damage without having a target");
 			return;
 		}
-		int num = base.GetDamage(favouriteTarget);
+		int num = this.GetDamage(favouriteTarget);
 		if (!(this.Target is BattleMapObject))
 		{
 			zalleZo.Warn(this, string.Format("Target is not BattleMapObject. Target is {0}. Attacker is {1}. Attacker ObjId {2}", this.Target, this, this.ObjectId));
