@@ -234,12 +234,12 @@ public class ObjectsPool
 
                         if (JobHelper.is_running(ingamejob))
                         {
-                            kill_effect_job_and_return_to_pool(pair.Key);
+                            JobHelper.kill_job(ingamejob);
 
                             float prolonged_time_to_live = (time_to_live_external != 0f) ? time_to_live_external : pair.Value.time_to_live;
 
                             disable_effect_jobs[pair.Key] = new Job(disable_effect_routine(
-                                pair.Value.effect, code, target_id, prolonged_time_to_live, job_id, force_delete));
+                                pair.Value.effect, code, target_id, prolonged_time_to_live, pair.Key, force_delete));
 
                             GameObject ret_obj4 = pair.Value.effect;
 
