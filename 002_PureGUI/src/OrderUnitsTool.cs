@@ -285,7 +285,7 @@ public class OrderUnitsTool : ToolBase
 			// The base only counts as full when Total equals the limit exactly; a total above the
 			// limit does not count.
 			bool militaryBaseIsFull = _factoryObject.Total() == _factoryObject.GetLimit();
-			bool militaryBaseCanBeUpgraded = !((_factoryObject.MilitarBase.ObjState is BuildingProcessState) ||
+			bool militaryBaseCanBeUpgraded = _factoryObject.MilitarBase != null && !((_factoryObject.MilitarBase.ObjState is BuildingProcessState) ||
 				Array.IndexOf(_factoryObject.MilitarBase.Classes, "upgradeable") == -1);
 			orderUnitsForm.SetSpaceportGroup(ClassSingleton<LibModel>.get.TutorialCompleted() && militaryBaseIsFull && militaryBaseCanBeUpgraded);
 
@@ -533,6 +533,11 @@ public class OrderUnitsTool : ToolBase
 
 	private void SwipeEndHandler (UIEventArgs args)
 	{
+		if (!isSelecting)
+		{
+			return;
+		}
+
 		ToolBase activeTool = View.ActiveTool;
 		int index = _factories.IndexOf(_factoryObject);
 		index += selectDirection;
@@ -564,7 +569,9 @@ public class OrderUnitsTool : ToolBase
 		selectObjectTool.ResetSelectedObject(mo);
 		selectObjectTool.ClearTool(true);
 		selectObjectTool.CreateInitJob(false, new Int2());
+		_factoryObject.StateChanged -= StateChangedHandler;
 		ResetFactory(mo);
+		_factoryObject.StateChanged += StateChangedHandler;
 
 		SetupUIForm<UIFormOrderUnits>(ResetupForm);
 		isSelecting = false;
