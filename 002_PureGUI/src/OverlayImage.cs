@@ -35,11 +35,15 @@ public class OverlayImage : CustomRectRawImage
 		{
 			return this._forcedPositionAndSize;
 		}
-		// Unlike UVRect, setting this does not mark the vertices dirty, so the new rectangle shows
-		// only after something else redraws.
+		// Like UVRect, setting this marks the vertices dirty, so the new rectangle shows
+		// on the next redraw.
 		set
 		{
-			this._forcedPositionAndSize = value;
+			if (this._forcedPositionAndSize != value)
+			{
+				this._forcedPositionAndSize = value;
+				this.SetVerticesDirty();
+			}
 		}
 	}
 
