@@ -139,9 +139,9 @@ public class OverlayPart : MonoBehaviour
 					this.OverlayRect.size = new Vector2((float) ((form.transform.localScale.x * this.rectTransform.sizeDelta.x) / this.normalizedWidth), (float) ((form.transform.localScale.y * this.rectTransform.sizeDelta.y) / this.normalizedHeight));
 					if (this.alignmentType)
 					{
-						// The UV origin is the screen centre, 0.5. Vertical position always
-						// divides by 640, which is the layout height when alignmentType is true.
-						this.OverlayRect.position = new Vector2((float) (0.5 + ((base.transform.localPosition.x * form.transform.localScale.x) / 960f)), (float) (0.5 + (base.transform.position.y / 640f)));
+						// The UV origin is the screen centre, 0.5. Vertical position divides by
+						// the layout height, which is at least 640 when alignmentType is true.
+						this.OverlayRect.position = new Vector2((float) (0.5 + ((base.transform.localPosition.x * form.transform.localScale.x) / 960f)), (float) (0.5 + (base.transform.position.y / this.normalizedHeight)));
 					}
 					else
 					{
