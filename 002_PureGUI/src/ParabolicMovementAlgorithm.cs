@@ -15,7 +15,7 @@ public class ParabolicMovementAlgorithm : LinearMovementAlgorithm
 
 	private float _totalTime;
 
-	private float _initialHeight;
+	private float _initialHeight = float.NaN;
 
 
 	public ParabolicMovementAlgorithm() : base()
@@ -26,7 +26,7 @@ public class ParabolicMovementAlgorithm : LinearMovementAlgorithm
 	public override void Reset ()
 	{
 		_totalTime = 0;
-		_initialHeight = 0;
+		_initialHeight = float.NaN;
 		_lastAt = 0;
 	}
 
@@ -71,7 +71,7 @@ public class ParabolicMovementAlgorithm : LinearMovementAlgorithm
         Vector3 oldPosition = position;
 		
 		// The start height is captured on the first call after Reset.
-		if (_initialHeight == 0)
+		if (float.IsNaN(_initialHeight))
 			_initialHeight = position.y;
 		
 		// Horizontal progress is computed at the destination's height. Height is set separately
