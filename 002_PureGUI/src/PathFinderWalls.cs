@@ -89,88 +89,115 @@ public class PathFinderWalls
 		}
 	}
 
+	private struct PendingCell {
+		public int X;
+		public int Y;
+		public NodeColor Color;
+		public int Depth;
+
+		public PendingCell (int x, int y, NodeColor color, int depth) {
+			X = x;
+			Y = y;
+			Color = color;
+			Depth = depth;
+		}
+	}
+
 	private void ProcessCell (int startX, int startY, NodeColor color, int depth) {
 
-		// Yellow marks only a thin band. A yellow wave stops after it has gone more than 3 steps
-		// deep.
-		if (color == NodeColor.Yellow && depth > MAX_YELLOW_WAVE_DEPTH)
-			return;
+		// Neighbours are pushed in reverse direction order so cells are visited in the same
+		// depth-first order as a recursive flood.
+		Stack<PendingCell> pending = new Stack<PendingCell> ();
+		pending.Push (new PendingCell (startX, startY, color, depth));
+
+		while (pending.Count > 0) {
+			PendingCell cell = pending.Pop ();
+			startX = cell.X;
+			startY = cell.Y;
+			color = cell.Color;
+			depth = cell.Depth;
+
+			// Yellow marks only a thin band. A yellow wave stops after it has gone more than 3 steps
+			// deep.
+			if (color == NodeColor.Yellow && depth > MAX_YELLOW_WAVE_DEPTH)
+				continue;
 
 
-		NodeColor currentColor = _grid [startX, startY];
-		if (currentColor == NodeColor.Black) {
-			return;
-		}
+			NodeColor currentColor = _grid [startX, startY];
+			if (currentColor == NodeColor.Black) {
+				continue;
+			}
 
-		// Red and yellow waves turn walls black and do not pass through them.
-		if (CheckWallAndRedWave (startX, startY, color)) {
-			return;
-		}
+			// Red and yellow waves turn walls black and do not pass through them.
+			if (CheckWallAndRedWave (startX, startY, color)) {
+				continue;
+			}
 
-		// An orange wave may colour an uncoloured wall that touches no red or yellow cell, and
-		// then continue only along neighbouring walls.
-		if (CheckOrangeWall (startX, startY, color)) {
-			for (int i = 0; i < PathFinderFixed.Directions.GetLength (0); ++i) {
+			// An orange wave may colour an uncoloured wall that touches no red or yellow cell, and
+			// then continue only along neighbouring walls.
+			if (CheckOrangeWall (startX, startY, color)) {
+				for (int i = PathFinderFixed.Directions.GetLength (0) - 1; i >= 0; --i) {
+					int newX = (startX + PathFinderFixed.Directions [i, 0]);
+					int newY = (startY + PathFinderFixed.Directions [i, 1]);
+
+					if (newX < _lowBorder
+						|| newX >= _highBorder
+						|| newY < _lowBorder
+						|| newY >= _highBorder
+						|| OriginalMap [newX, newY] != MapObjectType.Wall) {
+						continue;
+					}
+
+					pending.Push (new PendingCell (newX, newY, color, depth + 1));
+				}
+				continue;
+			}
+
+
+			if (color == NodeColor.Red && currentColor == NodeColor.Yellow) {
+				continue;
+			}
+
+			// Where orange or yellow meets a red or yellow cell, the wave becomes yellow. A red wave
+			// stops when it reaches a cell that is already red.
+			if (currentColor == NodeColor.Red || currentColor == NodeColor.Yellow) {
+				if (color == NodeColor.Orange || color == NodeColor.Yellow) {
+					color = NodeColor.Yellow;
+				} else if (currentColor == NodeColor.Red) {
+					continue;
+				}
+			}
+
+			if (color == NodeColor.Orange) {
+				if (currentColor == NodeColor.Orange || currentColor == NodeColor.Yellow) {
+					continue;
+				}
+			}
+
+			// A wall reached by any wave other than orange turns black and blocks further spreading.
+			bool orangeAndIsWall = currentColor != NodeColor.Orange && OriginalMap [startX, startY] == MapObjectType.Wall;
+			if (orangeAndIsWall) {
+				_grid [startX, startY] = NodeColor.Black;
+				continue;
+			}
+
+			_grid [startX, startY] = color;
+
+			for (int i = PathFinderFixed.Directions.GetLength (0) - 1; i >= 0; --i) {
 				int newX = (startX + PathFinderFixed.Directions [i, 0]);
 				int newY = (startY + PathFinderFixed.Directions [i, 1]);
 
 				if (newX < _lowBorder
 					|| newX >= _highBorder
 					|| newY < _lowBorder
-					|| newY >= _highBorder
-					|| OriginalMap [newX, newY] != MapObjectType.Wall) {
+					|| newY >= _highBorder) {
 					continue;
 				}
-
-				ProcessCell (newX, newY, color, depth + 1);
+			
+				// The flood has no depth limit except for yellow waves; pending cells are kept on
+				// an explicit stack.
+				pending.Push (new PendingCell (newX, newY, color, depth + 1));
 			}
-			return;
-		}
-
-
-		if (color == NodeColor.Red && currentColor == NodeColor.Yellow) {
-			return;
-		}
-
-		// Where orange or yellow meets a red or yellow cell, the wave becomes yellow. A red wave
-		// stops when it reaches a cell that is already red.
-		if (currentColor == NodeColor.Red || currentColor == NodeColor.Yellow) {
-			if (color == NodeColor.Orange || color == NodeColor.Yellow) {
-				color = NodeColor.Yellow;
-			} else if (currentColor == NodeColor.Red) {
-				return;
-			}
-		}
-
-		if (color == NodeColor.Orange) {
-			if (currentColor == NodeColor.Orange || currentColor == NodeColor.Yellow) {
-				return;
-			}
-		}
-
-		// A wall reached by any wave other than orange turns black and blocks further spreading.
-		bool orangeAndIsWall = currentColor != NodeColor.Orange && OriginalMap [startX, startY] == MapObjectType.Wall;
-		if (orangeAndIsWall) {
-			_grid [startX, startY] = NodeColor.Black;
-			return;
-		}
-
-		_grid [startX, startY] = color;
-
-		for (int i = 0; i < PathFinderFixed.Directions.GetLength (0); ++i) {
-			int newX = (startX + PathFinderFixed.Directions [i, 0]);
-			int newY = (startY + PathFinderFixed.Directions [i, 1]);
-
-			if (newX < _lowBorder
-				|| newX >= _highBorder
-				|| newY < _lowBorder
-				|| newY >= _highBorder) {
-				continue;
-			}
-		
-			// This recursion has no depth limit except for yellow waves, so a large open region
-			// floods through a deep recursion.
-			ProcessCell (newX, newY, color, depth + 1);
 		}
 	}
 
