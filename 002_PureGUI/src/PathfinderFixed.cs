@@ -450,6 +450,7 @@ public class PathFinderFixed
 		// The start weight becomes the initial G, so a start point with extra weight is reached
 		// later than the others.
 		_calcGrid [location].G = point.Weight;
+		_calcGrid [location].F = point.Weight;
 		_calcGrid [location].Status = OpenedNodeValue;
 		_calcGrid [location].ObjId = point.Object != null ? point.Object.ObjectId : 0;
 		_calcGrid [location].Radius = 0;
