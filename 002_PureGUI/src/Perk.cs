@@ -332,6 +332,9 @@ public class Perk : Unit
 
             for (var i = 0; i < perkClassIds.Count; i++) {
                 var perkConfig = LibProcessor.GetConfigAllUnitsByCode(perkClassIds[i]);
+                if (perkConfig == null) {
+                    continue;
+                }
                 var affectedByGlobalCooldown = (bool)perkConfig.GetValueOrDefault("AffectedByGlobalCooldown", false);
                 
                 if (affectedByGlobalCooldown) {
