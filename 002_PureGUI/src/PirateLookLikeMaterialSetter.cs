@@ -16,6 +16,7 @@ public class PirateLookLikeMaterialSetter : MonoBehaviour
 	private bool m_isInit = false;
 	private bool m_pirateLookLikeEnable = false;
 	private Dictionary<Material, Shader> m_normalShaderMap;
+	private Dictionary<Material, Color> m_normalColorMap = new Dictionary<Material, Color>( );
 
 	
 	public void OnDisable()
@@ -60,6 +61,7 @@ public class PirateLookLikeMaterialSetter : MonoBehaviour
 			{
 				foreach( var item in m_normalShaderMap )
 				{
+					m_normalColorMap[item.Key] = item.Key.color;
 					item.Key.shader = m_overlayShader;
 					item.Key.color = PIRATE_DARK_COLOR;
 				}
@@ -67,10 +69,15 @@ public class PirateLookLikeMaterialSetter : MonoBehaviour
 		}
 		else
 		{
-			// Only the shader is restored; the dark colour set when enabling stays on the
-			// material.
+			// The shader and the colour saved when enabling are restored.
 			foreach( var item in m_normalShaderMap )
+			{
 				item.Key.shader = item.Value;
+				Color tColor;
+				if( m_normalColorMap.TryGetValue( item.Key, out tColor ) )
+					item.Key.color = tColor;
+			}
+			m_normalColorMap.Clear( );
 		}
 	}
 	
