@@ -14,9 +14,9 @@ set { _currentPopup = value; }
 }
 public static void ShowPopups(PopupParameters[] parameters)
 {
-// Only an empty queue starts display; otherwise the popup already showing will pull the new
-// entries when it closes.
-bool show_next_popup = popups.Count == 0;
+// Only an empty queue with no popup showing starts display; otherwise the popup already showing
+// will pull the new entries when it closes.
+bool show_next_popup = popups.Count == 0 && CurrentPopup == null;
 for (int i = 0; i < parameters.Length; i++)
 {
 popups.Enqueue(parameters[i]);
