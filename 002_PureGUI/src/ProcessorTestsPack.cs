@@ -175,7 +175,7 @@ public class ProcessorTestsPack : TestsPackBase
         // Print info
         zalleZo.Debug(this, "err: " + err.ToPrettyString());
         zalleZo.Debug(this, string.Format("Actual Changes: {0} \nExpected Changes: {1}", clientChanges, preOpponentChanges + preChanges));
-        zalleZo.Debug(this, "Good? " + (ignoreChanges || clientChanges == _actionCopy["changes"].ToString()));
+        zalleZo.Debug(this, "Good? " + (ignoreChanges || clientChanges == DictionaryUtils.GetValueOrDefault(_actionCopy, "changes", string.Empty).ToString()));
         // The previous config is restored, but constants are not rebuilt from it and still reflect
         // the test config.
         MonoSingleton<Config>.Instance.config = prevConfigs;
