@@ -73,9 +73,8 @@ namespace PureGUI
 
 		public void DisableClipping(PureRenderer3DSetup setup)
 		{
-			// The camera is switched off even when outer setups remain on the stack, so it renders
-			// again only after a new EnableClipping call.
-			camera.enabled = false;
+			// The camera stays on while outer setups remain on the stack after this pop.
+			camera.enabled = m_renderersStack.Count > 1;
 
 			if(m_renderersStack.Count > 0)
 			{
