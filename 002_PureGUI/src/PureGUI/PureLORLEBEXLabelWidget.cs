@@ -464,7 +464,6 @@ public class PureLORLEBEXLabelWidget : PureWidget
 			sbr.Append( c );
 		}
 		
-		currentCharIt.MoveNext();
 		string str = sbr.ToString();
 
 		int timeSec = 0;
