@@ -120,9 +120,8 @@ public class PureMotionBehaviour : PureComponent
 					
 				}
 				
-				// The counter is reset by CustomMotionRoutine and raised by each widget routine as
-				// it starts, so with a Delayed motion this loop can run out before the later
-				// widgets have begun.
+				// The counter is reset by CustomMotionRoutine, held raised while it launches the
+				// widgets and raised by each widget routine as it starts.
 				while( m_motionsCount > 0 )
 				{
 					yield return null;
@@ -157,6 +156,7 @@ public class PureMotionBehaviour : PureComponent
 		// Zeroed at each start; per the note on the field, mixing cancelled and self-completed
 		// motions leaves this count inaccurate.
 		m_motionsCount = 0;
+		++m_motionsCount;
 		
 		if( in_customMotion.Use  )
 		{	
@@ -173,6 +173,7 @@ public class PureMotionBehaviour : PureComponent
 				StartCoroutine( WidgetPositionMotionRoutine( w, in_customMotion, in_motionDirection ) );													
 			}
 		}		
+		--m_motionsCount;
 	}
 
 	//=================================================================================================================
