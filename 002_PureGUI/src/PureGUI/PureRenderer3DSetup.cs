@@ -247,7 +247,8 @@ public class PureRenderer3DSetup : PureComponent
 
 		Quaternion rotation = Quaternion.Euler(0, m_yangle, 0);
 		Quaternion finalRotation = m_localAngleRotation*rotation;
-		pivot.transform.localRotation = finalRotation;
+		if (pivot != null)
+			pivot.transform.localRotation = finalRotation;
 		}
 
 	void OnDrawGizmos()
