@@ -67,8 +67,13 @@ public class Push : MonoSingleton<Push>
         }
         zalleZo.Debug(this, "Got token to send to server: " + token);
 
+#if UNITY_IPHONE
+        string token_ios = token;
+        string token_android = null;
+#else
         string token_ios = null;
         string token_android = token;
+#endif
         string token_amazon = null;
         string token_windows = null;
 		string token_fb_instant_games = null;
