@@ -612,7 +612,6 @@ public class PushManager : MonoSingleton<PushManager>
                         continue;
                     }
                     resourcesPerHour += pair.Value;
-                    break;
                 }
                 
                 // Example: 7200 s at 500 per hour gathers 1000.
