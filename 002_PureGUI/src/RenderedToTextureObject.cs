@@ -76,14 +76,15 @@ public class RenderedToTextureObject
 	}
 
 	/// <summary>
-	/// Returns the texture to Unity's temporary pool; the field keeps the reference, so GetRTT
-	/// still hands it out afterwards.
+	/// Returns the texture to Unity's temporary pool; the field is cleared, so GetRTT returns
+	/// null afterwards.
 	/// </summary>
 	public void ReleaseRTT()
 	{
 		if (m_renderTexture != null)
 		{
 			RenderTexture.ReleaseTemporary(m_renderTexture);
+			m_renderTexture = null;
 		}
 	}
 	
@@ -105,7 +106,7 @@ public class RenderedToTextureObject
 		// that, even if the bounds change.
 		if (m_renderTexture == null)
 		{
-			if (m_POT_RenderType == RTT_POT_RENDER_TYPE.POT_TEXTURE_OBJECT_PERFECT_PIXEL)
+			if (m_POT_RenderType == RTT_POT_RENDER_TYPE.POT_NONE)
 			{
 				m_renderTexture = RenderTexture.GetTemporary((int)(textureBounds.x), (int)(textureBounds.y),
 															 DepthBuffer, ScreenshotTextureFormat);
@@ -162,12 +163,13 @@ public class RenderedToTextureObject
 			m_renderTexture = RenderTexture.GetTemporary(textureBoundsX, textureBoundsY,
 															DepthBuffer, ScreenshotTextureFormat);
 		}
-		else
+		else if (m_renderTexture.width != textureBoundsX || m_renderTexture.height != textureBoundsY)
 		{
-			// Changing the size of a texture that already exists only works while it is not
-			// created; the result depends on its state in Unity.
-			m_renderTexture.width = textureBoundsX;
-			m_renderTexture.height = textureBoundsY;
+			// A texture that already exists cannot change size, so it goes back to the pool and
+			// one of the new size is taken.
+			RenderTexture.ReleaseTemporary(m_renderTexture);
+			m_renderTexture = RenderTexture.GetTemporary(textureBoundsX, textureBoundsY,
+															DepthBuffer, ScreenshotTextureFormat);
 		}
 
 		int sourecLayer = in_GameObjectToRender.gameObject.layer;
