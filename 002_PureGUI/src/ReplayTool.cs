@@ -480,6 +480,7 @@ public class ReplayTool : ToolBase
 			// Stores milliseconds since the battle began. The button label below shows the time
 			// left, in seconds, at that point.
 			_lastSavedOffset = MonoSingleton<SyncQueue>.get.serverTime - battleMapView.BattleStartedTime;
+			_resetSavedOffset = false;
 			UIFormPlayingReplay form = GetForm<UIFormPlayingReplay>();
 			if (form != null)
 			{
@@ -601,6 +602,7 @@ public class ReplayTool : ToolBase
 			if (_resetSavedOffset)
 			{
 				_lastSavedOffset = 0L;
+				_resetSavedOffset = false;
 			}
 		}
 		SetEnableSmoothForResourcesCounters(value: true);
