@@ -55,8 +55,8 @@ public partial class ResourcesManager
         // "fire", "2", "" gives "Effects/fire.2", and "ShopItems/", "12", "3", "shop_item" gives
         // "ShopItems/12.3.shop_item".
         string formatted = 
-            !string.IsNullOrEmpty(asset_version) || !string.IsNullOrEmpty(postfix)?
-            "{0}{1}.{2}{3}": "{0}{1}";
+            !string.IsNullOrEmpty(asset_version)?
+            "{0}{1}.{2}{3}": "{0}{1}{3}";
         string path = 
             string.Format(formatted, folder, code, asset_version, postfix);
         // The mapped path acts only as the fallback. The requested path is always tried first, and
