@@ -44,9 +44,10 @@ public class ScanAndHistoryTool : ToolBase
         base.SetupTool();
         if(_openAtackSheet)
         {
-            // Going through the setter reloads only when the stored mode differs; if the static
-            // mode is already Attack the setter returns early and nothing loads here.
-            HistoryMode = AttackHistoryMode.Attack;
+            // The mode is stored directly and the list reloaded, so it loads even when the static
+            // mode is already Attack.
+            _historyMode = AttackHistoryMode.Attack;
+            InitAttacks();
         }
         else
         {
@@ -243,7 +244,6 @@ public class ScanAndHistoryTool : ToolBase
             Subscribe(form.ShareReplayEvent, ShareHandler);
             Subscribe(form.VisitEvent, VisitHandler);
             Subscribe(form.ViewSquadEvent, ViewSquadHandler);
-            Subscribe(form.ShareReplayEvent, ShareHandler);
 
             ScanAction action = new ScanAction();
             // Executing the scan here only fetches its price; the cost read just below depends on
