@@ -160,7 +160,7 @@ public class SelectRowOfWallsTool : ToolBase
 		{
 			Vector3 pos = GetCenterPositionOfRow();
 			// The rounded centre is used to pick the wall sitting there as the anchor; if no wall
-			// matches, _selectedObj keeps its earlier value.
+			// matches, _selectedObj keeps its earlier value, or is the row's first wall if it had none.
 			Int2 pos2 = Int2.CreateFromFloat(pos.x,pos.z);
 			SelectWallForPosition(pos2);
 			Int2 cornerPos, cornerPos2;
@@ -491,6 +491,8 @@ public class SelectRowOfWallsTool : ToolBase
 				break;
 			}
 		}
+		if (_selectedObj == null)
+			_selectedObj = _selectedRow[0];
 	}
 
     void OnDragHandler(Vector3 hit)
