@@ -70,7 +70,7 @@ public class SharedScrollItemsPool
 			// before the queue is emptied.
 			foreach (var pool_item in item.Value)
 			{
-				if (pool_item.gameObject == null)
+				if (pool_item == null || pool_item.gameObject == null)
 					continue;
 
 				UnityEngine.Object.Destroy(pool_item.gameObject);
