@@ -519,7 +519,7 @@ public class ShopItemWidget : PureScrollItem
 			var rendererConfig = in_item.ItemObject.GetComponent<PureRendererConfig>();
 			
 			in_item.ItemObject.transform.parent = IconRoot.transform;
-			in_item.ItemObject.transform.localRotation = rendererConfig.NeedRotate180 ?
+			in_item.ItemObject.transform.localRotation = (rendererConfig != null && rendererConfig.NeedRotate180) ?
 				Quaternion.Euler(0, 180, 0) : Quaternion.identity;
 			in_item.ItemObject.transform.localPosition =  Vector3.zero ;
 			// Uses the config's IconSize when it is positive, otherwise 40.
