@@ -73,6 +73,7 @@ public class SiegeCannonEffectController : EffectsControllerBase
         ResetShotEffect();
         // Each enable starts with the barrel lowered at the minimum angle.
         VRotateTransform.localRotation = Quaternion.AngleAxis(MinVerticalAngle, Vector3.left);
+        m_currentVericalAngle = MinVerticalAngle;
     }
 
     private void Update()
@@ -196,11 +197,11 @@ public class SiegeCannonEffectController : EffectsControllerBase
 
     /// <summary>
     /// Maps the current angle to an elapsed time so a reversed move continues from where it is;
-    /// e.g. angle 40 of max 80 with time 0.8 gives 0.4 when raising.
+    /// e.g. angle 65 between min 50 and max 80 with time 0.8 gives 0.4 when raising.
     /// </summary>
     private float GetAnimationTimeByAngle()
     {
-        float valueTime = m_currentVericalAngle / MaxVerticalAngle; //#1 Value 0..1
+        float valueTime = Mathf.InverseLerp(MinVerticalAngle, MaxVerticalAngle, m_currentVericalAngle); //#1 Value 0..1
 
         if(m_targetIsVertical == false)
         {

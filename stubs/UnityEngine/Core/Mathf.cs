@@ -38,6 +38,8 @@ namespace UnityEngine
 
         public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
 
+        public static float InverseLerp(float a, float b, float value) { return a == b ? 0f : Clamp01((value - a) / (b - a)); }
+
         public static float LerpAngle(float a, float b, float t)
         {
             float delta = Repeat(b - a, 360f);
