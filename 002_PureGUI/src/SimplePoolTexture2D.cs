@@ -48,6 +48,9 @@ public class SimplePoolTexture2D
 				
 				CleanupOnAdd(item);
 				long time_key = DateTime.Now.Ticks;
+				while (_pool.ContainsKey(time_key)) {
+						time_key++;
+				}
 				
 				KeyValuePair<string, Texture2D> pair = new KeyValuePair<string, Texture2D>(key, item);
 				_pool.Add(time_key, pair);
