@@ -44,6 +44,7 @@ public class SmallAStar {
 		map [cheapestLocation].PX = (ushort)toPoint.x;
 		map [cheapestLocation].PY = (ushort)toPoint.y;
 		queue.Push (cheapestLocation);
+		bool reached = false;
 
 		while (queue.Count > 0) {
 			int location = queue.Pop ();
@@ -52,6 +53,7 @@ public class SmallAStar {
 			int currentY = GetYByLocation (location);
 
 			if (currentX == fromPoint.x && currentY == fromPoint.y) {
+				reached = true;
 				break;
 			}
 
@@ -108,8 +110,8 @@ public class SmallAStar {
 				map [newLocation].G = newG;
 
 				//H = Heurestics cost, G = movement cost, F = full cost
-				int dx = newX - toPoint.x;
-				int dy = newY - toPoint.y;
+				int dx = newX - fromPoint.x;
+				int dy = newY - fromPoint.y;
 
 				int newH = PathFinderFixed.ApproxDistance (dx, dy);
 
@@ -120,6 +122,9 @@ public class SmallAStar {
 		}
 
 		List<Int2> path = new List<Int2>();
+		if (!reached) {
+			return path;
+		}
 		PathFinderNode node = map[Location(fromPoint.x, fromPoint.y)];
 		int px = fromPoint.x;
 		int py = fromPoint.y;
