@@ -1410,12 +1410,11 @@ public class SmartFoxManager : MonoSingleton<SmartFoxManager>
 		}
 		var messagesQueue = currentContextForEvent.current_messages_queue;
 		messagesQueue.Sort(delegate(SyncData.ChatMessage p1, SyncData.ChatMessage p2) {
-			// The sort key is id plus timestamp, so two messages with equal timestamps are ordered
+			// The sort key is timestamp then id, so two messages with equal timestamps are ordered
 			// by their local id.
-			int time1 = p1.id + p1.timestamp;
-			int time2 = p2.id + p2.timestamp;
-			if (time1 == time2) { return 0; }
-			return time1 > time2 ? 1 : -1;
+			if (p1.timestamp != p2.timestamp) { return p1.timestamp > p2.timestamp ? 1 : -1; }
+			if (p1.id == p2.id) { return 0; }
+			return p1.id > p2.id ? 1 : -1;
 		});
 	}
 

@@ -134,6 +134,16 @@ public class SquadTests
 		Assert.Equal(1, ((Dictionary<string, object>)((Dictionary<string, object>)b.World["online"])["dntu"])["1101"]);
 		Assert.Equal(1, LibModel.get.Get("army", "1101", "count"));
 		lock (events) Assert.Contains(events, e => (string)e.Params["cmd"] == "squad_unit_donated");
+		// The client's player thanks Bravo; after a restart the chat's history comes back in the order it was written.
+		s.Line("call UIFormSquadControl.OnIputFieldClicked MessageTextInput");
+		s.Run(1);
+		s.Line("type thanks Bravo");
+		s.Run(0.5f);
+		s.Line("call UIFormSquadControl.SendButtonClicked");
+		s.Run(2);
+		s.Restart();
+		s.Run(3);
+		Assert.Equal(new[] { "hello Bravo", "need units", "thanks Bravo" }, SmartFoxManager.get.SquadMessages().Select(m => m.message));
 		other.Disconnect();
 	}
 
