@@ -966,10 +966,21 @@ public class SocialAPI_Android : SocialAPI_Impl_Base, SocialAPI_Impl_Interface
                                     ProtocolCipher.instance.Encrypt(payload_json, (byte[] ciphertext) =>
                                     {
 
-                                        // This call runs in a later callback that uses the
-                                        // activity reference, which the using block may already
-                                        // have disposed.
-                                        activity.Call("sendGift", Convert.ToBase64String(ciphertext), description);
+                                        // This call runs in a later callback, so it fetches its
+                                        // own support instance rather than the one the using
+                                        // block disposes.
+                                        try
+                                        {
+                                            using (AndroidJavaClass gift_klass = new AndroidJavaClass("gl.fx.unity_android_library.fxSupport"))
+                                            using (AndroidJavaObject gift_activity = gift_klass.CallStatic<AndroidJavaObject>("instance"))
+                                            {
+                                                gift_activity.Call("sendGift", Convert.ToBase64String(ciphertext), description);
+                                            }
+                                        }
+                                        catch (Exception e)
+                                        {
+                                            zalleZo.Error(e);
+                                        }
                                     });
                                 });                                         
                             }
@@ -1084,11 +1095,11 @@ public class SocialAPI_Android : SocialAPI_Impl_Base, SocialAPI_Impl_Interface
 			return;
 		}
 		
-        // Throws if a milestone reward event arrives before allQuestsLoaded has ever filled
+        // Finds no quest if a milestone reward event arrives before allQuestsLoaded has ever filled
         // _all_quests, because the list stays null until a quest payload deserializes. Matching is
         // on the quest's current milestone id only, so a milestone that is no longer current finds
         // no quest.
-        GPGQuest quest = _all_quests.Find(q => q.currentMilestone.questMilestoneId == milestone.questMilestoneId);
+        GPGQuest quest = _all_quests != null ? _all_quests.Find(q => q.currentMilestone.questMilestoneId == milestone.questMilestoneId) : null;
         GPGSQuestRewardRequest req = null;
  		if(quest == null) 
         {
