@@ -373,6 +373,7 @@ public class SocialAPI_Impl_Base : MonoBehaviour
         try{
             if (!string.IsNullOrEmpty(error)) {
                 zalleZo.Warn(this, "Error getting facebook requests: " + error);
+                processingFbRequests = false;
             } else {
                 // Moves the request walk onto a Job coroutine because each request waits on
                 // decryption across frames.
