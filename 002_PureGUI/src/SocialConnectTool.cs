@@ -88,6 +88,10 @@ public class SocialConnectTool : ToolBase
             case FormType.GameCenter:
                 Subscribe(form.RightButtonClickEvent, OpenGCHandler);
                 break;
+            case FormType.GCFailed:
+                Subscribe(form.LeftButtonClickEvent, CloseFormHandler);
+                Subscribe(form.RightButtonClickEvent, GPConnectHandler);
+                break;
             case FormType.FBPermissions:
                 Subscribe(form.LeftButtonClickEvent, NoPermissionsHandler);
                 Subscribe(form.RightButtonClickEvent, YesPermissionHandler);
