@@ -504,7 +504,10 @@ public class SquadInfoTool : ToolBase
                              squadForm.GetSquadDescription(), squadForm.SquadMinFame, squadForm.SquadType,
                              squadForm.BadgeEdit.Badge);
 
-            ExecuteAction(action);
+            if (!ExecuteAction(action))
+            {
+                return;
+            }
             SetupMessageBoxNoButtons(GlobalConstants.DialogStrings.Connecting,
                 GlobalConstants.FormSquadControlConstants.SquadSaving, GlobalConstants.DialogStrings.Ok);
             // Our squad info is cleared after the action is queued so the wait below only ends on

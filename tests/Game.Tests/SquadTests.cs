@@ -235,6 +235,17 @@ public class SquadTests
 		s.Line("call UIFormMessageBox.YesClickHandler");
 		s.Run(3);
 		Assert.Equal(new[] { s.Player.Id }, squad.members.Select(m => m.uid).ToArray());
+		// Saving the squad's settings from its info (the action's check refuses them here) leaves no Connecting box waiting.
+		s.Line("call UIFormSquadControl.SquadInfoPlateMenuButtonClicked SquadInfoRequestButton");
+		s.Line("call UIFormSquadControl.MenuItemClicked ButtonsMenu/ButtonsMenu0/Button");
+		s.Run(3);
+		s.Line("call UIFormSquadInfo.SaveSquadEditChangesClicked");
+		s.Run(1);
+		s.Line("call UIFormMessageBox.YesClickHandler");
+		s.Run(3);
+		Assert.IsNotType<MessageBoxTool>(App.get.CityMapView.ActiveTool.GetLatestChildOrOurself());
+		s.Line("call UIFormSquadInfo.CloseButtonClicked");
+		s.Run(1);
 		// The squad's plate menu: view info, commander message, leave.
 		s.Line("call UIFormSquadControl.SquadInfoPlateMenuButtonClicked SquadInfoRequestButton");
 		s.Line("call UIFormSquadControl.MenuItemClicked ButtonsMenu/ButtonsMenu2/Button");
