@@ -133,6 +133,10 @@ public class SquadWarTool : ToolBase
 
 	private void RefreshAsteroids(List<SquadWarAsteroid> asteroidsCollection, SyncData.SquadWarMember[] asteroidsData)
 	{
+		if (asteroidsData == null)
+		{
+			return;
+		}
 		for (int i = 0; i < asteroidsData.Length; i++)
 		{
 			// Members with no matching asteroid are skipped; members that are new since creation
