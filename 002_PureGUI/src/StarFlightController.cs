@@ -32,7 +32,10 @@ public class StarFlightController : MonoBehaviour
     /// </summary>
     private void OnDestroy()
     {
-        StarsFlightAnimationJobCompleted(true);
+        if (_starsFlightAnimationJob != null)
+        {
+            StarsFlightAnimationJobCompleted(true);
+        }
     }
 
     public void StartFlightAnimation(RectTransform star, RectTransform targetRect)
