@@ -177,8 +177,8 @@ public partial class SyncData
 			if (string.IsNullOrEmpty(text))
 				return false;
 
-			// A quick check: the regex only runs when an "@" is present.
-			if (text.IndexOf("@") == -1)
+			// A quick check: with no parameters, the regex only runs when an "@" is present.
+			if (text.IndexOf("@") == -1 && (text_params == null || text_params.Length == 0))
 				return false;
 
 			var localizedText = text;
@@ -985,9 +985,9 @@ public partial class SyncData
 				return;
 			}
 
-			SquadWarMember sqMember = Array.Find<SquadWarMember>(squad_war, delegate(SquadWarMember m) {	return m.uid == data.defender_uid; });
+			SquadWarMember sqMember = squad_war == null ? null : Array.Find<SquadWarMember>(squad_war, delegate(SquadWarMember m) {	return m.uid == data.defender_uid; });
 
-			if(sqMember == null)
+			if(sqMember == null && squad_war_enemy != null)
 			{
 				sqMember = Array.Find<SquadWarMember>(squad_war_enemy, delegate(SquadWarMember m) {	return m.uid == data.defender_uid; });
 			}
