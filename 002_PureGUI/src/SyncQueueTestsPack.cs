@@ -395,8 +395,8 @@ public class SyncQueueTestsPack : TestsPackBase
         var network = NetworkManager.Instance() as FaultyWWWNetworkManager;
         if(network.wwwMock != null && network.wwwMock.IsDone)
         {
-            // wwwMock is not cleared here; the next SendAction is expected to replace it through
-            // Send before the next poll sees IsDone.
+            // wwwMock is cleared after the next SendAction, so the next poll waits for Send to
+            // supply the fresh request instead of seeing the finished one again.
             UTF8Encoding encoder = new UTF8Encoding();
             var result = encoder.GetString(network.wwwMock.PostData, 0, network.wwwMock.PostData.Length);
             resultArray[_counter] = result;
@@ -413,6 +413,7 @@ public class SyncQueueTestsPack : TestsPackBase
             _counter++;
             SyncQueue.Instance.SendAction(requests[_counter], ActionType.server);
             network.SetIndex(_counter);
+            network.wwwMock = null;
         }
 
         return new TestResult(false, null);
@@ -489,6 +490,7 @@ public class SyncQueueTestsPack : TestsPackBase
             resultArray[_responsesCounter] = result;
             _responseReceived = true;
             _responsesCounter++;
+            network.wwwMock = null;
         }
 
         return new TestResult(false, null);
