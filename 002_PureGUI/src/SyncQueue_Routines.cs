@@ -271,8 +271,9 @@ public partial class SyncQueue
                 }
                 catch (Exception e)
                 {
-                    // On a parse failure TCP is dropped so the retry path uses HTTP, but no retry
-                    // is started here.
+                    // On a parse failure TCP is dropped so the retry path uses HTTP, and the same
+                    // queue is resent.
+                    restart_queue = status != QueueStatus.Completed;
                     status = QueueStatus.Failed;
 
                     if(TcpTransport.isInstantinated && TcpTransport.instance.is_connected)
@@ -280,6 +281,12 @@ public partial class SyncQueue
                         zalleZo.Error(this,"Queue has failed - disabling TCP");
                         UsingTcpTransport = false;
                         TcpTransport.instance.Close();
+                    }
+
+                    if (restart_queue)
+                    {
+                        FailedAttempts += 1;
+                        Retry(params_);
                     }
 
                     zalleZo.Error(e);
