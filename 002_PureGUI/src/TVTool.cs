@@ -220,8 +220,8 @@ public class TVTool : ToolBase
 	}
 	
 	/// <summary>
-	/// Swipes only record a direction; the level changes when SwipeEndHandler runs. A stale
-	/// direction is reapplied if no swipe preceded it.
+	/// Swipes only record a direction; the level changes when SwipeEndHandler runs. The
+	/// direction is cleared once it has been applied.
 	/// </summary>
 	private int selectDirection = 0;
 	private void Select(int direction)
@@ -232,6 +232,7 @@ public class TVTool : ToolBase
 	private void SwipeEndHandler(UIEventArgs args)
 	{
 		int ccLevel = _currentCCLevel + selectDirection;
+		selectDirection = 0;
 		ccLevel = ControlSwipeIndex(ccLevel);
 		_currentCCLevel = ccLevel;
 		UpdateLCommandCenterLevelText();
