@@ -93,6 +93,7 @@ public class TargetWatcher : MonoSingleton<TargetWatcher> {
             {
                 GameCamera.get.dragControl.OnAnyTouchCallback += AnyTouchHandler;
             }
+            _cameraTransform = GameCamera.get.transform;
             _watchJob = new Job(Watch());
         }
     }
