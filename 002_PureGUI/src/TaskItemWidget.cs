@@ -194,6 +194,7 @@ public class TaskItemWidget : PureScrollItem
                 }
             case QuestType.earn_redmin:
             case QuestType.achievement:
+            case QuestType.main:
                 {
                     UpdateAchievement(QuestDetailsItem);
                     break;
