@@ -70,6 +70,8 @@ namespace Tempolary
                 StartCoroutine(AnimateRoutine(MoveAnimationGroup));
                 while (isPlaying)
                     yield return null;
+
+                yield return null;
             }
         }
 
