@@ -115,10 +115,11 @@ public class Tester : MonoBehaviour
 		MapObject mapObject = sender as MapObject;
 		// Remove from cash
 		MapObjects.Remove(mapObject.ObjectId);
-		// Both type lists must hold the object, so a wall reaching here needs MapObjectsByType to
-		// hold an Any entry, or the indexer throws KeyNotFoundException.
+		// Walls are kept out of the Any list, so only non-wall objects are removed from it.
 		MapObjectsByType[mapObject.GetObjectType()].Remove(mapObject);
-		MapObjectsByType[MapObjectType.Any].Remove(mapObject);
+		if (mapObject.GetObjectType() != MapObjectType.Wall) {
+			MapObjectsByType[MapObjectType.Any].Remove(mapObject);
+		}
 		// The position cache is cleared before BuildMap so that no lookup between the two steps
 		// finds the destroyed object.
 		UpdateMapObjectsByPosition(mapObject, true);
