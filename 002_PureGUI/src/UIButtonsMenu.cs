@@ -326,12 +326,15 @@ public class UIButtonsMenu : VerticalLayoutGroup
 
         float halfMenuHeight = height / 2;
 
-        scroll.scrollRect.GetComponent<RectTransform>().GetWorldCorners(corners);
-        top = corners[1].y;
-        bottom = corners[0].y;
+        if (scroll != null)
+        {
+            scroll.scrollRect.GetComponent<RectTransform>().GetWorldCorners(corners);
+            top = corners[1].y;
+            bottom = corners[0].y;
+        }
         // The corners are reused for the scroll view's bounds. The alignment is computed only when
-        // calculateAlignment is true, otherwise the caller's mode is kept.
-        mode = !calculateAlignment ? alignment : GetAlignment(itemY, halfMenuHeight, top, bottom);
+        // calculateAlignment is true and a scroll list is given, otherwise the caller's mode is kept.
+        mode = !calculateAlignment || scroll == null ? alignment : GetAlignment(itemY, halfMenuHeight, top, bottom);
 
         float x = GetAnchoredXByAlignment(width) + (offset.HasValue == false ? 0f : offset.Value.x);
 
@@ -637,6 +640,7 @@ public class UIButtonsMenu : VerticalLayoutGroup
                 btn.ContentString = buttonContent;
                 btn.FxTextProp.text = buttonContent;
                 btn.SetGrayScale(info == null ? false : info.Gray);
+                btn.interactable = info == null ? true : info.Enabled;
                 menuButton.gameObject.SetActive(true);
                 if (info != null)
                 {
