@@ -253,8 +253,8 @@ public class UIEarnRedminItemWidget : UIScrollItem
             AchievementOptionalText.gameObject.SetActive(false);
 
             // While a countdown runs the reward group gives way to the completed text.
-            AchievementRewardGroup.SetActive(!iCountdanOwn);
-            AchievementCompleteText.gameObject.SetActive(iCountdanOwn);
+            AchievementRewardGroup.SetActive(!iCountdanOwn && !item.Rewarded);
+            AchievementCompleteText.gameObject.SetActive(iCountdanOwn || item.Rewarded);
 
 
         }
