@@ -128,7 +128,7 @@ public class UIForm : UIBase
         SetAnimatorEnabled(true);
         // The first OnDisable, from Awake, is skipped, and so is any disable during a show or hide
         // transition, so only an Idle pose is stored.
-        if (!_awakeCompleted || !IsIdleState())
+        if (!_awakeCompleted || (AnimatorIsOk() && !FormAnimator.GetCurrentAnimatorStateInfo(0).IsName(ANIMATOR_IDLE_STATE_NAME)))
             return;
 
         SaveAnimatorState();
@@ -148,7 +148,7 @@ public class UIForm : UIBase
 
     void RestoreAnimatorState()
     {
-        if (_state != null)
+        if (_state != null && FormAnimator != null)
             FormAnimator.Play(_state.Value.fullPathHash, -1, 1f);
     }
 
