@@ -109,6 +109,7 @@ public class UIFormCampaignDefence : UIForm
         // Disable clears the selection, the cooldown and both subscriptions, so reopening starts
         // with nothing selected.
         this.SelectedDefenceItemCode = -1;
+        this._selectedDefenceItemInfo = null;
         this.ResetCooldownFlag();
         this.UnsubscribeToWidgetSelectedChanged();
         this.UnsubscribeFromScrollPopulated();
@@ -344,6 +345,7 @@ public class UIFormCampaignDefence : UIForm
         // A new list copy is passed, so the scroll never holds the form's own list, which is
         // cleared on the next rebuild.
         this.Scroll.Refresh(new List<IScrollItemData>(this._defenceItemsData.ToArray()));
+        this._selectedDefenceItemInfo = this._defenceItemsData.Find((DeployUnitsInfo el) => el.Code == this.SelectedDefenceItemCode);
     }
 
     public void SetPlayerNames()
