@@ -72,7 +72,7 @@ public class UIFormCursorMarker : UIForm
 			Quaternion rot;
 			rectTransform.rotation = Quaternion.Slerp(rectTransform.rotation, GetRotation(out rot), immediate ? 1f : Time.unscaledDeltaTime * _rotationSpeed);
 			// The text gets the inverse rotation so it stays upright while the arrow turns.
-			Text.rectTransform.localRotation = Quaternion.Slerp(rectTransform.rotation, rot, immediate ? 1f : Time.unscaledDeltaTime * _rotationSpeed);
+			Text.rectTransform.localRotation = Quaternion.Slerp(Text.rectTransform.localRotation, rot, immediate ? 1f : Time.unscaledDeltaTime * _rotationSpeed);
 		}
 		else
 		{
@@ -92,7 +92,7 @@ public class UIFormCursorMarker : UIForm
 
 			Quaternion rot;
 			rectTransform.rotation = Quaternion.Slerp(rectTransform.rotation, GetRotation(out rot), immediate ? 1f : Time.unscaledDeltaTime * _rotationSpeed);
-			Text.rectTransform.localRotation = Quaternion.Slerp(rectTransform.rotation, rot, immediate ? 1f : Time.unscaledDeltaTime * _rotationSpeed);
+			Text.rectTransform.localRotation = Quaternion.Slerp(Text.rectTransform.localRotation, rot, immediate ? 1f : Time.unscaledDeltaTime * _rotationSpeed);
 		}
 	}
 
