@@ -41,8 +41,8 @@ public class UIFormCutScene : UIForm
 	protected override void OnEnable()
 	{
 		base.OnEnable();
-		// _show is never set here, so enabling always calls Animate(true).
-		Animate(!_show);
+		// Enabling restores the border state that matches CutScene.
+		Animate(_cutScene > 0);
 	}
 
 	private IEnumerator TimerRouting()
