@@ -166,7 +166,7 @@ public class UIFormInfoAndUpgrade : UIForm
 
         // The model is set up again on enable only if a model was loaded, so the rendered object
         // comes back after the form is shown again.
-        if ( Model.ObjectToRender != null )
+        if ( Model.ObjectToRender != null && _setup != null )
             SetupRenderer(_setup);
 
         LocalizeLocalizableSpritesTexts();
