@@ -673,12 +673,13 @@ public class UIFormManageBase : UIForm
     private void ShowContentHideLoadinMessage()
     {
         // Runs only on the first Refresh after a loading state. Setting the backing field directly
-        // skips the CurrentMode setter's button and selection side effects.
+        // skips the CurrentMode setter's other side effects; only the action buttons are shown again.
         if (_currentMode == Mode.None)
         {
             EnableLogicalGroup(ContentGroupId);
             LoadingText.gameObject.SetActive(false);
             _currentMode = Mode.Normal;
+            ActionsButtonsGroup.SetActive(true);
         }
     }
 
@@ -709,7 +710,10 @@ public class UIFormManageBase : UIForm
             // already enumerated it, and the key always exists, so only the hash comparison
             // decides. The old hash must be read before line 660 overwrites it.
             layoutItem.ReloadScreenshot = CurrentMode != Mode.Copy && layoutState.Value.State != LayoutState.Empty && (layoutStates == null || !layoutStates.ContainsKey(layoutState.Key) || layoutItem.ScreenshotHash != screenshotHash);
-            layoutItem.ScreenshotHash = screenshotHash;
+            if (CurrentMode != Mode.Copy)
+            {
+                layoutItem.ScreenshotHash = screenshotHash;
+            }
             layoutItem.RefreshCenterLabel(layoutItem.ReloadScreenshot);
             i++;
         }
