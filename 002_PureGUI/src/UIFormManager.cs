@@ -362,7 +362,7 @@ public class UIFormManager
 					}
 					// The job is stored by id so KillAttachFormRoutine can cancel a pending
 					// attach.
-					_attachFormJobs[id] = Job.make(AttachFormRoutine(formInstance, formType, id, formAttachedCallback, _activeCanvas));
+					_attachFormJobs[id] = Job.make(AttachFormRoutine(formInstance, formType, id, formAttachedCallback, newParent));
 				});
 				List<Action> afterScreenshotCallbacks = list;
 				MakeScreenshot(newParent, afterScreenshotCallbacks);
