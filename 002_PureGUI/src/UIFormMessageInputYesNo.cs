@@ -452,6 +452,8 @@ public class UIFormMessageInputYesNo : UIForm
             val = val.Substring(0, MaxMessageSymbolsCount);
         }
 
+        SetEnabledToApplyButton(MessageSymbolsCountMoreEqualThenMinSymbolsCountRestriction(val));
+
         return val;
     }
 
@@ -478,6 +480,7 @@ public class UIFormMessageInputYesNo : UIForm
         ControlEmptyMessageTextByPromptText();
 
         MessageTextInput.Message = result;
+        SetEnabledToApplyButton(MessageSymbolsCountMoreEqualThenMinSymbolsCountRestriction());
 
         // Enter submits only when the apply button would accept a click, so the minimum-length
         // rule also holds for keyboard submits.
@@ -499,6 +502,7 @@ public class UIFormMessageInputYesNo : UIForm
             return;
 
         MessageTextInput.Message = value;
+        SetEnabledToApplyButton(MessageSymbolsCountMoreEqualThenMinSymbolsCountRestriction());
 
         if (ApplyButtonEnabled)
             ApplyClicked();
