@@ -193,13 +193,14 @@ public class UIFormPlayer : UIForm
    }
 
    /// <summary>
-   /// Width is the world-space x distance between the two bound markers, written into sizeDelta;
-   /// this matches local units only when the canvas scale is 1. A left marker to the right of the
+   /// Width is the world-space x distance between the two bound markers, converted into the name's
+   /// local units and written into sizeDelta. A left marker to the right of the
    /// right marker gives a negative width.
    /// </summary>
    private void SetupPlayerNameWidthAndPosition()
    {
       float width = RightBoundMarkerWidget.transform.position.x - LeftBoundMarkerWidget.transform.position.x;
+      width = PlayerName.rectTransform.InverseTransformVector(new Vector3(width, 0f, 0f)).x;
 		PlayerName.rectTransform.sizeDelta = new Vector2(width, PlayerName.rectTransform.sizeDelta.y);
    }
    

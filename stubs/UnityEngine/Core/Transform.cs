@@ -71,6 +71,12 @@ namespace UnityEngine
 
         public Vector3 TransformDirection(Vector3 direction) { return rotation * direction; }
 
+        public Vector3 InverseTransformVector(Vector3 vector)
+        {
+            Vector3 v = m_Parent == null ? vector : m_Parent.InverseTransformVector(vector);
+            return Vector3.Scale(InverseScale(m_LocalScale), Quaternion.Inverse(m_LocalRotation) * v);
+        }
+
         static Vector3 InverseScale(Vector3 s)
         {
             return new Vector3(s.x == 0f ? 0f : 1f / s.x, s.y == 0f ? 0f : 1f / s.y, s.z == 0f ? 0f : 1f / s.z);
