@@ -260,6 +260,7 @@ public class UIFormPopup : UIForm, UIPopupInterface
 
 	private void ResetParams()
 	{
+		ReleaseAutoHandlerJob();
 		_onActionQuery = null;
 		BottomButtonAction = string.Empty;
 		BottomButtonUrl = string.Empty;
