@@ -185,6 +185,7 @@ public class UIFormPopupWarning : UIForm, UIPopupInterface
 		base.OnDisable();
 		if (timerJob != null)
 		{
+			timerJob.jobComplete -= TimerJobComplete;
 			timerJob.kill();
 		}
 		JobHelper.kill_job(_autoHandlerJob);
