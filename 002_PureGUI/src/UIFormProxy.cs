@@ -235,6 +235,10 @@ public class UIFormProxy
                 {
                     BeginHidingForm(false);
                 }
+                else
+                {
+                    _hidingFormJob.jobComplete += HidingFormCompleted;
+                }
             }
         }
         else
@@ -308,7 +312,7 @@ public class UIFormProxy
                 yield return null;
             }
 
-            if (disableForm)
+            if (disableForm && !_closed)
             {
                 StatusState = ProxyStatus.formHidden;
                 if (_formInstance != null)
@@ -401,12 +405,13 @@ public class UIFormProxy
 
 	    while (_setupQueueSkipframe.Count > 0)
 	    {
-		    var se = _setupQueueSkipframe.Dequeue();
+		    var se = _setupQueueSkipframe.Peek();
 		    yield return null;
 		    if (_closed)
 		    {
 			    yield break;
 		    }
+		    _setupQueueSkipframe.Dequeue();
 		    se.Call(this);
 	    }
     }
