@@ -37,13 +37,13 @@ public class UIFormSquadButton : UIForm
     }
 
 	/// <summary>
-	/// Stops rather than starts the pulse, and only after the tutorial is completed.
+	/// Starts the pulse only after the tutorial is completed.
 	/// </summary>
 	public void StartSquadPulse()
 	{
 		if(ClassSingleton<LibModel>.get.TutorialCompleted())
 		{
-			SquadPulse.StopAnimation();
+			SquadPulse.StartAnimation();
 		}
 	}
 
@@ -89,7 +89,7 @@ public class UIFormSquadButton : UIForm
     {
 		if(ClassSingleton<LibModel>.get.TutorialCompleted())
 		{
-			SquadWarPulse.StopAnimation();
+			SquadWarPulse.StartAnimation();
 		}
     }
 
