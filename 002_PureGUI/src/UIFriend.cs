@@ -87,7 +87,7 @@ public class UIFriend : UIBase
                                                                       // The widget may have been reused for another friend
                                                                       // meanwhile, so a picture for a different name is
                                                                       // dropped.
-                                                                      if (friendName != friend.name)
+                                                                      if (_friend == null || friendName != _friend.name)
                                                                             res = null; //иначе подставит картинку от друга
 
                                                                       // With no picture, the default image is used if one
