@@ -95,7 +95,7 @@ public class UILayout : MonoBehaviour
         }
         else
         {
-            pos[axis] = preMargin + axis != 0 ? -padding.top : padding.left;
+            pos[axis] = axis != 0 ? -(padding.top + preMargin) : padding.left + preMargin;
         }
 
         if (axis == 0)
@@ -180,11 +180,11 @@ public class UILayout : MonoBehaviour
         }
         else
         {
-            pos[axis] = postMargin + axis != 0 ? padding.top : padding.left;
+            pos[axis] = axis != 0 ? -(padding.top + childMargin.top) : padding.left + childMargin.left;
         }
 
         if (axis == 0)
-            pos[1] = padding.top;
+            pos[1] = -padding.top;
         else
             pos[0] = padding.left;
 
