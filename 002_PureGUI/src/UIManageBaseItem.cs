@@ -205,7 +205,10 @@ public class UIManageBaseItem : MonoBehaviour
             return;            
 
         if (!SelectionAnimatorIsOk())
-            return;                                
+        {
+            _selectionAnimatorStateForResore = null;
+            return;
+        }
         
         var actionName = string.Empty;
         if (_selected.Value)
@@ -215,7 +218,7 @@ public class UIManageBaseItem : MonoBehaviour
 
         if (immediately)
         {
-            SelectionAnimator.Play(("SelectImmediately"), 0, 0);
+            SelectionAnimator.Play(actionName, 0, 0);
 
         }
         else
