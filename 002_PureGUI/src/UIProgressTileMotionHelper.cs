@@ -93,6 +93,10 @@ public class UIProgressTileMotionHelper : MonoBehaviour
     public void Update()
     {
         TryInit();
+        if (!m_isInited)
+        {
+            return;
+        }
         if (m_isAnimationEnable)
         {
             m_tileAnimationValue += Time.unscaledDeltaTime * TileMoveSpeed;
