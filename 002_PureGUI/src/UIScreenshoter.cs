@@ -56,7 +56,8 @@ public class UIScreenshoter : MonoBehaviour
     }
 
     private bool _rotateCamera;
-    private Quaternion _localRotation;
+    private static Quaternion _localRotation;
+    private static bool _cameraRotated;
     private Canvas _parentCanvas;
     private Action _afterScreenshotCallback;
     private bool _invokeAfterScreenshot;
@@ -552,8 +553,9 @@ public class UIScreenshoter : MonoBehaviour
 
         if (active)
         {
-            if (ScreenshotCounter == 0)
+            if (ScreenshotCounter == 0 && _cameraRotated)
             {
+                _cameraRotated = false;
                 MonoSingleton<global::GameCamera>.instance.viewControl.LockSetTransformOnLateUpdate = false;
                 mainCamera.transform.localRotation = _localRotation;
                 SceneCameraRotated(true);
@@ -565,6 +567,7 @@ public class UIScreenshoter : MonoBehaviour
             {
                 MonoSingleton<global::GameCamera>.instance.viewControl.LockSetTransformOnLateUpdate = true;
                 _localRotation = mainCamera.transform.localRotation;
+                _cameraRotated = true;
                 // The camera points straight along an axis while the backdrop covers the scene.
                 // LockSetTransformOnLateUpdate keeps view control from undoing this.
                 mainCamera.transform.rotation = Quaternion.AngleAxis(90f, Vector3.left);
