@@ -151,9 +151,9 @@ public class UISelectedObjectWidget : UIBase
 	{
 		// Must run before the label lookup below so labels follow a locale switch.
 		InitLocalizationMap();
-		_data = data;
-		if (_data != null)
+		if (data != null)
 		{
+			_data = data;
 			_actionName = data.actionName;
 			// The object name becomes ClassId_actionName, for example "12_upgrade".
 			base.gameObject.name = string.Format("{0}_{1}", data.ClassId, data.actionName);
@@ -207,7 +207,7 @@ public class UISelectedObjectWidget : UIBase
 	/// </summary>
 	private void UpdateAnimatorAlpha()
 	{
-		if (_needUpdateAnimatorState)
+		if (_needUpdateAnimatorState && _data != null)
 		{
 			animator.SetFloat("alpha", (!_data.disabled) ? 1f : 0.5f);
 			_needUpdateAnimatorState = false;
