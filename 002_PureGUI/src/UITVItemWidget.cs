@@ -215,7 +215,8 @@ public class UITVItemWidget : UIScrollItem
         leftScrollButton.SetActive(_attack.current_page > 1);
 
         // Slots per page, capped by the number of distinct deployed codes.
-        var currentPageCount = units.Count >= _attack.attack_info.Count ? _attack.attack_info.Count : units.Count;
+        int infoCount = _attack.attack_info != null ? _attack.attack_info.Count : 0;
+        var currentPageCount = units.Count >= infoCount ? infoCount : units.Count;
 
         var attack = ScrollItemData as SyncData.TVAttack;
         if (attack != null && attack.deployed_units != null)
