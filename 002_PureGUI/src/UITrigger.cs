@@ -32,7 +32,10 @@ public class UITrigger : Graphic, IPointerClickHandler, IPointerDownHandler, IPo
         // While the pointer stays down, clicks repeat: the first after AutoClickDelay, then every
         // AutoClickInterval. Up, exit, disable and destroy all stop the job.
         if(AllowAutoClick)
+        {
+            JobHelper.kill_job(autoClickJob);
             autoClickJob = new Job(AutoClickRouting(eventData));
+        }
     }
     
     private System.Collections.IEnumerator AutoClickRouting(PointerEventData eventData)
