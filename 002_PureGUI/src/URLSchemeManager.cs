@@ -381,7 +381,7 @@ public class URLSchemeManager : MonoSingleton<URLSchemeManager>
       }
       if (!string.IsNullOrEmpty(url_params.server))
       {
-        if (url_params.server != App.customServerUrlFromURLSCHEME)
+        if (WWW.UnEscapeURL(url_params.server) != App.customServerUrlFromURLSCHEME)
         {
           // Config loaded flags are reset before the server changes, so config is loaded again
           // from the new server.
