@@ -19,6 +19,9 @@ namespace UnityEngine.EventSystems
 				var touch = Input.GetTouch(i);
 				
 				bool pressed, released;
+				PointerEventData previousData;
+				GetPointerData(touch.fingerId, out previousData, false);
+				Vector2 previousPosition = previousData != null ? previousData.position : touch.position;
 				var currentPointerData = GetTouchPointerEventData(touch, out pressed, out  released);
 				
 				bool useDragThreshold = true;
@@ -48,6 +51,7 @@ namespace UnityEngine.EventSystems
 				eventSystem.RaycastAll(currentPointerData, raycastResults);
 				RaycastResult firstResult = FindFirstRaycast(raycastResults);
 				currentPointerData.pointerCurrentRaycast = firstResult;
+				currentPointerData.position = previousPosition;
 
 				var go = currentPointerData.pointerCurrentRaycast.gameObject;
 				GuiEventHappened |= go != null;
