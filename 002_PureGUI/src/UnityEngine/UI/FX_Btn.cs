@@ -493,8 +493,8 @@ namespace UnityEngine.UI
 				animator.cullingMode = AnimatorCullingMode.AlwaysAnimate;
 
 				// The controller is cleared before it is reassigned, which makes the animator
-				// rebind. This only happens when a controller is already set.
-				if(Style.OverrideController != null && animator.runtimeAnimatorController != null)
+				// rebind. This only happens when the style has an override controller.
+				if(Style.OverrideController != null)
 				{
 					animator.runtimeAnimatorController = null;
 					animator.runtimeAnimatorController = Style.OverrideController;
@@ -932,7 +932,7 @@ namespace UnityEngine.UI
 
 			inout_rectTransform.anchoredPosition = new Vector2(
 				(in_offcet.z - in_offcet.x) * 0.5f,
-				(in_offcet.y - in_offcet.w) * 0.5f
+				(in_offcet.w - in_offcet.y) * 0.5f
 			);
 
 			inout_rectTransform.sizeDelta = newAnchoredSize;
