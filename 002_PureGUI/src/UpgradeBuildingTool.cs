@@ -486,7 +486,7 @@ public class UpgradeBuildingTool : ToolBase
         else
         {
             gainfAction = new ImmediateOnFinishToGetInfoAction(_selectedObject.Code, false, GetStateForFinishUpgrade(), _selectedObject.ObjectId);
-            if (_selectedObject is HeroplaceBuilderMapObject)
+            if (_selectedObject is HeroplaceBuilderMapObject && (_selectedObject as HeroplaceBuilderMapObject).LinkedHero != null)
             {
                 // Hero places pass the linked hero's code so the preview refers to that hero.
                 gainfAction.AddParameter("hero_code", (_selectedObject as HeroplaceBuilderMapObject).LinkedHero.Code);
