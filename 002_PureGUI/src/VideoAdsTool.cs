@@ -14,9 +14,8 @@ public class VideoAdsTool : ToolBase
     {
         UnityAdsHelper.onFinished += onFinishedEvent;
         UnityAdsHelper.onSkipped += onSkippedEvent;
-        // onFailedEvent is attached to onSkipped, so a skip raises two message boxes, one from
-        // each handler.
-        UnityAdsHelper.onSkipped += onFailedEvent;
+        // onFailedEvent is attached to onFailed, so a failed ad raises its own message box.
+        UnityAdsHelper.onFailed += onFailedEvent;
     }
 
     protected override void UnsubscribeToEvents()
@@ -25,7 +24,7 @@ public class VideoAdsTool : ToolBase
         UnityAdsHelper.onSkipped -= onSkippedEvent;
         // Removal mirrors Initialize exactly, so the same handlers that were attached are
         // detached.
-        UnityAdsHelper.onSkipped -= onFailedEvent;
+        UnityAdsHelper.onFailed -= onFailedEvent;
     }
 
     void onFailedEvent()
@@ -122,12 +121,14 @@ public class VideoAdsTool : ToolBase
         Subscribe(form.NoEvent, NoHandler);
         Subscribe(form.YesEvent, YesHandler);
 
-        // The result of this Execute() call is not read here; the buttons are shown whatever it
-        // returns.
+        // The buttons are shown only when this Execute() call returns no error.
         var videoRewardAction = new GetVideoReward();
-        var err = videoRewardAction.Execute();
+        var err = videoRewardAction.Execute(true);
 
-        form.ShowButtons();
+        if (string.IsNullOrEmpty(err))
+            form.ShowButtons();
+        else
+            form.HideButtons();
 
         form.BottomText.text = string.Format(GlobalConstants.FormShowVideoConstants.BottomLabelText,
             ConfigConstants.video_ads_redmins_min,

@@ -17,7 +17,7 @@ public static class fxUnityAds
 		{
 			UnityAdsHelper.onFinished += onFinishedEvent;
 			UnityAdsHelper.onSkipped += onSkippedEvent;
-			UnityAdsHelper.onSkipped += onFailedEvent;
+			UnityAdsHelper.onFailed += onFailedEvent;
 		}
 	}
 

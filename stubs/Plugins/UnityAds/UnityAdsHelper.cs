@@ -5,6 +5,7 @@ public static class UnityAdsHelper
 {
     public static event Action onFinished;
     public static event Action onSkipped;
+    public static event Action onFailed;
 
     public static bool isSupported
     {
