@@ -1195,9 +1195,8 @@ public class DebugTool : ToolBase
 		if (!string.IsNullOrEmpty (squadwar_player.best_replay_ident)) {
 			zalleZo.Debug (this, "Playing replay " + squadwar_player.best_replay_ident);
 
-			var prlamsion = new Dictionary<string, string> ();
-			prlamsion.Add ("replay_ident", squadwar_player.best_replay_ident);
-			var param = prlamsion;
+			var param = new Dictionary<string, string> ();
+			param.Add ("replay_ident", squadwar_player.best_replay_ident);
 			// The replay id is sent as encrypted JSON turned into URL-friendly Base64, and then
 			// processed as a URL action. This waits for the protocol cipher if it is not ready
 			// yet.
