@@ -351,11 +351,11 @@ public class PushManager : MonoSingleton<PushManager>
                         // then overflows int, so the resulting due time is not meaningful.
                         int halfCollectingTime = collectingTime * RESOURCES_NEED_TO_BE_COLLECTED_LEVEL_PERCENTAGE / 100;
 
-                        int plinkoTime = LibModel.get.Get("map", current_obj.Key,
+                        int boostTill = LibModel.get.Get("map", current_obj.Key,
                                                           GlobalConstants.ServerResponseFields.ConfigFields.boost_till);
                         int collectedAt = LibModel.get.Get("map", current_obj.Key,
                                                            GlobalConstants.ServerResponseFields.ConfigFields.collected_at);
-                        bool isboostactive = plinkoTime > serverTimeSec;
+                        bool isboostactive = boostTill > serverTimeSec;
                         if (isboostactive)
                         {
                             // An active boost halves the time to fill: 8000 s becomes 4000 s.
