@@ -730,13 +730,13 @@ public class FxTextInput : UIBehaviour, IPointerClickHandler
         // width against 960. For example, 1920x1080 gives 1080/640 = 1.6875.
         float screenAspect = (float)screenWidth / screenHeight;
         float scaleValue = 1;
-        if (screenAspect > 1.5f)
+        if (screenAspect > GlobalConstants.REFERENCE_RATIO)
         {
-            scaleValue = screenHeight / 640f;
+            scaleValue = screenHeight / GlobalConstants.REFERENCE_HEIGHT;
         }
         else
         {
-            scaleValue = screenWidth / 960f;
+            scaleValue = screenWidth / GlobalConstants.REFERENCE_WIDTH;
         }
         return scaleValue;
     }

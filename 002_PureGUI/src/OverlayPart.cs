@@ -63,14 +63,14 @@ public class OverlayPart : MonoBehaviour
 		this._lastScreenWidth = Screen.width;
 		this._lastScreenHeight = Screen.height;
 		float ratio = (((float) Screen.width) / ((float) Screen.height));
-		this.alignmentType = 1.5f >= ratio;
-		this.normalizedWidth = !this.alignmentType ? (640f * ratio) : 960f;
-		this.normalizedHeight = this.alignmentType ? (960f / ratio) : 640f;
+		this.alignmentType = GlobalConstants.REFERENCE_RATIO >= ratio;
+		this.normalizedWidth = !this.alignmentType ? (GlobalConstants.REFERENCE_HEIGHT * ratio) : GlobalConstants.REFERENCE_WIDTH;
+		this.normalizedHeight = this.alignmentType ? (GlobalConstants.REFERENCE_WIDTH / ratio) : GlobalConstants.REFERENCE_HEIGHT;
 		if (this.side != Side.none)
 		{
 			// Passes only the extra width and height beyond 960x640; one of the two is always
 			// zero.
-			this.UpdateSizeAndPosition(this.normalizedWidth - 960f, this.normalizedHeight - 640f);
+			this.UpdateSizeAndPosition(this.normalizedWidth - GlobalConstants.REFERENCE_WIDTH, this.normalizedHeight - GlobalConstants.REFERENCE_HEIGHT);
 		}
 	}
 
@@ -141,11 +141,11 @@ public class OverlayPart : MonoBehaviour
 					{
 						// The UV origin is the screen centre, 0.5. Vertical position divides by
 						// the layout height, which is at least 640 when alignmentType is true.
-						this.OverlayRect.position = new Vector2((float) (0.5 + ((base.transform.localPosition.x * form.transform.localScale.x) / 960f)), (float) (0.5 + (base.transform.position.y / this.normalizedHeight)));
+						this.OverlayRect.position = new Vector2((float) (0.5 + ((base.transform.localPosition.x * form.transform.localScale.x) / GlobalConstants.REFERENCE_WIDTH)), (float) (0.5 + (base.transform.position.y / this.normalizedHeight)));
 					}
 					else
 					{
-						this.OverlayRect.position = new Vector2((float) (0.5 + (base.transform.position.x / this.normalizedWidth)), (float) (0.5 + (base.transform.position.y / 640f)));
+						this.OverlayRect.position = new Vector2((float) (0.5 + (base.transform.position.x / this.normalizedWidth)), (float) (0.5 + (base.transform.position.y / GlobalConstants.REFERENCE_HEIGHT)));
 					}
 					this.SetImageTexture(screenshot.BackImage.texture, this.rectTransform.sizeDelta.x, this.rectTransform.sizeDelta.y);
 				}
