@@ -1,4 +1,4 @@
-// The game's server stand-in, issue 20's part: the bundles' content, the images' (blank), the error the debug panel's "Houston" asks for, the store's coupon check.
+// Stands in for the game's server, its services: the bundles' content, the images' (blank), the error the debug panel's "Houston" asks for, the store's coupon check.
 using System;
 using System.Collections.Generic;
 using System.IO;
