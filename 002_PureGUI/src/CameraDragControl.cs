@@ -419,7 +419,6 @@ public class CameraDragControl : MonoBehaviour
 			if(MonoSingleton<TouchControl>.get.touchCount == 0 || rotationZoomingOrScrollingHappened || drag_happened || _autoTouch || _idleEventHappened || _touchHappened)
 			{
 				_anyTouchHappened = false;
-				_preIdleDelayHappened = false;
 				if(_preIdleDelayHappened)
 				{
 					MonoSingleton<iOSForceTouchSingleton>.get.ResetLastForceTouch();
@@ -428,6 +427,7 @@ public class CameraDragControl : MonoBehaviour
 						OnTouchEndedCallback();
 					}
 				}
+				_preIdleDelayHappened = false;
 			}
 		}
 		
