@@ -212,7 +212,7 @@ public class GameCamera : MonoSingleton<GameCamera> {
 	public bool IsCameraLocked()
     {
 		return TouchControl.isInstantinated &&
-		       TouchControl.get.gameObject.activeInHierarchy;
+		       !TouchControl.get.gameObject.activeInHierarchy;
     }
 		
 	/// <summary>
@@ -321,6 +321,7 @@ public class GameCamera : MonoSingleton<GameCamera> {
 			return;
 		}
 		
+		l2 = (_heightControl.positions[0] - _heightControl.positions[1]).magnitude;
 		_heightControl.positions    = heightInitialPositions;
 
 		// This keeps the same distance along the height line when going back to the default line.
@@ -479,9 +480,9 @@ public class GameCamera : MonoSingleton<GameCamera> {
 		case CameraMode.SquadWar: 
 		{
 			positions		= _heightControl.SquadWarModePositions;
-			xLimitControl   = limitControl.AsteroidsModeXLimits;
-			yLimitControl   = limitControl.AsteroidsModeYLimits;
-			farClipDistance	= AsteroidModeFarClipDistance;
+			xLimitControl   = limitControl.AsteroidsSquadWarModeXLimits;
+			yLimitControl   = limitControl.AsteroidsSquadWarModeYLimits;
+			farClipDistance	= SquadWarModeFarClipDistance;
 			break;
 		}
 		case CameraMode.Normal:
@@ -489,9 +490,9 @@ public class GameCamera : MonoSingleton<GameCamera> {
 			default:
 		{
 			positions		= _heightControl.AsteroidsModePositions;
-			xLimitControl   = limitControl.AsteroidsSquadWarModeXLimits;
-			yLimitControl   = limitControl.AsteroidsSquadWarModeYLimits;
-			farClipDistance	= SquadWarModeFarClipDistance;
+			xLimitControl   = limitControl.AsteroidsModeXLimits;
+			yLimitControl   = limitControl.AsteroidsModeYLimits;
+			farClipDistance	= AsteroidModeFarClipDistance;
 			break;
 		}
 		}
