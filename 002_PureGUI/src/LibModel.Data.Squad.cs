@@ -67,10 +67,11 @@ public class SquadDataLoaderHelper
                 LibModel.get.OurSquadInfoLoadingState = LoadingStateEnum.LOADING;
 
                 MapObject squad = App.get.CityMapView.FindSquad();
-                // The state stays LOADING here, so later calls skip the request and only wait
-                // until something else sets it.
+                // Without a squad object nothing is requested; the state goes back to UNLOADED so a
+                // later call requests it.
                 if (squad == null)
                 {
+                    LibModel.get.OurSquadInfoLoadingState = LoadingStateEnum.UNLOADED;
                     OnSquadDataLoadingComplete();
                     return;
                 }  
