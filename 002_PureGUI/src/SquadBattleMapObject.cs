@@ -155,7 +155,7 @@ public class SquadBattleMapObject : AttackerBattleMapObject
 			{
 				UpdateDeployPosition();
 			}
-			defender.SetState(new DeployWaitingState(defender, time, _deployPosition));
+			defender.SetState(new SquadDeployWaitingState(defender, time, _deployPosition));
 		}
 	}
 
