@@ -23,6 +23,7 @@ public class UICamera : MonoSingleton<UICamera>
     private void Awake()
     {
         RememberScreenSize();
+        _full_screen = Screen.fullScreen;
     }
 
     private void Update()
@@ -62,7 +63,6 @@ public class UICamera : MonoSingleton<UICamera>
     {
         _screenWidth = Screen.width;
         _screenHeight = Screen.height;
-        _full_screen = Screen.fullScreen;
     }
 
     public BubbleRotator GetRotator()
