@@ -80,17 +80,16 @@ public class Benchmark : MonoBehaviour
         }
 
         /// <summary>
-        /// Converts the stats to whole numbers for analytics. The cast binds before the multiply,
-        /// so the fraction is dropped first: an fps_avg of 57.8 becomes 57 * 10 = 570, not 578.
-        /// Memory figures are never scaled.
+        /// Converts the stats to whole numbers for analytics. The fps figures are scaled before the
+        /// cast, so an fps_avg of 57.8 becomes 578. Memory figures are never scaled.
         /// </summary>
         public Dictionary<string, int> GetDataForStats(bool multiplyFpsBy10 = true)
         {
             Dictionary<string, int> result = new Dictionary<string, int>();
 			
-			result.Add("fps_min", (int)fps_min * (multiplyFpsBy10 ? 10 : 1));
-			result.Add("fps_max", (int)fps_max * (multiplyFpsBy10 ? 10 : 1));
-			result.Add("fps_avg", (int)fps_avg * (multiplyFpsBy10 ? 10 : 1));
+			result.Add("fps_min", (int)(fps_min * (multiplyFpsBy10 ? 10 : 1)));
+			result.Add("fps_max", (int)(fps_max * (multiplyFpsBy10 ? 10 : 1)));
+			result.Add("fps_avg", (int)(fps_avg * (multiplyFpsBy10 ? 10 : 1)));
 			
 			result.Add("mem_on_start", (int)mem_on_start);
 			result.Add("mem_on_end", (int)mem_on_end);
