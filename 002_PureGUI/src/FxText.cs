@@ -378,7 +378,10 @@ public class FxText : Text
         // stamp of 1060, timeLeft is -60 and the countdown shows 60 seconds.
         int timeLeft = currentTimeInSeconds - serverStampInSeconds;
 
-        SetupTimeStrings();
+        if (string.IsNullOrEmpty(_timeInPastFormatString) || string.IsNullOrEmpty(_timeInFutureFormatString))
+        {
+            SetupTimeStrings();
+        }
 
         if (timeLeft >= 0) // закончилось
         {
@@ -449,8 +452,8 @@ public class FxText : Text
     public void SetupTimeStrings()
     {
         // "{0}" is the marker left by SetEmptyTimeFormatStrings and is kept as it is. Any other
-        // value, including one given to SetTimeStrings, is replaced by the global format on each
-        // countdown.
+        // value is replaced by the global format. A countdown calls this only while a format is
+        // unset, so one given to SetTimeStrings stays.
         if (_timeInPastFormatString != "{0}")
         {
             _timeInPastFormatString = GlobalConstants.DialogStrings.TimeInPastFormat;
