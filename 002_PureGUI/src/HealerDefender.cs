@@ -22,7 +22,8 @@ public class HealerDefender : Healer
 		}
 		int num = 2147483647;
 		num = this.SetMinDistanceTarget(num, this.DefendersUnitsTargets);
-		// Buildings are searched only when no damaged defender unit was found.
+		num = this.SetMinDistanceTargetLIST(num, this.DefenderHeroes);
+		// Buildings are searched only when no damaged defender unit or hero was found.
 		if (!this.IsTargetOk())
 		{
 			num = 2147483647;
