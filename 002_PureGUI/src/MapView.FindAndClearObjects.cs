@@ -676,6 +676,7 @@ public partial class MapView : MonoBehaviour
 
         MineralStorages.Clear();
         UraniumStorages.Clear();
+        GoldOreStorages.Clear();
         SpaceportStorages.Clear();
 
         //  ручная оптимизация
