@@ -1016,6 +1016,7 @@ public class UIScrollList : UIBehaviour, IPointerClickHandler
 		_populated = false;
 		scrollRect.StopMovement();
 		if (_data == null || index > _data.Count - 1) {
+			_populated = true;
 			OnScrollToCompleted();
 			yield break;
 		}
