@@ -261,6 +261,12 @@ public class PureMotionBehaviour : PureComponent
 				}
 				
 				w.gameObject.SetActive(false);
+				// Deactivating stopped another widget's closing routine, so its close is reported
+				// here; this widget's own close was cancelled by the reopening.
+				if(w != Widget && w.MotionBehaviour.WidgetClosed != null)
+				{
+					w.MotionBehaviour.WidgetClosed(w);
+				}
 			}
 			ClosingWidgets.Clear();
 		}
