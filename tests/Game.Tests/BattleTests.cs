@@ -258,6 +258,8 @@ public class BattleTests
 			Army(s, ("20", 500101, 7));
 			s.Line("call UIFormBattleButton.ButtonClicked");
 			s.Run(2);
+			// The asteroid map's camera sees as far as its own far clip, not the squad war map's.
+			Assert.Equal(GameCamera.get.AsteroidModeFarClipDistance, GameCamera.get.viewControl.mainCamera.farClipPlane);
 			s.Line("call AsteroidBubble.OptionalButtonClicked");
 			s.Run(6);
 			Assert.Equal(AppState.Battle, MonoSingleton<App>.get.AppState);

@@ -130,6 +130,26 @@ public class GuideTests
 		}
 	}
 
+	// A message with its own words for the time (alternative_timer_strings) counts down in them.
+	[Fact]
+	public void InboxMessageCountsDownInItsOwnWords()
+	{
+		using (var s = new Session("guide-inbox-time"))
+		{
+			s.Server.SendToInbox(s.Player.Id, new Dictionary<string, object>
+			{
+				{ "inbox", true }, { "inbox_params", new Dictionary<string, object>
+					{
+						{ "title", "Offer" }, { "text", "#@" + (GameServer.Now + 3600) + "##" }, { "alternative_timer_strings", true },
+						{ "time_in_future_string", "ends in {0}" }, { "time_in_past_string", "ended {0} ago" }
+					} }
+			});
+			s.Restart();
+			s.Line("call UIFormInboxButton.ButtonClicked");
+			Until(s, () => UnityEngine.Object.FindObjectsOfType<UIInboxItemWidget>().Any(w => w.MessageTextSprite.text.StartsWith("ends in")));
+		}
+	}
+
 	// Under maintenance (the client's server address with /ping, what the debug panel's item sets), a sync with actions is
 	// refused with an error, one without gets the warning popup, whose button restarts the client on its server.
 	[Fact]

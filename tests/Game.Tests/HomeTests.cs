@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Reflection;
 using Xunit;
 
 // The home base's jobs from the start, against the server stand-in in the process (config_home.json's rules).
@@ -85,6 +86,9 @@ public class HomeTests
 			Section(s, "map")["4"] = Obj("code", 10101, "x", 4, "y", -16, "state", 2);
 			s.Restart();
 			s.Run(3);
+			// A long press shows the building's selection plate; the finger lifted (after it moved the camera) takes it away.
+			s.Line("drag 4 6 -16");
+			Assert.Null(typeof(MainBuilderTool).GetField("_objectSelectionPlane", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(App.get.CityMapView.ActiveTool));
 			s.Line("touch 4");
 			s.Run(1);
 			s.Line("call UIFormSelectedObject.ClickHandler move");
